@@ -1,0 +1,106 @@
+/* Stand-in for Unity's Component, Behaviour and MonoBehaviour: parts of a GameObject; MonoBehaviours get the
+   engine's messages (Awake, OnEnable, Start, Update, LateUpdate, OnDisable, OnDestroy ...) and run coroutines. */
+using System;
+using System.Collections;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class Component : Object
+    {
+        internal GameObject go;
+        public Component() { go = GameObject.constructing; }
+        public GameObject gameObject { get => go; internal set => go = value; }
+        public Transform transform => go.transform;
+        public string tag { get => go.tag; set => go.tag = value; }
+        public bool CompareTag(string t) => go.tag == t;
+        public Component GetComponent(Type type) => go.GetComponent(type);
+        public T GetComponent<T>() => go.GetComponent<T>();
+        public bool TryGetComponent<T>(out T component) => go.TryGetComponent(out component);
+        public T[] GetComponents<T>() => go.GetComponents<T>();
+        public void GetComponents<T>(List<T> results) => go.GetComponents(results);
+        public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
+        public T GetComponentInChildren<T>(bool includeInactive) => go.GetComponentInChildren<T>(includeInactive);
+        public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) => go.GetComponentsInChildren(includeInactive, results);
+        public T GetComponentInParent<T>() => go.GetComponentInParent<T>();
+        public T GetComponentInParent<T>(bool includeInactive) => go.GetComponentInParent<T>(includeInactive);
+        public T[] GetComponentsInParent<T>(bool includeInactive = false) => go.GetComponentsInParent<T>(includeInactive);
+
+        internal override void DestroyNow()
+        {
+            if (destroyed) return;
+            if (this is Transform) { Destroy(go); return; }
+            if (this is MonoBehaviour mb) Engine.Destroying(mb);
+            go.components.Remove(this);
+            destroyed = true;
+        }
+    }
+
+    public class Behaviour : Component
+    {
+        bool on = true;
+        public bool enabled { get => on; set { if (on == value) return; on = value; if (this is MonoBehaviour mb) Engine.Refresh(mb); } }
+        public bool isActiveAndEnabled => on && go != null && go.activeInHierarchy;
+    }
+
+    public class MonoBehaviour : Behaviour
+    {
+        internal bool awoken, onEnabled, started;
+        internal readonly List<Coroutine> coroutines = new List<Coroutine>();
+
+        public Coroutine StartCoroutine(IEnumerator routine)
+        {
+            if (!gameObject.activeInHierarchy) { Debug.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!"); return null; }
+            var c = new Coroutine(this, routine);
+            coroutines.Add(c);
+            Engine.Step(c);
+            return c;
+        }
+        public void StopCoroutine(Coroutine routine) { if (routine != null) routine.Stop(); }
+        public void StopCoroutine(IEnumerator routine) { foreach (var c in coroutines.ToArray()) if (c.routine == routine) c.Stop(); }
+        public void StopAllCoroutines() { foreach (var c in coroutines.ToArray()) c.Stop(); }
+    }
+
+    public class YieldInstruction { }
+
+    public sealed class Coroutine : YieldInstruction
+    {
+        internal readonly MonoBehaviour owner;
+        internal readonly IEnumerator routine;
+        internal readonly Stack<IEnumerator> stack = new Stack<IEnumerator>();
+        internal object waitingOn;
+        internal float resumeAt;
+        internal int steppedFrame;
+        internal bool done;
+        internal Coroutine(MonoBehaviour owner, IEnumerator routine) { this.owner = owner; this.routine = routine; stack.Push(routine); }
+        internal void Stop() { done = true; owner.coroutines.Remove(this); }
+    }
+
+    public sealed class WaitForSeconds : YieldInstruction
+    {
+        internal readonly float seconds;
+        public WaitForSeconds(float seconds) { this.seconds = seconds; }
+    }
+
+    public sealed class WaitForEndOfFrame : YieldInstruction { }
+
+    public abstract class CustomYieldInstruction : IEnumerator
+    {
+        public abstract bool keepWaiting { get; }
+        public object Current => null;
+        public bool MoveNext() => keepWaiting;
+        public virtual void Reset() { }
+    }
+
+    // Waits in unscaled time, which the host advances frame by frame.
+    public class WaitForSecondsRealtime : CustomYieldInstruction
+    {
+        float until;
+        public float waitTime { get; set; }
+        public WaitForSecondsRealtime(float time) { waitTime = time; until = Time.unscaledTime + time; }
+        public override bool keepWaiting => Time.unscaledTime < until;
+        public override void Reset() => until = Time.unscaledTime + waitTime;
+    }
+}
