@@ -4,6 +4,7 @@ using System.Globalization;
 
 namespace UnityEngine
 {
+    [System.Serializable]
     public struct Color : IEquatable<Color>
     {
         public float r, g, b, a;
@@ -52,6 +53,7 @@ namespace UnityEngine
         public override string ToString() => $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
     }
 
+    [System.Serializable]
     public struct Color32
     {
         public byte r, g, b, a;

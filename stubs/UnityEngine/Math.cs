@@ -66,6 +66,7 @@ namespace UnityEngine
         }
     }
 
+    [System.Serializable]
     public struct Quaternion : IEquatable<Quaternion>
     {
         public float x, y, z, w;
@@ -237,6 +238,7 @@ namespace UnityEngine
         public static Vector2 insideUnitCircle { get { float a = value * 2f * Mathf.PI, r = Mathf.Sqrt(value); return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r); } }
     }
 
+    [System.Serializable]
     public struct Keyframe
     {
         public float time, value, inTangent, outTangent;

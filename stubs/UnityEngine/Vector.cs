@@ -3,6 +3,7 @@ using System;
 
 namespace UnityEngine
 {
+    [System.Serializable]
     public struct Vector2 : IEquatable<Vector2>
     {
         public float x, y;
@@ -40,6 +41,7 @@ namespace UnityEngine
         public override string ToString() => $"({x:F2}, {y:F2})";
     }
 
+    [System.Serializable]
     public struct Vector2Int : IEquatable<Vector2Int>
     {
         public int x, y;
@@ -52,6 +54,7 @@ namespace UnityEngine
         public override string ToString() => $"({x}, {y})";
     }
 
+    [System.Serializable]
     public struct Vector3 : IEquatable<Vector3>
     {
         public float x, y, z;
@@ -97,6 +100,7 @@ namespace UnityEngine
         public override string ToString() => $"({x:F2}, {y:F2}, {z:F2})";
     }
 
+    [System.Serializable]
     public struct Vector4 : IEquatable<Vector4>
     {
         public float x, y, z, w;
