@@ -24,12 +24,12 @@ namespace UnityEngine
             var list = new List<FieldInfo>();
             foreach (var b in chain)
                 foreach (var f in b.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsNotSerialized && Supported(f.FieldType, true)) list.Add(f);
+                    if ((f.IsPublic || f.IsDefined(typeof(SerializeField))) && !f.IsInitOnly && !f.IsDefined(typeof(NonSerializedAttribute)) && Supported(f.FieldType, true)) list.Add(f);
             return list.ToArray();
         });
 
         static bool Primitive(Type t) => t.IsPrimitive || t == typeof(string) || t.IsEnum || t == typeof(decimal);
-        static bool Composite(Type t) => !t.IsAbstract && !t.IsInterface && Element(t) == null && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t);
+        static bool Composite(Type t) => !t.IsAbstract && !t.IsInterface && !typeof(IEnumerable).IsAssignableFrom(t) && !(t.Namespace ?? "").StartsWith("System") && t.IsDefined(typeof(SerializableAttribute), false) && !typeof(Object).IsAssignableFrom(t);
         static Type Element(Type t) => t.IsArray && t.GetArrayRank() == 1 ? t.GetElementType() : t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>) ? t.GetGenericArguments()[0] : null;
         static bool Supported(Type t, bool allowList)
         {

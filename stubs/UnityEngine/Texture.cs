@@ -83,10 +83,10 @@ namespace UnityEngine
     {
         public int depth { get; set; }
         public int antiAliasing { get; set; } = 1;
-        bool created;
         public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; }
-        public bool Create() { created = true; return true; }
-        public void Release() => created = false;
+        // Nothing is drawn, so there is nothing to allocate.
+        public bool Create() => true;
+        public void Release() { }
     }
 
     public sealed class Sprite : Object
