@@ -13,23 +13,23 @@ namespace UnityEngine
         internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
         static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
 
-        static MethodInfo Find(Type type, string name)
+        static MethodInfo Find(Type type, string name, int args)
         {
             if (messages.TryGetValue((type, name), out var m)) return m;
             for (var t = type; m == null && t != null && t != typeof(MonoBehaviour); t = t.BaseType)
                 foreach (var c in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
-                    if (c.Name == name && c.GetParameters().Length <= 1 && !c.IsAbstract) { m = c; break; }
+                    if (c.Name == name && c.GetParameters().Length == args && !c.IsAbstract) { m = c; break; }
             return messages[(type, name)] = m;
         }
 
         // Calls the message if the behaviour defines it; an exception is logged as Unity does, and the frame goes on.
         internal static void Send(MonoBehaviour mb, string name, object arg = null)
         {
-            var m = Find(mb.GetType(), name);
+            var m = Find(mb.GetType(), name, arg == null ? 0 : 1);
             if (m == null) return;
             try
             {
-                var r = m.Invoke(mb, m.GetParameters().Length == 1 ? new[] { arg } : null);
+                var r = m.Invoke(mb, arg == null ? null : new[] { arg });
                 if (r is IEnumerator e) mb.StartCoroutine(e);
             }
             catch (TargetInvocationException e) { Debug.LogException(e.InnerException); }
@@ -110,16 +110,16 @@ namespace UnityEngine
                     if (!c.done && !mb.destroyed && (endOfFrame ? c.waitingOn is WaitForEndOfFrame : Ready(c))) Step(c);
         }
 
-        internal static void Frame(Action afterUpdate)
+        internal static void Frame(Action beforeRender)
         {
             foreach (var mb in behaviours.ToArray())
                 if (mb.onEnabled && !mb.started && !mb.destroyed) { mb.started = true; Send(mb, "Start"); }
             foreach (var mb in behaviours.ToArray())
                 if (mb.onEnabled && mb.started && !mb.destroyed) Send(mb, "Update");
-            afterUpdate();
             RunCoroutines(false);
             foreach (var mb in behaviours.ToArray())
                 if (mb.onEnabled && mb.started && !mb.destroyed) Send(mb, "LateUpdate");
+            beforeRender();
             RunCoroutines(true);
             var due = Object.pendingDestroy.FindAll(p => p.Item2 <= Time.time);
             Object.pendingDestroy.RemoveAll(p => p.Item2 <= Time.time);

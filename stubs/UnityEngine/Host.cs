@@ -12,8 +12,8 @@ namespace UnityEngine
         internal static bool quitRequested;
         public static bool QuitRequested => quitRequested;
 
-        // Callbacks run every frame after Update and before the coroutines (the UI's event system uses it).
-        public static event Action BeforeLateUpdate;
+        // Runs every frame after LateUpdate and before the end-of-frame coroutines, where Unity rebuilds its canvases.
+        public static event Action BeforeRender;
 
         public static void SetDataPath(string path) => Application.dataPath = path;
         public static void SetPersistentDataPath(string path) { Directory.CreateDirectory(path); Application.persistentDataPath = path; }
@@ -31,7 +31,7 @@ namespace UnityEngine
         public static void RunFrame(float deltaTime)
         {
             Time.Advance(deltaTime);
-            Engine.Frame(() => BeforeLateUpdate?.Invoke());
+            Engine.Frame(() => BeforeRender?.Invoke());
             Input.EndFrame();
         }
 
@@ -40,6 +40,8 @@ namespace UnityEngine
         public static void MouseButton(int button, bool down) => Input.Press(KeyCode.Mouse0 + button, down);
         public static void SetMousePosition(Vector2 position) => Input.mousePos = position;
         public static void Scroll(Vector2 delta) => Input.scroll += delta;
+        // Text typed since the last frame (Input.inputString; \b for backspace, \n for return).
+        public static void Type(string text) => Input.typed += text;
         public static void SetTouches(params Touch[] touches) => Input.touches = touches;
         public static void Focus(bool focused) => Engine.SendToAll("OnApplicationFocus", focused);
         public static void Quit() => Application.Quit();

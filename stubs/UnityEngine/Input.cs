@@ -30,13 +30,14 @@ namespace UnityEngine
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         internal static Vector2 mousePos, lastMousePos, scroll;
         internal static Touch[] touches = new Touch[0];
+        internal static string typed = "";
 
         internal static void Press(KeyCode k, bool isDown)
         {
             if (isDown) { if (held.Add(k)) down.Add(k); }
             else if (held.Remove(k)) up.Add(k);
         }
-        internal static void EndFrame() { down.Clear(); up.Clear(); scroll = Vector2.zero; lastMousePos = mousePos; }
+        internal static void EndFrame() { down.Clear(); up.Clear(); scroll = Vector2.zero; lastMousePos = mousePos; typed = ""; }
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -47,6 +48,7 @@ namespace UnityEngine
         public static Vector3 mousePosition => mousePos;
         public static Vector2 mouseScrollDelta => scroll;
         public static bool mousePresent => true;
+        public static string inputString => typed;
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
 
