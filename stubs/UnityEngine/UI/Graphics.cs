@@ -311,6 +311,28 @@ namespace UnityEngine.UI
         }
     }
 
+    /// <summary>
+    /// Finds the graphics of its canvas under a screen point: active raycast targets whose rect holds
+    /// the point and whose masks let it through, with their hierarchy order as depth.
+    /// </summary>
+    [RequireComponent(typeof(Canvas))]
+    public class GraphicRaycaster : BaseRaycaster
+    {
+        public override void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList)
+        {
+            Canvas canvas = GetComponent<Canvas>();
+            if (canvas == null || !canvas.isActiveAndEnabled) return;
+            Graphic[] graphics = GetComponentsInChildren<Graphic>();
+            for (int depth = 0; depth < graphics.Length; depth++)
+            {
+                Graphic g = graphics[depth];
+                if (!g.raycastTarget || g.canvas != canvas || g.canvasRenderer.cull) continue;
+                if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, null) || !g.Raycast(eventData.position, null)) continue;
+                resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this, depth = depth, sortingOrder = canvas.sortingOrder, screenPosition = eventData.position, index = resultAppendList.Count });
+            }
+        }
+    }
+
     /// <summary>Sets the scale factor of its root canvas from the screen size each frame.</summary>
     [RequireComponent(typeof(Canvas))]
     public class CanvasScaler : UIBehaviour
