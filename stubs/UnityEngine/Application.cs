@@ -22,12 +22,14 @@ namespace UnityEngine
         public static string dataPath { get; internal set; } = Path.Combine(AppContext.BaseDirectory, "Data");
         public static string persistentDataPath { get; internal set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorteRel");
 
-        // Any wantsToQuit handler returning false cancels; otherwise quitting is raised and the host stops.
+        // Any wantsToQuit handler returning false cancels; otherwise quitting is raised, the scene is torn down
+        // (OnDisable/OnDestroy), the prefs are saved and the host stops.
         public static void Quit()
         {
             if (wantsToQuit != null) foreach (Func<bool> f in wantsToQuit.GetInvocationList()) if (!f()) return;
             Engine.SendToAll("OnApplicationQuit");
             quitting?.Invoke();
+            foreach (var root in Transform.roots.ToArray()) root.gameObject.DestroyNow();
             PlayerPrefs.Save();
             EngineHost.quitRequested = true;
         }

@@ -31,7 +31,7 @@ namespace UnityEngine
         internal override void DestroyNow()
         {
             if (destroyed) return;
-            if (this is Transform) { Destroy(go); return; }
+            if (this is Transform) { Debug.LogError("Can't destroy Transform component of '" + name + "'. Destroy the GameObject instead."); return; }
             if (this is MonoBehaviour mb) Engine.Destroying(mb);
             go.components.Remove(this);
             destroyed = true;
