@@ -45,5 +45,7 @@ namespace UnityEngine
         public static void SetTouches(params Touch[] touches) => Input.touches = touches;
         public static void Focus(bool focused) => Engine.SendToAll("OnApplicationFocus", focused);
         public static void Quit() => Application.Quit();
+        // The scene's root objects in hierarchy order, for the host to walk what the screen shows.
+        public static GameObject[] Roots() => Transform.roots.Select(t => t.gameObject).ToArray();
     }
 }
