@@ -360,6 +360,7 @@ namespace DorteRel.Reborn
                 // outside the circle of radius .2.
                 case UISymbolKind063.Sun: Arc(.5f, .5f, .2f, 0, 6.2831855f); for (int i = 0; i < 8; ++i) { double a = i * Math.PI / 4; Stroke(.5f + (float)Math.Cos(a) * .3f, .5f + (float)Math.Sin(a) * .3f, .5f + (float)Math.Cos(a) * .4f, .5f + (float)Math.Sin(a) * .4f); } break;
                 case UISymbolKind063.Moon: Arc(.5f, .5f, .34f, .85f, 5.43f); Arc(.69f, .5f, .3f, 1.62f, 4.66f); break;
+                case UISymbolKind063.Locked: Frame(.25f, .15f, .5f, .4f); Arc(.5f, .55f, .16f, 0, 3.141593f); break;
             }
         }
     }

@@ -413,7 +413,21 @@ namespace DorteRel.Reborn
 			B(p, "Audio controls", "Audio volumes", 668, 85, 300, 43, OpenAudioSettings061, card, 18);
 			// The button labels above are computed once, when the overlay is built.
 			TextAt(p, "Walking respects shores, terrain steps and building footprints. Flying camera can rise above structures.\nPhoto PNGs use the current display resolution. Reduced motion overrides animation and cinematic drift.", 15, dim, 28, 15, 940, 61);
+			// A row: the label on the left and the slider centred on y; every change is saved.
+			void Slider(string label, float y, float min, float max, float value, Action<float> set) { TextAt(p, label, 18, ink, 28, y - 19, 300, 38, TextAnchor.MiddleLeft); ThemedSliderAt(p, label, 340, y, 560, min, max, value, v => { set(v); DirtyImmersion061(); }); }
 		}
+
+		// The camera settings keep the ranges InitializeImmersion061 reads them with.
+		float CameraPan061 { get { return cameraPan061; } set { cameraPan061 = ImmersionMath061.Clamp(value, 0.25f, 3f, 1f); } }
+		float CameraZoom061 { get { return cameraZoom061; } set { cameraZoom061 = ImmersionMath061.Clamp(value, 0.25f, 3f, 1f); } }
+		float CameraLook061 { get { return cameraLook061; } set { cameraLook061 = ImmersionMath061.Clamp(value, 0.2f, 3f, 1f); } }
+		float overallMusicVolume061 { get { return AudioGain(1); } }
+		// Sources that play in 3-D fade with their distance like world sounds; flat ones keep 1.
+		float SpatialVolumeFor061(AudioSource source) { return source == null || source.spatialBlend < .5f ? 1f : LocalGain(source.transform.position.x, source.transform.position.z); }
+		void InitializeSpatialAudio061(float maxDistance) { foreach (AudioSource source in audioSources061) { source.spatialBlend = 1; source.rolloffMode = AudioRolloffMode.Linear; source.maxDistance = maxDistance; } }
+		// Clearing the poll time and the music hold makes the next TickAudio pick the score again.
+		void UpdateAudio() { audioPollAt = 0; musicHoldUntil = 0; }
+		void OpenAudioSettings061() { CloseVillageSettings(); if (audioSettings == null) ToggleSound(); }
 
 		public int AnimatedActorsThisFrame061 { get; private set; }
 		public int RetainedDeathModels061 { get { return retainedDeaths061; } }
@@ -469,7 +483,7 @@ namespace DorteRel.Reborn
 			foreach (LifePart part in design.parts)
 			{
 				if (selected.Count >= SoundActorBudget) break;
-				if (part.hidden || !string.IsNullOrEmpty(part.target) || part.function == LifePartFunction.None) continue;
+				if (part.hidden || !string.IsNullOrEmpty(part.target) || part.function == LifePartFunction.Decorative) continue;
 				if (part.function != LifePartFunction.Leg && part.function != LifePartFunction.Wing && part.function != LifePartFunction.Eye && part.function != LifePartFunction.PlantMouth && part.function != LifePartFunction.MeatJaw && part.function != LifePartFunction.OmnivoreMouth) continue;
 				Transform result = null;
 				foreach (Transform candidate in descendants) if (candidate.name == "Custom part: " + part.uid) { result = candidate; break; }

@@ -262,9 +262,9 @@ public partial class DorteRelGame
                 state.text = known ? (topic.type == 5 ? "Demonstrated" : "Learned")
                            : !enabled ? "Paused by rules"
                            : ready ? "Ready to try" : "Needs prerequisites";
-                statusIcon.Kind = known ? UISymbolKind063.Learned
-                                : !enabled ? UISymbolKind063.Paused
-                                : ready ? UISymbolKind063.Ready : UISymbolKind063.Locked;
+                statusIcon.Kind = known ? UISymbolKind063.Check
+                                : !enabled ? UISymbolKind063.Pause
+                                : ready ? UISymbolKind063.Play : UISymbolKind063.Locked;
             };
             refresh();
             liveInspectorUpdates.Add(refresh);

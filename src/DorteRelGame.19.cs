@@ -26,17 +26,17 @@ public partial class DorteRelGame:MonoBehaviour{
 List<OwnedItem> InspectorStocks063(Hut h,int cell){
 var result=new List<OwnedItem>();
 if(h!=null){
-Add("Food",()=>h.food);Add("Preserved food",()=>h.preservedFood);
-Add("Timber",()=>h.wood);Add("Stone",()=>h.stone);Add("Sticks",()=>h.sticks);
-Add("Wool",()=>h.textile);Add("Water",()=>h.water);Add("Axes",()=>h.axes);
+Add("Food",()=>h.food);Add("Preserved food",()=>h.preserved);
+Add("Timber",()=>h.wood);Add("Stone",()=>h.marketStone);Add("Sticks",()=>h.marketSticks);
+Add("Wool",()=>h.marketWool);Add("Water",()=>h.facilityWater);Add("Axes",()=>h.marketAxes.Count);
 Add("Transport fuel",()=>h.transportFuel);
 // business may be null, and the amount closure below then returns 0, as it also does for a slot
 // past the inventory length.
-var business=world.businesses059?.Find(field=>field.home==h.id);
-// Covers MarketGood values from Wood up to, but not including, Seeds, and skips Rope. slot is
+var business=world.businesses059?.Find(field=>field.buildingId==h.id);
+// Covers MarketGood values from Timber up to, but not including, Seeds, and skips Axe. slot is
 // copied so that each closure keeps its own index instead of the shared loop variable.
-for(int g=(int)MarketGood.Wood;g<(int)MarketGood.Seeds;g++){
-int slot=g;if(g==(int)MarketGood.Rope)continue;
+for(int g=(int)MarketGood.Timber;g<(int)MarketGood.Seeds;g++){
+int slot=g;if(g==(int)MarketGood.Axe)continue;
 // The label comes from the enum name, with only the three ore names split into two words.
 string label=((MarketGood)g).ToString()
 .Replace("CopperOre","Copper ore").Replace("TinOre","Tin ore").Replace("IronOre","Iron ore");
@@ -53,7 +53,7 @@ Add("Clay",()=>tile.clayStock);Add("Copper ore",()=>tile.oreStock);Add("Iron ore
 // values later.
 return result.Where(item=>InspectorPresentation063.VisibleStock(item.amount())).ToList();
 
-void Add(string label,Func<float>amount){result.Add(new OwnedItem(label,amount));}
+void Add(string label,Func<float>amount){result.Add(new OwnedItem{name=label,amount=amount});}
 }
 
 void ObjectResources063(Hut h,int cell){

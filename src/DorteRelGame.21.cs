@@ -122,16 +122,16 @@ namespace DorteRel.Reborn
         public bool HasActiveDesign => world != null && world.Design(activeDesign) != null;
         /// <summary>
         /// A `color` of 0 keeps the body's own materials; any other value indexes `dye`. Heads are
-        /// dyed too, except on the TwoLeggedHuman basis.
+        /// dyed too, except on the Human basis.
         /// </summary>
         void StyleActor(ActorView a, LifeDesign d)
         {
-            if (d.color > 0) foreach (Transform p in a.body) if (p.name == "Torso" || p.name == "Body" || (p.name == "Head" && d.basis != Basis.TwoLeggedHuman)) { var r = p.GetComponent<Renderer>(); if (r != null) r.sharedMaterial = Mat(dye[d.color]); }
+            if (d.color > 0) foreach (Transform p in a.body) if (p.name == "Torso" || p.name == "Body" || (p.name == "Head" && d.basis != Species.Human)) { var r = p.GetComponent<Renderer>(); if (r != null) r.sharedMaterial = Mat(dye[d.color]); }
             // Legs are scaled on X and Z only, so `limbs` changes thickness but never leg length.
             foreach (Transform l in a.legs) l.localScale = new Vector3(d.limbs, 1, d.limbs);
-            // Clothing only applies to the TwoLeggedHuman basis; garment 1 and 2 pick fixed
+            // Clothing only applies to the Human basis; garment 1 and 2 pick fixed
             // colours and any higher value uses the third.
-            if (d.garment > 0 && d.basis == Basis.TwoLeggedHuman) {
+            if (d.garment > 0 && d.basis == Species.Human) {
                 Color32 cloth = d.garment == 1 ? C(124, 91, 62) : d.garment == 2 ? C(83, 108, 149) : C(136, 140, 143);
                 // The belt is an extra block added to `a.body`, shaded to 0.58 of the cloth
                 // colour.
@@ -264,9 +264,9 @@ namespace DorteRel.Reborn
             else if (!editingAdvanced)
             {
             Cycle(window, "Body shape", draft.basis + "  >", 606, OpenBodyPicker);
-            // Diet cycles through the three values 0, 1, 2 and back to 0. The TwoLeggedHuman basis
+            // Diet cycles through the three values 0, 1, 2 and back to 0. The Human basis
             // always shows as omnivore and ignores the click.
-            Cycle(window, "Diet", draft.basis == Basis.TwoLeggedHuman ? "Omnivore (settler)" : "" + draft.diet, 549, () => { if (draft.basis != Basis.TwoLeggedHuman) draft.diet = (Diet)(((int)draft.diet + 1) % 3); RenderWorkshop(); });
+            Cycle(window, "Diet", draft.basis == Species.Human ? "Omnivore (settler)" : "" + draft.diet, 549, () => { if (draft.basis != Species.Human) draft.diet = (Diet)(((int)draft.diet + 1) % 3); RenderWorkshop(); });
             Cycle(window, "Group behaviour", draft.social ? "Social" : "Independent", 492, () => { draft.social = !draft.social; RenderWorkshop(); });
             SliderRow(window, "Body size", draft.size, .65f, 1.65f, 436, v => { draft.size = v; ScheduleWorkshopModel(); });
             SliderRow(window, "Limb width", draft.limbs, .7f, 1.3f, 380, v => { draft.limbs = v; ScheduleWorkshopModel(); });

@@ -253,7 +253,7 @@ namespace DorteRel.Reborn {
    Heading("TRAITS AND PERKS");
    DynamicText("Traits",()=>world.TraitSummary(p),95);
    if(!world.IsLiving(p.id))return;
-   InspectorAction063(inspectorTraitsOpen?"Hide trait catalogue":"Manage traits",inspectorTraitsOpen?UISymbolKind063.Collapse:UISymbolKind063.Expand,()=>{inspectorTraitsOpen=!inspectorTraitsOpen;RebuildInspector063();});
+   InspectorAction063(inspectorTraitsOpen?"Hide trait catalogue":"Manage traits",inspectorTraitsOpen?UISymbolKind063.Up:UISymbolKind063.Down,()=>{inspectorTraitsOpen=!inspectorTraitsOpen;RebuildInspector063();});
    if(!inspectorTraitsOpen)return;
    // Clamps a stored index that may be out of range for the current group labels.
    inspectorTraitGroup=UnityEngine.Mathf.Clamp(inspectorTraitGroup,0,traitGroups.Length-1);
@@ -270,7 +270,7 @@ namespace DorteRel.Reborn {
    // Each row's lambdas capture their own id. The living check runs again after CaptureEdit
    // because the person's state is read again before the trait flips. traitLive runs once now and
    // is registered, so later live updates refresh the row without a rebuild.
-   for(int index=start;index<start+len;index++){int id=matching[index];var row=Section(78,"Trait "+id,card);SetupIcon(row,"Trait"+id.ToString("D3"),8,28,28);var title=TextAt(row,WorldState.Traits[id].name,16,ink,46,44,262,27,UnityEngine.TextAnchor.MiddleLeft);title.fontStyle=UnityEngine.FontStyle.Bold;FitLine(title,12,16);FitLine(TextAt(row,WorldState.TraitDescription(id),13,dim,46,7,262,38,UnityEngine.TextAnchor.MiddleLeft),11,13);var toggle=B(row,"Toggle "+WorldState.Traits[id].name,"",320,17,44,44,()=>{if(!world.IsLiving(p.id))return;CaptureEdit();if(!world.IsLiving(p.id))return;world.SetPersonalTrait(p,id,!world.HasTrait(p,id));RebuildInspector063();},card,16);var symbol=Icon063(toggle.transform,"Trait operation",UISymbolKind063.Plus,11,11,22,22,ink);Hint063((UnityEngine.RectTransform)toggle.transform,WorldState.Traits[id].name+": "+WorldState.TraitDescription(id)+". Add or remove this trait.");Action traitLive=()=>{bool present=world.HasTrait(p,id);AtlasSelect(toggle,present,false);symbol.Kind=present?UISymbolKind063.TraitRemove:UISymbolKind063.TraitAdd;};traitLive();liveInspectorUpdates.Add(traitLive);}
+   for(int index=start;index<start+len;index++){int id=matching[index];var row=Section(78,"Trait "+id,card);SetupIcon(row,"Trait"+id.ToString("D3"),8,28,28);var title=TextAt(row,WorldState.Traits[id].name,16,ink,46,44,262,27,UnityEngine.TextAnchor.MiddleLeft);title.fontStyle=UnityEngine.FontStyle.Bold;FitLine(title,12,16);FitLine(TextAt(row,WorldState.TraitDescription(id),13,dim,46,7,262,38,UnityEngine.TextAnchor.MiddleLeft),11,13);var toggle=B(row,"Toggle "+WorldState.Traits[id].name,"",320,17,44,44,()=>{if(!world.IsLiving(p.id))return;CaptureEdit();if(!world.IsLiving(p.id))return;world.SetPersonalTrait(p,id,!world.HasTrait(p,id));RebuildInspector063();},card,16);var symbol=Icon063(toggle.transform,"Trait operation",UISymbolKind063.Plus,11,11,22,22,ink);Hint063((UnityEngine.RectTransform)toggle.transform,WorldState.Traits[id].name+": "+WorldState.TraitDescription(id)+". Add or remove this trait.");Action traitLive=()=>{bool present=world.HasTrait(p,id);AtlasSelect(toggle,present,false);symbol.Kind=present?UISymbolKind063.Minus:UISymbolKind063.Plus;};traitLive();liveInspectorUpdates.Add(traitLive);}
   }
   void ClearPlacementModel() {
    // A cell and design of -1 ensure the next update does not reuse the cache.

@@ -62,7 +62,7 @@ namespace DorteRel.Reborn
                 foreach (Person p in world.life)
                 {
                     // Only living humans count toward experts, trials and readiness.
-                    if (p.hp <= 0f || p.species != SpeciesType.Human) continue;
+                    if (p.hp <= 0f || p.species != Species.Human) continue;
                     // A person is either an expert or contributes to trials and readiness, never
                     // both.
                     if (world.Knows(p, topic)) item.experts++;
@@ -167,7 +167,7 @@ namespace DorteRel.Reborn
             Text summary = TextAt(panel, "", 18, ink, 28f, 598f, 1184f, 35f, TextAnchor.MiddleLeft);
             RectTransform progressBack = At(panel, "Knowledge progress", 28f, 582f, 1184f, 10f);
             Fill(progressBack, wood);
-            RectTransform progress = Rect(progressBack, "Recorded discoveries", Vector2.zero, Vector2.one);
+            RectTransform progress = Rect(progressBack, "Recorded discoveries", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
             Fill(progress, accent);
             // Example: 12 recorded out of 48 topics sets anchorMax.x to 0.25, so the bar fills a
             // quarter of its track.
@@ -370,7 +370,7 @@ namespace DorteRel.Reborn
                 creatureSize=world.Trait(person,"Size");
             // Head height is 0.76 for humans, or the species' adult visual height plus 0.18.
             // Either is scaled by age scale and the Size trait.
-            Vector3 head=view.root.transform.position+Vector3.up*(person.species==SpeciesType.Human?.76f:AdultVisualHeight(person.species)+.18f)*humanSize*creatureSize;
+            Vector3 head=view.root.transform.position+Vector3.up*(person.species==Species.Human?.76f:AdultVisualHeight(person.species)+.18f)*humanSize*creatureSize;
             Vector3 screen=cam.WorldToScreenPoint(head);
             // Within 32 pixels of the pointer, compared as squared distances.
             bool nearPointer=Input.mousePresent && ((Vector2)screen-(Vector2)Input.mousePosition).sqrMagnitude<32f*32f;

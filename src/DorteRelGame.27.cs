@@ -77,6 +77,9 @@ namespace DorteRel.Reborn
                 default: Roof(.78f, .76f, .77f, stone, red); var manorWing = BuildingGroup(t, "Manor side wing", new Vector3(.46f, 0, 0)); StructureShell(manorWing, .28f, .72f, .43f, 0, pale, red, 1); StructurePart(t, "Manor chimney", -.22f, 1.03f, SimulationStepSeconds, .12f, .4f, .14f, stone, 0); break;
             }
             return true;
+            // Walls and roof of a dwelling on t; lift raises it onto posts or stilts.
+            void Roof(float w, float depth, float h, Color32 wall, Color32 roof, int form = 1, float lift = 0) => StructureShell(t, w, depth, h, lift, wall, roof, form);
+            void Door(float z, float height) => StructurePart(t, "Door", 0, height * .5f, z, .24f, height, .025f, C(69, 49, 39), 0);
         }
 
         /// <summary>

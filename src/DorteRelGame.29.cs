@@ -156,9 +156,9 @@ public partial class DorteRelGame : MonoBehaviour {
   foreach(SpaceMission061 mission in universe.space061.missions) if(SpaceRules061.Live(mission) && mission.origin>=0 && mission.destination>=0 && mission.origin<orbitalBodies.Count && mission.destination<orbitalBodies.Count){
    Transform view; if(!missionViews061.TryGetValue(mission.id,out view)){view=MakeMissionView061(mission.id);missionViews061.Add(mission.id,view);}
    // A returning mission swaps its endpoints, and Holding while not landed counts as returning.
-   // Progress is 0 when Awaiting, 1 when Holding, otherwise elapsed/duration with duration at
+   // Progress is 0 when Boarding, 1 when Holding, otherwise elapsed/duration with duration at
    // least 1, e.g. 30/120 gives 0.25.
-   bool returning=mission.stage==SpaceMissionStage061.Returning || (mission.stage==SpaceMissionStage061.Holding && !mission.landed); Vector3 a=orbitalBodies[returning?mission.destination:mission.origin].position+Vector3.up*1.1f,b=orbitalBodies[returning?mission.origin:mission.destination].position+Vector3.up*1.1f;float t=mission.stage==SpaceMissionStage061.Awaiting?0:mission.stage==SpaceMissionStage061.Holding?1:Mathf.Clamp01(mission.elapsed/Mathf.Max(1,mission.duration));
+   bool returning=mission.stage==SpaceMissionStage061.Returning || (mission.stage==SpaceMissionStage061.Holding && !mission.landed); Vector3 a=orbitalBodies[returning?mission.destination:mission.origin].position+Vector3.up*1.1f,b=orbitalBodies[returning?mission.origin:mission.destination].position+Vector3.up*1.1f;float t=mission.stage==SpaceMissionStage061.Boarding?0:mission.stage==SpaceMissionStage061.Holding?1:Mathf.Clamp01(mission.elapsed/Mathf.Max(1,mission.duration));
    // The arc peaks mid-flight at 20% of the distance, capped at 4, e.g. a 10-unit hop rises 2
    // units at t=0.5. The rotation is only set when the endpoints differ, avoiding a zero look
    // direction.
@@ -409,7 +409,7 @@ public partial class DorteRelGame : MonoBehaviour {
  /// higher, e.g. w=4 gives widths 4.48, 3.56 and 2.64. Any other form is a gable of two panels
  /// offset .27w and tilted ±30 degrees.
  /// </summary>
- void StructureRoof(Transform t, float w, float d, float y, Color32 col, int form) {
+ void StructureRoof(Transform t, float w, float d, float y, Color32 col, int form = 1) {
   if(form==0) { StructurePart(t,"Flat roof",0,y,0,w*1.12f,.12f,d*1.12f,col); return; }
   if(form==2) for(int i=0;i<3;i++) StructurePart(t,"Terraced roof",0,y+i*.11f,0,w*(1.12f-i*.23f),.14f,d*(1.12f-i*.23f),col);
   else for(int i=-1;i<=1;i+=2) StructurePart(t,"Roof panel",i*w*.27f,y+.12f,0,w*.66f,.11f,d*1.12f,col,i*-30);

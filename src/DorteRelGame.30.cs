@@ -24,7 +24,7 @@ public partial class DorteRelGame : MonoBehaviour
     /// sits .05 above the wall top; entry and windows are at -d*.51, just in front of the wall face
     /// at -d*.5.
     /// </summary>
-    void StructureShell(Transform t,float w,float d,float h, float lift, Color32 wall, Color32 roof, int form){StructurePart(t,"Footing",0,lift+.05f,0,w+.08f,.1f,d+.08f,C(111,113,106));StructurePart(t,"Walls",0,lift+.1f+h*.5f,0,w,h,d,wall);StructureRoof(t,w,d,lift+h+.15f,roof,form);StructurePart(t,"Entry",0,lift+.1f+h*.31f,-d*.51f,w*.27f,h*.62f,.025f,C(69,49,39));for(int s=-1;s<=1;s+=2)StructurePart(t,"Window",s*w*.32f,lift+.1f+h*.65f,-d*.51f,w*.15f,h*PopulationViewInterval,.027f,C(78,119,133));}
+    void StructureShell(Transform t,float w,float d,float h, float lift, Color32 wall, Color32 roof, int form = 1){StructurePart(t,"Footing",0,lift+.05f,0,w+.08f,.1f,d+.08f,C(111,113,106));StructurePart(t,"Walls",0,lift+.1f+h*.5f,0,w,h,d,wall);StructureRoof(t,w,d,lift+h+.15f,roof,form);StructurePart(t,"Entry",0,lift+.1f+h*.31f,-d*.51f,w*.27f,h*.62f,.025f,C(69,49,39));for(int s=-1;s<=1;s+=2)StructurePart(t,"Window",s*w*.32f,lift+.1f+h*.65f,-d*.51f,w*.15f,h*PopulationViewInterval,.027f,C(78,119,133));}
     /// <summary>
     /// Four posts at ±43% of width and depth, centred at h/2 so each stands on y=0 and reaches
     /// height h.

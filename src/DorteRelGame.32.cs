@@ -77,7 +77,7 @@ namespace DorteRel.Reborn
                 // its own index.
                 int n=i;int col=i%3,row=i/3;RectTransform shell=At(menuBody,"Scenario",20+col*(413+20),145+(3-row)*130,413,115);
                 // The scenario is built at click time, so every start draws new seeds.
-                Button button=Btn(shell,"",()=>StartUniverse(Scenario(n)),card);AtlasLargeCard(button);
+                Button button=Btn(shell,"",()=>StartUniverse(Scenario(n),false),card);AtlasLargeCard(button);
                 AtlasIcon(shell,"Dark_Ink/"+(i==9||i==10?"E10_Star":i==11?"E18_Void":i==4?"E05_Winter":"K01_Life"),18,31,52,52);
                 TextAt(shell,ScenarioNames[i],23,ink,82,53,316,47,TextAnchor.MiddleLeft);
                 TextAt(shell,i==9||i==10?"Multiple worlds":i==11?"Uninhabited world":"Ready-to-play ecosystem",16,dim,82,12,316,39,TextAnchor.MiddleLeft);

@@ -58,7 +58,8 @@ namespace DorteRel.Reborn {
         /// button is declared before it is assigned so the click handler can refer to it. After
         /// running the action, the handler rewrites the label from the value getter.
         /// </summary>
-        void SettingToggle(RectTransform p,string label,float y,Func<string> value,Action action){TextAt(p,label,19,ink,30,y,268,43,TextAnchor.MiddleLeft);Button button=null;button=B(p,label,value(),304,y,156,43,()=>{action();button.GetComponentInChildren<Text>().text=value();},card,17);}
+        void SettingToggle(RectTransform p,string label,float y,Func<string> value,Action action)=>GraphicOption(p,label,30,y,value,action);
+        void GraphicOption(RectTransform p,string label,float x,float y,Func<string> value,Action action){TextAt(p,label,19,ink,x,y,268,43,TextAnchor.MiddleLeft);Button button=null;button=B(p,label,value(),x+274,y,156,43,()=>{action();button.GetComponentInChildren<Text>().text=value();},card,17);}
         void RefreshBindingLabels(){foreach(var entry in bindingLabels)entry.Value.text=villageKeys[entry.Key].ToString();}
         void TickVillageSettings(){
             // Photo mode suppresses every settings shortcut.

@@ -120,7 +120,7 @@ AnimateSpacePresentation061();
         for(int ring=0;ring<=radius&&cloudPuffs062.Count<budget;ring++)for(int dz=-ring;dz<=ring&&cloudPuffs062.Count<budget;dz++)for(int dx=-ring;dx<=ring&&cloudPuffs062.Count<budget;dx++)if(ring<=0||Math.Abs(dx)==ring||Math.Abs(dz)==ring){
             // The hash of cell and seed is deterministic, so a cell keeps the same puff across
             // rebuilds. In clear weather the cells with noise%4 == 0 (about a quarter) stay empty.
-            int gx=gridX+dx,gz=gridZ+dz;uint noise=LivingNightRules062.Hash(gx*11939+gz*7187,world.seed);if(world.weather==WorldWeather.Clear&&noise%4==0)continue;
+            int gx=gridX+dx,gz=gridZ+dz;uint noise=LivingNightRules062.Hash(gx*11939+gz*7187,world.seed);if(world.weather==WeatherKind.Clear&&noise%4==0)continue;
             // Each puff sits between 0.1 and 0.8 of the way across its cell on each axis, because
             // noise%701 / 1000 spans 0 to 0.7.
             float wx=(gx+.1f+(noise%701)/1000f)*18+travel.x,wz=(gz+.1f+(noise/701%701)/1000f)*18+travel.z;

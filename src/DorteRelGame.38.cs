@@ -12,7 +12,7 @@
 using System.Collections.Generic;
 
 namespace DorteRel.Reborn {
-    public class DorteRelGame : UnityEngine.MonoBehaviour {
+    public partial class DorteRelGame : UnityEngine.MonoBehaviour {
         /// <summary>
         /// Runs the full visibility pass and fills the candidate lists and wanted-id sets that the
         /// build, proxy, animate and prune steps all read, so it must run before them.
@@ -537,7 +537,7 @@ namespace DorteRel.Reborn {
         /// </summary>
         private void ProxyQuad(UnityEngine.Vector3 at,float width,float height,UnityEngine.Vector3 right,
                                UnityEngine.Vector3 up,UnityEngine.Color32 color){
-            var half=right*(width*0.5f), raised=up*height;
+            UnityEngine.Vector3 half=right*(width*0.5f), raised=up*height;
             populationProxyGeometry.Quad(at+half,at-half,at-half+raised,at+half+raised,color);
         }
         /// <summary>

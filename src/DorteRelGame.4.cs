@@ -127,7 +127,7 @@ namespace DorteRel.Reborn
             TextAt(p,"Search or choose a species to activate its placement tool.",17,dim,24,536,1020,33,TextAnchor.MiddleLeft);
             // FilterSpecies is passed to Edit together with the field, so the results follow the
             // search text.
-            AtlasIcon(p,"Dark_Ink/N11_Search",27,492,30,30);Edit(p,"",66,484,740,44,FilterSpecies);speciesCountLabel=TextAt(p,"",13,dim,825,484,248,44,TextAnchor.MiddleRight);
+            AtlasIcon(p,"Dark_Ink/N11_Search",27,492,30,30);Edit(p,"",66,484,740,44,FilterSpecies,64);speciesCountLabel=TextAt(p,"",13,dim,825,484,248,44,TextAnchor.MiddleRight);
             // g starts at -1 for All, so button index equals group + 1, which FilterSpecies relies
             // on when highlighting. Copying g into group gives each button its own value.
             for(int g=-1;g<DockCategories.LifeNames.Length;g++){int group=g;var bb=B(p,"Library group "+g,g<0?"All":DockCategories.LifeNames[g],95+(g+1)*130,447,126,32,()=>{browserLifeGroup=group;FilterSpecies(browserQuery);},g<0?accent:card,13);browserFilters.Add(bb);}

@@ -22,7 +22,7 @@ namespace DorteRel.Reborn
         /// <summary>
         /// Static, so one array is shared by every instance; its ten entries set the length of
         /// ambienceSources and ambientTargets, so adding a name here grows both arrays and keeps
-        /// their indexes in step, e.g. index 2 is rain and each array has a slot 2 for it.
+        /// their indexes in step, e.g. index 0 is wind and each array has a slot 0 for it.
         /// </summary>
         static readonly string[] AmbientNames = { "wind", "insects", "rain", "storm", "crowd", "work", "fire", "fishing", "harvest", "construction" };
         readonly Queue<Transform> workParticlePool = new Queue<Transform>();

@@ -47,7 +47,7 @@ namespace DorteRel.Reborn
                     float sx = x + ox * radius, sz = z + oz * radius;
                     if (sx < 0 || sz < 0 || sx > w.GridSize - 1 || sz > w.GridSize - 1) return true;
                     int cell = w.GridCell(sx, sz); var t = w.tiles[cell];
-                    if (t == null || (groundWalk && t.ground == GroundType.Water && !t.transportBridge)) return true;
+                    if (t == null || (groundWalk && t.ground == Ground.Water && !t.transportBridge)) return true;
                     float tileY = w.Height(cell);
                     if (groundWalk ? tileY > Height(x, z) + .43f + .001f : tileY > y - .25f) return true;
                     var b = w.BuildingAt(cell);
@@ -95,7 +95,7 @@ namespace DorteRel.Reborn
         class ResearchViewState { public int experts, archives, trials, ready; public ResearchRecord record; public bool enabled; }
         class SceneryGeometry { public Vector3[] vertices, normals; public Color32[] colors; public int[] triangles; }
         sealed class CachedVehicleModel062 { public VehiclePlan062 plan; public Mesh[] meshes; public int references, triangles; public long used; }
-        class OwnedItem { public string name; public System.Func<float> amount; public System.Func<string> text; }
+        // OwnedItem is declared in DorteRelGame.35.cs: class OwnedItem { public string name; public System.Func<float> amount; public System.Func<string> text; }
         sealed class HomeViewParts { public Transform hearth, pantry, stall, goods, food, timber, supplies; }
     }
 }

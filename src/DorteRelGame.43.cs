@@ -54,7 +54,7 @@ namespace DorteRel.Reborn
             // catch. preparedOnce makes sure the finally block closes only a loading screen this
             // routine opened.
             bool preparedOnce = false; Exception failure = null;
-            CapturedUniverse source = null;
+            UniverseData source = null;
             var progress = new ChunkedSaveProgress062();
             // With savePath "slot1", an autosave writes "slot1.autosave" and a manual save writes
             // "slot1".
@@ -79,8 +79,8 @@ namespace DorteRel.Reborn
                     // Every world must exist and be idle before its research is captured and the
                     // header is frozen.
                     foreach (PlanetSlot item in source.planets) { WorldState state = item.State(); if (state == null || state.IsStepping) throw new InvalidDataException("A world is not ready to save."); state.CaptureResearch(false); }
-                    UniverseHeader063 header = FreezeUniverseHeader(source).header;
-                    int byteLimit = PersistenceByteLimit();
+                    string header = FreezeUniverseHeader(source).header;
+                    long byteLimit = PersistenceByteLimit();
                     fileWrite = Task.Run(() => Persistence.SaveCheckedIncremental(destination, header, source.planets, progress, byteLimit));
                 }
                 catch (Exception exception) { failure = exception; }

@@ -388,7 +388,7 @@ public partial class DorteRelGame : MonoBehaviour
         // Each line is the id, a space, then "name: action".
         b.Append("Nearby observed people (only these IDs may be proposed):\n");int visible=0;
         foreach(Person other in state.life){
-            if(other==null||other==person||other.hp<=0||other.species!=SpeciesKind.Human) continue;
+            if(other==null||other==person||other.hp<=0||other.species!=Species.Human) continue;
             // Compares squared distance with 144, a 12-unit radius, without a square root.
             float dx=other.x-person.x,dz=other.z-person.z;if(dx*dx+dz*dz>144)continue;
             b.Append(other.id).Append(' ');ContextValue063(b,ConversationRules063.Clean(other.name,36),other.action,64);

@@ -127,7 +127,7 @@ namespace DorteRel.Reborn
             // With nothing selected, only the add, select and base buttons are drawn.
             if(partSelected<0){TextAt(r,"Select any model piece to edit it, or add a new shape. Hide the base to build your own creature from scratch. Parts attached to a limb follow its movement.",21,ink,804,310,560,230);return;}
             LifePart p=draft.parts[partSelected];
-            Edit(r,p.name,794,550,380,42,delegate(string v){p.name=v;});
+            Edit(r,p.name,794,550,380,42,delegate(string v){p.name=v;},28);
             // For added shapes the click cycles shape through 0–3, wrapping Cylinder (3) back to
             // Sphere (0); for rig pieces the click does nothing.
             B(r,"Shape",string.IsNullOrEmpty(p.target)?new[]{"Sphere","Block","Capsule","Cylinder"}[p.shape]:"Original mesh",1184,550,190,42,delegate{if(string.IsNullOrEmpty(p.target)){p.shape=(p.shape+1)%4;RenderWorkshop();}},card,17);

@@ -314,6 +314,8 @@ namespace DorteRel.Reborn
             if (def.group == 8 && f == 3) { StructureShell(t, .65f, .75f, .48f, 0, stone, clay); Transform wheel = BuildingGroup(t, "Water wheel", new Vector3(.42f, .3f, 0)); for (int i = 0; i < 8; i++) { float angle = i * Mathf.PI / 4; Block(wheel, "Wheel spoke", Vector3.zero, new Vector3(.05f, .6f, .04f), wood).transform.localRotation = Quaternion.Euler(i * 45, 0, 0); StructurePart(wheel, "Paddle", 0, Mathf.Cos(angle) * .28f, Mathf.Sin(angle) * .28f, .16f, .08f, .08f, wood, 0); } return true; }
             // All other group and style pairs draw nothing here.
             return false;
+            // Two small animals of body size `size` in front of the building.
+            void Livestock(float size) { for (int i = -1; i <= 1; i += 2) { AnimalMass(t, "Livestock", new Vector3(i * .28f, size * .5f, -.3f), new Vector3(size * .8f, size * .7f, size * 1.3f), C(226, 219, 201)); AnimalMass(t, "Livestock head", new Vector3(i * .28f, size * .85f, -.3f - size * .7f), Vector3.one * size * .45f, C(226, 219, 201)); } }
         }
 
         /// <summary>

@@ -32,7 +32,7 @@ namespace DorteRel.Reborn
         public DeathNotificationIndex(IList<Person> life, IList<Person> deaths, bool mind, bool community)
         {
             HashSet<int> deadHumans = new HashSet<int>();
-            foreach (Person d in deaths) if (d.species == Kind.Human) deadHumans.Add(d.id);
+            foreach (Person d in deaths) if (d.species == Species.Human) deadHumans.Add(d.id);
             foreach (Person p in life)
             {
                 if (p == null || p.hp <= 0) continue;
@@ -40,7 +40,7 @@ namespace DorteRel.Reborn
                 // For example, a living child whose parent id is 7, where person 7 is a dead
                 // human, lands in children[7].
                 if (community) { AddChild(p.parent, p, deadHumans); if (p.otherParent != p.parent) AddChild(p.otherParent, p, deadHumans); }
-                if (!mind || p.species != Kind.Human) continue;
+                if (!mind || p.species != Species.Human) continue;
                 AddMourner(p.partner, p, deadHumans);
                 AddMourner(p.parent, p, deadHumans);
                 AddMourner(p.otherParent, p, deadHumans);
@@ -51,11 +51,11 @@ namespace DorteRel.Reborn
             if (!mind) return;
             foreach (Person dead in deaths)
             {
-                if (dead.species != Kind.Human) continue;
+                if (dead.species != Species.Human) continue;
                 // The reverse direction: living human parents mourn a dead human child, which the
                 // first loop cannot add because it only looks upward from the living.
-                if (living.TryGetValue(dead.parent, out Person parent) && parent.species == Kind.Human) AddMourner(dead.id, parent, deadHumans);
-                if (living.TryGetValue(dead.otherParent, out Person otherParent) && otherParent.species == Kind.Human) AddMourner(dead.id, otherParent, deadHumans);
+                if (living.TryGetValue(dead.parent, out Person parent) && parent.species == Species.Human) AddMourner(dead.id, parent, deadHumans);
+                if (living.TryGetValue(dead.otherParent, out Person otherParent) && otherParent.species == Species.Human) AddMourner(dead.id, otherParent, deadHumans);
             }
         }
 

@@ -115,16 +115,16 @@ namespace DorteRel.Reborn
             // The reason is preset so every early false return carries it, and it is cleared only
             // on success.
             reason = "A faith profile contains an unsupported label, calendar value or visual choice.";
-            // The enum checks assume the order Real up to Procedural, with Wave and Steppe as the
-            // last symbol and architecture values. parentKey may be null or blank.
+            // The enum checks assume the order Real up to Custom, with OpenPalm and FireSanctuary as
+            // the last symbol and architecture values. parentKey may be null or blank.
             if (value == null || (requireKey && !Text(value.key, MaxDefinitions)) || !Text(value.name, 72) ||
                 !Text(value.description, 480) ||
                 !Text(value.institutionName, 64) || !Text(value.stewardTitle, 48) || !Text(value.teaching1, 180) ||
                 !Text(value.teaching2, 180) || !Text(value.teaching3, 180) || !Text(value.festivalName, 72) ||
                 !Text(value.parentKey, MaxDefinitions, true) ||
-                value.kind < 0 || value.kind > FaithProfileKind062.Procedural ||
-                value.symbol < 0 || value.symbol > FaithSymbol062.Wave ||
-                value.architecture < 0 || value.architecture > FaithArchitecture062.Steppe || value.palette < 0 ||
+                value.kind < 0 || value.kind > FaithProfileKind062.Custom ||
+                value.symbol < 0 || value.symbol > FaithSymbol062.OpenPalm ||
+                value.architecture < 0 || value.architecture > FaithArchitecture062.FireSanctuary || value.palette < 0 ||
                 value.palette > 7 || value.gatheringDays < 1 || value.gatheringDays > 30 ||
                 value.festivalDay < 1 || value.festivalDay > 365 || value.festivalLength < 1 ||
                 value.festivalLength > 7 || value.foundingDay < 0 || value.revision < 1 || value.revision > 1000)

@@ -443,11 +443,11 @@ namespace DorteRel.Reborn
         {
             // A rig takes over entirely and receives unscaled frame time capped at 0.1 seconds;
             // the leg and wheel code below is then skipped.
-            if (rig062 != null) { rig062.Step062(distance, Mathf.Min(Time.unscaledDeltaTime, .1f)); return; }
+            if (rig062 != null) { rig062.Step062(distance, Mathf.Min(Time.unscaledDeltaTime, .1f), false); return; }
             phase = VehicleMotion062.Advance(phase, distance, .9f);
             // Legs cycle through four gait slots by index, so a fifth leg repeats the first leg's
             // pose.
-            for (int i = 0; i < legs.Length; i++) if (legs[i] != null) legs[i].localRotation = Quaternion.Euler(VehicleMotion062.HorseLeg(i % 4, phase, distance > .0001f, 1).hip, 0f, 0f);
+            for (int i = 0; i < legs.Length; i++) if (legs[i] != null) legs[i].localRotation = Quaternion.Euler(VehicleMotion062.HorseLeg(i % 4, phase, distance > .0001f, 1, 0f, 1f).hip, 0f, 0f);
             // Wheels turn only for positive distance, so a stop or reverse input leaves them
             // still.
             foreach (var wheel in wheels) if (wheel != null && distance > 0f) wheel.Rotate(Vector3.right, VehicleMotion062.WheelDegrees(distance, .24f), Space.Self);

@@ -21,7 +21,7 @@ public class LifePart {
  /// uid is filled in by Normalize when empty; mirrorUid, sourceTarget, hidden and paintOnly are
  /// never touched by Normalize and keep whatever they were given.
  /// </summary>
- public string uid=""; public string mirrorUid=""; public string sourceTarget=""; public string name="New part",target="",parent=""; public LifePartFunction function=LifePartFunction.Body; public int shape; public bool hidden,paintOnly;
+ public string uid=""; public string mirrorUid=""; public string sourceTarget=""; public string name="New part",target="",parent=""; public LifePartFunction function=LifePartFunction.Decorative; public int shape; public bool hidden,paintOnly;
  public Vector3 position=new Vector3(0,1,0),rotation,scale=new Vector3(.25f,.25f,.25f); public Color color=new Color(.6f,.7f,.4f,1);
  /// <summary>
  /// Repairs a part in place. The function is clamped to enum values 0..10, and an empty uid gets a

@@ -11,7 +11,7 @@ namespace DorteRel.Reborn
     {
         Left, Right, Up, Down, Close, Plus, Minus, Male, Female, Play, Pause,
         Check, Home, Person, Clock, Chat, Bell, Pin, Details, Grid, Heart,
-        Food, Water, Energy, Leaf, Shield, Sun, Moon
+        Food, Water, Energy, Leaf, Shield, Sun, Moon, Locked
     }
 
     /// <summary>

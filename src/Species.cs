@@ -1,12 +1,13 @@
 /*
- * Lists the species of living things, with Human first at 0 and Iguanodon last at 58.
+ * Lists the species of living things, with Human first at 0 and Iguanodon last at 58; Count (59) is
+ * the number of species.
  */
 using UnityEngine;
 
 namespace DorteRel.Reborn
 {
     /// <summary>
-    /// With 59 entries, a named Species lies from 0 to 58; an int outside that range can still be
+    /// With 59 species before Count, a named Species lies from 0 to 58; an int outside that range can still be
     /// cast in, and it then matches no name.
     /// </summary>
     public enum Species
@@ -20,7 +21,7 @@ namespace DorteRel.Reborn
         Camel, Moose, Antelope, Cheetah, Jaguar, RedPanda, Penguin,
         Flamingo, Peacock, Falcon, Pelican, Woodpecker, Diplodocus,
         Parasaurolophus, Pachycephalosaurus, Carnotaurus, Spinosaurus,
-        Iguanodon
+        Iguanodon, Count
     }
 
 }

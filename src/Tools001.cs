@@ -89,7 +89,8 @@ namespace DorteRel.Reborn
         StructureLaboratory, StructureAirport, StructureRailStation,
         DirtRoad, StoneRoad, GravelRoad, HorseCarriage,
         Tsunami, Hurricane, VolcanicEruption, AlienInvasion,
-        Bicycle, Motorcycle, RidingHorse, FlyingCar, FreightTruck, Ferry, StructureBusStop
+        Bicycle, Motorcycle, RidingHorse, FlyingCar, FreightTruck, Ferry, StructureBusStop,
+        Monster, Mice
     }
 
     /// <summary>

@@ -76,7 +76,7 @@ namespace DorteRel.Reborn
         /// Any kind not listed falls through to Rounded, and only Hull gets the hull profile. The
         /// result stays in node-local space.
         /// </summary>
-        public static VehicleMeshData062 BuildNode(VehicleNode062 node){var mesh=new VehicleMeshData062();foreach(var s in node.parts){if(s.kind==VehicleShapeKind062.Cube||s.kind==VehicleShapeKind062.Wedge)Box(mesh,s,s.kind==VehicleShapeKind062.Wedge);
+        public static VehicleMeshData062 BuildNode(VehicleNode062 node){var mesh=new VehicleMeshData062();foreach(var s in node.parts){if(s.kind==VehicleShapeKind062.Box||s.kind==VehicleShapeKind062.Wedge)Box(mesh,s,s.kind==VehicleShapeKind062.Wedge);
          else if(s.kind==VehicleShapeKind062.Cylinder||s.kind==VehicleShapeKind062.Ring)Cylinder(mesh,s,s.kind==VehicleShapeKind062.Ring);
          else if(s.kind==VehicleShapeKind062.Wing)Wing(mesh,s);else Rounded(mesh,s,s.kind==VehicleShapeKind062.Hull);}return mesh;}
         /// <summary>

@@ -1,6 +1,7 @@
 /* Stand-in for Unity's Resources and TextAsset: assets are files in the folder "Resources" beside the game's
    assembly. Load<TextAsset>("a/b") reads a/b.* (any extension), Texture2D and Sprite read a/b.png, a Shader is
-   there when a/b.shader is; anything else, or a missing file, gives null as in Unity. */
+   there when a/b.shader is; anything else, or a missing file, gives null as in Unity. GetBuiltinResource gives
+   the engine's own assets, which are always there. */
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -47,6 +48,14 @@ namespace UnityEngine
             else if (typeof(T) == typeof(Shader) && File(path, ".shader") != null) o = new Shader(Path.GetFileName(path));
             if (o != null) { o.name = Path.GetFileName(path); if (o is Sprite s) s.texture.name = o.name; loaded[(path, typeof(T))] = o; }
             return (T)o;
+        }
+
+        // The engine's built-in assets (the default font among them) are always there.
+        public static T GetBuiltinResource<T>(string path) where T : Object
+        {
+            T o = (T)Activator.CreateInstance(typeof(T), true);
+            o.name = Path.GetFileNameWithoutExtension(path);
+            return o;
         }
     }
 }

@@ -1,0 +1,313 @@
+/*
+ * Civic life and nations: who owns a cell, a nation's citizens, land and colour, treaties and
+ * envoys, government and policy, calendars, and civic building projects. Citizens are the living
+ * humans whose home stands in the nation's village. StepCivic reviews once a simulated day: a
+ * village of six or more residents forms a nation with a treaty to every other nation and a
+ * calendar; each nation collects tax by CivilizationRules061.Tax, measures hunger and picks a
+ * leader; wars are fought through BorderConflictRules; territory is claimed around each standing
+ * building. Envoys travel between village anchors and settle their treaty on arrival. Projects
+ * build their structure after their work time, and a sanctuary is dedicated to its faith.
+ */
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace DorteRel.Reborn
+{
+    public partial class WorldState
+    {
+        static readonly Color32[] NationPalette =
+        {
+            new Color32(196, 64, 52, 255), new Color32(52, 104, 188, 255), new Color32(232, 176, 48, 255), new Color32(64, 150, 82, 255),
+            new Color32(140, 78, 168, 255), new Color32(36, 160, 168, 255), new Color32(222, 116, 44, 255), new Color32(120, 84, 56, 255),
+            new Color32(206, 94, 148, 255), new Color32(110, 128, 40, 255), new Color32(70, 70, 120, 255), new Color32(180, 180, 170, 255)
+        };
+        const float EnvoyCost = 1f;
+
+        [NonSerialized] int civicPlanet061;
+        [NonSerialized] float civicClock;
+        /// <summary>Envoys on the road; a request still travelling when the world is saved is not kept.</summary>
+        [NonSerialized] List<CivicEnvoy061> envoys;
+        List<CivicEnvoy061> Envoys { get { return envoys ?? (envoys = new List<CivicEnvoy061>()); } }
+
+        public static Color32 NationColor(int colorIndex)
+        {
+            return NationPalette[(colorIndex % NationPalette.Length + NationPalette.Length) % NationPalette.Length];
+        }
+
+        public Nation NationAt(int cell)
+        {
+            if (territory == null || cell < 0 || cell >= territory.Length || territory[cell] == 0) return null;
+            int id = territory[cell];
+            return nations.Find(n => n.id == id);
+        }
+
+        public int NationArea(Nation n)
+        {
+            int area = 0;
+            if (territory != null && n != null) foreach (int owner in territory) if (owner == n.id) area++;
+            return area;
+        }
+
+        bool Citizen(Person p, int village)
+        {
+            if (p.hp <= 0f || p.species != Species.Human || p.home < 0) return false;
+            Hut home = HomeById(p.home);
+            return home != null && home.village == village;
+        }
+
+        public int NationPopulation(Nation n)
+        {
+            int count = 0;
+            if (n != null) foreach (Person p in life) if (Citizen(p, n.village)) count++;
+            return count;
+        }
+
+        static CivilizationState061 Civic(Nation n) { return n.civilization061 ?? (n.civilization061 = new CivilizationState061()); }
+
+        Treaty TreatyOf(int a, int b)
+        {
+            Treaty t = treaties.Find(x => x != null && (x.a == a && x.b == b || x.a == b && x.b == a));
+            if (t == null) treaties.Add(t = new Treaty { a = Math.Min(a, b), b = Math.Max(a, b) });
+            return t;
+        }
+
+        public string Diplomacy(Nation n)
+        {
+            if (n == null) return "";
+            string text = "";
+            foreach (Treaty t in treaties)
+            {
+                if (t == null || t.a != n.id && t.b != n.id) continue;
+                Nation other = nations.Find(x => x.id == (t.a == n.id ? t.b : t.a));
+                if (other == null) continue;
+                text += "\n" + other.name + ": " + t.status061 + " · trust " + t.trust.ToString("0.00")
+                    + (t.status061 == DiplomaticStatus061.Armistice ? " · armistice " + Mathf.CeilToInt(Mathf.Max(0f, t.armisticeUntil061 - time) / DayLength) + " days" : "");
+            }
+            return text.Length == 0 ? "No diplomatic relations yet." : "Relations" + text;
+        }
+
+        public bool RequestDiplomacy061(int fromNation, int toNation, DiplomaticAction061 action, out string message)
+        {
+            Nation from = nations.Find(n => n.id == fromNation), to = nations.Find(n => n.id == toNation);
+            if (from == null || to == null || from == to) { message = "Choose two different civilizations."; return false; }
+            if (!rules.nations) { message = "Nations are off in the world rules."; return false; }
+            Treaty t = TreatyOf(from.id, to.id);
+            DiplomaticStatus061 s = t.status061;
+            if (action == DiplomaticAction061.DeclareWar && (s == DiplomaticStatus061.War || !rules.wars || t.armisticeUntil061 > time)
+                || action == DiplomaticAction061.Peace && s != DiplomaticStatus061.War
+                || action == DiplomaticAction061.TradePact && (s == DiplomaticStatus061.War || s == DiplomaticStatus061.TradePact || s == DiplomaticStatus061.Alliance)
+                || action == DiplomaticAction061.Alliance && s != DiplomaticStatus061.TradePact)
+            { message = "That step does not fit the present relation (" + s + ")" + (action == DiplomaticAction061.DeclareWar && !rules.wars ? " or wars are off" : "") + "."; return false; }
+            if (Envoys.Exists(e => !e.finished && e.from == from.id && e.to == to.id)) { message = "An envoy is already on the way."; return false; }
+            if (from.treasury < EnvoyCost) { message = from.name + " cannot fund an envoy."; return false; }
+            from.treasury -= EnvoyCost;
+            Envoys.Add(new CivicEnvoy061 { id = nextId++, from = from.id, to = to.id, person = from.leader, action = action, cashEscrow = EnvoyCost, createdAt = time });
+            message = "An envoy from " + from.name + " sets out for " + to.name + ".";
+            return true;
+        }
+
+        /// <summary>The envoy's proposal meets the other nation's treaty through the civic formulas.</summary>
+        void ArriveEnvoy(CivicEnvoy061 e)
+        {
+            e.finished = true;
+            Nation from = nations.Find(n => n.id == e.from), to = nations.Find(n => n.id == e.to);
+            if (from == null || to == null) return;
+            Treaty t = TreatyOf(from.id, to.id);
+            CivilizationState061 other = Civic(to);
+            bool accepted;
+            switch (e.action)
+            {
+                case DiplomaticAction061.DeclareWar:
+                    accepted = t.status061 != DiplomaticStatus061.War;
+                    if (accepted) { t.status061 = DiplomaticStatus061.War; t.trust = Mathf.Max(-1f, t.trust - .5f); }
+                    break;
+                case DiplomaticAction061.Peace:
+                    accepted = t.status061 == DiplomaticStatus061.War && CivilizationRules061.PeaceAccepted(t.trust, other.warWeariness, other.foodNeed);
+                    if (accepted) { t.status061 = DiplomaticStatus061.Armistice; t.armisticeUntil061 = time + 3f * DayLength; t.trust = Mathf.Min(1f, t.trust + .1f); }
+                    break;
+                case DiplomaticAction061.TradePact:
+                    accepted = t.status061 != DiplomaticStatus061.War && t.trust > -.25f;
+                    if (accepted) { t.status061 = DiplomaticStatus061.TradePact; t.trust = Mathf.Min(1f, t.trust + .15f); Civic(from).tradeContacts++; other.tradeContacts++; }
+                    break;
+                default:
+                    accepted = t.status061 == DiplomaticStatus061.TradePact && t.trust >= .3f;
+                    if (accepted) { t.status061 = DiplomaticStatus061.Alliance; t.trust = Mathf.Min(1f, t.trust + .1f); }
+                    break;
+            }
+            if (accepted) t.diplomacyVersion061++; else t.trust = Mathf.Max(-1f, t.trust - .05f);
+            e.result = accepted ? "accepted" : "refused";
+            RecordChronicle061(e.action == DiplomaticAction061.DeclareWar ? ChronicleKind061.Conflict : ChronicleKind061.Civic,
+                to.name + " " + e.result + " the " + e.action + " envoy of " + from.name + ".", e.person, village: from.village);
+        }
+
+        public bool SetGovernment061(int nationId, Government061 government, out string message)
+        {
+            Nation n = nations.Find(x => x.id == nationId);
+            if (n == null) { message = "Civilization not found."; return false; }
+            CivilizationState061 c = Civic(n);
+            if (c.government == government) { message = n.name + " already has this government."; return false; }
+            c.government = government; c.leadershipChanges++;
+            message = n.name + " changes its government to " + government + ".";
+            RecordChronicle061(ChronicleKind061.Leadership, message, n.leader, village: n.village);
+            return true;
+        }
+
+        public bool SetCivilPolicy061(int nationId, CivicPolicy061 policy, out string message)
+        {
+            Nation n = nations.Find(x => x.id == nationId);
+            if (n == null) { message = "Civilization not found."; return false; }
+            Civic(n).policy = policy;
+            message = n.name + " adopts the " + policy + " policy; tax " + Mathf.RoundToInt(CivilizationRules061.Tax(policy) * 100f) + "%.";
+            return true;
+        }
+
+        /// <summary>Kind 0 counts a lunar 354-day year, any other kind a solar 365-day year, from the epoch day.</summary>
+        public string CulturalDate(CivilizationCalendar cal)
+        {
+            if (cal == null) return "";
+            int length = cal.kind == 0 ? 354 : 365, day = Math.Max(0, AbsoluteDay - cal.epochDay), year = day / length + 1;
+            day %= length;
+            if (cal.months != null && cal.monthNames != null)
+                for (int m = 0; m < cal.months.Length && m < cal.monthNames.Length; m++)
+                {
+                    if (day < cal.months[m]) return (day + 1) + " " + cal.monthNames[m] + ", year " + year;
+                    day -= cal.months[m];
+                }
+            return "Day " + (day + 1) + ", year " + year;
+        }
+
+        public void BindCivicLanguagePlanet061(int planetIndex)
+        {
+            civicPlanet061 = planetIndex;
+            foreach (Nation n in nations) NameLanguage(n);
+        }
+
+        void NameLanguage(Nation n)
+        {
+            CivilizationState061 c = Civic(n);
+            c.languageId = civicPlanet061 * 4096 + n.id;
+            string[] parts = { "ka", "lo", "mi", "ra", "te", "su", "vi", "no", "ha", "del" };
+            uint h = LivingNightRules062.Hash(c.languageId, seed);
+            c.language = char.ToUpperInvariant(parts[h % 10][0]) + parts[h % 10].Substring(1) + parts[h / 10 % 10] + parts[h / 100 % 10] + " speech";
+        }
+
+        void StepCivic(float dt)
+        {
+            if (rules.towns) StepCivicProjects(dt);
+            if (!rules.nations) return;
+            foreach (CivicEnvoy061 e in Envoys)
+            {
+                Nation a = nations.Find(n => n.id == e.from), b = nations.Find(n => n.id == e.to);
+                Village va = a == null ? null : villages.Find(v => v.id == a.village), vb = b == null ? null : villages.Find(v => v.id == b.village);
+                float distance = va != null && vb != null && GridValid(va.anchor) && GridValid(vb.anchor) ? Mathf.Abs(GridX(va.anchor) - GridX(vb.anchor)) + Mathf.Abs(GridZ(va.anchor) - GridZ(vb.anchor)) : 0f;
+                if (!e.finished && time - e.createdAt >= 5f + distance * .5f) ArriveEnvoy(e);
+            }
+            envoys.RemoveAll(e => e.finished);
+            civicClock += dt;
+            if (civicClock < DayLength && territory != null) return;
+            civicClock = 0f;
+            Dictionary<int, int> residents = new Dictionary<int, int>();
+            foreach (Person p in life)
+            {
+                Hut home = p.hp > 0f && p.species == Species.Human ? HomeById(p.home) : null;
+                if (home != null) residents[home.village] = (residents.TryGetValue(home.village, out int r) ? r : 0) + 1;
+            }
+            foreach (Village v in villages)
+                if (residents.TryGetValue(v.id, out int count) && count >= 6 && !nations.Exists(n => n.village == v.id)) FoundNation(v);
+            foreach (Nation n in nations)
+            {
+                CivilizationState061 c = Civic(n);
+                int population = residents.TryGetValue(n.village, out int r) ? r : 0, hungry = 0;
+                Person leader = FindLivingPerson(n.leader);
+                foreach (Person p in life)
+                {
+                    if (!Citizen(p, n.village)) continue;
+                    if (p.hunger >= 75f) hungry++;
+                    if ((leader == null || !Citizen(leader, n.village)) && p.age >= 18f) leader = p;
+                }
+                n.leader = leader != null && Citizen(leader, n.village) ? leader.id : -1;
+                n.treasury += population * CivilizationRules061.Tax(c.policy);
+                c.foodNeed = CivilizationRules061.Need(hungry, population);
+                c.lastReview = time;
+            }
+            foreach (Treaty t in treaties)
+            {
+                if (t == null) continue;
+                if (t.status061 == DiplomaticStatus061.Armistice && t.armisticeUntil061 <= time) { t.status061 = DiplomaticStatus061.Neutral; t.diplomacyVersion061++; }
+                if (t.status061 != DiplomaticStatus061.War || !rules.wars) continue;
+                Nation a = nations.Find(n => n.id == t.a), b = nations.Find(n => n.id == t.b);
+                if (a == null || b == null) continue;
+                Civic(a).warWeariness = Mathf.Min(1f, Civic(a).warWeariness + .05f); Civic(b).warWeariness = Mathf.Min(1f, Civic(b).warWeariness + .05f);
+                int side = BorderConflictRules.ChooseAttacker(NationPopulation(a), a.treasury, NationPopulation(b), b.treasury);
+                if (side < 0) continue;
+                Nation attacker = side == 0 ? a : b, defender = side == 0 ? b : a;
+                float plunder = Mathf.Min(2f, defender.treasury);
+                attacker.treasury += plunder - 2f; defender.treasury -= plunder;
+                RecordChronicle061(ChronicleKind061.Conflict, attacker.name + " raids the border of " + defender.name + ".", attacker.leader, village: defender.village);
+            }
+            ClaimTerritory();
+        }
+
+        void FoundNation(Village v)
+        {
+            Nation n = new Nation { id = nextId++, village = v.id, name = v.name ?? "Settlement " + v.id, color = nations.Count, flag = nations.Count, civilization061 = new CivilizationState061() };
+            NameLanguage(n);
+            foreach (Nation other in nations) TreatyOf(other.id, n.id);
+            nations.Add(n);
+            bool lunar = n.id % 2 == 0;
+            int[] months = new int[12]; string[] names = new string[12];
+            for (int m = 0; m < 12; m++) { months[m] = lunar ? 29 + m % 2 : m == 11 ? 35 : 30; names[m] = (lunar ? "Moon " : "Month ") + (m + 1); }
+            calendars.Add(new CivilizationCalendar { nation = n.id, epochDay = AbsoluteDay, observedDay = AbsoluteDay, kind = lunar ? 0 : 1, name = (lunar ? "Lunar calendar of " : "Solar calendar of ") + n.name, months = months, monthNames = names, discovered = true });
+            RecordChronicle061(ChronicleKind061.Civic, n.name + " forms a civilization.", village: v.id, cell: v.anchor);
+        }
+
+        /// <summary>Each nation claims unowned cells around its village's standing buildings, older nations first.</summary>
+        void ClaimTerritory()
+        {
+            int side = GridSize;
+            if (territory == null || territory.Length != side * side) territory = new int[side * side]; else Array.Clear(territory, 0, territory.Length);
+            foreach (Nation n in nations)
+            {
+                Village v = villages.Find(x => x.id == n.village);
+                int radius = 3 + (v != null ? v.level : 1);
+                foreach (Hut h in huts)
+                {
+                    if (h.hp <= 0f || h.village != n.village || !GridValid(h.cell)) continue;
+                    int x0 = GridX(h.cell), z0 = GridZ(h.cell);
+                    for (int z = Math.Max(0, z0 - radius); z <= Math.Min(side - 1, z0 + radius); z++)
+                        for (int x = Math.Max(0, x0 - radius); x <= Math.Min(side - 1, x0 + radius); x++)
+                            if (territory[GridId(x, z)] == 0) territory[GridId(x, z)] = n.id;
+                }
+            }
+        }
+
+        /// <summary>A project works for five times its requiredWork in seconds, then builds near its cell.</summary>
+        void StepCivicProjects(float dt)
+        {
+            foreach (CivicProject061 c in civicProjects061)
+            {
+                if (c.phase >= CivicProjectPhase061.Completed) continue;
+                c.phase = CivicProjectPhase061.Building;
+                c.progress += dt;
+                if (c.progress < c.requiredWork * 5f) continue;
+                Hut built = null;
+                for (int r = 1; r <= 6 && built == null && GridValid(c.cell); r++)
+                    for (int dz = -r; dz <= r && built == null; dz++)
+                        for (int dx = -r; dx <= r && built == null; dx++)
+                        {
+                            int x = GridX(c.cell) + dx, z = GridZ(c.cell) + dz;
+                            if ((Math.Abs(dx) == r || Math.Abs(dz) == r) && x >= 0 && z >= 0 && x < GridSize && z < GridSize) built = Build(GridId(x, z), false, (Tool)c.tool);
+                        }
+                c.phase = built != null ? CivicProjectPhase061.Completed : CivicProjectPhase061.Cancelled;
+                if (built == null) continue;
+                built.village = c.village;
+                Nation n = nations.Find(x => x.id == c.nation);
+                if (n != null) Civic(n).completedProjects++;
+                if (!string.IsNullOrEmpty(c.faithKey062) && FindFaith062(c.faithKey062) != null && faith062.institutions.Count < FaithRules062.MaxInstitutions)
+                    faith062.institutions.Add(new FaithInstitution062 { building = built.id, faithKey = c.faithKey062 });
+                RecordChronicle061(ChronicleKind061.Civic, (c.reason ?? "A civic project") + " was completed.", village: c.village, cell: built.cell);
+            }
+        }
+    }
+}
