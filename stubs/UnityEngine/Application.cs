@@ -87,7 +87,6 @@ namespace UnityEngine
     {
         public static string operatingSystem => RuntimeInformation.OSDescription;
         public static string processorType => RuntimeInformation.ProcessArchitecture + " (" + Environment.ProcessorCount + " cores)";
-        public static int processorCount => Environment.ProcessorCount;
         public static int systemMemorySize => (int)(GC.GetGCMemoryInfo().TotalAvailableMemoryBytes / (1024 * 1024));
         // What Unity reports when it runs without a graphics device.
         public static string graphicsDeviceName => "Null Device";

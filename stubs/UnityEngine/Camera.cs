@@ -16,10 +16,9 @@ namespace UnityEngine
         public Color backgroundColor { get; set; } = new Color(0.192f, 0.302f, 0.475f, 0f);
         public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public RenderTexture targetTexture { get; set; }
-        public int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
-        public int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
+        int pixelWidth => targetTexture != null ? targetTexture.width : Screen.width;
+        int pixelHeight => targetTexture != null ? targetTexture.height : Screen.height;
         public float aspect { get => fixedAspect ?? (float)pixelWidth / pixelHeight; set => fixedAspect = value; }
-        public void ResetAspect() => fixedAspect = null;
 
         // Nothing is drawn: the target stays blank.
         public void Render() { }
@@ -30,7 +29,7 @@ namespace UnityEngine
             get
             {
                 foreach (var root in Transform.roots.ToArray())
-                    foreach (var c in root.GetComponentsInChildren<Camera>()) if (c.enabled && c.CompareTag("MainCamera")) return c;
+                    foreach (var c in root.GetComponentsInChildren<Camera>()) if (c.enabled && c.tag == "MainCamera") return c;
                 return null;
             }
         }
@@ -55,8 +54,7 @@ namespace UnityEngine
             return transform.position + transform.rotation * local;
         }
         public Vector3 WorldToScreenPoint(Vector3 position) { var v = WorldToViewportPoint(position); return new Vector3(v.x * pixelWidth, v.y * pixelHeight, v.z); }
-        public Vector3 ScreenToWorldPoint(Vector3 position) => ViewportToWorldPoint(ScreenToViewportPoint(position));
-        public Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
+        Vector3 ScreenToViewportPoint(Vector3 position) => new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
         public Ray ViewportPointToRay(Vector3 position)
         {
             Vector3 o = ViewportToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));

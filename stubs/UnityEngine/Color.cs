@@ -13,11 +13,6 @@ namespace UnityEngine
         public static Color white => new Color(1, 1, 1, 1);
         public static Color black => new Color(0, 0, 0, 1);
         public static Color clear => new Color(0, 0, 0, 0);
-        public static Color red => new Color(1, 0, 0, 1);
-        public static Color green => new Color(0, 1, 0, 1);
-        public static Color blue => new Color(0, 0, 1, 1);
-        public static Color gray => new Color(0.5f, 0.5f, 0.5f, 1);
-        public static Color yellow => new Color(1, 0.92156863f, 0.015686275f, 1);
         public static Color Lerp(Color x, Color y, float t) { t = Mathf.Clamp01(t); return new Color(x.r + (y.r - x.r) * t, x.g + (y.g - x.g) * t, x.b + (y.b - x.b) * t, x.a + (y.a - x.a) * t); }
         public static void RGBToHSV(Color c, out float H, out float S, out float V)
         {
@@ -66,12 +61,11 @@ namespace UnityEngine
 
     public static class ColorUtility
     {
-        static readonly (string, Color)[] named = { ("red", Color.red), ("cyan", new Color(0, 1, 1)), ("blue", Color.blue), ("darkblue", new Color(0, 0, 0.627f)), ("lightblue", new Color(0.678f, 0.847f, 0.902f)), ("purple", new Color(0.502f, 0, 0.502f)), ("yellow", new Color(1, 1, 0)), ("lime", new Color(0, 1, 0)), ("fuchsia", new Color(1, 0, 1)), ("magenta", new Color(1, 0, 1)), ("white", Color.white), ("silver", new Color(0.753f, 0.753f, 0.753f)), ("grey", new Color(0.502f, 0.502f, 0.502f)), ("gray", new Color(0.502f, 0.502f, 0.502f)), ("black", Color.black), ("orange", new Color(1, 0.647f, 0)), ("brown", new Color(0.647f, 0.165f, 0.165f)), ("maroon", new Color(0.502f, 0, 0)), ("green", new Color(0, 0.502f, 0)), ("olive", new Color(0.502f, 0.502f, 0)), ("navy", new Color(0, 0, 0.502f)), ("teal", new Color(0, 0.502f, 0.502f)), ("aqua", new Color(0, 1, 1)) };
-        // "#RGB", "#RGBA", "#RRGGBB", "#RRGGBBAA" or a colour name.
+        // "#RGB", "#RGBA", "#RRGGBB" or "#RRGGBBAA".
         public static bool TryParseHtmlString(string s, out Color color)
         {
             color = Color.black; if (string.IsNullOrEmpty(s)) return false;
-            if (s[0] != '#') { foreach (var (n, c) in named) if (string.Equals(n, s, StringComparison.OrdinalIgnoreCase)) { color = c; return true; } return false; }
+            if (s[0] != '#') return false;
             string h = s.Substring(1);
             if (h.Length == 3 || h.Length == 4) { var x = ""; foreach (char ch in h) x += new string(ch, 2); h = x; }
             if ((h.Length != 6 && h.Length != 8) || !uint.TryParse(h, NumberStyles.HexNumber, CultureInfo.InvariantCulture, out uint v)) return false;
@@ -79,6 +73,5 @@ namespace UnityEngine
             color = new Color32((byte)(v >> 24), (byte)(v >> 16), (byte)(v >> 8), (byte)v); return true;
         }
         public static string ToHtmlStringRGB(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}"; }
-        public static string ToHtmlStringRGBA(Color c) { Color32 k = c; return $"{k.r:X2}{k.g:X2}{k.b:X2}{k.a:X2}"; }
     }
 }

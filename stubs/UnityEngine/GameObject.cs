@@ -37,7 +37,6 @@ namespace UnityEngine
         public Transform transform => transformComponent;
         public bool activeSelf => active;
         public bool activeInHierarchy => active && !destroyed && (transformComponent.parentTransform == null || transformComponent.parentTransform.gameObject.activeInHierarchy);
-        public bool CompareTag(string t) => tag == t;
 
         public void SetActive(bool value)
         {
@@ -70,34 +69,22 @@ namespace UnityEngine
 
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default; }
-        public bool TryGetComponent<T>(out T component) { component = GetComponent<T>(); return component != null; }
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public void GetComponents<T>(List<T> results) { results.Clear(); results.AddRange(components.OfType<T>()); }
-        public T GetComponentInChildren<T>() => GetComponentInChildren<T>(false);
-        public T GetComponentInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(transformComponent, includeInactive, l, true); return l.Count > 0 ? l[0] : default; }
+        public T GetComponentInChildren<T>() { var l = new List<T>(); Collect(transformComponent, false, l, true); return l.Count > 0 ? l[0] : default; }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(transformComponent, includeInactive, l, false); return l.ToArray(); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); Collect(transformComponent, includeInactive, results, false); }
-        public void GetComponentsInChildren<T>(List<T> results) => GetComponentsInChildren(false, results);
         static void Collect<T>(Transform t, bool inactive, List<T> into, bool first)
         {
             if (!inactive && !t.gameObject.activeInHierarchy) return;
             foreach (var c in t.gameObject.components) if (c is T x) { into.Add(x); if (first) return; }
             foreach (var ch in t.children) { Collect(ch, inactive, into, first); if (first && into.Count > 0) return; }
         }
-        public T GetComponentInParent<T>() => GetComponentInParent<T>(false);
-        public T GetComponentInParent<T>(bool includeInactive)
+        public T GetComponentInParent<T>()
         {
             for (var t = transformComponent; t != null; t = t.parentTransform)
-                if (includeInactive || t.gameObject.activeInHierarchy) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
+                if (t.gameObject.activeInHierarchy) { var c = t.gameObject.GetComponent<T>(); if (c != null) return c; }
             return default;
-        }
-        public T[] GetComponentsInParent<T>(bool includeInactive = false)
-        {
-            var l = new List<T>();
-            for (var t = transformComponent; t != null; t = t.parentTransform)
-                if (includeInactive || t.gameObject.activeInHierarchy) l.AddRange(t.gameObject.components.OfType<T>());
-            return l.ToArray();
         }
 
         // Children first, then the components; the object leaves the tree at once.

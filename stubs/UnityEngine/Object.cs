@@ -31,7 +31,6 @@ namespace UnityEngine
             set { if (this is Component c && c.gameObject is GameObject g) g.name = value; else objectName = value; }
         }
         public EntityId GetEntityId() => new EntityId(id);
-        public int GetInstanceID() => id;
         public override string ToString() => name + " (" + GetType().FullName + ")";
 
         static bool IsNull(Object o) => (object)o == null || o.destroyed;

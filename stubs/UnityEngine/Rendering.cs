@@ -23,7 +23,6 @@ namespace UnityEngine
         public Vector2[] uv { get => (Vector2[])uv0.Clone(); set => uv0 = (Vector2[])value.Clone(); }
         public Color32[] colors32 { get => (Color32[])cols.Clone(); set => cols = (Color32[])value.Clone(); }
         public int[] triangles { get => (int[])tris.Clone(); set => tris = (int[])value.Clone(); }
-        public int vertexCount => verts.Length;
         public void Clear() { verts = new Vector3[0]; norms = new Vector3[0]; uv0 = new Vector2[0]; cols = new Color32[0]; tris = new int[0]; }
         public void MarkDynamic() { }
         public void SetVertices(List<Vector3> v) { verts = v.ToArray(); RecalculateBounds(); }
@@ -61,7 +60,6 @@ namespace UnityEngine
     public class MeshFilter : Component
     {
         public Mesh sharedMesh { get; set; }
-        public Mesh mesh { get => sharedMesh; set => sharedMesh = value; }
     }
 
     public class Collider : Component
@@ -77,7 +75,6 @@ namespace UnityEngine
         public bool receiveShadows { get; set; } = true;
         public int sortingOrder { get; set; }
         public Material sharedMaterial { get; set; }
-        public Material material { get => sharedMaterial; set => sharedMaterial = value; }
         // World bounds of the mesh's local bounds under this transform (the box around its eight corners).
         public virtual Bounds bounds
         {
@@ -115,7 +112,6 @@ namespace UnityEngine
         public Color endColor { get; set; } = Color.white;
         public int positionCount { get => points.Length; set => Array.Resize(ref points, value); }
         public void SetPosition(int index, Vector3 position) => points[index] = position;
-        public Vector3 GetPosition(int index) => points[index];
     }
 
     public class Shader : Object
@@ -140,9 +136,8 @@ namespace UnityEngine
         public Color color { get => GetColor("_Color"); set => SetColor("_Color", value); }
         public bool HasProperty(string name) => values.ContainsKey(name) || name == "_Color";
         public void SetFloat(string name, float value) => values[name] = value;
-        public float GetFloat(string name) => values.TryGetValue(name, out var v) && v is float f ? f : 0f;
         public void SetColor(string name, Color value) => values[name] = value;
-        public Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
+        Color GetColor(string name) => values.TryGetValue(name, out var v) && v is Color c ? c : Color.white;
     }
 
     public sealed class MaterialPropertyBlock

@@ -42,8 +42,6 @@ namespace UnityEngine
             float x = u * w - 0.5f, y = v * h - 0.5f; int x0 = (int)Math.Floor(x), y0 = (int)Math.Floor(y); float fx = x - x0, fy = y - y0;
             return Color.Lerp(Color.Lerp(GetPixel(x0, y0), GetPixel(x0 + 1, y0), fx), Color.Lerp(GetPixel(x0, y0 + 1), GetPixel(x0 + 1, y0 + 1), fx), fy);
         }
-        public Color[] GetPixels() { var r = new Color[pixels.Length]; for (int i = 0; i < r.Length; i++) r[i] = pixels[i]; return r; }
-        public Color32[] GetPixels32() => (Color32[])pixels.Clone();
         public void SetPixels(Color[] colors) { for (int i = 0; i < pixels.Length; i++) pixels[i] = Store(colors[i]); }
         public void SetPixels32(Color32[] colors) { for (int i = 0; i < pixels.Length; i++) pixels[i] = Store(colors[i]); }
         // Pixels live in memory only, so there is nothing to upload.

@@ -61,7 +61,6 @@ namespace UnityEngine
         public Vector3 TransformVector(Vector3 v) { var w = lr * Vector3.Scale(ls, v); return parentTransform == null ? w : parentTransform.TransformVector(w); }
         public Vector3 InverseTransformVector(Vector3 v) { var l = parentTransform == null ? v : parentTransform.InverseTransformVector(v); return Div(Quaternion.Inverse(lr) * l, ls); }
         public Vector3 TransformDirection(Vector3 d) => rotation * d;
-        public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 
         public void Rotate(Vector3 axis, float angle, Space relativeTo = Space.Self)
         {
@@ -73,10 +72,8 @@ namespace UnityEngine
             var q = Quaternion.Euler(eulers);
             if (relativeTo == Space.Self) localRotation = lr * q; else rotation = q * rotation;
         }
-        public void Translate(Vector3 t, Space relativeTo = Space.Self) => position += relativeTo == Space.Self ? TransformDirection(t) : t;
         public void LookAt(Vector3 worldPosition) => LookAt(worldPosition, Vector3.up);
         public void LookAt(Vector3 worldPosition, Vector3 worldUp) { var d = worldPosition - position; if (d.sqrMagnitude > 1e-12f) rotation = Quaternion.LookRotation(d, worldUp); }
-        public void LookAt(Transform target) => LookAt(target.position);
 
         public Transform parent { get => parentTransform; set => SetParent(value, true); }
         public Transform root { get { var t = this; while (t.parentTransform != null) t = t.parentTransform; return t; } }
@@ -123,7 +120,6 @@ namespace UnityEngine
         List<Transform> Siblings => parentTransform != null ? parentTransform.children : roots;
         public int GetSiblingIndex() => Siblings.IndexOf(this);
         public void SetSiblingIndex(int index) { var s = Siblings; s.Remove(this); s.Insert(Mathf.Clamp(index, 0, s.Count), this); Changed(); }
-        public void SetAsFirstSibling() => SetSiblingIndex(0);
         public void SetAsLastSibling() => SetSiblingIndex(Siblings.Count);
         public IEnumerator GetEnumerator() => children.ToArray().GetEnumerator();
     }
