@@ -228,7 +228,6 @@ namespace UnityEngine.EventSystems
         protected virtual void Update()
         {
             if (current != this) return;
-            Canvas.ForceUpdateCanvases();
             BaseInputModule module = GetComponent<BaseInputModule>();
             if (module != null && module.isActiveAndEnabled) module.Process();
             if (firstSelectedGameObject != null && m_Selected == null) SetSelectedGameObject(firstSelectedGameObject);

@@ -192,6 +192,8 @@ namespace UnityEngine
         public float referencePixelsPerUnit = 100f;
         public Camera worldCamera;
 
+        // Unity rebuilds its canvases each frame after LateUpdate.
+        static Canvas() { EngineHost.BeforeRender += ForceUpdateCanvases; }
         public Canvas() { all.Add(this); }
 
         public bool isRootCanvas { get { Transform p = transform.parent; return p == null || p.GetComponentInParent<Canvas>() == null; } }

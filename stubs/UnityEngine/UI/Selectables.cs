@@ -641,7 +641,8 @@ namespace UnityEngine.UI
     /// <summary>
     /// A one-line or multi-line text box: text (clipped to characterLimit, single lines without line
     /// breaks) shown in textComponent and the placeholder while empty; focus comes with selection,
-    /// Return ends a single-line edit and Escape restores the text from before the edit.
+    /// typed characters (Input.inputString) are added at the end, Return ends a single-line edit and
+    /// Escape restores the text from before the edit.
     /// </summary>
     public class InputField : Selectable, IUpdateSelectedHandler, IDragHandler, IEndDragHandler
     {
@@ -709,9 +710,18 @@ namespace UnityEngine.UI
         public virtual void OnUpdateSelected(BaseEventData eventData)
         {
             if (!m_Focused) return;
-            if (Input.GetKeyDown(KeyCode.Escape)) SetText(m_OriginalText, true);
-            if (Input.GetKeyDown(KeyCode.Escape) || (!(m_LineType == LineType.MultiLineNewline) && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))))
-                DeactivateInputField();
+            // Typed characters land at the end; a backspace takes the last one off, a line break ends a single-line edit.
+            bool end = false;
+            foreach (char c in Input.inputString)
+            {
+                if (c == '\b') { if (m_Text.Length > 0) SetText(m_Text.Substring(0, m_Text.Length - 1), true); }
+                else if (c != '\n' && c != '\r') SetText(m_Text + c, true);
+                else if (m_LineType == LineType.MultiLineNewline) SetText(m_Text + '\n', true);
+                else end = true;
+            }
+            if (Input.GetKeyDown(KeyCode.Escape)) { SetText(m_OriginalText, true); end = true; }
+            if (m_LineType != LineType.MultiLineNewline && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))) end = true;
+            if (end) DeactivateInputField();
             eventData.Use();
         }
 
