@@ -348,6 +348,8 @@ namespace DorteRel.Reborn
 
         void StepHuman(Person p, float dt, float speed)
         {
+            // A reserved space traveller walks to the launch site before anything else.
+            if (p.spaceMission061 >= 0 && p.routeRequestTarget >= 0) { p.action = "Walking to the launch site"; Travel(p, p.routeRequestTarget, dt, speed); return; }
             if (p.humanIntent == null) p.humanIntent = new HumanIntent();
             HumanIntent intent = p.humanIntent;
             HumanSituation s = Situation(p);

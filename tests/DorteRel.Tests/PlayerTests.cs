@@ -1,0 +1,54 @@
+/*
+ * Tests of the whole game as a person drives it: the player program boots the game library by its
+ * start attribute, runs frames and answers typed commands, each test in a process of its own with a
+ * fresh data folder.
+ */
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace DorteRel.Tests
+{
+    public class PlayerTests
+    {
+        static string Play(string commands)
+        {
+            string data = Path.Combine(Path.GetTempPath(), "dorterel-test-" + Guid.NewGuid().ToString("N"));
+            var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
+            start.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Player.dll"));
+            start.ArgumentList.Add("--data");
+            start.ArgumentList.Add(data);
+            try
+            {
+                using (Process player = Process.Start(start))
+                {
+                    player.StandardInput.Write(commands.Replace(";", "\n") + "\nlog\nquit\n");
+                    player.StandardInput.Close();
+                    string output = player.StandardOutput.ReadToEnd();
+                    Assert.True(player.WaitForExit(120000));
+                    Assert.Equal(0, player.ExitCode);
+                    return output;
+                }
+            }
+            finally { if (Directory.Exists(data)) Directory.Delete(data, true); }
+        }
+
+        [Fact]
+        public void BootsToTheMainMenu()
+        {
+            string screen = Play("frames 120;screen");
+            foreach (string entry in new[] { "Let life begin", "Custom world", "Era & theme starts", "Empty universe", "Settings", "Quit game" })
+                Assert.Contains("Button \"" + entry + "\"", screen);
+            Assert.DoesNotContain("Exception", screen);
+        }
+
+        [Fact]
+        public void AMenuEntryOpensItsPage()
+        {
+            string screen = Play("frames 60;click Let life begin;frames 10;screen");
+            Assert.Contains("FOUNDATIONS OF YOUR UNIVERSE", screen);
+            Assert.DoesNotContain("Exception", screen);
+        }
+    }
+}
