@@ -151,6 +151,7 @@ static class Program
         if (int.TryParse(which, NumberStyles.Integer, Invariant, out number))
         {
             if (number < 1 || number > shown.Count) throw new ArgumentException("no control " + which);
+            if (shown[number - 1] == null) throw new ArgumentException("control " + which + " is gone; print the screen again");
             return shown[number - 1];
         }
         for (int i = 0; i < shown.Count; i++) if (labels[i].IndexOf(which, StringComparison.OrdinalIgnoreCase) >= 0) return shown[i];

@@ -28,7 +28,7 @@ namespace UnityEngine.UI
         public void Dispose() { Clear(); }
     }
 
-    [RequireComponent(typeof(RectTransform))]
+    [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
     public abstract class Graphic : UIBehaviour
     {
         static readonly List<Graphic> dirty = new List<Graphic>();
@@ -41,7 +41,7 @@ namespace UnityEngine.UI
         public virtual Color color { get { return m_Color; } set { if (m_Color == value) return; m_Color = value; SetVerticesDirty(); } }
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
-        public CanvasRenderer canvasRenderer { get { CanvasRenderer r = GetComponent<CanvasRenderer>(); return r != null ? r : gameObject.AddComponent<CanvasRenderer>(); } }
+        public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
         public virtual Texture mainTexture { get { return null; } }
 
         /// <summary>The nearest enabled Canvas above (or on) this graphic.</summary>
@@ -108,11 +108,13 @@ namespace UnityEngine.UI
 
         public virtual void CrossFadeColor(Color targetColor, float duration, bool ignoreTimeScale, bool useAlpha)
         {
+            CanvasRenderer r = canvasRenderer;
+            if (r == null) return;
             Color c = targetColor;
-            if (!useAlpha) c.a = canvasRenderer.GetColor().a;
-            canvasRenderer.SetColor(c);
+            if (!useAlpha) c.a = r.GetColor().a;
+            r.SetColor(c);
         }
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { canvasRenderer.SetAlpha(alpha); }
+        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { if (canvasRenderer != null) canvasRenderer.SetAlpha(alpha); }
 
         protected override void OnEnable() { SetAllDirty(); }
         protected override void OnDisable() { SetLayoutDirty(); }
@@ -326,7 +328,7 @@ namespace UnityEngine.UI
             for (int depth = 0; depth < graphics.Length; depth++)
             {
                 Graphic g = graphics[depth];
-                if (!g.raycastTarget || g.canvas != canvas || g.canvasRenderer.cull) continue;
+                if (!g.raycastTarget || g.canvas != canvas || g.canvasRenderer != null && g.canvasRenderer.cull) continue;
                 if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, null) || !g.Raycast(eventData.position, null)) continue;
                 resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this, depth = depth, sortingOrder = canvas.sortingOrder, screenPosition = eventData.position, index = resultAppendList.Count });
             }
