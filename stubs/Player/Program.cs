@@ -187,9 +187,7 @@ static class Program
         Vector3[] corners = new Vector3[4];
         track.GetWorldCorners(corners);
         float n = Mathf.InverseLerp(slider.minValue, slider.maxValue, value);
-        if (slider.direction == Slider.Direction.RightToLeft || slider.direction == Slider.Direction.TopToBottom) n = 1 - n;
-        bool vertical = slider.direction == Slider.Direction.BottomToTop || slider.direction == Slider.Direction.TopToBottom;
-        Vector2 at = vertical ? new Vector2((corners[0].x + corners[2].x) * .5f, Mathf.Lerp(corners[0].y, corners[2].y, n)) : new Vector2(Mathf.Lerp(corners[0].x, corners[2].x, n), (corners[0].y + corners[2].y) * .5f);
+        Vector2 at = new Vector2(Mathf.Lerp(corners[0].x, corners[2].x, n), (corners[0].y + corners[2].y) * .5f);
         EngineHost.SetMousePosition(at);
         var pointer = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = at, pressPosition = at };
         ExecuteEvents.Execute(slider.gameObject, pointer, ExecuteEvents.pointerDownHandler);

@@ -168,12 +168,10 @@ namespace UnityEngine.EventSystems
     {
         protected virtual void Awake() { }
         protected virtual void OnEnable() { }
-        protected virtual void Start() { }
         protected virtual void OnDisable() { }
         protected virtual void OnDestroy() { }
         protected virtual void OnRectTransformDimensionsChange() { }
         public virtual bool IsActive() { return isActiveAndEnabled; }
-        public bool IsDestroyed() { return this == null; }
     }
 
     public class EventSystem : UIBehaviour
@@ -183,7 +181,6 @@ namespace UnityEngine.EventSystems
         GameObject m_Selected;
         bool m_Selecting;
         public int pixelDragThreshold = 10;
-        public GameObject firstSelectedGameObject;
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
         public bool alreadySelecting { get { return m_Selecting; } }
 
@@ -211,12 +208,6 @@ namespace UnityEngine.EventSystems
                 : a.module != b.module ? b.module.order.CompareTo(a.module.order) : b.depth.CompareTo(a.depth));
         }
 
-        public bool IsPointerOverGameObject()
-        {
-            var module = GetComponent<StandaloneInputModule>();
-            return module != null && module.IsPointerOverGameObject(-1);
-        }
-
         protected override void OnEnable() { systems.Add(this); if (current == null) current = this; }
         protected override void OnDisable()
         {
@@ -230,7 +221,6 @@ namespace UnityEngine.EventSystems
             if (current != this) return;
             BaseInputModule module = GetComponent<BaseInputModule>();
             if (module != null && module.isActiveAndEnabled) module.Process();
-            if (firstSelectedGameObject != null && m_Selected == null) SetSelectedGameObject(firstSelectedGameObject);
         }
     }
 
@@ -295,12 +285,6 @@ namespace UnityEngine.EventSystems
     {
         protected readonly PointerEventData[] m_Pointers = new PointerEventData[3];
         protected readonly List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
-
-        public bool IsPointerOverGameObject(int pointerId)
-        {
-            PointerEventData left = m_Pointers[0];
-            return left != null && left.pointerEnter != null;
-        }
     }
 
     public class StandaloneInputModule : PointerInputModule

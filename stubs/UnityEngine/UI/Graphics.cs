@@ -14,18 +14,16 @@ namespace UnityEngine.UI
     public interface IMeshModifier { void ModifyMesh(VertexHelper verts); }
 
     /// <summary>The vertices and triangles a graphic builds; the canvas keeps them as they are.</summary>
-    public class VertexHelper : System.IDisposable
+    public class VertexHelper
     {
         internal readonly List<Vector3> positions = new List<Vector3>();
         internal readonly List<Color32> colors = new List<Color32>();
         internal readonly List<Vector4> uvs = new List<Vector4>();
         internal readonly List<int> indices = new List<int>();
         public int currentVertCount { get { return positions.Count; } }
-        public int currentIndexCount { get { return indices.Count; } }
         public void Clear() { positions.Clear(); colors.Clear(); uvs.Clear(); indices.Clear(); }
         public void AddVert(Vector3 position, Color32 color, Vector4 uv0) { positions.Add(position); colors.Add(color); uvs.Add(uv0); }
         public void AddTriangle(int idx0, int idx1, int idx2) { indices.Add(idx0); indices.Add(idx1); indices.Add(idx2); }
-        public void Dispose() { Clear(); }
     }
 
     [RequireComponent(typeof(RectTransform), typeof(CanvasRenderer))]
@@ -42,7 +40,6 @@ namespace UnityEngine.UI
         public virtual bool raycastTarget { get { return m_RaycastTarget; } set { m_RaycastTarget = value; } }
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public CanvasRenderer canvasRenderer { get { return GetComponent<CanvasRenderer>(); } }
-        public virtual Texture mainTexture { get { return null; } }
 
         /// <summary>The nearest enabled Canvas above (or on) this graphic.</summary>
         public Canvas canvas
@@ -57,7 +54,6 @@ namespace UnityEngine.UI
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); }
         public virtual void SetLayoutDirty() { if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         public virtual void SetVerticesDirty() { if (!vertsDirty) { vertsDirty = true; dirty.Add(this); } }
-        public virtual void SetMaterialDirty() { }
 
         internal static void RebuildDirty()
         {
@@ -114,29 +110,23 @@ namespace UnityEngine.UI
             if (!useAlpha) c.a = r.GetColor().a;
             r.SetColor(c);
         }
-        public virtual void CrossFadeAlpha(float alpha, float duration, bool ignoreTimeScale) { if (canvasRenderer != null) canvasRenderer.SetAlpha(alpha); }
 
         protected override void OnEnable() { SetAllDirty(); }
         protected override void OnDisable() { SetLayoutDirty(); }
         protected override void OnRectTransformDimensionsChange() { SetVerticesDirty(); }
     }
 
-    public abstract class MaskableGraphic : Graphic
-    {
-        public bool maskable = true;
-    }
+    public abstract class MaskableGraphic : Graphic { }
 
     public class Image : MaskableGraphic, ILayoutElement
     {
         public enum Type { Simple, Sliced, Tiled, Filled }
         Sprite m_Sprite, m_OverrideSprite;
         public Type type = Type.Simple;
-        public bool preserveAspect, fillCenter = true;
-        public float fillAmount = 1f;
+        public bool preserveAspect;
 
         public Sprite sprite { get { return m_Sprite; } set { if (m_Sprite == value) return; m_Sprite = value; SetAllDirty(); } }
         public Sprite overrideSprite { get { return m_OverrideSprite != null ? m_OverrideSprite : m_Sprite; } set { if (m_OverrideSprite == value) return; m_OverrideSprite = value; SetAllDirty(); } }
-        public override Texture mainTexture { get { Sprite s = overrideSprite; return s == null ? null : s.texture; } }
 
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -152,9 +142,7 @@ namespace UnityEngine.UI
     public class RawImage : MaskableGraphic
     {
         Texture m_Texture;
-        public Rect uvRect = new Rect(0, 0, 1, 1);
         public Texture texture { get { return m_Texture; } set { if (m_Texture == value) return; m_Texture = value; SetVerticesDirty(); } }
-        public override Texture mainTexture { get { return m_Texture; } }
     }
 
     public class Text : MaskableGraphic, ILayoutElement
@@ -167,9 +155,8 @@ namespace UnityEngine.UI
         HorizontalWrapMode m_HorizontalOverflow = HorizontalWrapMode.Wrap;
         VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
         TextGenerator m_Generator, m_LayoutGenerator;
-        public bool supportRichText = true, resizeTextForBestFit, alignByGeometry;
+        public bool supportRichText = true, resizeTextForBestFit;
         public int resizeTextMinSize = 10, resizeTextMaxSize = 40;
-        public float lineSpacing = 1f;
 
         public virtual string text { get { return m_Text; } set { value = value ?? ""; if (m_Text == value) return; m_Text = value; SetAllDirty(); } }
         public Font font { get { return m_Font; } set { if (m_Font == value) return; m_Font = value; SetAllDirty(); } }
@@ -188,11 +175,9 @@ namespace UnityEngine.UI
         {
             return new TextGenerationSettings
             {
-                generationExtents = extents, font = m_Font, fontSize = m_FontSize, fontStyle = m_FontStyle, color = color,
-                lineSpacing = lineSpacing, richText = supportRichText, scaleFactor = pixelsPerUnit, textAnchor = m_Alignment,
-                alignByGeometry = alignByGeometry, resizeTextForBestFit = resizeTextForBestFit, resizeTextMinSize = resizeTextMinSize,
-                resizeTextMaxSize = resizeTextMaxSize, updateBounds = false, verticalOverflow = m_VerticalOverflow,
-                horizontalOverflow = m_HorizontalOverflow, pivot = rectTransform.pivot, generateOutOfBounds = false
+                generationExtents = extents, font = m_Font, fontSize = m_FontSize, fontStyle = m_FontStyle, richText = supportRichText,
+                scaleFactor = pixelsPerUnit, resizeTextForBestFit = resizeTextForBestFit, resizeTextMinSize = resizeTextMinSize,
+                resizeTextMaxSize = resizeTextMaxSize, verticalOverflow = m_VerticalOverflow, horizontalOverflow = m_HorizontalOverflow
             };
         }
 
@@ -214,7 +199,7 @@ namespace UnityEngine.UI
             TextGenerationSettings s = GetGenerationSettings(r.size);
             s.scaleFactor = 1;
             List<string> lines = TextGenerator.Lines(m_Text, s);
-            float cw = TextGenerator.CharWidth(s), lh = m_FontSize * 1.15f * lineSpacing;
+            float cw = TextGenerator.CharWidth(s), lh = m_FontSize * 1.15f;
             int column = (int)m_Alignment % 3, row = (int)m_Alignment / 3;
             float top = r.yMax - (r.height - lines.Count * lh) * row * .5f;
             Color32 c = color;
@@ -243,7 +228,6 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public class Mask : UIBehaviour, ICanvasRaycastFilter
     {
-        public bool showMaskGraphic = true;
         public RectTransform rectTransform { get { return transform as RectTransform; } }
         public virtual bool IsRaycastLocationValid(Vector2 sp, Camera eventCamera) { return !isActiveAndEnabled || RectTransformUtility.RectangleContainsScreenPoint(rectTransform, sp, eventCamera); }
     }
@@ -268,7 +252,6 @@ namespace UnityEngine.UI
     {
         Color m_EffectColor = new Color(0f, 0f, 0f, .5f);
         Vector2 m_EffectDistance = new Vector2(1f, -1f);
-        public bool useGraphicAlpha = true;
         public Color effectColor { get { return m_EffectColor; } set { m_EffectColor = value; if (graphic != null) graphic.SetVerticesDirty(); } }
         public Vector2 effectDistance { get { return m_EffectDistance; } set { m_EffectDistance = value; if (graphic != null) graphic.SetVerticesDirty(); } }
 
@@ -281,7 +264,7 @@ namespace UnityEngine.UI
             {
                 p.Add(vh.positions[i] + new Vector3(x, y, 0));
                 Color32 color = m_EffectColor;
-                if (useGraphicAlpha) color.a = (byte)(color.a * vh.colors[i].a / 255);
+                color.a = (byte)(color.a * vh.colors[i].a / 255);
                 c.Add(color);
                 u.Add(vh.uvs[i]);
             }
@@ -344,7 +327,7 @@ namespace UnityEngine.UI
         public ScaleMode uiScaleMode = ScaleMode.ConstantPixelSize;
         public Vector2 referenceResolution = new Vector2(800, 600);
         public ScreenMatchMode screenMatchMode = ScreenMatchMode.MatchWidthOrHeight;
-        public float matchWidthOrHeight, scaleFactor = 1f, referencePixelsPerUnit = 100f;
+        public float matchWidthOrHeight, scaleFactor = 1f;
 
         protected override void OnEnable() { Handle(); }
         protected virtual void Update() { Handle(); }

@@ -1,5 +1,5 @@
 /*
- * Stand-in for Unity's UI layout: LayoutElement, the horizontal and vertical layout groups,
+ * Stand-in for Unity's UI layout: LayoutElement, the vertical layout group,
  * ContentSizeFitter and LayoutRebuilder. A layout pass first gathers minimum, preferred and
  * flexible sizes from the leaves up, then sets sizes and positions from the root down, width
  * before height, as Unity does; the canvas update runs it for every layout root each frame.
@@ -24,9 +24,8 @@ namespace UnityEngine.UI
     public interface ILayoutController { void SetLayoutHorizontal(); void SetLayoutVertical(); }
     public interface ILayoutGroup : ILayoutController { }
     public interface ILayoutSelfController : ILayoutController { }
-    public interface ILayoutIgnorer { bool ignoreLayout { get; } }
 
-    public static class LayoutUtility
+    internal static class LayoutUtility
     {
         static bool Enabled(object c) { return !(c is Behaviour b) || b.isActiveAndEnabled; }
 
@@ -56,18 +55,17 @@ namespace UnityEngine.UI
         public static float GetFlexibleSize(RectTransform rect, int axis) { return axis == 0 ? GetLayoutProperty(rect, e => e.flexibleWidth, 0) : GetLayoutProperty(rect, e => e.flexibleHeight, 0); }
     }
 
+    /// <summary>Gives its rect a preferred and a flexible height for the layout group above it (-1: none).</summary>
     [RequireComponent(typeof(RectTransform))]
-    public class LayoutElement : UIBehaviour, ILayoutElement, ILayoutIgnorer
+    public class LayoutElement : UIBehaviour, ILayoutElement
     {
-        float m_MinWidth = -1, m_MinHeight = -1, m_PreferredWidth = -1, m_PreferredHeight = -1, m_FlexibleWidth = -1, m_FlexibleHeight = -1;
-        bool m_IgnoreLayout;
-        public virtual bool ignoreLayout { get { return m_IgnoreLayout; } set { m_IgnoreLayout = value; SetDirty(); } }
-        public virtual float minWidth { get { return m_MinWidth; } set { m_MinWidth = value; SetDirty(); } }
-        public virtual float minHeight { get { return m_MinHeight; } set { m_MinHeight = value; SetDirty(); } }
-        public virtual float preferredWidth { get { return m_PreferredWidth; } set { m_PreferredWidth = value; SetDirty(); } }
+        float m_PreferredHeight = -1, m_FlexibleHeight = -1;
         public virtual float preferredHeight { get { return m_PreferredHeight; } set { m_PreferredHeight = value; SetDirty(); } }
-        public virtual float flexibleWidth { get { return m_FlexibleWidth; } set { m_FlexibleWidth = value; SetDirty(); } }
         public virtual float flexibleHeight { get { return m_FlexibleHeight; } set { m_FlexibleHeight = value; SetDirty(); } }
+        public virtual float minWidth { get { return -1; } }
+        public virtual float minHeight { get { return -1; } }
+        public virtual float preferredWidth { get { return -1; } }
+        public virtual float flexibleWidth { get { return -1; } }
         public virtual int layoutPriority { get { return 1; } }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
@@ -77,27 +75,18 @@ namespace UnityEngine.UI
     [RequireComponent(typeof(RectTransform))]
     public abstract class LayoutGroup : UIBehaviour, ILayoutElement, ILayoutGroup
     {
-        RectOffset m_Padding = new RectOffset();
-        TextAnchor m_ChildAlignment = TextAnchor.UpperLeft;
         readonly Vector2[] totals = new Vector2[3];
         protected readonly List<RectTransform> rectChildren = new List<RectTransform>();
 
         protected LayoutGroup() { LayoutRebuilder.groups.Add(this); }
 
-        public RectOffset padding { get { return m_Padding; } set { m_Padding = value; SetDirty(); } }
-        public TextAnchor childAlignment { get { return m_ChildAlignment; } set { m_ChildAlignment = value; SetDirty(); } }
         protected RectTransform rectTransform { get { return transform as RectTransform; } }
 
         public virtual void CalculateLayoutInputHorizontal()
         {
             rectChildren.Clear();
             foreach (Transform t in rectTransform)
-            {
-                if (!(t is RectTransform rt) || !t.gameObject.activeInHierarchy) continue;
-                bool ignored = false;
-                foreach (ILayoutIgnorer i in t.GetComponents<ILayoutIgnorer>()) if (!(i is Behaviour b) || b.isActiveAndEnabled) ignored |= i.ignoreLayout;
-                if (!ignored) rectChildren.Add(rt);
-            }
+                if (t is RectTransform rt && t.gameObject.activeInHierarchy) rectChildren.Add(rt);
         }
         public abstract void CalculateLayoutInputVertical();
         public abstract void SetLayoutHorizontal();
@@ -118,15 +107,7 @@ namespace UnityEngine.UI
             totals[0][axis] = totalMin; totals[1][axis] = totalPreferred; totals[2][axis] = totalFlexible;
         }
 
-        protected float GetAlignmentOnAxis(int axis) { return axis == 0 ? (int)m_ChildAlignment % 3 * .5f : (int)m_ChildAlignment / 3 * .5f; }
-
-        protected float GetStartOffset(int axis, float requiredSpaceWithoutPadding)
-        {
-            float required = requiredSpaceWithoutPadding + (axis == 0 ? m_Padding.horizontal : m_Padding.vertical);
-            float surplus = rectTransform.rect.size[axis] - required;
-            return (axis == 0 ? m_Padding.left : m_Padding.top) + surplus * GetAlignmentOnAxis(axis);
-        }
-
+        // Children are placed from the parent's left and top edges (upper-left alignment, no padding).
         protected void SetChildAlongAxis(RectTransform rect, int axis, float pos) { SetChildAlongAxis(rect, axis, pos, rect.sizeDelta[axis]); }
         protected void SetChildAlongAxis(RectTransform rect, int axis, float pos, float size)
         {
@@ -166,9 +147,8 @@ namespace UnityEngine.UI
         /// <summary>Totals of the children's sizes: summed along the group's direction (with spacing), the largest across it.</summary>
         protected void CalcAlongAxis(int axis, bool isVertical)
         {
-            float padding = axis == 0 ? padding_h : padding_v;
             bool control = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight, expand = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
-            float totalMin = padding, totalPreferred = padding, totalFlexible = 0;
+            float totalMin = 0, totalPreferred = 0, totalFlexible = 0;
             bool alongOtherAxis = isVertical ^ (axis == 1);
             foreach (RectTransform child in rectChildren)
             {
@@ -176,8 +156,8 @@ namespace UnityEngine.UI
                 GetChildSizes(child, axis, control, expand, out min, out preferred, out flexible);
                 if (alongOtherAxis)
                 {
-                    totalMin = Mathf.Max(min + padding, totalMin);
-                    totalPreferred = Mathf.Max(preferred + padding, totalPreferred);
+                    totalMin = Mathf.Max(min, totalMin);
+                    totalPreferred = Mathf.Max(preferred, totalPreferred);
                     totalFlexible = Mathf.Max(flexible, totalFlexible);
                 }
                 else
@@ -192,37 +172,26 @@ namespace UnityEngine.UI
             SetLayoutInputForAxis(totalMin, totalPreferred, totalFlexible, axis);
         }
 
-        float padding_h { get { return padding.horizontal; } }
-        float padding_v { get { return padding.vertical; } }
-
         /// <summary>Places the children one after another along the direction, sharing spare room by flexibility, and sizes them across it.</summary>
         protected void SetChildrenAlongAxis(int axis, bool isVertical)
         {
             float size = rectTransform.rect.size[axis];
             bool control = axis == 0 ? m_ChildControlWidth : m_ChildControlHeight, expand = axis == 0 ? m_ChildForceExpandWidth : m_ChildForceExpandHeight;
-            float alignment = GetAlignmentOnAxis(axis);
             bool alongOtherAxis = isVertical ^ (axis == 1);
             if (alongOtherAxis)
             {
-                float inner = size - (axis == 0 ? padding_h : padding_v);
                 foreach (RectTransform child in rectChildren)
                 {
                     float min, preferred, flexible;
                     GetChildSizes(child, axis, control, expand, out min, out preferred, out flexible);
-                    float required = Mathf.Clamp(inner, min, flexible > 0 ? size : preferred);
-                    float start = GetStartOffset(axis, required);
-                    if (control) SetChildAlongAxis(child, axis, start, required);
-                    else SetChildAlongAxis(child, axis, start + (required - child.sizeDelta[axis]) * alignment);
+                    if (control) SetChildAlongAxis(child, axis, 0, Mathf.Clamp(size, min, flexible > 0 ? size : preferred));
+                    else SetChildAlongAxis(child, axis, 0);
                 }
                 return;
             }
-            float pos = axis == 0 ? padding.left : padding.top, multiplier = 0;
+            float pos = 0, multiplier = 0;
             float surplus = size - GetTotalPreferredSize(axis);
-            if (surplus > 0)
-            {
-                if (GetTotalFlexibleSize(axis) == 0) pos = GetStartOffset(axis, GetTotalPreferredSize(axis) - (axis == 0 ? padding_h : padding_v));
-                else multiplier = surplus / GetTotalFlexibleSize(axis);
-            }
+            if (surplus > 0 && GetTotalFlexibleSize(axis) > 0) multiplier = surplus / GetTotalFlexibleSize(axis);
             float lerp = 0;
             if (GetTotalMinSize(axis) != GetTotalPreferredSize(axis)) lerp = Mathf.Clamp01((size - GetTotalMinSize(axis)) / (GetTotalPreferredSize(axis) - GetTotalMinSize(axis)));
             foreach (RectTransform child in rectChildren)
@@ -231,7 +200,7 @@ namespace UnityEngine.UI
                 GetChildSizes(child, axis, control, expand, out min, out preferred, out flexible);
                 float childSize = Mathf.Lerp(min, preferred, lerp) + flexible * multiplier;
                 if (control) SetChildAlongAxis(child, axis, pos, childSize);
-                else SetChildAlongAxis(child, axis, pos + (childSize - child.sizeDelta[axis]) * alignment);
+                else SetChildAlongAxis(child, axis, pos);
                 pos += childSize + m_Spacing;
             }
         }
@@ -245,34 +214,23 @@ namespace UnityEngine.UI
         public override void SetLayoutVertical() { SetChildrenAlongAxis(1, true); }
     }
 
-    public class HorizontalLayoutGroup : HorizontalOrVerticalLayoutGroup
-    {
-        public override void CalculateLayoutInputHorizontal() { base.CalculateLayoutInputHorizontal(); CalcAlongAxis(0, false); }
-        public override void CalculateLayoutInputVertical() { CalcAlongAxis(1, false); }
-        public override void SetLayoutHorizontal() { SetChildrenAlongAxis(0, false); }
-        public override void SetLayoutVertical() { SetChildrenAlongAxis(1, false); }
-    }
-
-    /// <summary>Sizes its own rect to its minimum or preferred size per axis.</summary>
+    /// <summary>Sizes its own rect's height to its minimum or preferred height (the only fit the game asks for).</summary>
     [RequireComponent(typeof(RectTransform))]
     public class ContentSizeFitter : UIBehaviour, ILayoutSelfController
     {
         public enum FitMode { Unconstrained, MinSize, PreferredSize }
-        FitMode m_HorizontalFit, m_VerticalFit;
+        FitMode m_VerticalFit;
         public ContentSizeFitter() { LayoutRebuilder.fitters.Add(this); }
-        public FitMode horizontalFit { get { return m_HorizontalFit; } set { m_HorizontalFit = value; SetDirty(); } }
         public FitMode verticalFit { get { return m_VerticalFit; } set { m_VerticalFit = value; SetDirty(); } }
         RectTransform rectTransform { get { return transform as RectTransform; } }
 
-        void Fit(int axis)
+        public virtual void SetLayoutHorizontal() { }
+        public virtual void SetLayoutVertical()
         {
-            FitMode mode = axis == 0 ? m_HorizontalFit : m_VerticalFit;
-            if (mode == FitMode.Unconstrained) return;
-            float size = mode == FitMode.MinSize ? LayoutUtility.GetMinSize(rectTransform, axis) : LayoutUtility.GetPreferredSize(rectTransform, axis);
-            rectTransform.SetSizeWithCurrentAnchors((RectTransform.Axis)axis, size);
+            if (m_VerticalFit == FitMode.Unconstrained) return;
+            float size = m_VerticalFit == FitMode.MinSize ? LayoutUtility.GetMinSize(rectTransform, 1) : LayoutUtility.GetPreferredSize(rectTransform, 1);
+            rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, size);
         }
-        public virtual void SetLayoutHorizontal() { Fit(0); }
-        public virtual void SetLayoutVertical() { Fit(1); }
         void SetDirty() { if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         protected override void OnEnable() { SetDirty(); }
     }

@@ -32,11 +32,6 @@ namespace UnityEngine
         public Vector2 anchoredPosition { get { return m_AnchoredPosition; } set { m_AnchoredPosition = value; Apply(false); } }
         public Vector2 sizeDelta { get { return m_SizeDelta; } set { m_SizeDelta = value; Apply(false); } }
         public Vector2 pivot { get { return m_Pivot; } set { m_Pivot = value; Apply(true); } }
-        public Vector3 anchoredPosition3D
-        {
-            get { return new Vector3(m_AnchoredPosition.x, m_AnchoredPosition.y, localPosition.z); }
-            set { m_AnchoredPosition = value; applying = true; localPosition = new Vector3(localPosition.x, localPosition.y, value.z); applying = false; Apply(false); }
-        }
         public Vector2 offsetMin
         {
             get { return m_AnchoredPosition - Vector2.Scale(m_SizeDelta, m_Pivot); }
@@ -170,8 +165,6 @@ namespace UnityEngine
             return true;
         }
 
-        public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint) { return RectangleContainsScreenPoint(rect, screenPoint, null); }
-
         public static bool RectangleContainsScreenPoint(RectTransform rect, Vector2 screenPoint, Camera cam)
         {
             Vector2 local;
@@ -188,9 +181,7 @@ namespace UnityEngine
         float m_ScaleFactor = 1f;
         public RenderMode renderMode = RenderMode.ScreenSpaceOverlay;
         public int sortingOrder;
-        public bool overrideSorting, pixelPerfect;
-        public float referencePixelsPerUnit = 100f;
-        public Camera worldCamera;
+        public bool pixelPerfect;
 
         // Unity rebuilds its canvases each frame after LateUpdate.
         static Canvas() { EngineHost.BeforeRender += ForceUpdateCanvases; }
@@ -260,8 +251,6 @@ namespace UnityEngine
         public bool cull;
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() { return m_Color; }
-        public void SetAlpha(float alpha) { m_Color.a = alpha; }
-        public float GetAlpha() { return m_Color.a; }
     }
 
     public enum TextAnchor { UpperLeft, UpperCenter, UpperRight, MiddleLeft, MiddleCenter, MiddleRight, LowerLeft, LowerCenter, LowerRight }
@@ -273,34 +262,26 @@ namespace UnityEngine
     {
         public Font() { }
         public Font(string name) { this.name = name; }
-        public int fontSize;
-        public bool dynamic = true;
     }
 
     public struct TextGenerationSettings
     {
         public Font font;
-        public Color color;
         public int fontSize;
-        public float lineSpacing;
         public bool richText;
         public float scaleFactor;
         public FontStyle fontStyle;
-        public TextAnchor textAnchor;
-        public bool alignByGeometry;
         public bool resizeTextForBestFit;
         public int resizeTextMinSize, resizeTextMaxSize;
-        public bool updateBounds;
         public VerticalWrapMode verticalOverflow;
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;
-        public Vector2 pivot;
         public bool generateOutOfBounds;
     }
 
     /// <summary>
     /// Measures text without a font file: a character is half the font size wide (bold 0.55), a line
-    /// 1.15 font sizes high times lineSpacing, and words wrap at the extents' width. Results are in
+    /// 1.15 font sizes high, and words wrap at the extents' width. Results are in
     /// pixels, i.e. units times settings.scaleFactor, as Unity's generator gives them.
     /// </summary>
     public sealed class TextGenerator
@@ -341,20 +322,9 @@ namespace UnityEngine
         public float GetPreferredHeight(string str, TextGenerationSettings settings)
         {
             if (string.IsNullOrEmpty(str)) return 0;
-            float lineSpacing = settings.lineSpacing == 0 ? 1 : settings.lineSpacing;
-            return Lines(str, settings).Count * settings.fontSize * 1.15f * lineSpacing * Scale(settings);
+            return Lines(str, settings).Count * settings.fontSize * 1.15f * Scale(settings);
         }
 
         static float Scale(TextGenerationSettings s) { return s.scaleFactor > 0 ? s.scaleFactor : 1; }
-    }
-
-    [Serializable]
-    public class RectOffset
-    {
-        public int left, right, top, bottom;
-        public RectOffset() { }
-        public RectOffset(int left, int right, int top, int bottom) { this.left = left; this.right = right; this.top = top; this.bottom = bottom; }
-        public int horizontal { get { return left + right; } }
-        public int vertical { get { return top + bottom; } }
     }
 }

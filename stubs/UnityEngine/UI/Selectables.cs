@@ -40,7 +40,6 @@ namespace UnityEngine.UI
     {
         [System.Flags] public enum Mode { None = 0, Horizontal = 1, Vertical = 2, Automatic = 3, Explicit = 4 }
         public Mode mode;
-        public bool wrapAround;
         public Selectable selectOnUp, selectOnDown, selectOnLeft, selectOnRight;
         public static Navigation defaultNavigation { get { return new Navigation { mode = Mode.Automatic }; } }
         public bool Equals(Navigation other)
@@ -55,7 +54,6 @@ namespace UnityEngine.UI
         protected enum SelectionState { Normal, Highlighted, Pressed, Selected, Disabled }
 
         static readonly List<Selectable> all = new List<Selectable>();
-        public static Selectable[] allSelectablesArray { get { return all.ToArray(); } }
 
         Navigation m_Navigation = Navigation.defaultNavigation;
         ColorBlock m_Colors = ColorBlock.defaultColorBlock;
@@ -70,7 +68,7 @@ namespace UnityEngine.UI
         public ColorBlock colors { get { return m_Colors; } set { m_Colors = value; OnSetProperty(); } }
         public SpriteState spriteState { get { return m_SpriteState; } set { m_SpriteState = value; OnSetProperty(); } }
         public Graphic targetGraphic { get { return m_TargetGraphic; } set { m_TargetGraphic = value; OnSetProperty(); } }
-        public Image image { get { return m_TargetGraphic as Image; } set { m_TargetGraphic = value; } }
+        Image image { get { return m_TargetGraphic as Image; } }
         public bool interactable
         {
             get { return m_Interactable; }
@@ -180,12 +178,6 @@ namespace UnityEngine.UI
             if (next != null && next.IsActive()) eventData.selectedObject = next.gameObject;
         }
 
-        public virtual void Select()
-        {
-            if (EventSystem.current == null || EventSystem.current.alreadySelecting) return;
-            EventSystem.current.SetSelectedGameObject(gameObject);
-        }
-
         public virtual void OnPointerDown(PointerEventData eventData)
         {
             if (eventData.button != PointerEventData.InputButton.Left) return;
@@ -215,21 +207,19 @@ namespace UnityEngine.UI
         public virtual void OnSubmit(BaseEventData eventData) { Press(); }
     }
 
+    /// <summary>A left-to-right slider: the fill stretches and the handle moves to the value's place along their container.</summary>
     public class Slider : Selectable, IDragHandler, IInitializePotentialDragHandler
     {
-        public enum Direction { LeftToRight, RightToLeft, BottomToTop, TopToBottom }
         public class SliderEvent : UnityEvent<float> { }
 
         RectTransform m_FillRect, m_HandleRect;
         float m_MinValue, m_MaxValue = 1f, m_Value;
         bool m_WholeNumbers;
-        Direction m_Direction = Direction.LeftToRight;
         Vector2 m_Offset;
         public SliderEvent onValueChanged { get; set; } = new SliderEvent();
 
         public RectTransform fillRect { get { return m_FillRect; } set { m_FillRect = value; UpdateVisuals(); } }
         public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; UpdateVisuals(); } }
-        public Direction direction { get { return m_Direction; } set { m_Direction = value; UpdateVisuals(); } }
         public float minValue { get { return m_MinValue; } set { m_MinValue = value; Set(m_Value); UpdateVisuals(); } }
         public float maxValue { get { return m_MaxValue; } set { m_MaxValue = value; Set(m_Value); UpdateVisuals(); } }
         public bool wholeNumbers { get { return m_WholeNumbers; } set { m_WholeNumbers = value; Set(m_Value); UpdateVisuals(); } }
@@ -239,40 +229,27 @@ namespace UnityEngine.UI
             get { return Mathf.Approximately(m_MinValue, m_MaxValue) ? 0 : Mathf.InverseLerp(m_MinValue, m_MaxValue, value); }
             set { this.value = Mathf.Lerp(m_MinValue, m_MaxValue, value); }
         }
-        public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
-        int Axis { get { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? 0 : 1; } }
-        bool Reverse { get { return m_Direction == Direction.RightToLeft || m_Direction == Direction.TopToBottom; } }
         float StepSize { get { return m_WholeNumbers ? 1 : (m_MaxValue - m_MinValue) * .1f; } }
 
-        /// <summary>Clamps to the range (rounded for whole numbers); a change moves the visuals and, if asked, tells onValueChanged.</summary>
-        protected virtual void Set(float input, bool sendCallback = true)
+        /// <summary>Clamps to the range (rounded for whole numbers); a change moves the visuals and tells onValueChanged.</summary>
+        protected virtual void Set(float input)
         {
             float v = Mathf.Clamp(input, Mathf.Min(m_MinValue, m_MaxValue), Mathf.Max(m_MinValue, m_MaxValue));
             if (m_WholeNumbers) v = Mathf.Round(v);
             if (m_Value == v) return;
             m_Value = v;
             UpdateVisuals();
-            if (sendCallback) onValueChanged.Invoke(v);
+            onValueChanged.Invoke(v);
         }
 
-        protected override void OnEnable() { base.OnEnable(); Set(m_Value, false); UpdateVisuals(); }
+        protected override void OnEnable() { base.OnEnable(); UpdateVisuals(); }
 
         void UpdateVisuals()
         {
-            float n = Reverse ? 1 - normalizedValue : normalizedValue;
-            if (m_FillRect != null)
-            {
-                Vector2 min = Vector2.zero, max = Vector2.one;
-                if (Reverse) min[Axis] = n; else max[Axis] = n;
-                m_FillRect.anchorMin = min; m_FillRect.anchorMax = max;
-            }
-            if (m_HandleRect != null)
-            {
-                Vector2 min = Vector2.zero, max = Vector2.one;
-                min[Axis] = max[Axis] = n;
-                m_HandleRect.anchorMin = min; m_HandleRect.anchorMax = max;
-            }
+            float n = normalizedValue;
+            if (m_FillRect != null) { m_FillRect.anchorMin = Vector2.zero; m_FillRect.anchorMax = new Vector2(n, 1); }
+            if (m_HandleRect != null) { m_HandleRect.anchorMin = new Vector2(n, 0); m_HandleRect.anchorMax = new Vector2(n, 1); }
         }
 
         RectTransform ClickRect
@@ -289,10 +266,8 @@ namespace UnityEngine.UI
         {
             RectTransform click = ClickRect;
             Vector2 local;
-            if (click == null || click.rect.size[Axis] <= 0 || !RectTransformUtility.ScreenPointToLocalPointInRectangle(click, eventData.position, cam, out local)) return;
-            local -= click.rect.position;
-            float n = Mathf.Clamp01((local - m_Offset)[Axis] / click.rect.size[Axis]);
-            normalizedValue = Reverse ? 1 - n : n;
+            if (click == null || click.rect.width <= 0 || !RectTransformUtility.ScreenPointToLocalPointInRectangle(click, eventData.position, cam, out local)) return;
+            normalizedValue = Mathf.Clamp01((local.x - m_Offset.x - click.rect.x) / click.rect.width);
         }
 
         bool MayDrag(PointerEventData eventData) { return IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left; }
@@ -315,22 +290,14 @@ namespace UnityEngine.UI
 
         public override void OnMove(AxisEventData eventData)
         {
-            if (!IsActive() || !IsInteractable()) { base.OnMove(eventData); return; }
-            bool horizontal = Axis == 0;
-            switch (eventData.moveDir)
-            {
-                case MoveDirection.Left: if (horizontal && FindSelectableOnLeft() == null) Set(Reverse ? value + StepSize : value - StepSize); else base.OnMove(eventData); break;
-                case MoveDirection.Right: if (horizontal && FindSelectableOnRight() == null) Set(Reverse ? value - StepSize : value + StepSize); else base.OnMove(eventData); break;
-                case MoveDirection.Up: if (!horizontal && FindSelectableOnUp() == null) Set(Reverse ? value - StepSize : value + StepSize); else base.OnMove(eventData); break;
-                case MoveDirection.Down: if (!horizontal && FindSelectableOnDown() == null) Set(Reverse ? value + StepSize : value - StepSize); else base.OnMove(eventData); break;
-            }
+            if (IsActive() && IsInteractable() && eventData.moveDir == MoveDirection.Left && FindSelectableOnLeft() == null) Set(value - StepSize);
+            else if (IsActive() && IsInteractable() && eventData.moveDir == MoveDirection.Right && FindSelectableOnRight() == null) Set(value + StepSize);
+            else base.OnMove(eventData);
         }
 
-        // Along its own axis an automatic slider keeps the arrows for its value.
-        public override Selectable FindSelectableOnLeft() { return navigation.mode == Navigation.Mode.Automatic && Axis == 0 ? null : base.FindSelectableOnLeft(); }
-        public override Selectable FindSelectableOnRight() { return navigation.mode == Navigation.Mode.Automatic && Axis == 0 ? null : base.FindSelectableOnRight(); }
-        public override Selectable FindSelectableOnUp() { return navigation.mode == Navigation.Mode.Automatic && Axis == 1 ? null : base.FindSelectableOnUp(); }
-        public override Selectable FindSelectableOnDown() { return navigation.mode == Navigation.Mode.Automatic && Axis == 1 ? null : base.FindSelectableOnDown(); }
+        // Left and right stay with an automatic slider for its value.
+        public override Selectable FindSelectableOnLeft() { return navigation.mode == Navigation.Mode.Automatic ? null : base.FindSelectableOnLeft(); }
+        public override Selectable FindSelectableOnRight() { return navigation.mode == Navigation.Mode.Automatic ? null : base.FindSelectableOnRight(); }
     }
 
     public class Scrollbar : Selectable, IBeginDragHandler, IDragHandler, IInitializePotentialDragHandler
@@ -342,17 +309,12 @@ namespace UnityEngine.UI
         Direction m_Direction = Direction.LeftToRight;
         float m_Value, m_Size = .2f;
         Vector2 m_Offset;
-        public int numberOfSteps;
         public ScrollEvent onValueChanged { get; set; } = new ScrollEvent();
 
         public RectTransform handleRect { get { return m_HandleRect; } set { m_HandleRect = value; UpdateVisuals(); } }
         public Direction direction { get { return m_Direction; } set { m_Direction = value; UpdateVisuals(); } }
         public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); UpdateVisuals(); } }
-        public float value
-        {
-            get { float v = m_Value; return numberOfSteps > 1 ? Mathf.Round(v * (numberOfSteps - 1)) / (numberOfSteps - 1) : v; }
-            set { Set(value); }
-        }
+        public float value { get { return m_Value; } set { Set(value); } }
         public virtual void SetValueWithoutNotify(float input) { Set(input, false); }
 
         int Axis { get { return m_Direction == Direction.LeftToRight || m_Direction == Direction.RightToLeft ? 0 : 1; } }
@@ -423,7 +385,7 @@ namespace UnityEngine.UI
         public override void OnMove(AxisEventData eventData)
         {
             if (!IsActive() || !IsInteractable()) { base.OnMove(eventData); return; }
-            float step = numberOfSteps > 1 ? 1f / (numberOfSteps - 1) : .1f;
+            const float step = .1f;
             bool horizontal = Axis == 0;
             switch (eventData.moveDir)
             {
@@ -452,19 +414,18 @@ namespace UnityEngine.UI
         public class ScrollRectEvent : UnityEvent<Vector2> { }
 
         public RectTransform content, viewport;
-        public bool horizontal = true, vertical = true, inertia = true;
+        public bool horizontal = true, vertical = true;
         public MovementType movementType = MovementType.Elastic;
-        public float elasticity = .1f, decelerationRate = .135f, scrollSensitivity = 1f;
+        public float scrollSensitivity = 1f;
         public ScrollbarVisibility horizontalScrollbarVisibility, verticalScrollbarVisibility;
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
         Scrollbar m_HorizontalScrollbar, m_VerticalScrollbar;
-        Vector2 m_PointerStartLocalCursor, m_ContentStartPosition, m_PrevPosition, m_Velocity;
+        Vector2 m_PointerStartLocalCursor, m_ContentStartPosition, m_PrevPosition;
         Vector2 viewMin, viewMax, contentMin, contentMax;
         bool m_Dragging, m_HasPrev;
 
         public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { Hook(m_HorizontalScrollbar, value, v => SetNormalizedPosition(v, 0)); m_HorizontalScrollbar = value; } }
         public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { Hook(m_VerticalScrollbar, value, v => SetNormalizedPosition(v, 1)); m_VerticalScrollbar = value; } }
-        public Vector2 velocity { get { return m_Velocity; } set { m_Velocity = value; } }
 
         readonly Dictionary<Scrollbar, UnityAction<float>> hooks = new Dictionary<Scrollbar, UnityAction<float>>();
         void Hook(Scrollbar old, Scrollbar next, UnityAction<float> call)
@@ -524,7 +485,8 @@ namespace UnityEngine.UI
             if (position != content.anchoredPosition) { content.anchoredPosition = position; UpdateBounds(); }
         }
 
-        public virtual void StopMovement() { m_Velocity = Vector2.zero; }
+        // The content moves only while dragged or scrolled (no inertia here), so nothing is left to stop.
+        public virtual void StopMovement() { }
 
         public virtual void OnScroll(PointerEventData data)
         {
@@ -540,7 +502,7 @@ namespace UnityEngine.UI
             UpdateScrollbars();
         }
 
-        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { if (eventData.button == PointerEventData.InputButton.Left) m_Velocity = Vector2.zero; }
+        public virtual void OnInitializePotentialDrag(PointerEventData eventData) { }
 
         public virtual void OnBeginDrag(PointerEventData eventData)
         {
@@ -634,7 +596,6 @@ namespace UnityEngine.UI
             get { UpdateBounds(); return new Vector2(NormalizedPosition(0), NormalizedPosition(1)); }
             set { SetNormalizedPosition(value.x, 0); SetNormalizedPosition(value.y, 1); }
         }
-        public float horizontalNormalizedPosition { get { UpdateBounds(); return NormalizedPosition(0); } set { SetNormalizedPosition(value, 0); } }
         public float verticalNormalizedPosition { get { UpdateBounds(); return NormalizedPosition(1); } set { SetNormalizedPosition(value, 1); } }
     }
 
@@ -665,13 +626,12 @@ namespace UnityEngine.UI
         public Graphic placeholder { get { return m_Placeholder; } set { m_Placeholder = value; UpdateLabel(); } }
         public int characterLimit { get { return m_CharacterLimit; } set { m_CharacterLimit = Mathf.Max(0, value); SetText(m_Text, true); } }
         public LineType lineType { get { return m_LineType; } set { m_LineType = value; SetText(m_Text, true); } }
-        public bool multiLine { get { return m_LineType != LineType.SingleLine; } }
         public bool isFocused { get { return m_Focused; } }
 
         void SetText(string value, bool sendCallback)
         {
             value = value ?? "";
-            if (!multiLine) value = value.Replace("\r", "").Replace("\n", "");
+            if (m_LineType == LineType.SingleLine) value = value.Replace("\r", "").Replace("\n", "");
             if (m_CharacterLimit > 0 && value.Length > m_CharacterLimit) value = value.Substring(0, m_CharacterLimit);
             if (m_Text == value) return;
             m_Text = value;
