@@ -1,8 +1,8 @@
 /*
  * Tests of the game's standalone rules: path finding, transport escrow and fares, the economy's
  * all-or-nothing transfers, day schedules and night light, the local model's reply protocol and
- * endpoint guard, conversation checks, paging, habitat limits, border conflicts and the structure
- * catalog.
+ * endpoint guard, conversation checks, paging, habitat limits, border conflicts, the structure
+ * catalog and the Spanish interface table shipped beside the code.
  */
 using System;
 using System.Collections.Generic;
@@ -254,6 +254,20 @@ namespace DorteRel.Tests
             StructureDefinition barn = StructureCatalog.Get(Tool.StructureBarn);
             Assert.Equal((5, 1, false), (barn.group, barn.style, barn.residential));
             Assert.Null(StructureCatalog.Get(Tool.Inspect));
+        }
+    }
+
+    public class LocaleTests
+    {
+        [Fact]
+        public void SpanishComesFromTheShippedTableAndOtherLanguagesFallBackToEnglish()
+        {
+            Locale061.Load("es");
+            Assert.Equal("es", Locale061.Language);
+            Assert.Equal("Cerrar la visita", Locale061.Text("Close tour"));
+            Assert.Equal("No entry here", Locale061.Text("No entry here"));
+            Locale061.Load("fr");
+            Assert.Equal(("en", "Close tour"), (Locale061.Language, Locale061.Text("Close tour")));
         }
     }
 }
