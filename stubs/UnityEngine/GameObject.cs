@@ -70,7 +70,13 @@ namespace UnityEngine
         public Component GetComponent(Type type) { foreach (var c in components) if (type.IsInstanceOfType(c)) return c; return null; }
         public T GetComponent<T>() { foreach (var c in components) if (c is T t) return t; return default; }
         public T[] GetComponents<T>() => components.OfType<T>().ToArray();
-        public T GetComponentInChildren<T>() { var l = new List<T>(); Collect(transformComponent, false, l, true); return l.Count > 0 ? l[0] : default; }
+        // As Unity: this object is always searched, then the children that are active themselves.
+        public T GetComponentInChildren<T>()
+        {
+            foreach (var c in components) if (c is T x) return x;
+            foreach (var ch in transformComponent.children) if (ch.gameObject.activeSelf && ch.gameObject.GetComponentInChildren<T>() is T found) return found;
+            return default;
+        }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
         public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(transformComponent, includeInactive, l, false); return l.ToArray(); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); Collect(transformComponent, includeInactive, results, false); }

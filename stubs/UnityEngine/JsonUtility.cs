@@ -70,7 +70,7 @@ namespace UnityEngine
                 if (v != null) foreach (var item in (IEnumerable)v) WriteValue(w, e, item, depth);
                 w.WriteEndArray();
             }
-            else WriteObject(w, v ?? Activator.CreateInstance(t, true), depth + 1);
+            else WriteObject(w, v ?? New(t), depth + 1);
         }
 
         public static T FromJson<T>(string json) => (T)FromJson(json, typeof(T));
@@ -81,7 +81,7 @@ namespace UnityEngine
             try { root = JsonNode.Parse(json); }
             catch (JsonException e) { throw new ArgumentException("JSON parse error: " + e.Message, e); }
             if (!(root is JsonObject o)) throw new ArgumentException("JSON must represent an object type.");
-            return ReadObject(o, Activator.CreateInstance(type, true));
+            return ReadObject(o, New(type));
         }
 
         static object ReadObject(JsonObject o, object target)
@@ -106,9 +106,12 @@ namespace UnityEngine
                 if (t.IsArray) { var arr = Array.CreateInstance(e, items.Count); for (int i = 0; i < items.Count; i++) arr.SetValue(items[i], i); return arr; }
                 var list = (IList)Activator.CreateInstance(t); foreach (var i in items) list.Add(i); return list;
             }
-            return node is JsonObject o ? ReadObject(o, current ?? Activator.CreateInstance(t, true)) : current;
+            return node is JsonObject o ? ReadObject(o, current ?? New(t)) : current;
         }
 
-        static object Default(Type t) => t == typeof(string) ? "" : Activator.CreateInstance(t, true);
+        static object Default(Type t) => t == typeof(string) ? "" : New(t);
+        // As Unity, a class without a parameterless constructor is still made, with no constructor run.
+        static object New(Type t) => t.IsValueType || t.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+            ? Activator.CreateInstance(t, true) : System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(t);
     }
 }
