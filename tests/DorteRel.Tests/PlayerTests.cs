@@ -6,6 +6,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 namespace DorteRel.Tests
@@ -48,6 +49,19 @@ namespace DorteRel.Tests
         {
             string screen = Play("frames 60;click Let life begin;frames 10;screen");
             Assert.Contains("FOUNDATIONS OF YOUR UNIVERSE", screen);
+            Assert.DoesNotContain("Exception", screen);
+        }
+
+        [Fact]
+        public void AScenarioStartsALivingWorldWhoseClockRuns()
+        {
+            string screen = Play("frames 60;screen;click Let life begin;screen;click Choose scenario;screen;click Mixed village;frames 300;screen;click Close tour;wait 30;screen");
+            int world = screen.IndexOf("World 1 · 100×100");
+            Assert.True(world >= 0, screen);
+            Assert.Matches(@"[1-9]\d* life · \d+/\d+ structures", screen);
+            string[] clocks = System.Text.RegularExpressions.Regex.Matches(screen, @"Year 1 · Day \d+ / \w+ · \d\d:\d\d").Select(m => m.Value).ToArray();
+            Assert.Equal(2, clocks.Length);
+            Assert.NotEqual(clocks[0], clocks[1]);
             Assert.DoesNotContain("Exception", screen);
         }
     }
