@@ -64,5 +64,17 @@ namespace DorteRel.Tests
             Assert.NotEqual(clocks[0], clocks[1]);
             Assert.DoesNotContain("Exception", screen);
         }
+
+        [Fact]
+        public void APointerStrokeOnTheWorldPaintsAndUndoTakesItBack()
+        {
+            string screen = Play("frames 60;screen;click Let life begin;screen;click Choose scenario;screen;click Mixed village;frames 300;screen;click Close tour;screen;click Pause;screen;click Life;screen;click Human;screen;"
+                + "point 900 600 move;point 900 600 down;point 900 600 up;frames 5;screen;click Undo;frames 5;screen");
+            int[] life = System.Text.RegularExpressions.Regex.Matches(screen, @"(\d+) life · ").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
+            int before = life[life.Length - 3];
+            Assert.Equal(before + 1, life[life.Length - 2]);
+            Assert.Equal(before, life[life.Length - 1]);
+            Assert.DoesNotContain("Exception", screen);
+        }
     }
 }
