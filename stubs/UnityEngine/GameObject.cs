@@ -78,13 +78,13 @@ namespace UnityEngine
             return default;
         }
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
-        public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(transformComponent, includeInactive, l, false); return l.ToArray(); }
-        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); Collect(transformComponent, includeInactive, results, false); }
-        static void Collect<T>(Transform t, bool inactive, List<T> into, bool first)
+        public T[] GetComponentsInChildren<T>(bool includeInactive) { var l = new List<T>(); Collect(transformComponent, includeInactive, l); return l.ToArray(); }
+        public void GetComponentsInChildren<T>(bool includeInactive, List<T> results) { results.Clear(); Collect(transformComponent, includeInactive, results); }
+        static void Collect<T>(Transform t, bool inactive, List<T> into)
         {
             if (!inactive && !t.gameObject.activeInHierarchy) return;
-            foreach (var c in t.gameObject.components) if (c is T x) { into.Add(x); if (first) return; }
-            foreach (var ch in t.children) { Collect(ch, inactive, into, first); if (first && into.Count > 0) return; }
+            foreach (var c in t.gameObject.components) if (c is T x) into.Add(x);
+            foreach (var ch in t.children) Collect(ch, inactive, into);
         }
         public T GetComponentInParent<T>()
         {
