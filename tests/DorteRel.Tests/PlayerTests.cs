@@ -65,14 +65,16 @@ namespace DorteRel.Tests
             Assert.DoesNotContain("Exception", screen);
         }
 
+        // Each world is generated afresh, so one cell may be water: the stroke crosses several cells,
+        // a few frames apart to pass the drag rate limit, and one Undo takes the whole stroke back.
         [Fact]
         public void APointerStrokeOnTheWorldPaintsAndUndoTakesItBack()
         {
             string screen = Play("frames 60;screen;click Let life begin;screen;click Choose scenario;screen;click Mixed village;frames 300;screen;click Close tour;screen;click Pause;screen;click Life;screen;click Human;screen;"
-                + "point 900 600 move;point 900 600 down;point 900 600 up;frames 5;screen;click Undo;frames 5;screen");
+                + "point 900 600 move;point 900 600 down;frames 6;point 1000 600;frames 6;point 1100 600;frames 6;point 1100 500;frames 6;point 1000 500;frames 6;point 900 500 up;frames 5;screen;click Undo;frames 5;screen");
             int[] life = System.Text.RegularExpressions.Regex.Matches(screen, @"(\d+) life · ").Select(m => int.Parse(m.Groups[1].Value)).ToArray();
             int before = life[life.Length - 3];
-            Assert.Equal(before + 1, life[life.Length - 2]);
+            Assert.True(life[life.Length - 2] > before, screen);
             Assert.Equal(before, life[life.Length - 1]);
             Assert.DoesNotContain("Exception", screen);
         }
