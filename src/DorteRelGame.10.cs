@@ -236,10 +236,7 @@ namespace DorteRel.Reborn
         /// are open, or while an `InputField` holds the selection.
         /// </summary>
         bool WorldKeysAllowed() { var selected = EventSystem.current; return settingsRoot == null && conversationRoot == null && (selected == null || selected.currentSelectedGameObject == null || selected.currentSelectedGameObject.GetComponent<InputField>() == null) && speciesBrowser == null && researchRoot == null && (quickMenu == null || !quickMenu.activeSelf) && (ruleRoot == null || !ruleRoot.activeSelf); }
-        /// <summary>
-        /// The `Monster`..`Mice` range depends on those `Tool` values being declared contiguously.
-        /// </summary>
-        static bool SingleCellTool(Tool t) => WorldState.DisasterTool(t)||t==Tool.HorseCarriage||(t>=Tool.Monster&&t<=Tool.Mice)||WorldState.IsBuildingTool(t)||t==Tool.Hut||t==Tool.Heal||t==Tool.Lightning||t==Tool.Erase||t==Tool.Food||t==Tool.Rain||t==Tool.Snowfall||t==Tool.Sunshine;
+        static bool SingleCellTool(Tool t) => WorldState.DisasterTool(t)||t==Tool.HorseCarriage||WorldState.IsBuildingTool(t)||t==Tool.Hut||t==Tool.Heal||t==Tool.Lightning||t==Tool.Erase||t==Tool.Food||t==Tool.Rain||t==Tool.Snowfall||t==Tool.Sunshine;
         Tool[] PowerPage() => DockCategories.Page(PowerCatalog.Tools(powerGroup), powersPage);
         void PowerPager()
         {

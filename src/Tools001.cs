@@ -89,8 +89,7 @@ namespace DorteRel.Reborn
         StructureLaboratory, StructureAirport, StructureRailStation,
         DirtRoad, StoneRoad, GravelRoad, HorseCarriage,
         Tsunami, Hurricane, VolcanicEruption, AlienInvasion,
-        Bicycle, Motorcycle, RidingHorse, FlyingCar, FreightTruck, Ferry, StructureBusStop,
-        Monster, Mice
+        Bicycle, Motorcycle, RidingHorse, FlyingCar, FreightTruck, Ferry, StructureBusStop
     }
 
     /// <summary>
