@@ -352,8 +352,7 @@ namespace DorteRel.Reborn
         /// </summary>
         static void AddFaithArchitecture062(SurfaceMesh m,Bounds body,FaithRenderMetadata062 faith)
         {
-            var palette=new[]{C(178,191,186),C(112,159,137),C(192,112,78),C(137,115,79),
-                C(105,140,174),C(208,177,104),C(198,189,167),C(169,140,178)};
+            var palette=faithMapColors062;
             var roofColor=palette[Mathf.Clamp(faith.palette,0,palette.Length-1)];
             var roofColor2=C(217,207,176);
             var accent=C(218,181,94);
