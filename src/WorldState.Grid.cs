@@ -173,9 +173,9 @@ namespace DorteRel.Reborn
         public float DisasterRisk061(int cell)
         {
             if (disasters == null || tiles == null || !GridValid(cell)) return 0;
-            float risk = 0; var at = new Vector2(GridX(cell), GridZ(cell));
+            float risk = 0;
             foreach (WorldDisaster d in disasters)
-                if (d != null) risk = Mathf.Max(risk, ResilienceRules061.Hazard((DisasterCenter(d) - at).sqrMagnitude, 6 - d.kind, d.duration - d.age, d.kind, tiles[cell].elevation));
+                if (d != null) risk = Mathf.Max(risk, DisasterHazard(d, cell));
             return risk;
         }
     }

@@ -659,13 +659,17 @@ namespace DorteRel.Reborn
                 if (d.pulse >= 1 && d.kind <= 2)
                 {
                     d.pulse = 0;
-                    foreach (Person p in life) { float risk = DisasterRisk061(GridCell(p.x, p.z)); if (risk > 0 && (p.hp -= risk * 8) <= 0) p.action = "Died in a disaster"; }
-                    foreach (Hut h in huts) if (h.hp > 0) { float risk = DisasterRisk061(h.cell); if (risk > 0) { h.disasterDamaged061 = true; if ((h.hp -= risk * 6) <= 0) Collapse(h); } }
+                    // A pulse strikes with its own disaster's hazard alone.
+                    foreach (Person p in life) { float risk = DisasterHazard(d, GridCell(p.x, p.z)); if (risk > 0 && (p.hp -= risk * 8) <= 0) p.action = "Died in a disaster"; }
+                    foreach (Hut h in huts) if (h.hp > 0) { float risk = DisasterHazard(d, h.cell); if (risk > 0) { h.disasterDamaged061 = true; if ((h.hp -= risk * 6) <= 0) Collapse(h); } }
                     if (d.kind == 2 && GridValid(d.cell) && tiles[d.cell].burn <= 0) { tiles[d.cell].burn = 1; revision++; }
                 }
                 if (d.age >= d.duration) disasters.RemoveAt(i);
             }
         }
+
+        /// <summary>The hazard of one disaster at the cell; DisasterRisk061 takes the highest of these.</summary>
+        float DisasterHazard(WorldDisaster d, int cell) => !GridValid(cell) ? 0 : ResilienceRules061.Hazard((DisasterCenter(d) - new Vector2(GridX(cell), GridZ(cell))).sqrMagnitude, 6 - d.kind, d.duration - d.age, d.kind, tiles[cell].elevation);
 
         /// <summary>Vehicles with a route drive it back and forth along road, rail or air.</summary>
         void StepVehicles(float dt)
