@@ -25,18 +25,21 @@ namespace DorteRel.Reborn
         {
             int cells = tiles != null ? GridSize * GridSize : 0;
             if (hutById != null && ReferenceEquals(indexedHuts, huts) && indexedHutCount == huts.Count && indexedHutRevision == revision && hutAtCell.Length == cells) return;
-            hutById = new Dictionary<int, Hut>(); hutAtCell = new Hut[cells];
+            // The storage is reused; the cell array is made anew only when the grid size changed.
+            if (hutById == null) hutById = new Dictionary<int, Hut>(); else hutById.Clear();
+            if (hutAtCell == null || hutAtCell.Length != cells) hutAtCell = new Hut[cells]; else Array.Clear(hutAtCell, 0, cells);
             indexedHuts = huts; indexedHutCount = huts.Count; indexedHutRevision = revision;
             foreach (Hut h in huts)
             {
                 if (h == null) continue;
                 hutById[h.id] = h;
-                if (!GridValid(h.cell)) continue;
+                // Without tiles there are no cells to index.
+                if (cells == 0 || !GridValid(h.cell)) continue;
                 int x0 = GridX(h.cell), z0 = GridZ(h.cell);
                 for (int z = z0; z < Math.Min(GridSize, z0 + Math.Max(1, h.footprintDepth)); z++)
                     for (int x = x0; x < Math.Min(GridSize, x0 + Math.Max(1, h.footprintWidth)); x++)
                     {
-                        int c = GridId(x, z); if (c >= cells) continue;
+                        int c = GridId(x, z);
                         if (hutAtCell[c] == null || hutAtCell[c].hp <= 0) hutAtCell[c] = h;
                     }
             }
@@ -135,7 +138,7 @@ namespace DorteRel.Reborn
             Hut h = new Hut { id = id, cell = cell, footprintWidth = size.x, footprintDepth = size.y, name = BuildingName(t), catalogTool = t == Tool.Hut ? 0 : (int)t, kiln = t == Tool.ClayKiln, market = t == Tool.TradingPost };
             int nearest = int.MaxValue;
             foreach (Village v in villages) { int d = Distance(v.anchor, cell); if (d <= 12 && d < nearest) { nearest = d; h.village = v.id; } }
-            if (ProceduralCraft && IsResidential(h)) h.proceduralShape = HouseShape(h);
+            h.proceduralShape = HouseShape(h);
             return h;
         }
 

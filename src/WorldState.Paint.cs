@@ -59,7 +59,7 @@ namespace DorteRel.Reborn
             {
                 if (h != null) return "A building stands here.";
                 if (!Land(cell) && (!RoadTool(tool) || !NearLand(cell))) return RoadTool(tool) ? "Roads cross water only as bridges from the shore." : "Tracks and runways need dry land.";
-                int layer = tool == Tool.RailTrack ? 2 : tool == Tool.Runway ? 4 : 1;
+                int layer = TransportLayer(tool);
                 return (t.transport & layer) != 0 && (layer != 1 || t.roadSurface == RoadSurface(tool)) ? "This transport is already here." : null;
             }
             if (tool == Tool.RemoveTransport) return t.transport == 0 ? "There is no road, track or runway here." : null;
@@ -77,6 +77,8 @@ namespace DorteRel.Reborn
             return null;
         }
 
+        /// <summary>The transport bit a road (1), rail track (2) or runway (4) tool lays.</summary>
+        static int TransportLayer(Tool t) => t == Tool.RailTrack ? 2 : t == Tool.Runway ? 4 : 1;
         static int RoadSurface(Tool t) => t == Tool.DirtRoad ? 1 : t == Tool.StoneRoad ? 2 : t == Tool.GravelRoad ? 3 : 0;
         bool NearLand(int cell) { for (int k = 0; k < 4; k++) { int n = Neighbour(cell, k); if (n >= 0 && Land(n)) return true; } return false; }
         static int TraitId(string name) { for (int i = 0; i < Traits.Length; i++) if (Traits[i].name == name) return i; return -1; }
@@ -100,7 +102,7 @@ namespace DorteRel.Reborn
             }
             if (RoadTool(tool) || tool == Tool.RailTrack || tool == Tool.Runway)
             {
-                t.transport |= tool == Tool.RailTrack ? 2 : tool == Tool.Runway ? 4 : 1;
+                t.transport |= TransportLayer(tool);
                 if (RoadTool(tool)) { t.roadSurface = RoadSurface(tool); if (!Land(cell)) t.transportBridge = true; }
                 revision++; InvalidateTransitCaches(); return true;
             }
@@ -147,7 +149,8 @@ namespace DorteRel.Reborn
                 for (int k = 0; k < 4; k++) { int n = Neighbour(c, k); if (n >= 0 && !parent.ContainsKey(n) && VehicleCell(kind, n)) { parent[n] = c; queue.Enqueue(n); } }
             }
             var route = new List<int>();
-            for (int c = last; c >= 0; c = parent[c]) route.Insert(0, c);
+            for (int c = last; c >= 0; c = parent[c]) route.Add(c);
+            route.Reverse();
             if (route.Count > 64) route.RemoveRange(64, route.Count - 64);
             return route;
         }
@@ -292,11 +295,14 @@ namespace DorteRel.Reborn
             return false;
         }
 
-        /// <summary>Runs act on every living creature within reach of the cell; true when any changed.</summary>
+        /// <summary>
+        /// Runs act on every living creature within reach of the cell; true when any changed. act
+        /// must not add to or remove from life (the dead stay until ResolveDeaths).
+        /// </summary>
         bool Creatures(int cell, Func<Person, bool> act, float reach = PowerReach)
         {
             float x = GridX(cell), z = GridZ(cell); bool any = false;
-            foreach (Person p in life.ToArray())
+            foreach (Person p in life)
                 if (p != null && p.hp > 0 && (p.x - x) * (p.x - x) + (p.z - z) * (p.z - z) <= reach * reach && act(p)) any = true;
             return any;
         }
@@ -319,9 +325,8 @@ namespace DorteRel.Reborn
         void RemoveBuilding(Hut h)
         {
             huts.Remove(h); businesses059.RemoveAll(b => b.buildingId == h.id); revision++;
-            foreach (Person p in life) { if (p.home == h.id) p.home = -1; if (p.employmentBuilding == h.id) p.employmentBuilding = -1; }
+            Evict(h);
             foreach (TransportVehicle v in vehicles) if (v.ownerHome == h.id) v.ownerHome = -1;
-            InvalidateHouseholdIndex();
         }
     }
 }

@@ -218,7 +218,14 @@ namespace DorteRel.Reborn
         void Collapse(Hut h)
         {
             h.hp = 0; revision++; Visual("Structure collapse", h.cell); Sound("stone", GridX(h.cell), GridZ(h.cell));
+            Evict(h);
+        }
+
+        /// <summary>Residents and workers of h lose it as home and workplace.</summary>
+        void Evict(Hut h)
+        {
             foreach (Person p in life) { if (p.home == h.id) p.home = -1; if (p.employmentBuilding == h.id) p.employmentBuilding = -1; }
+            InvalidateHouseholdIndex();
         }
 
         /// <summary>The nearest cell within radius (searched ring by ring) that passes the test, or -1.</summary>
@@ -244,8 +251,12 @@ namespace DorteRel.Reborn
             foreach (Person p in life)
             {
                 if (p == null || p.hp <= 0 || p.species != Species.Human || p.age >= AdultAge(p)) continue;
-                foreach (int parentId in new[] { p.parent, p.otherParent, p.adoptiveGuardian })
-                    if (parentId >= 0 && (!neediestChild.TryGetValue(parentId, out Person old) || Math.Max(old.hunger, old.thirst) < Math.Max(p.hunger, p.thirst))) neediestChild[parentId] = p;
+                Offer(p.parent, p); Offer(p.otherParent, p); Offer(p.adoptiveGuardian, p);
+            }
+
+            void Offer(int parentId, Person child)
+            {
+                if (parentId >= 0 && (!neediestChild.TryGetValue(parentId, out Person old) || Math.Max(old.hunger, old.thirst) < Math.Max(child.hunger, child.thirst))) neediestChild[parentId] = child;
             }
         }
 
@@ -265,7 +276,7 @@ namespace DorteRel.Reborn
         int Travel(Person p, int goal, float dt, float speed)
         {
             int here = GridCell(p.x, p.z);
-            if (here == goal || (Math.Abs(GridX(here) - GridX(goal)) + Math.Abs(GridZ(here) - GridZ(goal)) == 1 && !Land(goal))) { p.route.Clear(); p.target = -1; p.waitingForRoute = false; return 1; }
+            if (here == goal || (Distance(here, goal) == 1 && !Land(goal))) { p.route.Clear(); p.target = -1; p.waitingForRoute = false; return 1; }
             if (!rules.motion) return 0;
             if (p.target != goal || p.route.Count == 0)
             {
@@ -370,39 +381,46 @@ namespace DorteRel.Reborn
             HumanGoalPolicy.Record(intent, done, -1, -1, result > 0, time, step.label);
             intent.lastOutcome = (result > 0 ? "Done: " : "Failed: ") + step.label;
             intent.goal = HumanGoal.None; intent.steps.Clear(); intent.step = 0; p.workAction = "";
+            ReleaseClaim(p, intent);
+        }
+
+        /// <summary>Gives up the task target the plan holds, if any.</summary>
+        void ReleaseClaim(Person p, HumanIntent intent)
+        {
             if (intent.claimTarget >= 0) { taskClaims.Release(intent.claimKind, intent.claimTarget, p.id); intent.claimTarget = -1; }
         }
 
         /// <summary>Turns a chosen goal into plan steps; the household recipes come from HumanPlanRecipes.</summary>
         void Plan(Person p, HumanIntent intent, HumanGoal goal, HumanSituation s)
         {
-            if (intent.claimTarget >= 0) { taskClaims.Release(intent.claimKind, intent.claimTarget, p.id); intent.claimTarget = -1; }
+            ReleaseClaim(p, intent);
             intent.goal = goal; intent.steps.Clear(); intent.step = 0; intent.startedAt = time; intent.replans++;
             int cell = GridCell(p.x, p.z); Hut home = p.home >= 0 ? HomeById(p.home) : null;
             p.goal = goal == HumanGoal.None ? "" : goal.ToString(); intent.reason = p.goal;
-            int food = Nearest(cell, 8, c => (tiles[c].food >= 1 || tiles[c].farmReady) && Land(c) && taskClaims.CanTake(1, c, p.id, time));
+            // Only eating, supplying the home and feeding a child look for food on the ground.
+            int NearestFood() => Nearest(cell, 8, c => (tiles[c].food >= 1 || tiles[c].farmReady) && Land(c) && taskClaims.CanTake(1, c, p.id, time));
             HumanPlanStep single = null;
             switch (goal)
             {
                 case HumanGoal.Eat:
                     single = p.food > 0 ? new HumanPlanStep { action = HumanPlanAction.EatCarried, cell = cell, label = "Eat carried food" }
                         : s.hasHome && home.food >= 1 ? new HumanPlanStep { action = HumanPlanAction.EatAtHome, cell = home.cell, home = home.id, label = "Eat at home" }
-                        : new HumanPlanStep { action = HumanPlanAction.ForageMeal, cell = food, label = "Find something to eat" }; break;
+                        : new HumanPlanStep { action = HumanPlanAction.ForageMeal, cell = NearestFood(), label = "Find something to eat" }; break;
                 case HumanGoal.Drink:
                     single = p.water > 0 ? new HumanPlanStep { action = HumanPlanAction.DrinkCarried, cell = cell, label = "Drink carried water" }
                         : new HumanPlanStep { action = HumanPlanAction.DrinkSource, cell = Nearest(cell, 12, c => Land(c) && WaterBeside(c)), label = "Drink at a water source" }; break;
                 case HumanGoal.Rest: single = new HumanPlanStep { action = HumanPlanAction.Sleep, cell = s.hasHome && Distance(cell, home.cell) < 10 ? home.cell : cell, label = "Sleep" }; break;
-                case HumanGoal.SupplyHome: if (s.hasHome) HumanPlanRecipes.SupplyHome(intent, p.food, food, home.cell, home.id); break;
+                case HumanGoal.SupplyHome: if (s.hasHome) HumanPlanRecipes.SupplyHome(intent, p.food, NearestFood(), home.cell, home.id); break;
                 case HumanGoal.Care:
                     if (neediestChild.TryGetValue(p.id, out Person child))
                     {
                         bool water = child.thirst > child.hunger; int childCell = GridCell(child.x, child.z);
-                        int source = water ? Nearest(cell, 12, c => Land(c) && WaterBeside(c)) : s.hasHome && home.food >= 2 ? home.cell : food;
+                        int source = water ? Nearest(cell, 12, c => Land(c) && WaterBeside(c)) : s.hasHome && home.food >= 2 ? home.cell : NearestFood();
                         HumanPlanRecipes.Care(intent, water, water ? p.water : p.food, source, water || !s.hasHome || home.food < 2 ? -1 : home.id, childCell, child.id, child.name);
                     }
                     break;
                 case HumanGoal.Shelter:
-                    single = new HumanPlanStep { action = HumanPlanAction.ShelterWork, cell = p.wood >= HutTimber ? Nearest(cell, 6, c => FootprintIssue(Tool.Hut, c) == null) : Nearest(cell, 10, c => tiles[c].wood >= 2 && taskClaims.CanTake(2, c, p.id, time)), label = "Build a home" }; break;
+                    single = new HumanPlanStep { action = HumanPlanAction.ShelterWork, cell = p.wood >= HutTimber ? HutSite(cell) : Nearest(cell, 10, c => tiles[c].wood >= 2 && taskClaims.CanTake(2, c, p.id, time)), label = "Build a home" }; break;
                 case HumanGoal.Work:
                     Hut work = p.employmentBuilding >= 0 ? HomeById(p.employmentBuilding) : null;
                     single = new HumanPlanStep { action = HumanPlanAction.UsefulWork, cell = work != null && work.hp > 0 ? work.cell : Nearest(cell, 10, c => (tiles[c].wood >= 2 || tiles[c].stones >= 1 || tiles[c].sticks >= 1) && taskClaims.CanTake(2, c, p.id, time)), home = work?.id ?? -1, label = "Work" }; break;
@@ -424,6 +442,8 @@ namespace DorteRel.Reborn
         /// <summary>Ids in Traits of the traits the tick obeys.</summary>
         const int ImmortalTrait = 18, InvulnerableTrait = 19, FireproofTrait = 20, EverfedTrait = 73, WaterlessTrait = 74, SleeplessTrait = 75;
         int Distance(int a, int b) => Math.Abs(GridX(a) - GridX(b)) + Math.Abs(GridZ(a) - GridZ(b));
+        /// <summary>The nearest cell within 6 where a hut fits, or -1.</summary>
+        int HutSite(int cell) => Nearest(cell, 6, c => FootprintIssue(Tool.Hut, c) == null);
         bool WaterBeside(int c) { for (int k = 0; k < 4; k++) { int n = Neighbour(c, k); if (n >= 0 && !Land(n) && DrinkingSource(n)) return true; } return DrinkingSource(c); }
         int WanderCell(int cell, int radius)
         {
@@ -482,7 +502,7 @@ namespace DorteRel.Reborn
                         float chop = Math.Min(t.wood, dt * 1.5f); t.wood -= chop; p.wood += chop; t.stump = Math.Max(t.stump, 1); p.action = p.workAction = "Chopping wood";
                         if (Chance < dt) { Visual("Chopping wood", step.cell, p.heading, p.id); Sound("wood", p.x, p.z); }
                         if (p.wood < HutTimber) return 0;
-                        step.cell = Nearest(step.cell, 6, c => FootprintIssue(Tool.Hut, c) == null); return step.cell < 0 ? -1 : 0;
+                        step.cell = HutSite(step.cell); return step.cell < 0 ? -1 : 0;
                     }
                     {
                         Hut hut = Build(step.cell, false, Tool.Hut); if (hut == null) return -1;
@@ -533,7 +553,7 @@ namespace DorteRel.Reborn
         /// <summary>One working moment at a business: it runs the first recipe its stock allows.</summary>
         void Work(Hut site, float dt)
         {
-            BusinessEconomy059 b = businesses059.Find(x => x.buildingId == site.id);
+            BusinessEconomy059 b = Business(site, false);
             if (b == null) return;
             b.lastActive = time; b.services += dt;
             if (time - b.lastEconomyAt059 < 6) return;
@@ -591,8 +611,8 @@ namespace DorteRel.Reborn
         void StepBirths(Person p, float dt, bool human, AnimalProfile profile)
         {
             if (!p.female || p.age < AdultAge(p) || p.hp < 50 || p.hunger > 70) return;
-            if (human && p.age > 45) return;
-            float term = human ? 3f * DayLength : Math.Max(DayLength, profile.birthInterval);
+            if (PastFertility(p)) return;
+            float term = PregnancyTerm(human, profile);
             if (p.pregnancy > 0)
             {
                 p.pregnancy += biologicalPacing.ReproductiveElapsed(dt);
@@ -627,6 +647,14 @@ namespace DorteRel.Reborn
             if (mate == null || Math.Abs(mate.x - p.x) + Math.Abs(mate.z - p.z) > 6) return;
             p.pregnancy = .001f; p.expectantPartner = mate.id;
         }
+
+        /// <summary>
+        /// How long a pregnancy lasts: three days for humans, and for animals the profile's birth
+        /// interval but at least a day.
+        /// </summary>
+        float PregnancyTerm(bool human, AnimalProfile profile) => human ? 3f * DayLength : Math.Max(DayLength, profile.birthInterval);
+        /// <summary>Humans older than 45 neither conceive nor carry a pregnancy further.</summary>
+        static bool PastFertility(Person p) => p.species == Species.Human && p.age > 45;
 
         void StepNests(float dt)
         {

@@ -119,9 +119,9 @@ namespace DorteRel.Reborn
         public string ReproductionSummary(Person p)
         {
             bool human = p.species == Species.Human;
-            float term = human ? 3f * DayLength : Math.Max(DayLength, Profile(p).birthInterval);
+            float term = PregnancyTerm(human, Profile(p));
             string state = p.pregnancy > 0 ? "Expecting: " + Pct(Mathf.Clamp01(p.pregnancy / term))
-                : p.nursing > 0 ? "Nursing young" : !p.female ? "Male" : p.age < AdultAge(p) ? "Not yet mature" : human && p.age > 45 ? "Past fertility" : "Fertile";
+                : p.nursing > 0 ? "Nursing young" : !p.female ? "Male" : p.age < AdultAge(p) ? "Not yet mature" : PastFertility(p) ? "Past fertility" : "Fertile";
             return state + "\nMature at " + AdultAge(p).ToString("0.#") + " years\nReproduction pace ×" + BiologicalPacing.SafeScale(biologicalPacing.reproductionScale).ToString("0.##");
         }
 
