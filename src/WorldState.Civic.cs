@@ -38,9 +38,10 @@ namespace DorteRel.Reborn
         public Nation NationAt(int cell)
         {
             if (territory == null || cell < 0 || cell >= territory.Length || territory[cell] == 0) return null;
-            int id = territory[cell];
-            return nations.Find(n => n.id == id);
+            return NationById(territory[cell]);
         }
+
+        Nation NationById(int id) => nations.Find(n => n.id == id);
 
         public int NationArea(Nation n)
         {
@@ -79,7 +80,7 @@ namespace DorteRel.Reborn
             foreach (Treaty t in treaties)
             {
                 if (t == null || t.a != n.id && t.b != n.id) continue;
-                Nation other = nations.Find(x => x.id == (t.a == n.id ? t.b : t.a));
+                Nation other = NationById(t.a == n.id ? t.b : t.a);
                 if (other == null) continue;
                 text += "\n" + other.name + ": " + t.status061 + " · trust " + t.trust.ToString("0.00")
                     + (t.status061 == DiplomaticStatus061.Armistice ? " · armistice " + Mathf.CeilToInt(Mathf.Max(0f, t.armisticeUntil061 - time) / DayLength) + " days" : "");
@@ -89,7 +90,7 @@ namespace DorteRel.Reborn
 
         public bool RequestDiplomacy061(int fromNation, int toNation, DiplomaticAction061 action, out string message)
         {
-            Nation from = nations.Find(n => n.id == fromNation), to = nations.Find(n => n.id == toNation);
+            Nation from = NationById(fromNation), to = NationById(toNation);
             if (from == null || to == null || from == to) { message = "Choose two different civilizations."; return false; }
             if (!rules.nations) { message = "Nations are off in the world rules."; return false; }
             Treaty t = TreatyOf(from.id, to.id);
@@ -99,7 +100,7 @@ namespace DorteRel.Reborn
                 || action == DiplomaticAction061.TradePact && (s == DiplomaticStatus061.War || s == DiplomaticStatus061.TradePact || s == DiplomaticStatus061.Alliance)
                 || action == DiplomaticAction061.Alliance && s != DiplomaticStatus061.TradePact)
             { message = "That step does not fit the present relation (" + s + ")" + (action == DiplomaticAction061.DeclareWar && !rules.wars ? " or wars are off" : "") + "."; return false; }
-            if (Envoys.Exists(e => !e.finished && e.from == from.id && e.to == to.id)) { message = "An envoy is already on the way."; return false; }
+            if (Envoys.Exists(e => e.from == from.id && e.to == to.id)) { message = "An envoy is already on the way."; return false; }
             if (from.treasury < EnvoyCost) { message = from.name + " cannot fund an envoy."; return false; }
             from.treasury -= EnvoyCost;
             Envoys.Add(new CivicEnvoy061 { id = nextId++, from = from.id, to = to.id, person = from.leader, action = action, cashEscrow = EnvoyCost, createdAt = time });
@@ -111,7 +112,7 @@ namespace DorteRel.Reborn
         void ArriveEnvoy(CivicEnvoy061 e)
         {
             e.finished = true;
-            Nation from = nations.Find(n => n.id == e.from), to = nations.Find(n => n.id == e.to);
+            Nation from = NationById(e.from), to = NationById(e.to);
             if (from == null || to == null) return;
             Treaty t = TreatyOf(from.id, to.id);
             CivilizationState061 other = Civic(to);
@@ -143,7 +144,7 @@ namespace DorteRel.Reborn
 
         public bool SetGovernment061(int nationId, Government061 government, out string message)
         {
-            Nation n = nations.Find(x => x.id == nationId);
+            Nation n = NationById(nationId);
             if (n == null) { message = "Civilization not found."; return false; }
             CivilizationState061 c = Civic(n);
             if (c.government == government) { message = n.name + " already has this government."; return false; }
@@ -155,7 +156,7 @@ namespace DorteRel.Reborn
 
         public bool SetCivilPolicy061(int nationId, CivicPolicy061 policy, out string message)
         {
-            Nation n = nations.Find(x => x.id == nationId);
+            Nation n = NationById(nationId);
             if (n == null) { message = "Civilization not found."; return false; }
             Civic(n).policy = policy;
             message = n.name + " adopts the " + policy + " policy; tax " + Mathf.RoundToInt(CivilizationRules061.Tax(policy) * 100f) + "%.";
@@ -192,43 +193,46 @@ namespace DorteRel.Reborn
             c.language = char.ToUpperInvariant(parts[h % 10][0]) + parts[h % 10].Substring(1) + parts[h / 10 % 10] + parts[h / 100 % 10] + " speech";
         }
 
+        /// <summary>A village's citizens at the day's review: how many, how many hungry, and the first adult in life order.</summary>
+        sealed class Census { public int residents, hungry; public Person firstAdult; }
+
         void StepCivic(float dt)
         {
             if (rules.towns) StepCivicProjects(dt);
             if (!rules.nations) return;
             foreach (CivicEnvoy061 e in Envoys)
             {
-                Nation a = nations.Find(n => n.id == e.from), b = nations.Find(n => n.id == e.to);
-                Village va = a == null ? null : villages.Find(v => v.id == a.village), vb = b == null ? null : villages.Find(v => v.id == b.village);
-                float distance = va != null && vb != null && GridValid(va.anchor) && GridValid(vb.anchor) ? Mathf.Abs(GridX(va.anchor) - GridX(vb.anchor)) + Mathf.Abs(GridZ(va.anchor) - GridZ(vb.anchor)) : 0f;
-                if (!e.finished && time - e.createdAt >= 5f + distance * .5f) ArriveEnvoy(e);
+                Nation a = NationById(e.from), b = NationById(e.to);
+                Village va = a == null ? null : VillageById(a.village), vb = b == null ? null : VillageById(b.village);
+                float distance = va != null && vb != null && GridValid(va.anchor) && GridValid(vb.anchor) ? Distance(va.anchor, vb.anchor) : 0f;
+                if (time - e.createdAt >= 5f + distance * .5f) ArriveEnvoy(e);
             }
             envoys.RemoveAll(e => e.finished);
             civicClock += dt;
             if (civicClock < DayLength && territory != null) return;
             civicClock = 0f;
-            Dictionary<int, int> residents = new Dictionary<int, int>();
+            var census = new Dictionary<int, Census>();
             foreach (Person p in life)
             {
                 Hut home = p.hp > 0f && p.species == Species.Human ? HomeById(p.home) : null;
-                if (home != null) residents[home.village] = (residents.TryGetValue(home.village, out int r) ? r : 0) + 1;
+                if (home == null) continue;
+                if (!census.TryGetValue(home.village, out Census s)) census[home.village] = s = new Census();
+                s.residents++;
+                if (p.hunger >= 75f) s.hungry++;
+                if (s.firstAdult == null && p.age >= 18f) s.firstAdult = p;
             }
+            Census Of(int village) => census.TryGetValue(village, out Census found) ? found : new Census();
             foreach (Village v in villages)
-                if (residents.TryGetValue(v.id, out int count) && count >= 6 && !nations.Exists(n => n.village == v.id)) FoundNation(v);
+                if (Of(v.id).residents >= 6 && !nations.Exists(n => n.village == v.id)) FoundNation(v);
             foreach (Nation n in nations)
             {
                 CivilizationState061 c = Civic(n);
-                int population = residents.TryGetValue(n.village, out int r) ? r : 0, hungry = 0;
+                Census s = Of(n.village);
                 Person leader = FindLivingPerson(n.leader);
-                foreach (Person p in life)
-                {
-                    if (!Citizen(p, n.village)) continue;
-                    if (p.hunger >= 75f) hungry++;
-                    if ((leader == null || !Citizen(leader, n.village)) && p.age >= 18f) leader = p;
-                }
-                n.leader = leader != null && Citizen(leader, n.village) ? leader.id : -1;
-                n.treasury += population * CivilizationRules061.Tax(c.policy);
-                c.foodNeed = CivilizationRules061.Need(hungry, population);
+                if (leader == null || !Citizen(leader, n.village)) leader = s.firstAdult;
+                n.leader = leader != null ? leader.id : -1;
+                n.treasury += s.residents * CivilizationRules061.Tax(c.policy);
+                c.foodNeed = CivilizationRules061.Need(s.hungry, s.residents);
                 c.lastReview = time;
             }
             foreach (Treaty t in treaties)
@@ -236,10 +240,10 @@ namespace DorteRel.Reborn
                 if (t == null) continue;
                 if (t.status061 == DiplomaticStatus061.Armistice && t.armisticeUntil061 <= time) { t.status061 = DiplomaticStatus061.Neutral; t.diplomacyVersion061++; }
                 if (t.status061 != DiplomaticStatus061.War || !rules.wars) continue;
-                Nation a = nations.Find(n => n.id == t.a), b = nations.Find(n => n.id == t.b);
+                Nation a = NationById(t.a), b = NationById(t.b);
                 if (a == null || b == null) continue;
                 Civic(a).warWeariness = Mathf.Min(1f, Civic(a).warWeariness + .05f); Civic(b).warWeariness = Mathf.Min(1f, Civic(b).warWeariness + .05f);
-                int side = BorderConflictRules.ChooseAttacker(NationPopulation(a), a.treasury, NationPopulation(b), b.treasury);
+                int side = BorderConflictRules.ChooseAttacker(Of(a.village).residents, a.treasury, Of(b.village).residents, b.treasury);
                 if (side < 0) continue;
                 Nation attacker = side == 0 ? a : b, defender = side == 0 ? b : a;
                 float plunder = Mathf.Min(2f, defender.treasury);
@@ -269,7 +273,7 @@ namespace DorteRel.Reborn
             if (territory == null || territory.Length != side * side) territory = new int[side * side]; else Array.Clear(territory, 0, territory.Length);
             foreach (Nation n in nations)
             {
-                Village v = villages.Find(x => x.id == n.village);
+                Village v = VillageById(n.village);
                 int radius = 3 + (v != null ? v.level : 1);
                 foreach (Hut h in huts)
                 {
@@ -282,27 +286,24 @@ namespace DorteRel.Reborn
             }
         }
 
-        /// <summary>A project works for five times its requiredWork in seconds, then builds near its cell.</summary>
+        /// <summary>
+        /// A project gains a fifth of a unit of work a second, so it takes five times its
+        /// requiredWork in seconds, and once progress reaches requiredWork it builds near its cell.
+        /// </summary>
         void StepCivicProjects(float dt)
         {
             foreach (CivicProject061 c in civicProjects061)
             {
                 if (c.phase >= CivicProjectPhase061.Completed) continue;
                 c.phase = CivicProjectPhase061.Building;
-                c.progress += dt;
-                if (c.progress < c.requiredWork * 5f) continue;
-                Hut built = null;
-                for (int r = 1; r <= 6 && built == null && GridValid(c.cell); r++)
-                    for (int dz = -r; dz <= r && built == null; dz++)
-                        for (int dx = -r; dx <= r && built == null; dx++)
-                        {
-                            int x = GridX(c.cell) + dx, z = GridZ(c.cell) + dz;
-                            if ((Math.Abs(dx) == r || Math.Abs(dz) == r) && x >= 0 && z >= 0 && x < GridSize && z < GridSize) built = Build(GridId(x, z), false, (Tool)c.tool);
-                        }
+                c.progress += dt / 5f;
+                if (c.progress < c.requiredWork) continue;
+                int at = Nearest(c.cell, 6, x => x != c.cell && FootprintIssue((Tool)c.tool, x) == null);
+                Hut built = at >= 0 ? Build(at, false, (Tool)c.tool) : null;
                 c.phase = built != null ? CivicProjectPhase061.Completed : CivicProjectPhase061.Cancelled;
                 if (built == null) continue;
                 built.village = c.village;
-                Nation n = nations.Find(x => x.id == c.nation);
+                Nation n = NationById(c.nation);
                 if (n != null) Civic(n).completedProjects++;
                 if (!string.IsNullOrEmpty(c.faithKey062) && FindFaith062(c.faithKey062) != null && faith062.institutions.Count < FaithRules062.MaxInstitutions)
                     faith062.institutions.Add(new FaithInstitution062 { building = built.id, faithKey = c.faithKey062 });

@@ -60,7 +60,7 @@ namespace DorteRel.Reborn
 
         bool RequestGoal(Person p, HumanGoal goal, int target)
         {
-            if (p == null || p.hp <= 0f || p.species != Species.Human) return false;
+            if (!Resident(p)) return false;
             if (p.humanIntent == null) p.humanIntent = new HumanIntent();
             HumanIntent intent = p.humanIntent;
             intent.requested = goal; intent.requestedUntil = goal == HumanGoal.None ? 0f : time + RequestSeconds;

@@ -143,15 +143,21 @@ namespace DorteRel.Reborn
                 active = active, festival = active && FaithRules062.Festival(AbsoluteDay, d), key = inst.faithKey,
                 label = d != null ? d.institutionName : "Sanctuary", symbol = d != null ? d.symbol : FaithSymbol062.Lantern,
                 architecture = d != null ? d.architecture : FaithArchitecture062.MeetingHall, palette = d != null ? d.palette : 0,
-                revision = inst.revision, attendance = inst.seats.FindAll(s => s.expiresAt > time).Count, capacity = FaithRules062.MaxSeats
+                revision = inst.revision, attendance = Attendance(inst), capacity = FaithRules062.MaxSeats
             };
         }
 
+        /// <summary>Seats still held: a seat counts until it expires, though StepFaith clears expired ones only a few times a day.</summary>
+        int Attendance(FaithInstitution062 inst) => inst.seats.FindAll(s => s.expiresAt > time).Count;
+
+        /// <summary>Changes with the faith, revision, active and festival of FaithBuildingVisual062, without building it.</summary>
         public int FaithVisualKey062(Hut h)
         {
-            FaithRenderMetadata062 v = FaithBuildingVisual062(h);
-            if (v == null) return 0;
-            unchecked { return (int)FaithRules062.Hash(v.key) * 31 + v.revision * 4 + (v.active ? 1 : 0) + (v.festival ? 2 : 0); }
+            FaithInstitution062 inst = FaithInstitution(h);
+            if (inst == null) return 0;
+            FaithDefinition062 d = FindFaith062(inst.faithKey);
+            bool active = h.hp > 0f && FaithActive(d), festival = active && FaithRules062.Festival(AbsoluteDay, d);
+            unchecked { return (int)FaithRules062.Hash(inst.faithKey) * 31 + inst.revision * 4 + (active ? 1 : 0) + (festival ? 2 : 0); }
         }
 
         /// <summary>Funds a sanctuary of the resident's faith in their settlement as a civic project.</summary>
@@ -160,7 +166,7 @@ namespace DorteRel.Reborn
             FaithDefinition062 d = FindFaith062(p?.faith062?.affiliation);
             if (!Resident(p) || d == null) { reason = "Select a living resident who follows a faith."; return false; }
             Hut home = HomeById(p.home);
-            Village v = home == null ? null : villages.Find(x => x.id == home.village);
+            Village v = home == null ? null : VillageById(home.village);
             if (v == null) { reason = p.name + " needs a home in a settlement."; return false; }
             if (civicProjects061.Exists(c => c.village == v.id && c.faithKey062 == d.key && c.phase < CivicProjectPhase061.Completed)) { reason = "A sanctuary for " + d.name + " is already planned here."; return false; }
             Nation n = nations.Find(x => x.village == v.id);
@@ -175,16 +181,24 @@ namespace DorteRel.Reborn
             faithClock += dt;
             if (faithClock < DayLength * .25f) return;
             faithClock = 0f;
-            foreach (FaithInstitution062 inst in faith062.institutions) inst.seats.RemoveAll(s => s.expiresAt <= time);
+            // Seats taken during the pass belong to those who take them, so who is seated can be read once.
+            var seated = new HashSet<int>();
+            foreach (FaithInstitution062 inst in faith062.institutions)
+            {
+                inst.seats.RemoveAll(s => s.expiresAt <= time);
+                foreach (FaithSeat062 s in inst.seats) seated.Add(s.person);
+            }
+            // Standing and of an active faith, in institution order.
+            var open = faith062.institutions.FindAll(i => { Hut b = HomeById(i.building); return b != null && b.hp > 0f && FaithActive(FindFaith062(i.faithKey)); });
             foreach (Person p in life)
             {
                 if (!Resident(p) || p.age < 12f) continue;
                 if (p.faith062 == null) p.faith062 = new FaithPersonState062();
                 FaithPersonState062 f = p.faith062;
-                if (f.task != FaithTask062.None && !faith062.institutions.Exists(i => i.seats.Exists(s => s.person == p.id))) f.task = FaithTask062.None;
+                if (f.task != FaithTask062.None && !seated.Contains(p.id)) f.task = FaithTask062.None;
                 if (f.decline || Asleep(p)) continue;
                 Hut home = HomeById(p.home);
-                FaithInstitution062 inst = home == null ? null : faith062.institutions.Find(i => { Hut b = HomeById(i.building); return b != null && b.hp > 0f && b.village == home.village && FaithActive(FindFaith062(i.faithKey)) && (f.affiliation == "" || f.affiliation == i.faithKey); });
+                FaithInstitution062 inst = home == null ? null : open.Find(i => HomeById(i.building).village == home.village && (f.affiliation == "" || f.affiliation == i.faithKey));
                 if (inst == null) continue;
                 if (f.affiliation == "")
                 {

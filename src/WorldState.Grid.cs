@@ -96,7 +96,6 @@ namespace DorteRel.Reborn
         {
             foreach (int cell in cells)
                 if (GridValid(cell) && tiles[cell].ground != Ground.Water) { tiles[cell].freshWater061 = false; tiles[cell].floodDepth061 = 0; }
-            waterPercentRevision = -1;
             InvalidateTransitCaches();
             revision++;
         }
@@ -127,19 +126,13 @@ namespace DorteRel.Reborn
         public bool DrinkingSource(int cell)
         {
             if (tiles == null || !GridValid(cell)) return false;
-            int x = GridX(cell), z = GridZ(cell);
-            for (int dz = -1; dz <= 1; dz++)
-                for (int dx = -1; dx <= 1; dx++)
-                {
-                    if (dx != 0 && dz != 0) continue;
-                    int nx = x + dx, nz = z + dz;
-                    if (nx < 0 || nz < 0 || nx >= GridSize || nz >= GridSize) continue;
-                    Tile t = tiles[GridId(nx, nz)];
-                    if (t.ground == Ground.Water && t.freshWater061) return true;
-                }
+            if (FreshWater(cell)) return true;
+            for (int k = 0; k < 4; k++) { int n = Neighbour(cell, k); if (n >= 0 && FreshWater(n)) return true; }
             Hut h = BuildingAt(cell);
             return h != null && h.hp > 0 && Role(h) == FacilityRole.Water;
         }
+
+        bool FreshWater(int cell) => tiles[cell].ground == Ground.Water && tiles[cell].freshWater061;
 
         public string CropName059(int cell) => CropRules059.Names[Mathf.Clamp(tiles[cell].cropKind, 0, CropRules059.Names.Length - 1)];
 

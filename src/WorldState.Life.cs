@@ -138,7 +138,7 @@ namespace DorteRel.Reborn
         public Person SpawnCustom(int designId, int cell)
         {
             LifeDesign d = Design(designId);
-            if (d == null || !Land(cell) || life.Count >= LifeLimit) return null;
+            if (d == null || !Land(cell)) return null;
             return Spawn(d.basis, cell, designId);
         }
 

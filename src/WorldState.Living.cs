@@ -124,7 +124,7 @@ namespace DorteRel.Reborn
             if ((tiles[cell].transport & 1) == 0 || BuildingAt(cell) != null) { detail = "Street lamps stand on a free road tile."; return false; }
             if (streetLamps062.Exists(l => l.cell == cell)) { detail = "A lamp already stands here."; return false; }
             if (streetLamps062.Count >= LivingNightRules062.LampLimit) { detail = "The lamp limit is reached."; return false; }
-            Village v = villages.Find(x => x.id == village);
+            Village v = VillageById(village);
             Hut service = v == null ? null : huts.Find(x => x.village == v.id && x.hp > 0f);
             if (service == null) { detail = "Street lamps need a nearby settlement with standing buildings."; return false; }
             StreetLampKind062 kind = huts.Exists(x => x.village == v.id && x.hp > 0f && (x.archiveModern & 32) != 0) ? StreetLampKind062.Electric

@@ -39,14 +39,14 @@ namespace DorteRel.Reborn
         public bool IsLiving(int id) => FindLivingPerson(id) != null;
 
         /// <summary>
-        /// Living first, then anyone still in life, then the archived dead.
+        /// Living first, then anyone still in life (the index FindLivingPerson keeps holds the dead
+        /// too), then the archived dead.
         /// </summary>
         public Person InspectPerson(int id)
         {
             Person p = FindLivingPerson(id);
             if (p != null || id <= 0) return p;
-            p = life.Find(x => x != null && x.id == id);
-            if (p != null) return p;
+            if (lifeIndex.TryGetValue(id, out p)) return p;
             AncestorRecord a = ancestry?.Find(x => x != null && x.person != null && x.person.id == id);
             return a?.person;
         }
@@ -88,7 +88,7 @@ namespace DorteRel.Reborn
         public float AdultAge(Person p)
         {
             if (p.species == Species.Human) return 18;
-            return Profile(p.species).maturity * (Design(p)?.maturityScale ?? 1) * Trait(p, "Maturity");
+            return Profile(p).maturity * Trait(p, "Maturity");
         }
         public bool IsInfant(Person p) => p.species == Species.Human && p.age < 2;
 

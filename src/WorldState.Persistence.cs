@@ -17,7 +17,6 @@ namespace DorteRel.Reborn
     public partial class WorldState
     {
         public const int NewsLimit = 200;
-        static bool Finite(float value) => !float.IsNaN(value) && !float.IsInfinity(value);
 
         public WorldState SaveShell062()
         {
@@ -100,7 +99,7 @@ namespace DorteRel.Reborn
             foreach (BusinessEconomy059 b in businesses059)
             {
                 if (!seen.Add(b.buildingId) || !Goods(b.inventory) || !Goods(b.demand) || !Goods(b.deliveredCost) ||
-                    !Finite(b.loanPrincipal + b.loanInterest + b.revenue + b.expenses + b.wagesPaid + b.taxPaid + b.produced + b.services + b.powerReserve + b.maintenance + b.researchSupport + b.educationSupport + b.sanitation + b.transportSupport + b.quality + b.lastActive + b.lastPayroll + b.closedUntil + b.lastEconomyAt059 + b.lastUtilityAt059))
+                    !ExperienceRules061.Finite(b.loanPrincipal + b.loanInterest + b.revenue + b.expenses + b.wagesPaid + b.taxPaid + b.produced + b.services + b.powerReserve + b.maintenance + b.researchSupport + b.educationSupport + b.sanitation + b.transportSupport + b.quality + b.lastActive + b.lastPayroll + b.closedUntil + b.lastEconomyAt059 + b.lastUtilityAt059))
                     throw new InvalidDataException("Invalid business record.");
                 if (!ids.Contains(b.ownerHome)) b.ownerHome = -1;
                 if (!ids.Contains(b.utilitySource)) b.utilitySource = -1;
@@ -109,7 +108,7 @@ namespace DorteRel.Reborn
         static bool Goods(float[] values)
         {
             if (values == null || values.Length != FunctionalEconomyRules059.GoodsCount) return false;
-            foreach (float v in values) if (!Finite(v)) return false;
+            foreach (float v in values) if (!ExperienceRules061.Finite(v)) return false;
             return true;
         }
 
@@ -132,7 +131,7 @@ namespace DorteRel.Reborn
             civicProjects061.RemoveAll(c => c == null);
             disasters.RemoveAll(d => d == null);
             foreach (WorldDisaster d in disasters)
-                if (d.kind < 0 || d.kind > 3 || !GridValid(d.cell) || !Finite(d.age + d.duration + d.angle + d.pulse)) throw new InvalidDataException("Invalid disaster record.");
+                if (d.kind < 0 || d.kind > 3 || !GridValid(d.cell) || !ExperienceRules061.Finite(d.age + d.duration + d.angle + d.pulse)) throw new InvalidDataException("Invalid disaster record.");
         }
 
         /// <summary>
@@ -152,7 +151,7 @@ namespace DorteRel.Reborn
             if (streetLamps062.Count > LivingNightRules062.LampLimit) throw new InvalidDataException("Too many street lamps.");
             foreach (StreetLamp062 lamp in streetLamps062) if (lamp == null || !GridValid(lamp.cell)) throw new InvalidDataException("Invalid street lamp.");
             if (objectives062 == null) objectives062 = new ObjectiveProgress062();
-            if (!Finite(objectives062.stableDays + objectives062.lastReviewTime)) throw new InvalidDataException("Invalid objectives.");
+            if (!ExperienceRules061.Finite(objectives062.stableDays + objectives062.lastReviewTime)) throw new InvalidDataException("Invalid objectives.");
             if (biologicalPacing == null) biologicalPacing = new BiologicalPacing();
             biologicalPacing.Normalize();
         }

@@ -191,7 +191,7 @@ namespace DorteRel.Reborn
             FaithDefinition062 d = FindFaith062(i.faithKey);
             return (d?.name ?? i.faithKey) + " · " + (i.steward >= 0 ? (d?.stewardTitle ?? "Steward") + " " + PersonName(i.steward) : "no steward")
                 + "\nVisits " + i.visits + " · services " + i.services + " · festivals " + i.festivalEvents
-                + "\nDonated food " + i.donatedFood.ToString("0.#") + ", cash " + i.donatedCash.ToString("0.#") + " · seats " + i.seats.Count + "/" + FaithRules062.MaxSeats;
+                + "\nDonated food " + i.donatedFood.ToString("0.#") + ", cash " + i.donatedCash.ToString("0.#") + " · seats " + Attendance(i) + "/" + FaithRules062.MaxSeats;
         }
 
         // World and nation reports.
@@ -260,7 +260,7 @@ namespace DorteRel.Reborn
                 BusinessEconomy059 b = Business(h, false);
                 if (b != null) { jobs += b.employees; open += b.vacancies; }
             }
-            foreach (Person p in life) { Hut home = p.hp > 0 && p.species == Species.Human ? HomeById(p.home) : null; if (home != null && home.village == villageId) residents++; }
+            foreach (Person p in life) if (Citizen(p, villageId)) residents++;
             Village v = VillageById(villageId);
             return residents + " residents · " + jobs + " jobs, " + open + " open\nBusiness balances " + balance.ToString("0.#") + (v != null ? " · shared food " + v.sharedFood.ToString("0.#") : "");
         }
