@@ -47,16 +47,21 @@ namespace UnityEngine
         // Pixels live in memory only, so there is nothing to upload.
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
-        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { if (makeNoLongerReadable) isReadable = false; }
+        public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
 
-        // Rows run bottom-up in Unity and top-down in PNG.
+        // Rows run bottom-up in Unity and top-down in PNG; RGB24 is written without alpha, 3 bytes a pixel.
         internal byte[] EncodePng()
         {
-            var rgba = new byte[w * h * 4];
+            bool rgb = format == TextureFormat.RGB24;
+            int n = rgb ? 3 : 4;
+            var data = new byte[w * h * n];
             for (int y = 0; y < h; y++) for (int x = 0; x < w; x++)
-                { var c = pixels[y * w + x]; int o = ((h - 1 - y) * w + x) * 4; rgba[o] = c.r; rgba[o + 1] = c.g; rgba[o + 2] = c.b; rgba[o + 3] = c.a; }
+            {
+                var c = pixels[y * w + x]; int o = ((h - 1 - y) * w + x) * n;
+                data[o] = c.r; data[o + 1] = c.g; data[o + 2] = c.b; if (!rgb) data[o + 3] = c.a;
+            }
             using var ms = new MemoryStream();
-            new ImageWriter().WritePng(rgba, w, h, format == TextureFormat.RGB24 ? StbImageWriteSharp.ColorComponents.RedGreenBlue : StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
+            new ImageWriter().WritePng(data, w, h, rgb ? StbImageWriteSharp.ColorComponents.RedGreenBlue : StbImageWriteSharp.ColorComponents.RedGreenBlueAlpha, ms);
             return ms.ToArray();
         }
         internal bool DecodeImage(byte[] data)
