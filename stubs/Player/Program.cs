@@ -118,29 +118,23 @@ static class Program
         var inside = new HashSet<Text>();
         int printed = 0;
         var order = new List<Transform>();
-        foreach (GameObject root in EngineHost.Roots()) Walk(root.transform, order);
+        foreach (GameObject root in EngineHost.Roots()) order.AddRange(root.GetComponentsInChildren<Transform>());
         foreach (Transform t in order)
         {
             Selectable control = t.GetComponent<Selectable>();
             if (control != null && Visible(control) && (control is Button || control is Slider || control is Scrollbar || control is InputField))
             {
                 foreach (Text text in control.GetComponentsInChildren<Text>()) inside.Add(text);
+                string caption = Label(control);
                 shown.Add(control);
-                labels.Add(Label(control));
+                labels.Add(caption);
                 printed++;
-                Console.WriteLine("[" + shown.Count + "] " + control.GetType().Name + " \"" + OneLine(Label(control)) + "\"" + Value(control) + (control.IsInteractable() ? "" : " (not interactable)"));
+                Console.WriteLine("[" + shown.Count + "] " + control.GetType().Name + " \"" + OneLine(caption) + "\"" + Value(control) + (control.IsInteractable() ? "" : " (not interactable)"));
             }
             Text label = t.GetComponent<Text>();
             if (label != null && !inside.Contains(label) && label.text.Length > 0 && Visible(label)) { printed++; Console.WriteLine("  " + OneLine(label.text)); }
         }
         if (printed == 0) Console.WriteLine("(nothing on screen)");
-    }
-
-    static void Walk(Transform t, List<Transform> into)
-    {
-        if (!t.gameObject.activeInHierarchy) return;
-        into.Add(t);
-        for (int i = 0; i < t.childCount; i++) Walk(t.GetChild(i), into);
     }
 
     // A number from the last screen, or the first shown control whose label holds the text.

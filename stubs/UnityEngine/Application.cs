@@ -19,7 +19,7 @@ namespace UnityEngine
         public static bool isEditor => false;
         public static string unityVersion => "6000.3.0f1";
         public static int targetFrameRate { get; set; } = -1;
-        public static string dataPath { get; internal set; } = Path.Combine(AppContext.BaseDirectory, "Data");
+        public static string dataPath { get; } = Path.Combine(AppContext.BaseDirectory, "Data");
         public static string persistentDataPath { get; internal set; } = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "DorteRel");
 
         // Any wantsToQuit handler returning false cancels; otherwise quitting is raised, the scene is torn down

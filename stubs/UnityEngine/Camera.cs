@@ -23,17 +23,6 @@ namespace UnityEngine
         // Nothing is drawn: the target stays blank.
         public void Render() { }
 
-        // The first enabled camera tagged "MainCamera" on an active GameObject.
-        public static Camera main
-        {
-            get
-            {
-                foreach (var root in Transform.roots.ToArray())
-                    foreach (var c in root.GetComponentsInChildren<Camera>()) if (c.enabled && c.tag == "MainCamera") return c;
-                return null;
-            }
-        }
-
         // Half the view's extent at depth 1 (perspective) or at any depth (orthographic).
         Vector2 HalfExtent(float depth)
         {
@@ -83,7 +72,6 @@ namespace UnityEngine
             planes[4] = P(C(0, 0, n), C(1, 0, n), C(0, 1, n));
             planes[5] = P(C(0, 0, f), C(1, 0, f), C(0, 1, f));
         }
-        public static Plane[] CalculateFrustumPlanes(Camera camera) { var p = new Plane[6]; CalculateFrustumPlanes(camera, p); return p; }
 
         // False when the box lies wholly behind any plane.
         public static bool TestPlanesAABB(Plane[] planes, Bounds bounds)

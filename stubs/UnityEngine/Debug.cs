@@ -1,4 +1,5 @@
-/* Stand-in for Unity's Debug and LogType: messages go to the console and to Application.logMessageReceived. */
+/* Stand-in for Unity's Debug and LogType: warnings, errors and exceptions go to standard error and to
+   Application.logMessageReceived. */
 using System;
 
 namespace UnityEngine
@@ -9,10 +10,9 @@ namespace UnityEngine
     {
         static void Write(string text, string stack, LogType type)
         {
-            (type == LogType.Log ? Console.Out : Console.Error).WriteLine(text);
+            Console.Error.WriteLine(text);
             Application.Logged(text, stack, type);
         }
-        public static void Log(object message) => Write(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Log);
         public static void LogWarning(object message) => Write(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Warning);
         public static void LogError(object message) => Write(message?.ToString() ?? "Null", Environment.StackTrace, LogType.Error);
         public static void LogException(Exception exception) => Write(exception.GetType().Name + ": " + exception.Message, exception.StackTrace ?? "", LogType.Exception);

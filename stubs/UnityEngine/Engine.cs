@@ -86,7 +86,6 @@ namespace UnityEngine
                 var y = top.Current;
                 if (y is IEnumerator inner && !(y is CustomYieldInstruction)) { c.stack.Push(inner); continue; }
                 c.waitingOn = y; c.steppedFrame = Time.frameCount;
-                if (y is WaitForSeconds w) c.resumeAt = Time.time + w.seconds;
                 return;
             }
         }
@@ -96,7 +95,6 @@ namespace UnityEngine
             switch (c.waitingOn)
             {
                 case WaitForEndOfFrame _: return false;
-                case WaitForSeconds _: return Time.time >= c.resumeAt;
                 case Coroutine other: return other.done;
                 case CustomYieldInstruction cy: return !cy.keepWaiting;
                 default: return c.steppedFrame < Time.frameCount;

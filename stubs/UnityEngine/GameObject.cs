@@ -15,7 +15,6 @@ namespace UnityEngine
         public int layer;
         public string tag = "Untagged";
 
-        public GameObject() : this("New Game Object") { }
         public GameObject(string name) : this(name, null) { }
         public GameObject(string name, params Type[] components)
         {
@@ -49,7 +48,7 @@ namespace UnityEngine
         public Component AddComponent(Type type)
         {
             foreach (RequireComponent r in type.GetCustomAttributes(typeof(RequireComponent), true))
-                foreach (var need in new[] { r.m_Type0, r.m_Type1, r.m_Type2 })
+                foreach (var need in new[] { r.m_Type0, r.m_Type1 })
                     if (need != null && GetComponent(need) == null) AddComponent(need);
             if (typeof(Transform).IsAssignableFrom(type))
             {

@@ -1,5 +1,5 @@
-/* The stand-in engine's hook for the host program (not part of Unity): the player sets the paths and the
-   screen, feeds input, and runs the frames that Unity's own player loop would run. */
+/* The stand-in engine's hook for the host program (not part of Unity): the player sets the data folder and
+   the screen, feeds input, and runs the frames that Unity's own player loop would run. */
 using System;
 using System.IO;
 using System.Linq;
@@ -15,7 +15,6 @@ namespace UnityEngine
         // Runs every frame after LateUpdate and before the end-of-frame coroutines, where Unity rebuilds its canvases.
         public static event Action BeforeRender;
 
-        public static void SetDataPath(string path) => Application.dataPath = path;
         public static void SetPersistentDataPath(string path) { Directory.CreateDirectory(path); Application.persistentDataPath = path; }
         public static void SetScreen(int width, int height) { Screen.width = width; Screen.height = height; }
 
@@ -40,10 +39,6 @@ namespace UnityEngine
         public static void MouseButton(int button, bool down) => Input.Press(KeyCode.Mouse0 + button, down);
         public static void SetMousePosition(Vector2 position) => Input.mousePos = position;
         public static void Scroll(Vector2 delta) => Input.scroll += delta;
-        // Text typed since the last frame (Input.inputString; \b for backspace, \n for return).
-        public static void Type(string text) => Input.typed += text;
-        public static void SetTouches(params Touch[] touches) => Input.touches = touches;
-        public static void Focus(bool focused) => Engine.SendToAll("OnApplicationFocus", focused);
         public static void Quit() => Application.Quit();
         // The scene's root objects in hierarchy order, for the host to walk what the screen shows.
         public static GameObject[] Roots() => Transform.roots.Select(t => t.gameObject).ToArray();

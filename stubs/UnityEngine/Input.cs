@@ -1,5 +1,6 @@
 /* Stand-in for Unity's (legacy) Input: keys and mouse buttons with per-frame down/up edges, mouse position,
-   scroll, touches and the default axes, all fed by the host through EngineHost. */
+   scroll and the default axes, all fed by the host through EngineHost. The host has no touch screen, so
+   there are no touches. */
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -15,29 +16,24 @@ namespace UnityEngine
         Mouse0 = 323, Mouse1, Mouse2, Mouse3, Mouse4, Mouse5, Mouse6
     }
 
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-
     public struct Touch
     {
-        public int fingerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
     }
 
     public static class Input
     {
         static readonly HashSet<KeyCode> held = new HashSet<KeyCode>(), down = new HashSet<KeyCode>(), up = new HashSet<KeyCode>();
         internal static Vector2 mousePos, lastMousePos, scroll;
-        internal static Touch[] touches = new Touch[0];
-        internal static string typed = "";
+        static readonly Touch[] touches = new Touch[0];
 
         internal static void Press(KeyCode k, bool isDown)
         {
             if (isDown) { if (held.Add(k)) down.Add(k); }
             else if (held.Remove(k)) up.Add(k);
         }
-        internal static void EndFrame() { down.Clear(); up.Clear(); scroll = Vector2.zero; lastMousePos = mousePos; typed = ""; }
+        internal static void EndFrame() { down.Clear(); up.Clear(); scroll = Vector2.zero; lastMousePos = mousePos; }
 
         public static bool GetKey(KeyCode key) => held.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
@@ -48,7 +44,6 @@ namespace UnityEngine
         public static Vector3 mousePosition => mousePos;
         public static Vector2 mouseScrollDelta => scroll;
         public static bool mousePresent => true;
-        public static string inputString => typed;
         public static int touchCount => touches.Length;
         public static Touch GetTouch(int index) => touches[index];
 

@@ -96,7 +96,6 @@ namespace UnityEngine
     public class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
     }
 
     public class LineRenderer : Renderer
@@ -116,14 +115,14 @@ namespace UnityEngine
 
     public class Shader : Object
     {
-        static readonly Dictionary<string, object> globals = new Dictionary<string, object>();
         internal Shader(string name) { this.name = name; }
         // Every name counts as a shader that exists; no shader is compiled here.
         public static Shader Find(string name) => new Shader(name);
-        public static void SetGlobalFloat(string name, float value) => globals[name] = value;
-        public static void SetGlobalColor(string name, Color value) => globals[name] = value;
-        public static void SetGlobalVector(string name, Vector4 value) => globals[name] = value;
-        public static void SetGlobalTexture(string name, Texture value) => globals[name] = value;
+        // Nothing is drawn, so the global shader values are not kept.
+        public static void SetGlobalFloat(string name, float value) { }
+        public static void SetGlobalColor(string name, Color value) { }
+        public static void SetGlobalVector(string name, Vector4 value) { }
+        public static void SetGlobalTexture(string name, Texture value) { }
     }
 
     public class Material : Object

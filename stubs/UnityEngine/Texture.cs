@@ -25,7 +25,6 @@ namespace UnityEngine
     {
         Color32[] pixels;
         public TextureFormat format { get; private set; }
-        public bool isReadable { get; private set; } = true;
         public Texture2D(int width, int height) : this(width, height, TextureFormat.RGBA32, true) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain) : this(width, height, textureFormat, mipChain, false) { }
         public Texture2D(int width, int height, TextureFormat textureFormat, bool mipChain, bool linear)
@@ -84,10 +83,9 @@ namespace UnityEngine
 
     public class RenderTexture : Texture
     {
-        public int depth { get; set; }
         public int antiAliasing { get; set; } = 1;
-        public RenderTexture(int width, int height, int depth) { w = width; h = height; this.depth = depth; }
-        // Nothing is drawn, so there is nothing to allocate.
+        // Nothing is drawn: no depth buffer is kept and there is nothing to allocate.
+        public RenderTexture(int width, int height, int depth) { w = width; h = height; }
         public bool Create() => true;
         public void Release() { }
     }
@@ -96,12 +94,11 @@ namespace UnityEngine
     {
         public Texture2D texture { get; private set; }
         public Rect rect { get; private set; }
-        public Vector2 pivot { get; private set; }
-        public float pixelsPerUnit { get; private set; }
         public Vector4 border { get; private set; }
+        // Nothing is drawn, so the pivot and pixels per unit are not kept.
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit = 100f) =>
             Create(texture, rect, pivot, pixelsPerUnit, 0, SpriteMeshType.Tight, Vector4.zero);
         public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot, float pixelsPerUnit, uint extrude, SpriteMeshType meshType, Vector4 border) =>
-            new Sprite { texture = texture, rect = rect, pivot = new Vector2(pivot.x * rect.width, pivot.y * rect.height), pixelsPerUnit = pixelsPerUnit, border = border, name = texture != null ? texture.name : "" };
+            new Sprite { texture = texture, rect = rect, border = border, name = texture != null ? texture.name : "" };
     }
 }

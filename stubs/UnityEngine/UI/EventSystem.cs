@@ -22,7 +22,6 @@ namespace UnityEngine.EventSystems
     {
         readonly EventSystem m_EventSystem;
         public BaseEventData(EventSystem eventSystem) { m_EventSystem = eventSystem; }
-        public BaseInputModule currentInputModule { get { return m_EventSystem == null ? null : m_EventSystem.GetComponent<BaseInputModule>(); } }
         public GameObject selectedObject
         {
             get { return m_EventSystem == null ? null : m_EventSystem.currentSelectedGameObject; }
@@ -35,7 +34,6 @@ namespace UnityEngine.EventSystems
     public class AxisEventData : BaseEventData
     {
         public AxisEventData(EventSystem eventSystem) : base(eventSystem) { moveDir = MoveDirection.None; }
-        public Vector2 moveVector { get; set; }
         public MoveDirection moveDir { get; set; }
     }
 
@@ -43,31 +41,21 @@ namespace UnityEngine.EventSystems
     {
         public GameObject gameObject;
         public BaseRaycaster module;
-        public float distance;
-        public int index, depth, sortingOrder;
-        public Vector2 screenPosition;
-        public bool isValid { get { return module != null && gameObject != null; } }
+        public int depth, sortingOrder;
     }
 
     public class PointerEventData : BaseEventData
     {
         public enum InputButton { Left = 0, Right = 1, Middle = 2 }
-        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { eligibleForClick = false; pointerId = -1; useDragThreshold = true; }
-        public GameObject pointerEnter, pointerDrag, lastPress;
+        public PointerEventData(EventSystem eventSystem) : base(eventSystem) { eligibleForClick = false; useDragThreshold = true; }
+        public GameObject pointerEnter, pointerDrag;
         public readonly List<GameObject> hovered = new List<GameObject>();
-        GameObject m_PointerPress;
-        public GameObject pointerPress { get { return m_PointerPress; } set { if (m_PointerPress != value) { lastPress = m_PointerPress; m_PointerPress = value; } } }
-        public GameObject rawPointerPress { get; set; }
-        public GameObject pointerClick { get; set; }
+        public GameObject pointerPress { get; set; }
         public RaycastResult pointerCurrentRaycast { get; set; }
-        public RaycastResult pointerPressRaycast { get; set; }
         public bool eligibleForClick { get; set; }
-        public int pointerId { get; set; }
         public Vector2 position { get; set; }
         public Vector2 delta { get; set; }
         public Vector2 pressPosition { get; set; }
-        public float clickTime { get; set; }
-        public int clickCount { get; set; }
         public Vector2 scrollDelta { get; set; }
         public bool useDragThreshold { get; set; }
         public bool dragging { get; set; }
@@ -99,8 +87,6 @@ namespace UnityEngine.EventSystems
     public static class ExecuteEvents
     {
         public delegate void EventFunction<T1>(T1 handler, BaseEventData eventData);
-
-        static readonly List<Component> buffer = new List<Component>();
 
         static void Handlers<T>(GameObject target, List<T> into) where T : IEventSystemHandler
         {
@@ -182,7 +168,6 @@ namespace UnityEngine.EventSystems
         bool m_Selecting;
         public int pixelDragThreshold = 10;
         public GameObject currentSelectedGameObject { get { return m_Selected; } }
-        public bool alreadySelecting { get { return m_Selecting; } }
 
         public void SetSelectedGameObject(GameObject selected) { SetSelectedGameObject(selected, new BaseEventData(this)); }
 
@@ -230,7 +215,6 @@ namespace UnityEngine.EventSystems
         static int counter;
         internal int order;
         public abstract void Raycast(PointerEventData eventData, List<RaycastResult> resultAppendList);
-        public virtual Camera eventCamera { get { return null; } }
         protected override void OnEnable() { order = ++counter; all.Add(this); }
         protected override void OnDisable() { all.Remove(this); }
     }
@@ -281,16 +265,11 @@ namespace UnityEngine.EventSystems
         }
     }
 
-    public abstract class PointerInputModule : BaseInputModule
-    {
-        protected readonly PointerEventData[] m_Pointers = new PointerEventData[3];
-        protected readonly List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
-    }
-
-    public class StandaloneInputModule : PointerInputModule
+    public class StandaloneInputModule : BaseInputModule
     {
         public float inputActionsPerSecond = 10f, repeatDelay = .5f;
-        readonly AxisEventData m_Axis = new AxisEventData(null);
+        readonly PointerEventData[] m_Pointers = new PointerEventData[3];
+        readonly List<RaycastResult> m_RaycastResultCache = new List<RaycastResult>();
         Vector2 m_LastMove;
         float m_NextMoveTime;
         int m_ConsecutiveMoves;
@@ -327,7 +306,7 @@ namespace UnityEngine.EventSystems
             m_ConsecutiveMoves++;
             m_LastMove = move;
             EventSystem system = eventSystem;
-            var data = new AxisEventData(system) { moveVector = move };
+            var data = new AxisEventData(system);
             data.moveDir = Mathf.Abs(move.x) > Mathf.Abs(move.y) ? (move.x > 0 ? MoveDirection.Right : MoveDirection.Left) : (move.y > 0 ? MoveDirection.Up : MoveDirection.Down);
             if (system.currentSelectedGameObject != null) ExecuteEvents.Execute(system.currentSelectedGameObject, data, ExecuteEvents.moveHandler);
             return data.used;
@@ -343,7 +322,7 @@ namespace UnityEngine.EventSystems
 
         PointerEventData Pointer(int button)
         {
-            if (m_Pointers[button] == null) m_Pointers[button] = new PointerEventData(eventSystem) { pointerId = -1 - button, button = (PointerEventData.InputButton)button };
+            if (m_Pointers[button] == null) m_Pointers[button] = new PointerEventData(eventSystem) { button = (PointerEventData.InputButton)button };
             return m_Pointers[button];
         }
 
@@ -384,18 +363,11 @@ namespace UnityEngine.EventSystems
                 data.dragging = false;
                 data.useDragThreshold = true;
                 data.pressPosition = data.position;
-                data.pointerPressRaycast = data.pointerCurrentRaycast;
                 EventSystem system = eventSystem;
                 if (ExecuteEvents.GetEventHandler<ISelectHandler>(over) != system.currentSelectedGameObject) system.SetSelectedGameObject(null, data);
                 GameObject newPressed = ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.pointerDownHandler);
-                GameObject newClick = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
-                if (newPressed == null) newPressed = newClick;
-                float time = Time.unscaledTime;
-                data.clickCount = newPressed == data.lastPress && time - data.clickTime < .3f ? data.clickCount + 1 : 1;
-                data.clickTime = time;
+                if (newPressed == null) newPressed = ExecuteEvents.GetEventHandler<IPointerClickHandler>(over);
                 data.pointerPress = newPressed;
-                data.rawPointerPress = over;
-                data.pointerClick = newClick;
                 data.pointerDrag = ExecuteEvents.GetEventHandler<IDragHandler>(over);
                 if (data.pointerDrag != null) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.initializePotentialDrag);
             }
@@ -409,8 +381,6 @@ namespace UnityEngine.EventSystems
                     ExecuteEvents.ExecuteHierarchy(over, data, ExecuteEvents.dropHandler);
                 data.eligibleForClick = false;
                 data.pointerPress = null;
-                data.rawPointerPress = null;
-                data.pointerClick = null;
                 if (data.pointerDrag != null && data.dragging) ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.endDragHandler);
                 data.dragging = false;
                 data.pointerDrag = null;
@@ -431,7 +401,6 @@ namespace UnityEngine.EventSystems
                 ExecuteEvents.Execute(data.pointerPress, data, ExecuteEvents.pointerUpHandler);
                 data.eligibleForClick = false;
                 data.pointerPress = null;
-                data.rawPointerPress = null;
             }
             ExecuteEvents.Execute(data.pointerDrag, data, ExecuteEvents.dragHandler);
         }

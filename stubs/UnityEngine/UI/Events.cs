@@ -12,13 +12,11 @@ namespace UnityEngine.Events
     public abstract class UnityEventBase
     {
         protected readonly List<System.Delegate> calls = new List<System.Delegate>();
-        public void RemoveAllListeners() { calls.Clear(); }
     }
 
     public class UnityEvent : UnityEventBase
     {
         public void AddListener(UnityAction call) { calls.Add(call); }
-        public void RemoveListener(UnityAction call) { calls.Remove(call); }
         public void Invoke() { foreach (UnityAction call in calls.ToArray()) call(); }
     }
 

@@ -52,7 +52,7 @@ namespace UnityEngine.UI
         }
 
         public virtual void SetAllDirty() { SetLayoutDirty(); SetVerticesDirty(); }
-        public virtual void SetLayoutDirty() { if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
+        public virtual void SetLayoutDirty() { LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         public virtual void SetVerticesDirty() { if (!vertsDirty) { vertsDirty = true; dirty.Add(this); } }
 
         internal static void RebuildDirty()
@@ -70,7 +70,9 @@ namespace UnityEngine.UI
 
         protected virtual void UpdateGeometry()
         {
-            if (rectTransform == null || rectTransform.rect.width < 0 || rectTransform.rect.height < 0) { mesh.Clear(); return; }
+            RectTransform rt = rectTransform;
+            Rect r = rt == null ? default(Rect) : rt.rect;
+            if (rt == null || r.width < 0 || r.height < 0) { mesh.Clear(); return; }
             OnPopulateMesh(mesh);
             foreach (IMeshModifier m in GetComponents<IMeshModifier>())
                 if (!(m is Behaviour b) || b.isActiveAndEnabled) m.ModifyMesh(mesh);
@@ -154,7 +156,7 @@ namespace UnityEngine.UI
         TextAnchor m_Alignment = TextAnchor.UpperLeft;
         HorizontalWrapMode m_HorizontalOverflow = HorizontalWrapMode.Wrap;
         VerticalWrapMode m_VerticalOverflow = VerticalWrapMode.Truncate;
-        TextGenerator m_Generator, m_LayoutGenerator;
+        TextGenerator m_LayoutGenerator;
         public bool supportRichText = true, resizeTextForBestFit;
         public int resizeTextMinSize = 10, resizeTextMaxSize = 40;
 
@@ -165,7 +167,6 @@ namespace UnityEngine.UI
         public TextAnchor alignment { get { return m_Alignment; } set { if (m_Alignment == value) return; m_Alignment = value; SetVerticesDirty(); } }
         public HorizontalWrapMode horizontalOverflow { get { return m_HorizontalOverflow; } set { if (m_HorizontalOverflow == value) return; m_HorizontalOverflow = value; SetAllDirty(); } }
         public VerticalWrapMode verticalOverflow { get { return m_VerticalOverflow; } set { if (m_VerticalOverflow == value) return; m_VerticalOverflow = value; SetAllDirty(); } }
-        public TextGenerator cachedTextGenerator { get { return m_Generator ?? (m_Generator = new TextGenerator()); } }
         public TextGenerator cachedTextGeneratorForLayout { get { return m_LayoutGenerator ?? (m_LayoutGenerator = new TextGenerator()); } }
 
         /// <summary>Pixels per rect unit: the canvas's scale factor.</summary>
@@ -175,9 +176,9 @@ namespace UnityEngine.UI
         {
             return new TextGenerationSettings
             {
-                generationExtents = extents, font = m_Font, fontSize = m_FontSize, fontStyle = m_FontStyle, richText = supportRichText,
-                scaleFactor = pixelsPerUnit, resizeTextForBestFit = resizeTextForBestFit, resizeTextMinSize = resizeTextMinSize,
-                resizeTextMaxSize = resizeTextMaxSize, verticalOverflow = m_VerticalOverflow, horizontalOverflow = m_HorizontalOverflow
+                generationExtents = extents, fontSize = m_FontSize, fontStyle = m_FontStyle, richText = supportRichText,
+                scaleFactor = pixelsPerUnit, resizeTextForBestFit = resizeTextForBestFit, verticalOverflow = m_VerticalOverflow,
+                horizontalOverflow = m_HorizontalOverflow
             };
         }
 
@@ -311,9 +312,9 @@ namespace UnityEngine.UI
             for (int depth = 0; depth < graphics.Length; depth++)
             {
                 Graphic g = graphics[depth];
-                if (!g.raycastTarget || g.canvas != canvas || g.canvasRenderer != null && g.canvasRenderer.cull) continue;
+                if (!g.raycastTarget || g.canvas != canvas) continue;
                 if (!RectTransformUtility.RectangleContainsScreenPoint(g.rectTransform, eventData.position, null) || !g.Raycast(eventData.position, null)) continue;
-                resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this, depth = depth, sortingOrder = canvas.sortingOrder, screenPosition = eventData.position, index = resultAppendList.Count });
+                resultAppendList.Add(new RaycastResult { gameObject = g.gameObject, module = this, depth = depth, sortingOrder = canvas.sortingOrder });
             }
         }
     }

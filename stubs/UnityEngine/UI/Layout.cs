@@ -69,7 +69,7 @@ namespace UnityEngine.UI
         public virtual int layoutPriority { get { return 1; } }
         public virtual void CalculateLayoutInputHorizontal() { }
         public virtual void CalculateLayoutInputVertical() { }
-        void SetDirty() { if (transform is RectTransform rt) LayoutRebuilder.MarkLayoutForRebuild(rt); }
+        void SetDirty() { LayoutRebuilder.MarkLayoutForRebuild(transform as RectTransform); }
     }
 
     [RequireComponent(typeof(RectTransform))]
@@ -115,7 +115,7 @@ namespace UnityEngine.UI
             rect.SetInsetAndSizeFromParentEdge(axis == 0 ? RectTransform.Edge.Left : RectTransform.Edge.Top, pos, size);
         }
 
-        protected void SetDirty() { if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
+        protected void SetDirty() { LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         protected override void OnEnable() { SetDirty(); }
         protected override void OnDisable() { SetDirty(); }
         protected override void OnRectTransformDimensionsChange() { SetDirty(); }
@@ -231,7 +231,7 @@ namespace UnityEngine.UI
             float size = m_VerticalFit == FitMode.MinSize ? LayoutUtility.GetMinSize(rectTransform, 1) : LayoutUtility.GetPreferredSize(rectTransform, 1);
             rectTransform.SetSizeWithCurrentAnchors(RectTransform.Axis.Vertical, size);
         }
-        void SetDirty() { if (rectTransform != null) LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
+        void SetDirty() { LayoutRebuilder.MarkLayoutForRebuild(rectTransform); }
         protected override void OnEnable() { SetDirty(); }
     }
 

@@ -45,12 +45,15 @@ namespace UnityEngine
 
         Rect ParentRect { get { RectTransform p = parent as RectTransform; return p == null ? new Rect(0, 0, 0, 0) : p.rect; } }
 
-        public Rect rect
+        public Rect rect { get { Canvas.RefreshRoot(this); return FittedRect; } }
+
+        // The rect once the root canvas is fitted: the parents' rects are read without fitting again.
+        Rect FittedRect
         {
             get
             {
-                Canvas.RefreshRoot(this);
-                Rect p = ParentRect;
+                RectTransform parentRect = parent as RectTransform;
+                Rect p = parentRect == null ? new Rect(0, 0, 0, 0) : parentRect.FittedRect;
                 Vector2 size = Vector2.Scale(p.size, m_AnchorMax - m_AnchorMin) + m_SizeDelta;
                 return new Rect(-m_Pivot.x * size.x, -m_Pivot.y * size.y, size.x, size.y);
             }
@@ -117,9 +120,7 @@ namespace UnityEngine
             lastSize = size;
             foreach (Transform child in children.ToArray())
                 if (child is RectTransform r) r.Apply(false);
-            if (notify)
-                foreach (Component c in gameObject.components.ToArray())
-                    if (c is MonoBehaviour mb && mb.onEnabled && !mb.destroyed) Engine.Send(mb, "OnRectTransformDimensionsChange");
+            if (notify) Engine.Broadcast(gameObject, "OnRectTransformDimensionsChange");
         }
 
         // A set local position moves the anchoredPosition; a new parent keeps it unless the world position was kept.
@@ -248,7 +249,6 @@ namespace UnityEngine
     public sealed class CanvasRenderer : Component
     {
         Color m_Color = Color.white;
-        public bool cull;
         public void SetColor(Color color) { m_Color = color; }
         public Color GetColor() { return m_Color; }
     }
@@ -258,21 +258,15 @@ namespace UnityEngine
     public enum VerticalWrapMode { Truncate, Overflow }
     public enum FontStyle { Normal, Bold, Italic, BoldAndItalic }
 
-    public class Font : Object
-    {
-        public Font() { }
-        public Font(string name) { this.name = name; }
-    }
+    public class Font : Object { }
 
     public struct TextGenerationSettings
     {
-        public Font font;
         public int fontSize;
         public bool richText;
         public float scaleFactor;
         public FontStyle fontStyle;
         public bool resizeTextForBestFit;
-        public int resizeTextMinSize, resizeTextMaxSize;
         public VerticalWrapMode verticalOverflow;
         public HorizontalWrapMode horizontalOverflow;
         public Vector2 generationExtents;

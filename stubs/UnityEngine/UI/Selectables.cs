@@ -83,6 +83,9 @@ namespace UnityEngine.UI
 
         public virtual bool IsInteractable() { return m_Interactable; }
 
+        // Slider and Scrollbar follow a drag of the left button while active and interactable.
+        protected bool MayDrag(PointerEventData eventData) { return IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left; }
+
         protected SelectionState currentSelectionState
         {
             get
@@ -270,8 +273,6 @@ namespace UnityEngine.UI
             normalizedValue = Mathf.Clamp01((local.x - m_Offset.x - click.rect.x) / click.rect.width);
         }
 
-        bool MayDrag(PointerEventData eventData) { return IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left; }
-
         public override void OnPointerDown(PointerEventData eventData)
         {
             if (!MayDrag(eventData)) return;
@@ -343,7 +344,6 @@ namespace UnityEngine.UI
         }
 
         RectTransform Container { get { return m_HandleRect != null ? m_HandleRect.parent as RectTransform : null; } }
-        bool MayDrag(PointerEventData eventData) { return IsActive() && IsInteractable() && eventData.button == PointerEventData.InputButton.Left; }
 
         void UpdateDrag(PointerEventData eventData)
         {
@@ -404,7 +404,7 @@ namespace UnityEngine.UI
 
     /// <summary>
     /// Moves its content inside the viewport by drag and scroll wheel, keeps it inside when Clamped or
-    /// Elastic once released, and keeps its scrollbars' size and value in step.
+    /// Elastic once released, and keeps its vertical scrollbar's size and value in step.
     /// </summary>
     [RequireComponent(typeof(RectTransform))]
     public class ScrollRect : UIBehaviour, IInitializePotentialDragHandler, IBeginDragHandler, IDragHandler, IEndDragHandler, IScrollHandler
@@ -417,14 +417,13 @@ namespace UnityEngine.UI
         public bool horizontal = true, vertical = true;
         public MovementType movementType = MovementType.Elastic;
         public float scrollSensitivity = 1f;
-        public ScrollbarVisibility horizontalScrollbarVisibility, verticalScrollbarVisibility;
+        public ScrollbarVisibility verticalScrollbarVisibility;
         public ScrollRectEvent onValueChanged { get; set; } = new ScrollRectEvent();
-        Scrollbar m_HorizontalScrollbar, m_VerticalScrollbar;
+        Scrollbar m_VerticalScrollbar;
         Vector2 m_PointerStartLocalCursor, m_ContentStartPosition, m_PrevPosition;
         Vector2 viewMin, viewMax, contentMin, contentMax;
         bool m_Dragging, m_HasPrev;
 
-        public Scrollbar horizontalScrollbar { get { return m_HorizontalScrollbar; } set { Hook(m_HorizontalScrollbar, value, v => SetNormalizedPosition(v, 0)); m_HorizontalScrollbar = value; } }
         public Scrollbar verticalScrollbar { get { return m_VerticalScrollbar; } set { Hook(m_VerticalScrollbar, value, v => SetNormalizedPosition(v, 1)); m_VerticalScrollbar = value; } }
 
         readonly Dictionary<Scrollbar, UnityAction<float>> hooks = new Dictionary<Scrollbar, UnityAction<float>>();
@@ -545,27 +544,22 @@ namespace UnityEngine.UI
                 if (offset != Vector2.zero) SetContentAnchoredPosition(content.anchoredPosition + offset);
             }
             UpdateScrollbars();
-            Vector2 now = normalizedPosition;
+            Vector2 now = new Vector2(NormalizedPosition(0), NormalizedPosition(1));
             if (!m_HasPrev || now != m_PrevPosition) { if (m_HasPrev) onValueChanged.Invoke(now); m_PrevPosition = now; m_HasPrev = true; }
         }
 
         void UpdateScrollbars()
         {
-            UpdateScrollbar(m_HorizontalScrollbar, 0, horizontalScrollbarVisibility);
-            UpdateScrollbar(m_VerticalScrollbar, 1, verticalScrollbarVisibility);
-        }
-
-        void UpdateScrollbar(Scrollbar bar, int axis, ScrollbarVisibility visibility)
-        {
+            Scrollbar bar = m_VerticalScrollbar;
             if (bar == null || content == null) return;
-            float contentSize = (contentMax - contentMin)[axis], viewSize = (viewMax - viewMin)[axis];
-            if (visibility != ScrollbarVisibility.Permanent)
+            float contentSize = contentMax.y - contentMin.y, viewSize = viewMax.y - viewMin.y;
+            if (verticalScrollbarVisibility != ScrollbarVisibility.Permanent)
             {
                 bool needed = contentSize > viewSize + .01f;
                 if (bar.gameObject.activeSelf != needed) bar.gameObject.SetActive(needed);
             }
             bar.size = contentSize > 0 ? Mathf.Clamp01(viewSize / contentSize) : 1;
-            bar.SetValueWithoutNotify(NormalizedPosition(axis));
+            bar.SetValueWithoutNotify(NormalizedPosition(1));
         }
 
         float NormalizedPosition(int axis)
@@ -602,8 +596,8 @@ namespace UnityEngine.UI
     /// <summary>
     /// A one-line or multi-line text box: text (clipped to characterLimit, single lines without line
     /// breaks) shown in textComponent and the placeholder while empty; focus comes with selection,
-    /// typed characters (Input.inputString) are added at the end, Return ends a single-line edit and
-    /// Escape restores the text from before the edit.
+    /// Return ends a single-line edit and Escape restores the text from before the edit. The host
+    /// types no characters: the text is set.
     /// </summary>
     public class InputField : Selectable, IUpdateSelectedHandler, IDragHandler, IEndDragHandler
     {
@@ -670,15 +664,7 @@ namespace UnityEngine.UI
         public virtual void OnUpdateSelected(BaseEventData eventData)
         {
             if (!m_Focused) return;
-            // Typed characters land at the end; a backspace takes the last one off, a line break ends a single-line edit.
             bool end = false;
-            foreach (char c in Input.inputString)
-            {
-                if (c == '\b') { if (m_Text.Length > 0) SetText(m_Text.Substring(0, m_Text.Length - 1), true); }
-                else if (c != '\n' && c != '\r') SetText(m_Text + c, true);
-                else if (m_LineType == LineType.MultiLineNewline) SetText(m_Text + '\n', true);
-                else end = true;
-            }
             if (Input.GetKeyDown(KeyCode.Escape)) { SetText(m_OriginalText, true); end = true; }
             if (m_LineType != LineType.MultiLineNewline && (Input.GetKeyDown(KeyCode.Return) || Input.GetKeyDown(KeyCode.KeypadEnter))) end = true;
             if (end) DeactivateInputField();
