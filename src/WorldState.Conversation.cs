@@ -3,7 +3,9 @@
  * (ConversationFacts063) that dialogue is built from, and requests that the simulation carries out
  * by setting the requested goal of the person's HumanIntent. Facts come only from the person's
  * state, home, faith and the world's weather and hour, with needs reduced to flags, so the key
- * stays the same while nothing relevant changes.
+ * stays the same while nothing relevant changes. Space is known from the world's programme stage
+ * or the person's own crossing (a reserved traveller or a migrant), flying cars once one is in
+ * service.
  */
 using System;
 using System.Collections.Generic;
@@ -50,7 +52,8 @@ namespace DorteRel.Reborn
                 memory = p.story != null && p.story.Count > 0 ? p.story[0] ?? "" : "",
                 vehicleKind = vehicle != null ? vehicle.kind : -1, knowledge = TopicKnownCount(p),
                 knowsSteam = (p.modernKnown & 8) != 0, knowsRail = (p.modernKnown & 16) != 0, knowsMotor = (p.modernKnown & 128) != 0,
-                knowsFlight = (p.modernKnown & 512) != 0, knowsComputing = (p.modernKnown & 2048) != 0
+                knowsFlight = (p.modernKnown & 512) != 0, knowsComputing = (p.modernKnown & 2048) != 0,
+                knowsSpace = spaceStage061 > 0 || p.spaceMission061 >= 0 || p.originPersonId061 >= 0, knowsFlyingCar = vehicles.Exists(v => v.kind == 8)
             };
             f.era = ConversationRules063.Era(p.themeEra, p.modernKnown | (home != null ? home.archiveModern : 0), (p.sectorKnown & 1) != 0 || home != null && home.archiveCultivation,
                 home != null ? home.archiveMetal : 0, home != null ? home.archiveEngineering : 0, f.knowledge, p.originPersonId061 >= 0);

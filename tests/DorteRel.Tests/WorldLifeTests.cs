@@ -1,6 +1,7 @@
 /*
  * Tests of the world's life through WorldState: research trials and discoveries, faith profiles in
- * JSON, diplomacy between two nations, the conversation key, and the daily schedule of a worker.
+ * JSON, diplomacy between two nations, the conversation key, what a villager knows of space and
+ * flying cars, and the daily schedule of a worker.
  */
 using System;
 using DorteRel.Reborn;
@@ -94,6 +95,22 @@ namespace DorteRel.Tests
             ConversationFacts063 hungry = w.ConversationFacts(p);
             Assert.NotEqual(key, hungry.Key);
             Assert.Equal(ConversationScene063.Hunger, hungry.scene);
+        }
+
+        [Fact]
+        public void VillagersKnowOfSpaceAndFlyingCarsOnceTheWorldHasThem()
+        {
+            WorldState w = GrassWorld();
+            Person p = Adult(w, 1, "Ada");
+            ConversationFacts063 early = w.ConversationFacts(p);
+            Assert.False(early.knowsSpace || early.knowsFlyingCar);
+            Assert.False(ConversationRules063.TechnologyAllowed(early, "A rocket needs careful preparation."));
+            Assert.True(w.Paint(Tool.Road, 30) && w.Paint(Tool.FlyingCar, 30));
+            w.spaceStage061 = 1;
+            ConversationFacts063 later = w.ConversationFacts(p);
+            Assert.True(later.knowsSpace && later.knowsFlyingCar);
+            Assert.True(ConversationRules063.TechnologyAllowed(later, "A rocket needs careful preparation."));
+            Assert.Contains("space travel; walking", DorteRelGame.CharacterContext(w, p));
         }
 
         [Fact]
