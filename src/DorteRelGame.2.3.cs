@@ -1,9 +1,10 @@
 /*
  * Builds the main-menu home screen: a carved panel of actions, a heading, and a framed live
  * village diorama. Also routes typed requests to a villager and keeps the conversation history
- * short. LoadVillagePreferences reads PlayerPrefs with defaults, fills villageKeys for VillageKey,
- * and applies graphics and display settings; SaveVillagePreferences writes the same keys back. The
- * last two methods tear down actor visuals and the settings window.
+ * short. LoadVillagePreferences reads PlayerPrefs with defaults, fills villageKeys for VillageKey
+ * (which also counts the matching Accessibility shortcut), and applies graphics and display
+ * settings; SaveVillagePreferences writes the same keys back. The last two methods tear down actor
+ * visuals and the settings window.
  */
 using System;
 using UnityEngine;
@@ -100,9 +101,11 @@ namespace DorteRel.Reborn
 
         /// <summary>
         /// Returns false for an unbound action. When held is set, it is true every frame the key is
-        /// down; otherwise only on the press frame.
+        /// down; otherwise only on the press frame. The action's shortcut from KeyShortcuts061
+        /// counts as well.
         /// </summary>
-        bool VillageKey(string action, bool held = false) { return villageKeys.TryGetValue(action, out KeyCode key) && (held ? Input.GetKey(key) : Input.GetKeyDown(key)); }
+        bool VillageKey(string action, bool held = false) { int i = Array.IndexOf(KeyActions, action); return BoundKey(villageKeys, action, held) || i >= 0 && BoundKey(experienceKeys061, KeyShortcuts061[i], held); }
+        bool BoundKey(System.Collections.Generic.Dictionary<string, KeyCode> keys, string action, bool held) { return action != null && keys.TryGetValue(action, out KeyCode key) && (held ? Input.GetKey(key) : Input.GetKeyDown(key)); }
 
         void SaveVillagePreferences()
         {

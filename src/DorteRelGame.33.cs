@@ -282,7 +282,7 @@ namespace DorteRel.Reborn
             // The clamp keeps diagonal movement as fast as straight movement: input (1,0,1) is
             // scaled to length 1.
             Vector3 direction = Vector3.ClampMagnitude(new Vector3(mx, groundRoam061 ? 0 : turn, mz), 1f);
-            float boost = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) ? 2.25f : 1;
+            float boost = Input.GetKey(KeyCode.LeftShift) || Input.GetKey(KeyCode.RightShift) || BoundKey(experienceKeys061, "Fast movement", true) ? 2.25f : 1;
             RoamPoint061 moved = RoamMotion061.Move(roamSurface061, new RoamPoint061(roamPosition.x, roamPosition.y, roamPosition.z),
                 direction.x * roamSpeed * boost * dt, direction.y * roamSpeed * boost * dt, direction.z * roamSpeed * boost * dt, groundRoam061);
             roamPosition = new Vector3(moved.x, moved.y, moved.z);

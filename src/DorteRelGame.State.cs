@@ -35,6 +35,12 @@ namespace DorteRel.Reborn
         static readonly string[] KeyActions = { "Move forward", "Move back", "Move left", "Move right", "Orbit left", "Orbit right", "Mouse look", "Pause", "Camera", "Talk", "Settings" };
         static readonly KeyCode[] DefaultKeys = { KeyCode.W, KeyCode.S, KeyCode.A, KeyCode.D, KeyCode.Q, KeyCode.E, KeyCode.L, KeyCode.Space, KeyCode.C, KeyCode.T, KeyCode.F10 };
         /// <summary>
+        /// Parallel to KeyActions: the Accessibility shortcut (ExperienceActions061) whose key also
+        /// counts as that village key, so a rebound shortcut acts where the village key is read;
+        /// the orbit keys descend and rise in flight. Null where there is none.
+        /// </summary>
+        static readonly string[] KeyShortcuts061 = { "Forward", "Back", "Left", "Right", "Descend", "Rise", "Look", "Pause", "Camera mode", null, null };
+        /// <summary>
         /// Index i is scenario i of Scenario(i) and preset i of Preset(i).
         /// </summary>
         static readonly string[] ScenarioNames = { "Mixed village", "Forest wildlife", "Pasture herds", "Island settlement", "Frozen frontier", "Ancient continent", "Farming valley", "Deep woodland", "Desert oasis", "Twin worlds", "Three worlds", "Empty world" };

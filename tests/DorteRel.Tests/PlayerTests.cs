@@ -78,5 +78,19 @@ namespace DorteRel.Tests
             Assert.Equal(before, life[life.Length - 1]);
             Assert.DoesNotContain("Exception", screen);
         }
+
+        // Accessibility shortcuts count as the village keys of the same purpose: Camera mode rebound
+        // to K cycles the camera, and Pause (F1, as Space is the village Pause key) stops the clock.
+        [Fact]
+        public void AReboundShortcutActsAsItsVillageKey()
+        {
+            string screen = Play("frames 60;screen;click Let life begin;screen;click Choose scenario;screen;click Mixed village;frames 300;screen;click Close tour;screen;click Menu;screen;click Explore DorteRel;screen;"
+                + "click Accessibility & controls;screen;click Camera mode;key K;screen;click Done;key K;key F1;screen");
+            Assert.Contains("Button \"Camera mode   [K]\"", screen);
+            string last = screen.Substring(screen.LastIndexOf("Button \"Menu\""));
+            Assert.Contains("Button \"Village 3D\"", last);
+            Assert.Contains("Button \"Play\"", last);
+            Assert.Contains("/ Paused", last);
+        }
     }
 }
