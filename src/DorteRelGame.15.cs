@@ -386,13 +386,13 @@ namespace DorteRel.Reborn
 			Slider("Cinematic orbit speed", 360, 0.5f, 12f, cinematicSpeed061, (value) => { cinematicSpeed061 = value; });
 			// Switching between walking and flying re-clamps the roam position right away when
 			// free roam is active, so the camera never stays where walking is not allowed.
-			B(p, "Ground walking", groundRoam061 ? "Free roam: ground walk" : "Free roam: flying camera", 28, 290, 300, 42, () => { groundRoam061 = !groundRoam061; if (freeRoam) { ClampRoamPosition(); EnsureRoamSafe061(); } }, card, 17);
+			B(p, "Ground walking", groundRoam061 ? "Free roam: ground walk" : "Free roam: flying camera", 28, 290, 300, 42, () => { groundRoam061 = !groundRoam061; DirtyImmersion061(); if (freeRoam) { ClampRoamPosition(); EnsureRoamSafe061(); } }, card, 17);
 			// Recomputes every source's volume. Sources at indices below ambientSources061.Count
 			// count as ambient. With procedural music on, ambient sources are weighted 0.1 and the
 			// rest 0.25. With it off, the weights are 1 and 0.065. Each weight is multiplied by
 			// the spatial volume (used only when spatial effects are on and the camera is ready)
 			// and by the overall music volume.
-			B(p, "Spatial sound", spatialAudio061 ? "Spatial effects: on" : "Spatial effects: off", 348, 290, 300, 42, () => { spatialAudio061 = !spatialAudio061; if (spatialAudio061) InitializeSpatialAudio061(120); for (int index = 0; index < audioSources061.Count; index++) { float weight = proceduralMusic061 ? (index < ambientSources061.Count ? 0.1f : 0.25f) : (index < ambientSources061.Count ? 1f : 0.065f); audioSources061[index].volume = (spatialAudio061 && cameraReady061 ? SpatialVolumeFor061(audioSources061[index]) : 1f) * weight * overallMusicVolume061; } }, card, 17);
+			B(p, "Spatial sound", spatialAudio061 ? "Spatial effects: on" : "Spatial effects: off", 348, 290, 300, 42, () => { spatialAudio061 = !spatialAudio061; DirtyImmersion061(); if (spatialAudio061) InitializeSpatialAudio061(120); for (int index = 0; index < audioSources061.Count; index++) { float weight = proceduralMusic061 ? (index < ambientSources061.Count ? 0.1f : 0.25f) : (index < ambientSources061.Count ? 1f : 0.065f); audioSources061[index].volume = (spatialAudio061 && cameraReady061 ? SpatialVolumeFor061(audioSources061[index]) : 1f) * weight * overallMusicVolume061; } }, card, 17);
 			// Saving the preference may fail with an IO or security error. That error is ignored,
 			// so the toggle still takes effect for this session before UpdateAudio runs.
 			B(p, "Procedural music", proceduralMusic061 ? "Procedural score: on" : "Procedural score: off", 668, 290, 300, 42, () => { proceduralMusic061 = !proceduralMusic061; try { PlayerPrefs.SetInt(ProceduralMusicKey061, proceduralMusic061 ? 1 : 0); PlayerPrefs.Save(); } catch (Exception exception) when (exception is IOException || exception is SecurityException) { } UpdateAudio(); }, card, 17);
