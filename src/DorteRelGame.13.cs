@@ -127,8 +127,9 @@ namespace DorteRel.Reborn {
 			TextAt(p,"GRAPHICS & DISPLAY",29,ink,30,625,820,45,TextAnchor.MiddleLeft).fontStyle=FontStyle.Bold;B(p,"Done","Done",870,630,120,42,CloseVillageSettings,accent,18);
 			Text presetLabel=TextAt(p,graphicsPreset==3?"QUALITY PRESET / CUSTOM":"QUALITY PRESET",17,dim,30,578,930,28,TextAnchor.MiddleLeft);
 			// Copying i into value gives each lambda its own index. Capturing the loop variable
-			// directly would make every button choose preset 3.
-			string[] names={"Low","Medium","High"};for(int i=0;i<3;i++){int value=i;Button preset=B(p,"Preset "+i,names[i],30+i*320,526,300,45,()=>ChooseGraphicsPreset(value),card,20);AtlasSelect(preset,graphicsPreset==i,false);}
+			// directly would make every button choose preset 3. The panel is rebuilt after a
+			// choice so the options and highlight show the preset's values.
+			string[] names={"Low","Medium","High"};for(int i=0;i<3;i++){int value=i;Button preset=B(p,"Preset "+i,names[i],30+i*320,526,300,45,()=>{ChooseGraphicsPreset(value);OpenGraphicsOptions();},card,20);AtlasSelect(preset,graphicsPreset==i,false);}
 			// Options are laid out in two columns 500 units apart, stepping 58 down per row. Each
 			// label comes from a callback rather than a fixed string, so it can reflect the value
 			// after toggling.
