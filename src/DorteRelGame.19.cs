@@ -277,7 +277,7 @@ for(int z=bz;z<Mathf.Min(bz+Chunk,world.GridSize);z++)for(int x=bx;x<Mathf.Min(b
 var i=world.GridId(x,z);var t=world.tiles[i];var h=world.Height(i);
 float left=x-.5f,right=x+.5f,bottom=z-.5f,top=z+.5f;
 Color32 c=BiomeColor(x,z,t);if(t.ash>0)c=C(80,71,63);else if(t.farm)c=C(128,91,58);
-Nation owner=showBorders?world.NationAt(i):null;
+Nation owner=showBorders&&world.rules.nations?world.NationAt(i):null;
 if(owner!=null)c=(Color32)Color.Lerp(c,WorldState.NationColor(owner.color),.47f);
 c=Dark(c,.91f+((x*37+z*73+world.seed)&7)*.012f);
 var p1=new Vector3(left,h,bottom);var p2=new Vector3(left,h,top);var p3=new Vector3(right,h,top);var p4=new Vector3(right,h,bottom);

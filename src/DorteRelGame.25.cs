@@ -326,7 +326,7 @@ namespace DorteRel.Reborn
         {
             // Farms, ash, burns, water and bordered tiles while borders are shown keep a flat
             // colour with no blending.
-            if (tile.farm || tile.ash>0 || tile.burn>0 || (int)tile.ground==0 || (showBorders && world.NationAt(world.GridId(x,z))!=null)) return center;
+            if (tile.farm || tile.ash>0 || tile.burn>0 || (int)tile.ground==0 || (showBorders && world.rules.nations && world.NationAt(world.GridId(x,z))!=null)) return center;
             Color accumulated=Color.black; int matches=0;
             // Averages the tile itself and its neighbours one step along dx, dz and both. Cells
             // off the grid, other elevations and special tiles are skipped, so cliffs keep hard

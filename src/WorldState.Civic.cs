@@ -266,10 +266,10 @@ namespace DorteRel.Reborn
             RecordChronicle061(ChronicleKind061.Civic, n.name + " forms a civilization.", village: v.id, cell: v.anchor);
         }
 
-        /// <summary>Each nation claims unowned cells around its village's standing buildings, older nations first.</summary>
+        /// <summary>Each nation claims unowned cells around its village's standing buildings, older nations first; a changed map raises revision so borders are redrawn.</summary>
         void ClaimTerritory()
         {
-            int side = GridSize;
+            int side = GridSize; int[] before = (int[])territory?.Clone();
             if (territory == null || territory.Length != side * side) territory = new int[side * side]; else Array.Clear(territory, 0, territory.Length);
             foreach (Nation n in nations)
             {
@@ -284,6 +284,7 @@ namespace DorteRel.Reborn
                             if (territory[GridId(x, z)] == 0) territory[GridId(x, z)] = n.id;
                 }
             }
+            if (before == null || !before.AsSpan().SequenceEqual(territory)) revision++;
         }
 
         /// <summary>
