@@ -147,7 +147,7 @@ namespace DorteRel.Reborn
         /// Whole-word test ignoring case: a match counts only when the characters on both sides are
         /// missing or are not letters or digits. "care" does not match "car", but "my car." does.
         /// </summary>
-        static bool Word(string text, params string[] words)
+        internal static bool Word(string text, params string[] words)
         {
             foreach (string word in words)
             {

@@ -72,15 +72,14 @@ namespace DorteRel.Reborn
         static readonly HumanGoal[] RequestGoals = { HumanGoal.None, HumanGoal.ReturnHome, HumanGoal.Explore, HumanGoal.Explore, HumanGoal.SupplyHome, HumanGoal.Eat, HumanGoal.Work, HumanGoal.Work, HumanGoal.Drink, HumanGoal.Drink, HumanGoal.Rest, HumanGoal.Rest, HumanGoal.Eat };
         static readonly string[] RequestAnswers = { "All right, I'll stop.", "I'll head home.", "I'll go and look around the forest.", "I'll go and look around.", "I'll gather food for the household.", "I'll find something to eat.", "I'll chop some wood.", "I'll chop some wood.", "I'll get something to drink.", "I'll fetch some water.", "I'll get some sleep.", "I'll rest for a while.", "I'll go hunting." };
 
-        /// <summary>The first listed word found in the message picks the goal; text without one is left to the chat.</summary>
+        /// <summary>The first listed word found as a whole word in the message picks the goal ("interests" holds no "rest"); text without one is left to the chat.</summary>
         public bool TryVillageRequest(Person p, string message, out string answer)
         {
             answer = null;
             if (string.IsNullOrWhiteSpace(message)) return false;
-            string text = message.ToLowerInvariant();
             for (int i = 0; i < RequestWords.Length; i++)
             {
-                if (!text.Contains(RequestWords[i])) continue;
+                if (!ConversationRules063.Word(message, RequestWords[i])) continue;
                 if (!RequestGoal(p, RequestGoals[i], -1)) return false;
                 answer = RequestAnswers[i];
                 return true;

@@ -1,6 +1,7 @@
 /*
- * Tests of territory borders through WorldState: the daily claim raises the world's revision
- * (which redraws the borders) only when the territory changed.
+ * Tests of territory borders and typed requests through WorldState: the daily claim raises the
+ * world's revision (which redraws the borders) only when the territory changed, and a request word
+ * counts only as a whole word.
  */
 using System.Linq;
 using DorteRel.Reborn;
@@ -36,6 +37,19 @@ namespace DorteRel.Tests
             w.Step(w.DayLength);
             Assert.True(w.territory.Count(owner => owner == 5) > area);
             Assert.Equal(revision + 1, w.revision);
+        }
+
+        [Fact]
+        public void ARequestWordCountsOnlyAsAWholeWord()
+        {
+            WorldState w = GrassWorld();
+            var p = new Person { id = 1, name = "Ada", species = Species.Human, hp = 100, age = 30 };
+            w.life.Add(p);
+            Assert.False(w.TryVillageRequest(p, "What are your interests?", out string none));
+            Assert.Null(none);
+            Assert.True(w.TryVillageRequest(p, "Please get some REST.", out string answer));
+            Assert.Equal("I'll rest for a while.", answer);
+            Assert.Equal(HumanGoal.Rest, p.humanIntent.requested);
         }
     }
 }
