@@ -5,7 +5,9 @@
  * chat-completions request with one choice. No model runs: the reply is made from the request's
  * last user message. A request whose system message asks for a JSON object gets the flat object
  * VillageReplyProtocol059.TryParse reads ({schema, speech, intent, targetPersonId}), its intent
- * picked from the words of that message; any other request gets a short plain line.
+ * "none" where the request says "intent none", else picked from the whole words of that message,
+ * and its speech kept under the fewest words and characters the request allows; any other request
+ * gets a short plain line.
  */
 using System;
 using System.IO;
@@ -14,6 +16,7 @@ using System.Net;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
+using System.Text.RegularExpressions;
 
 static class LocalAI
 {
@@ -64,7 +67,7 @@ static class LocalAI
         string last = messages?.LastOrDefault(m => (string)m?["role"] == "user")?["content"]?.GetValue<string>();
         if (last == null) { Send(context, 400, new JsonObject { ["error"] = "the body needs a messages list with a user message" }); return; }
         bool structured = messages.Any(m => (string)m?["role"] == "system" && ((string)m["content"] ?? "").Contains("JSON object"));
-        string content = structured ? StructuredReply(last) : "You said: " + Shorten(last, 120);
+        string content = structured ? StructuredReply(last, string.Join("\n", messages.Select(m => (string)m?["content"]))) : "You said: " + Shorten(last, 120);
         Send(context, 200, new JsonObject
         {
             ["object"] = "chat.completion",
@@ -73,12 +76,22 @@ static class LocalAI
         });
     }
 
-    static string StructuredReply(string message)
+    // asked is the whole request's text, where the game states the intent and length it wants.
+    static string StructuredReply(string message, string asked)
     {
-        string lower = message.ToLowerInvariant();
-        string intent = Intents.FirstOrDefault(i => i.words.Any(lower.Contains)).intent ?? "none";
-        string speech = intent == "none" ? "I hear you: " + Shorten(message, 200) : "You asked: " + Shorten(message, 160) + ". I could " + intent + " now.";
+        bool none = Regex.IsMatch(asked, @"\bintent none\b", RegexOptions.IgnoreCase);
+        string intent = none ? "none" : Intents.FirstOrDefault(i => i.words.Any(w => Regex.IsMatch(message, @"\b" + w + @"\b", RegexOptions.IgnoreCase))).intent ?? "none";
+        string speech = (intent == "none" ? "I hear you: " : "I could " + intent + " now. You asked: ") + Shorten(message, 200);
+        string[] words = speech.Split(' ');
+        speech = string.Join(" ", words.Take(Limit(asked, "words")));
+        speech = speech.Substring(0, Math.Min(speech.Length, Limit(asked, "characters"))).TrimEnd();
         return new JsonObject { ["schema"] = 1, ["speech"] = speech, ["intent"] = intent, ["targetPersonId"] = -1 }.ToJsonString();
+    }
+
+    // The smallest "N words" or "N characters" in the request, less one so "under N" holds too.
+    static int Limit(string asked, string unit)
+    {
+        return Regex.Matches(asked, @"(\d+) " + unit).Select(m => int.Parse(m.Groups[1].Value) - 1).DefaultIfEmpty(int.MaxValue).Min();
     }
 
     // One line without the markup characters the game's speech check refuses, cut to fit.
