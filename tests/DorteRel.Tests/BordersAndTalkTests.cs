@@ -11,14 +11,7 @@ namespace DorteRel.Tests
 {
     public class BordersAndTalkTests
     {
-        static WorldState GrassWorld()
-        {
-            var w = new WorldState { mapSize = 20, hasPlanet = true, seed = 7 };
-            w.tiles = new Tile[w.mapSize * w.mapSize];
-            for (int c = 0; c < w.tiles.Length; c++) w.tiles[c] = WorldState.MakeTile(Ground.Grass);
-            w.rules.needs = false;
-            return w;
-        }
+        static WorldState GrassWorld() => WorldLifeTests.GrassWorld();
 
         [Fact]
         public void TheDailyClaimRaisesTheRevisionOnlyWhenTheTerritoryChanged()

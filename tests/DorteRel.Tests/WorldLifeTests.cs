@@ -12,7 +12,7 @@ namespace DorteRel.Tests
     public class WorldLifeTests
     {
         // A small grass world that ticks; needs are off so nobody strays after food or water.
-        static WorldState GrassWorld()
+        internal static WorldState GrassWorld()
         {
             var w = new WorldState { mapSize = 20, hasPlanet = true, seed = 7 };
             w.tiles = new Tile[w.mapSize * w.mapSize];
