@@ -56,9 +56,9 @@ namespace DorteRel.Reborn
 
         int partPickerPage, buildingPage;
         /// <summary>
-        /// Era labels run from the most recent to the oldest.
+        /// Era labels in WorldState.ConfigureEra's order, one for each era it starts.
         /// </summary>
-        static readonly string[] EraNames = { "Modern", "Turn of the Century", "World War 2", "Great Depression", "World War 1", "Victorian", "Industrial", "20th BC", "15th BC", "12th BC" };
+        static readonly string[] EraNames = { "Present-day wildlife", "Jurassic", "Herders", "Ice Age", "Early hunter-gatherers", "Hunter-gatherers", "Late hunter-gatherers", "First farms", "River villages", "Bronze Age towns", "Iron Age towns" };
         int lifePage;
         RectTransform eventFeedRoot063, eventPanelRoot063, eventAlertRoot063;
         EventCardView063 eventAlertView063;
