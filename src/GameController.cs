@@ -35,9 +35,11 @@ void EcosystemPage(PlanetSetup p){p.NormalizePopulation();int rowCount=Mathf.Cei
 void ReviewPage(){RectTransform panel=ScrollPage(Mathf.Max(548,130+universeDraft.planets.Count*165));float contentHeight=panel.sizeDelta.y;TextAt(panel,universeDraft.name+"  ·  "+universeDraft.stars+" stars  /  "+universeDraft.planets.Count+" planets",28,ink,0,contentHeight-66,1250,58,TextAnchor.MiddleLeft);for(int i=0;i<universeDraft.planets.Count;i++){int idx=i;PlanetSetup p=universeDraft.planets[i].setup;int water=PlanetMaps.WaterPercent(p);bool ok=p.Compatible(water);float y=contentHeight-232-i*165;RectTransform slot=At(panel,"Planet review",0,y,1260,156);AtlasArt(slot,i%2==0?"A07_Table_Row_Normal":"A07b_Table_Row_Alternate",true);RawImage image=At(slot,"Map",8,8,80,80).gameObject.AddComponent<RawImage>();image.texture=MapTexture(p,p.map);image.raycastTarget=false;TextAt(slot,p.name+"  ·  "+PlanetMaps.Names[PlanetMaps.Resolve(p)]+"  ·  "+p.GridSize+"×"+p.GridSize,23,ink,103,111,925,40,TextAnchor.MiddleLeft);TextAt(slot,(ok?"Compatible":"Not compatible")+"  •  "+p.Total+" creatures  •  O2 "+p.gases[0]+"%  •  "+(p.GridSize>240?"Water estimate ":"Water ")+water+"%  •  "+p.temperature+" °C",18,ok?dim:gold,103,75,925,36,TextAnchor.MiddleLeft);TextAt(slot,p.CompatibilityReport(water),18,ok?dim:gold,103,6,925,68);B(slot,"Edit","Edit",1080,20,160,56,delegate{wizardPlanet=idx;wizardPage=1;Wizard();},card,20);}}
 /// <summary>
 /// Gases and minerals are normalized and requirements validated for every planet before generation.
-/// The universe therefore starts only from consistent setups, and never as an empty universe.
+/// The universe therefore starts only from consistent setups, and never as an empty universe. As on
+/// the scenario and era pages, a planet with life is a living start, so its founders settle in
+/// groups that take the society setup.
 /// </summary>
-void LaunchDraft(){foreach(PlanetSlot slot in universeDraft.planets){PlanetSetup p=slot.setup;PlanetSetup.Normalize(p.gases);PlanetSetup.Normalize(p.minerals);p.requirements.Validate();}StartUniverse(universeDraft,false);}
+void LaunchDraft(){foreach(PlanetSlot slot in universeDraft.planets){PlanetSetup p=slot.setup;PlanetSetup.Normalize(p.gases);PlanetSetup.Normalize(p.minerals);p.requirements.Validate();p.autoLivingStart=p.Total>0;}StartUniverse(universeDraft,false);}
 void StartUniverse(UniverseData u,bool empty,Action after=null){BeginUniverseGeneration(u,empty,after);}
 // Shared by new worlds and every entry after the per-world autosave is loaded.
 // It deliberately does not apply the launch-time setup or publish an initial autosave.
