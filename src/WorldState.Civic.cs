@@ -259,10 +259,17 @@ namespace DorteRel.Reborn
             NameLanguage(n);
             foreach (Nation other in nations) TreatyOf(other.id, n.id);
             nations.Add(n);
-            bool lunar = n.id % 2 == 0;
-            int[] months = new int[12]; string[] names = new string[12];
-            for (int m = 0; m < 12; m++) { months[m] = lunar ? 29 + m % 2 : m == 11 ? 35 : 30; names[m] = (lunar ? "Moon " : "Month ") + (m + 1); }
-            calendars.Add(new CivilizationCalendar { nation = n.id, epochDay = AbsoluteDay, observedDay = AbsoluteDay, kind = lunar ? 0 : 1, name = (lunar ? "Lunar calendar of " : "Solar calendar of ") + n.name, months = months, monthNames = names, discovered = true });
+            // Procedural calendars draw the kind, the number of months, their lengths and names from
+            // the world's seed; otherwise the cultural table alternates lunar and solar by id.
+            bool drawn = ProbabilityOn && probability.proceduralCalendars; var rng = new System.Random(seed * 7919 + n.id);
+            bool lunar = drawn ? rng.Next(2) == 0 : n.id % 2 == 0;
+            int count = drawn ? rng.Next(8, 16) : 12, length = lunar ? 354 : 365;
+            int[] months = new int[count]; string[] names = new string[count];
+            string[] parts = { "ka", "lo", "mi", "ra", "te", "su", "vi", "no", "ha", "del" };
+            Func<string> word = () => { string w = parts[rng.Next(10)] + parts[rng.Next(10)]; return char.ToUpperInvariant(w[0]) + w.Substring(1); };
+            for (int m = 0; m < count; m++) { months[m] = drawn ? length / count : lunar ? 29 + m % 2 : m == 11 ? 35 : 30; names[m] = drawn ? word() : (lunar ? "Moon " : "Month ") + (m + 1); }
+            for (int d = drawn ? length % count : 0; d > 0; d--) months[rng.Next(count)]++;
+            calendars.Add(new CivilizationCalendar { nation = n.id, epochDay = AbsoluteDay, observedDay = AbsoluteDay, kind = lunar ? 0 : 1, name = (drawn ? word() + " calendar of " : lunar ? "Lunar calendar of " : "Solar calendar of ") + n.name, months = months, monthNames = names, discovered = true });
             RecordChronicle061(ChronicleKind061.Civic, n.name + " forms a civilization.", village: v.id, cell: v.anchor);
         }
 
