@@ -6,7 +6,8 @@
  * simulated time for speed (cells) and hunger, in years for maturity, lifespan and birth interval.
  * Trait ids come in pairs; 16 Giant, 17 Tiny, 18 Immortal, 19 Invulnerable, 20 Fireproof, 21
  * Regenerate, 72 Colossus, 73 Everfed, 74 Waterless and 75 Sleepless are the divine traits. The
- * player's species designs live in designs, at most 48 that are not generated.
+ * player's species designs live in designs, at most 48 that are not generated; with evolution on,
+ * a lineage's newborns take a varied next generation once its newest has lived 1,000 years.
  */
 using System;
 using System.Collections.Generic;
@@ -119,6 +120,30 @@ namespace DorteRel.Reborn
             d.bodyWidth = .85f + (float)rng.NextDouble() * .3f; d.bodyLength = .85f + (float)rng.NextDouble() * .3f; d.legLength = .85f + (float)rng.NextDouble() * .3f;
             d.Normalize();
             return d;
+        }
+
+        /// <summary>
+        /// The design a newborn of this design takes: its lineage's newest generation. With
+        /// evolution on, once that generation has lived 1,000 years of 365 days, the lineage gets
+        /// a next generation varied from the seed, as FounderDraft varies a founder, which the
+        /// newborn takes. A player's design (lineage 0) passes its lineage on as minus its id.
+        /// </summary>
+        int NewbornDesign(int designId)
+        {
+            LifeDesign d = Design(designId);
+            if (d == null || !ProbabilityOn || !probability.evolution) return designId;
+            int lineage = d.lineage != 0 ? d.lineage : -d.id;
+            foreach (LifeDesign x in designs) if (x != null && x.lineage == lineage && x.evolutionGeneration > d.evolutionGeneration) d = x;
+            float year = Days / 365f;
+            if (year - d.evolutionYear < 1000f) return d.id;
+            var rng = new System.Random(seed * 7919 + lineage * 31 + d.evolutionGeneration);
+            LifeDesign next = JsonUtility.FromJson<LifeDesign>(JsonUtility.ToJson(d));
+            next.generated = true; next.lineage = lineage; next.evolutionGeneration++; next.evolutionYear = year; next.color = rng.Next(7);
+            next.size *= .9f + (float)rng.NextDouble() * .2f; next.speed *= .9f + (float)rng.NextDouble() * .2f;
+            next.bodyWidth *= .9f + (float)rng.NextDouble() * .2f; next.bodyLength *= .9f + (float)rng.NextDouble() * .2f; next.legLength *= .9f + (float)rng.NextDouble() * .2f;
+            next = RegisterDesign(next);
+            Log(d.name + " evolves: generation " + next.evolutionGeneration + " is born.");
+            return next.id;
         }
 
         /// <summary>

@@ -622,7 +622,7 @@ namespace DorteRel.Reborn
                 Person father = FindLivingPerson(p.expectantPartner); p.expectantPartner = -1;
                 Person child = new Person
                 {
-                    id = nextId++, species = p.species, designId = p.designId, female = Rng.Next(2) == 0, age = 0, x = p.x, z = p.z, hp = 100,
+                    id = nextId++, species = p.species, designId = NewbornDesign(p.designId), female = Rng.Next(2) == 0, age = 0, x = p.x, z = p.z, hp = 100,
                     parent = p.id, parentName = p.name, otherParent = father?.id ?? -1, otherParentName = father?.name ?? "", home = p.home, themeEra = p.themeEra,
                     humanIntent = human ? new HumanIntent() : null, mind = human ? new MindState() : null
                 };
@@ -665,7 +665,7 @@ namespace DorteRel.Reborn
                 eggNests.RemoveAt(i);
                 for (int e = 0; e < n.eggs && life.Count < LifeLimit && GridValid(n.cell); e++)
                 {
-                    life.Add(new Person { id = nextId++, species = n.species, designId = n.designId, female = Rng.Next(2) == 0, x = GridX(n.cell), z = GridZ(n.cell), parent = n.mother, otherParent = n.father, parentName = n.motherName ?? "", otherParentName = n.fatherName ?? "", tameOwner = n.tameOwner });
+                    life.Add(new Person { id = nextId++, species = n.species, designId = NewbornDesign(n.designId), female = Rng.Next(2) == 0, x = GridX(n.cell), z = GridZ(n.cell), parent = n.mother, otherParent = n.father, parentName = n.motherName ?? "", otherParentName = n.fatherName ?? "", tameOwner = n.tameOwner });
                     life[life.Count - 1].name = GeneratedName(life[life.Count - 1]); born++;
                 }
                 InvalidateLifeSpatialIndex();
