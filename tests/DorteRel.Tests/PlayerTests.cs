@@ -13,7 +13,7 @@ namespace DorteRel.Tests
 {
     public class PlayerTests
     {
-        static string Play(string commands)
+        internal static string Play(string commands)
         {
             string data = Path.Combine(Path.GetTempPath(), "dorterel-test-" + Guid.NewGuid().ToString("N"));
             var start = new ProcessStartInfo("dotnet") { RedirectStandardInput = true, RedirectStandardOutput = true, UseShellExecute = false };
