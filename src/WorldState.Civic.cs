@@ -184,13 +184,15 @@ namespace DorteRel.Reborn
             foreach (Nation n in nations) NameLanguage(n);
         }
 
+        /// <summary>The ten syllables of language and procedural calendar names.</summary>
+        static readonly string[] Syllables = { "ka", "lo", "mi", "ra", "te", "su", "vi", "no", "ha", "del" };
+
         void NameLanguage(Nation n)
         {
             CivilizationState061 c = Civic(n);
             c.languageId = civicPlanet061 * 4096 + n.id;
-            string[] parts = { "ka", "lo", "mi", "ra", "te", "su", "vi", "no", "ha", "del" };
             uint h = LivingNightRules062.Hash(c.languageId, seed);
-            c.language = char.ToUpperInvariant(parts[h % 10][0]) + parts[h % 10].Substring(1) + parts[h / 10 % 10] + parts[h / 100 % 10] + " speech";
+            c.language = char.ToUpperInvariant(Syllables[h % 10][0]) + Syllables[h % 10].Substring(1) + Syllables[h / 10 % 10] + Syllables[h / 100 % 10] + " speech";
         }
 
         /// <summary>A village's citizens at the day's review: how many, how many hungry, and the first adult in life order.</summary>
@@ -265,8 +267,7 @@ namespace DorteRel.Reborn
             bool lunar = drawn ? rng.Next(2) == 0 : n.id % 2 == 0;
             int count = drawn ? rng.Next(8, 16) : 12, length = lunar ? 354 : 365;
             int[] months = new int[count]; string[] names = new string[count];
-            string[] parts = { "ka", "lo", "mi", "ra", "te", "su", "vi", "no", "ha", "del" };
-            Func<string> word = () => { string w = parts[rng.Next(10)] + parts[rng.Next(10)]; return char.ToUpperInvariant(w[0]) + w.Substring(1); };
+            Func<string> word = () => { string w = Syllables[rng.Next(10)] + Syllables[rng.Next(10)]; return char.ToUpperInvariant(w[0]) + w.Substring(1); };
             for (int m = 0; m < count; m++) { months[m] = drawn ? length / count : lunar ? 29 + m % 2 : m == 11 ? 35 : 30; names[m] = drawn ? word() : (lunar ? "Moon " : "Month ") + (m + 1); }
             for (int d = drawn ? length % count : 0; d > 0; d--) months[rng.Next(count)]++;
             calendars.Add(new CivilizationCalendar { nation = n.id, epochDay = AbsoluteDay, observedDay = AbsoluteDay, kind = lunar ? 0 : 1, name = (drawn ? word() + " calendar of " : lunar ? "Lunar calendar of " : "Solar calendar of ") + n.name, months = months, monthNames = names, discovered = true });

@@ -76,9 +76,7 @@ namespace DorteRel.Tests
         // Two eggs of a designed deer hatch after the given number of years.
         static int[] Hatch(bool evolution, float years, out WorldState w)
         {
-            w = new WorldState { mapSize = 20, hasPlanet = true, seed = 7 };
-            w.tiles = new Tile[w.mapSize * w.mapSize];
-            for (int c = 0; c < w.tiles.Length; c++) w.tiles[c] = WorldState.MakeTile(Ground.Grass);
+            w = WorldLifeTests.GrassWorld();
             w.SetupProbability(new ProbabilitySettings { enabled = true, evolution = evolution });
             LifeDesign d = w.RegisterDesign(LifeDesign.From(Species.Deer));
             w.time = years * 365 * w.DayLength;
