@@ -32,7 +32,7 @@ namespace DorteRel.Reborn
         public bool ironSeeded;
         public float hideStock, wood, burn, meat, ash, heat;
         public bool farmReady, farm;
-        public int cropKind;         // 0 timber, 1 maize, 2 wheat, 3 rice, 4 fruit, 5 cotton, 6 sweet potatoes
+        public int cropKind;         // 0 grain, 1 legume, 2 root vegetable, as in CropRules059.Names
         public int biome061 = -1;    // Generated biome id; derived, so saved only with generated maps.
         public int drainage061 = -1;
         public float seedStock, fertility, moisture, crop;

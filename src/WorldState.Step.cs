@@ -2,9 +2,10 @@
  * The simulation tick of WorldState. SimulateStep runs one tick as a resumable iterator that
  * yields after each slice of cells and of people, so the game can spread a tick over frames;
  * Step drains it in steps of at most SimulationStepSeconds. One tick changes, in order: the clock
- * and the weather; the tiles (regrowth, climate once per simulated second, crops, fire); the
- * people (needs, goals through HumanGoalPolicy and HumanPlanRecipes, movement through
- * BudgetedGridNavigation, work, births and ageing), with the dead moved into ancestry through
+ * and the weather; the tiles (regrowth, climate once per simulated second with irrigation, crops,
+ * fire); the people (needs, goals through HumanGoalPolicy and HumanPlanRecipes, movement through
+ * BudgetedGridNavigation, work and field work, births and ageing; a predator's kill leaves its
+ * hide), with the dead moved into ancestry through
  * ResolveDeaths; egg nests, disasters and vehicles; then research, civic life, faith and the
  * living schedules. Each part runs only while its switch in rules is on. Space is not part of a
  * tick. IsStepping is true while a tick is part-way through.
@@ -182,6 +183,7 @@ namespace DorteRel.Reborn
             if (climate)
             {
                 float fall = rain ? 1 : weather == WeatherKind.Snow ? .5f : 0;
+                if (t.channel || t.farm && Irrigated(c)) fall = Math.Max(fall, .5f);
                 t.wet = Mathf.Clamp01(t.wet * .9f + fall * .1f);
                 t.moisture = Mathf.Clamp01(t.moisture + fall * .02f - .004f);
                 t.runoff061 = Mathf.Lerp(t.runoff061, t.climateMoisture061 * .5f + fall * .5f, .1f);
@@ -432,6 +434,7 @@ namespace DorteRel.Reborn
                 case HumanGoal.ReturnHome: if (s.hasHome) single = new HumanPlanStep { action = HumanPlanAction.ReturnHome, cell = home.cell, home = home.id, label = "Go home" }; break;
                 case HumanGoal.Safety: single = new HumanPlanStep { action = HumanPlanAction.ReachSafety, cell = Nearest(cell, 10, c => Land(c) && tiles[c].burn <= 0 && DisasterRisk061(c) < .3f), label = "Reach safety" }; break;
             }
+            if (goal == HumanGoal.Work && single != null && single.home < 0 && FieldWork(p, home) is int lot && lot >= 0) { single.cell = lot; single.label = FieldLabel; }
             if (single != null) intent.steps.Add(single);
             if (intent.steps.Count == 0) intent.goal = HumanGoal.None;
             else if (intent.steps[0].cell >= 0 && (intent.steps[0].action == HumanPlanAction.ForageMeal || intent.steps[0].action == HumanPlanAction.GatherFood || intent.steps[0].action == HumanPlanAction.UsefulWork && intent.steps[0].home < 0))
@@ -512,6 +515,7 @@ namespace DorteRel.Reborn
                     }
                 case HumanPlanAction.UsefulWork:
                     {
+                        if (home == null && step.label == FieldLabel && Tend(p, step.cell, t)) return 1;
                         p.workAction = p.action = home != null ? "Working at " + home.name : t.wood >= 2 ? "Chopping wood" : "Gathering materials";
                         if (home == null)
                         {
@@ -585,7 +589,7 @@ namespace DorteRel.Reborn
                     {
                         p.attackVictim = prey.id; p.attackStarted = time; p.attackReady = time + 1f;
                         prey.hp -= Math.Max(5, profile.damage); Visual("Strike", at, p.heading, p.id);
-                        if (prey.hp <= 0) { prey.action = "Died in an attack"; p.hunger = Math.Max(0, p.hunger - Math.Max(20, Profile(prey).meat * 10)); p.attackVictim = -1; }
+                        if (prey.hp <= 0) { prey.action = "Died in an attack"; tiles[at].hideStock += 1; p.hunger = Math.Max(0, p.hunger - Math.Max(20, Profile(prey).meat * 10)); p.attackVictim = -1; }
                     }
                     return;
                 }

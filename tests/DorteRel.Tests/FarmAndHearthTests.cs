@@ -1,0 +1,77 @@
+/*
+ * Tests of farms through WorldState: households of a farming start sow and grow lots beside their
+ * homes, only households that know cultivation farm, a channel waters the farm beside it, and a
+ * kill leaves a hide.
+ */
+using System.Linq;
+using DorteRel.Reborn;
+using Xunit;
+
+namespace DorteRel.Tests
+{
+    public class FarmAndHearthTests
+    {
+        // "First farming communities" on a 40-cell map.
+        static WorldState FarmingStart()
+        {
+            var progress = new PlanetBuildProgress();
+            var steps = PlanetMaps.BuildIncremental(HistoricalStarts.Create(2, 40, 11), true, progress);
+            while (steps.MoveNext()) { }
+            return progress.Result;
+        }
+
+        static WorldState Grass()
+        {
+            var w = new WorldState { mapSize = 20, hasPlanet = true, seed = 7 };
+            w.tiles = new Tile[w.mapSize * w.mapSize];
+            for (int c = 0; c < w.tiles.Length; c++) w.tiles[c] = WorldState.MakeTile(Ground.Grass);
+            w.rules.weather = false;
+            return w;
+        }
+
+        [Fact]
+        public void FarmingHouseholdsSowAndGrowLotsBesideTheirHomes()
+        {
+            WorldState w = FarmingStart();
+            w.Step(w.DayLength);
+            Tile[] farms = w.tiles.Where(t => t.farm).ToArray();
+            Assert.NotEmpty(farms);
+            Assert.All(farms, t => Assert.Contains(w.huts, h => h.id == t.farmHome && h.archiveCultivation));
+            Assert.Contains(farms, t => t.crop > 0);
+            Assert.Contains(w.tiles, t => t.channel);
+        }
+
+        [Fact]
+        public void OnlyHouseholdsThatKnowCultivationFarm()
+        {
+            var w = new WorldState { seed = 7, mapSize = 40 };
+            w.Generate(true);
+            w.Step(w.DayLength);
+            Assert.DoesNotContain(w.tiles, t => t.farm);
+            foreach (Person p in w.life) p.sectorKnown |= 1;
+            w.Step(w.DayLength);
+            Assert.Contains(w.tiles, t => t.farm && w.life.Any(p => p.home == t.farmHome));
+        }
+
+        [Fact]
+        public void AChannelWatersTheFarmBesideItInDryWeather()
+        {
+            WorldState w = Grass();
+            Tile irrigated = w.tiles[45], dry = w.tiles[145];
+            irrigated.farm = dry.farm = w.tiles[46].channel = true;
+            w.Step(20);
+            Assert.True(irrigated.moisture > dry.moisture && irrigated.crop > dry.crop);
+        }
+
+        [Fact]
+        public void APredatorsKillLeavesAHide()
+        {
+            WorldState w = Grass();
+            Person wolf = w.Spawn(Species.Wolf, 44), rabbit = w.Spawn(Species.Rabbit, 46);
+            wolf.hunger = 90; rabbit.hp = 1; rabbit.wait = 10;
+            w.Step(3);
+            Assert.DoesNotContain(w.life, p => p.id == rabbit.id);
+            Assert.True(w.tiles[46].hideStock >= 1);
+        }
+    }
+}
