@@ -4,7 +4,9 @@
  * window light, chimney smoke, public street lamps and the city glow of 16×16-cell sectors. A
  * resident sleeps at home in the sleep window and is at the employer in the work window; outside
  * both, or with routines off, presence follows where the person stands. StepLiving wears and fuels
- * lamps once per simulated second and buys window light for lit homes from their own stores.
+ * lamps once per simulated second, keeps the hearths of occupied homes burning in the dark (hearth
+ * holds the seconds of fire left, bought from the home's wood at an indoor torch's rate) and buys
+ * window light for lit homes from their own stores.
  */
 using System;
 using System.Collections.Generic;
@@ -165,7 +167,10 @@ namespace DorteRel.Reborn
             return true;
         }
 
-        /// <summary>Lamps wear and burn their fuel; with automatic lighting the lamp's service building refuels it.</summary>
+        /// <summary>
+        /// Lamps wear and burn their fuel; with automatic lighting the lamp's service building refuels it.
+        /// Hearths burn down; in the dark an occupied home lights its hearth again from its wood.
+        /// </summary>
         void StepLiving(float dt)
         {
             if (!rules.towns) return;
@@ -185,6 +190,12 @@ namespace DorteRel.Reborn
                     else { float wood = Mathf.Min(1f, service.wood); service.wood -= wood; lamp.fuel += wood; }
                 }
                 lamp.paidUntil = time + LivingNightRules062.BuyInterval(ref lamp.fuel, Mathf.Max(elapsed, 5f), LivingNightRules062.EnergyPerSecond(lamp.kind, false));
+            }
+            foreach (Hut h in huts)
+            {
+                h.hearth = Mathf.Max(0f, h.hearth - elapsed);
+                if (dark && h.hearth <= 0f && h.hp > 0f && IsResidential(h) && PresenceForBuilding062(h).occupants > 0)
+                    h.hearth = LivingNightRules062.BuyInterval(ref h.wood, Mathf.Max(elapsed, 5f), LivingNightRules062.EnergyPerSecond(StreetLampKind062.Torch, true));
             }
             if (!dark) return;
             foreach (Hut h in huts)

@@ -4,8 +4,8 @@
  * Step drains it in steps of at most SimulationStepSeconds. One tick changes, in order: the clock
  * and the weather; the tiles (regrowth, climate once per simulated second with irrigation, crops,
  * fire); the people (needs, goals through HumanGoalPolicy and HumanPlanRecipes, movement through
- * BudgetedGridNavigation, work and field work, births and ageing; a predator's kill leaves its
- * hide), with the dead moved into ancestry through
+ * BudgetedGridNavigation, work and field work, births and ageing; carried timber is left at home,
+ * and a predator's kill leaves its hide), with the dead moved into ancestry through
  * ResolveDeaths; egg nests, disasters and vehicles; then research, civic life, faith and the
  * living schedules. Each part runs only while its switch in rules is on. Space is not part of a
  * tick. IsStepping is true while a tick is part-way through.
@@ -471,6 +471,7 @@ namespace DorteRel.Reborn
             if (arrived == 0) { p.action = step.label; p.workAction = ""; return 0; }
             Tile t = tiles[step.cell]; Hut home = step.home >= 0 ? HomeById(step.home) : null;
             if (t.farmReady && (step.action == HumanPlanAction.ForageMeal || step.action == HumanPlanAction.GatherFood)) Harvest(step.cell, t);
+            if (p.wood > 0 && step.cell == HomeCell(p)) { HomeById(p.home).wood += p.wood; p.wood = 0; }
             switch (step.action)
             {
                 case HumanPlanAction.EatCarried: { float bite = Math.Min(p.food, 1); p.food -= bite; p.hunger = Math.Max(0, p.hunger - bite * 40); p.action = "Eating"; return 1; }

@@ -1,7 +1,8 @@
 /*
- * Tests of farms through WorldState: households of a farming start sow and grow lots beside their
- * homes, only households that know cultivation farm, a channel waters the farm beside it, and a
- * kill leaves a hide.
+ * Tests of farms and hearths through WorldState: households of a farming start sow and grow lots
+ * beside their homes, only households that know cultivation farm, a channel waters the farm beside
+ * it, a kill leaves a hide, and at night occupied homes burn their hearths and a paid lamp burns,
+ * but not by day.
  */
 using System.Linq;
 using DorteRel.Reborn;
@@ -72,6 +73,24 @@ namespace DorteRel.Tests
             w.Step(3);
             Assert.DoesNotContain(w.life, p => p.id == rabbit.id);
             Assert.True(w.tiles[46].hideStock >= 1);
+        }
+
+        [Fact]
+        public void OccupiedHomesBurnTheirHearthsAndPaidLampsBurnAtNightButNotByDay()
+        {
+            WorldState w = FarmingStart();
+            Village v = w.villages[0];
+            int road = Enumerable.Range(0, w.tiles.Length).Where(c => w.Land(c) && w.PlacementIssue(Tool.DirtRoad, c, 0) == null)
+                .OrderBy(c => System.Math.Abs(w.GridX(c) - w.GridX(v.anchor)) + System.Math.Abs(w.GridZ(c) - w.GridZ(v.anchor))).First();
+            Assert.True(w.Paint(Tool.DirtRoad, road) && w.TryPlaceStreetLamp062(road, v.id, out _));
+            StreetLamp062 lamp = w.streetLamps062[0];
+            w.Step(w.DayLength * 2.5f);
+            Assert.Contains(w.huts, h => h.hearth > 0 && w.BuildingSmokeActivity062(h) > 0);
+            Assert.Contains(w.huts, h => w.BuildingLightLevel062(h) > 0);
+            Assert.True(w.StreetLampLightLevel062(lamp) > 0);
+            w.Step(w.DayLength * .7f);
+            Assert.All(w.huts, h => Assert.True(h.hearth <= 0 && w.BuildingLightLevel062(h) <= 0));
+            Assert.Equal(0f, w.StreetLampLightLevel062(lamp));
         }
     }
 }
