@@ -13,20 +13,12 @@ namespace DorteRel.Tests
     public class FarmAndHearthTests
     {
         // "First farming communities" on a 40-cell map.
-        static WorldState FarmingStart()
-        {
-            var progress = new PlanetBuildProgress();
-            var steps = PlanetMaps.BuildIncremental(HistoricalStarts.Create(2, 40, 11), true, progress);
-            while (steps.MoveNext()) { }
-            return progress.Result;
-        }
+        static WorldState FarmingStart() => NewWorldTests.Build(HistoricalStarts.Create(2, 40, 11));
 
         static WorldState Grass()
         {
-            var w = new WorldState { mapSize = 20, hasPlanet = true, seed = 7 };
-            w.tiles = new Tile[w.mapSize * w.mapSize];
-            for (int c = 0; c < w.tiles.Length; c++) w.tiles[c] = WorldState.MakeTile(Ground.Grass);
-            w.rules.weather = false;
+            WorldState w = WorldLifeTests.GrassWorld();
+            w.rules.needs = true; w.rules.weather = false;
             return w;
         }
 

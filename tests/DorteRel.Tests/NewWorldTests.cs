@@ -12,7 +12,7 @@ namespace DorteRel.Tests
 {
     public class NewWorldTests
     {
-        static WorldState Build(PlanetSetup p)
+        internal static WorldState Build(PlanetSetup p)
         {
             var progress = new PlanetBuildProgress();
             var steps = PlanetMaps.BuildIncremental(p, true, progress);
