@@ -50,6 +50,7 @@ namespace DorteRel.Reborn
             if (calendars == null) calendars = new List<CivilizationCalendar>();
             if (civicProjects061 == null) civicProjects061 = new List<CivicProject061>();
             if (businesses059 == null) businesses059 = new List<BusinessEconomy059>();
+            if (freightOrders059 == null) freightOrders059 = new List<FreightOrder059>();
             if (researchLedger == null) researchLedger = new List<ResearchRecord>();
             if (favorites061 == null) favorites061 = new List<FavoriteObject061>();
             if (streetLamps062 == null) streetLamps062 = new List<StreetLamp062>();

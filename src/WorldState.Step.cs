@@ -5,9 +5,9 @@
  * and the weather; the tiles (regrowth, climate once per simulated second, crops, fire); the
  * people (needs, goals through HumanGoalPolicy and HumanPlanRecipes, movement through
  * BudgetedGridNavigation, work, births and ageing), with the dead moved into ancestry through
- * ResolveDeaths; egg nests, disasters and vehicles; then research, civic life, faith and the
- * living schedules. Each part runs only while its switch in rules is on. Space is not part of a
- * tick. IsStepping is true while a tick is part-way through.
+ * ResolveDeaths; egg nests, disasters, and vehicles with their riders and freight; then research,
+ * civic life, faith and the living schedules. Each part runs only while its switch in rules is on.
+ * Space is not part of a tick. IsStepping is true while a tick is part-way through.
  */
 using System;
 using System.Collections.Generic;
@@ -699,13 +699,19 @@ namespace DorteRel.Reborn
         /// <summary>The hazard of one disaster at the cell; DisasterRisk061 takes the highest of these.</summary>
         float DisasterHazard(WorldDisaster d, int cell) => !GridValid(cell) ? 0 : ResilienceRules061.Hazard((DisasterCenter(d) - new Vector2(GridX(cell), GridZ(cell))).sqrMagnitude, 6 - d.kind, d.duration - d.age, d.kind, tiles[cell].elevation);
 
-        /// <summary>Vehicles with a route drive it back and forth along road, rail or air.</summary>
+        /// <summary>
+        /// Vehicles with a route drive it back and forth along road, rail or air, carrying their
+        /// riders. A cut route is shortened first; freight vehicles keep their orders and a truck
+        /// stays parked without one.
+        /// </summary>
         void StepVehicles(float dt)
         {
             if (!rules.motion) return;
             foreach (TransportVehicle v in vehicles)
             {
+                if (v.validatedStopEpoch < 0) RevalidateRoute(v);
                 if (v.route == null || v.route.Count < 2 || v.wait > 0) { if (v.wait > 0) v.wait -= dt; continue; }
+                if (FreightVehicle(v.kind) && !StepFreight(v)) continue;
                 v.routeIndex = Mathf.Clamp(v.routeIndex, 0, v.route.Count - 1);
                 int next = v.route[v.routeIndex]; if (!GridValid(next)) continue;
                 float dx = GridX(next) - v.x, dz = GridZ(next) - v.z, d = Mathf.Sqrt(dx * dx + dz * dz), move = (AirVehicle(v.kind) ? 4f : v.kind == 2 ? 3f : 2f) * dt;
@@ -714,12 +720,14 @@ namespace DorteRel.Reborn
                 if (d <= move)
                 {
                     v.x = GridX(next); v.z = GridZ(next); v.distanceTravelled += d;
+                    FreightStop(v, next);
                     if (v.routeIndex + v.direction < 0 || v.routeIndex + v.direction >= v.route.Count) { v.direction = -v.direction; v.wait = 2; v.passengerTrips++; v.status = "At the terminal"; }
                     v.routeIndex += v.direction;
                 }
-                else { v.x += dx / d * move; v.z += dz / d * move; v.distanceTravelled += move; v.status = "In service"; }
+                else { v.x += dx / d * move; v.z += dz / d * move; v.distanceTravelled += move; if (v.freightOrder < 0) v.status = "In service"; }
                 v.fuel = Math.Max(0, v.fuel - move * .02f);
                 v.flightProgress = v.route.Count > 1 ? (float)v.routeIndex / (v.route.Count - 1) : 0;
+                foreach (int id in v.passengers) { Person p = Living(id); if (p != null) { p.x = v.x; p.z = v.z; } }
             }
         }
     }

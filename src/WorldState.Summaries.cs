@@ -309,9 +309,15 @@ namespace DorteRel.Reborn
             return s.ToString();
         }
 
+        /// <summary>The newest eight freight orders (quantity, good, seller, buyer, status), then each freight truck or vehicle on an order.</summary>
         public string FreightSummary()
         {
             var s = new StringBuilder();
+            for (int i = freightOrders059.Count - 1; i >= 0 && i >= freightOrders059.Count - 8; i--)
+            {
+                FreightOrder059 o = freightOrders059[i];
+                s.Append(o.quantity.ToString("0.#")).Append(' ').Append(o.good).Append(": ").Append(HutName(HomeById(o.source))).Append(" → ").Append(HutName(HomeById(o.destination))).Append(" · ").Append(o.status).Append('\n');
+            }
             foreach (TransportVehicle v in vehicles)
                 if (v.kind == 9 || v.freightOrder >= 0) s.Append(VehicleNames[Mathf.Clamp(v.kind, 0, VehicleNames.Length - 1)]).Append(" #").Append(v.id).Append(": ").Append(v.status)
                     .Append(" · ").Append(v.completedDeliveries).Append(" deliveries, ").Append(v.cargoDelivered.ToString("0.#")).Append(" units\n");

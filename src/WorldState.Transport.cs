@@ -5,6 +5,12 @@
  * PrivateVehicle sort them. A vehicle's saved model identity (generation and variant) is set once
  * by InitializeVehicleModel062 and changes only through a depot refit, which pays its materials
  * from the owner's home. Airports need an attached straight runway and flying cars designated pads.
+ * Freight: a truck, train or ferry opens an order between two buildings beside its line (a truck
+ * along its road, a train or ferry at its terminals) when one holds more of a good than it wants
+ * and the other wants it and can reserve the price and carriage (TransportRules059); a truck also
+ * needs a rested resident beside it to drive. The goods are picked up and delivered at the
+ * buildings' route cells, and arrival settles the escrow; a cut route, a lost building or an
+ * expired order refunds it.
  */
 using System;
 using System.Collections.Generic;
@@ -139,5 +145,160 @@ namespace DorteRel.Reborn
         }
 
         public bool VehiclePresentationCargo062(TransportVehicle v) => v.passengers.Count > 0 || v.cargoDelivered > 0 || v.freightOrder >= 0;
+
+        /// <summary>Most of a good one order carries.</summary>
+        const float FreightLoad = 24f;
+        /// <summary>Fatigue below which a resident is rested enough to drive.</summary>
+        const float RestedFatigue = 50f;
+        /// <summary>How near a vehicle a driver must stand.</summary>
+        const float StopReach = 2f;
+        static bool FreightVehicle(int kind) => kind == 9 || kind == 2 || kind == 10;
+
+        /// <summary>
+        /// After a transit cache drop: a vehicle without a route looks one up from where it stands;
+        /// one whose route lost a cell keeps the unbroken stretch it is on, and gives up (refunds)
+        /// its order when that no longer reaches the order's buildings.
+        /// </summary>
+        void RevalidateRoute(TransportVehicle v)
+        {
+            v.validatedStopEpoch = 0;
+            if (v.route == null || v.route.Count < 2) { v.route = VehicleRoute(v.kind, GridCell(v.x, v.z)); v.routeIndex = 0; v.direction = 1; if (v.route.Count > 1) v.status = "In service"; return; }
+            int i = Mathf.Clamp(v.routeIndex, 0, v.route.Count - 1), a = i, b = i;
+            while (a > 0 && VehicleCell(v.kind, v.route[a - 1])) a--;
+            while (b < v.route.Count - 1 && VehicleCell(v.kind, v.route[b + 1])) b++;
+            if (a == 0 && b == v.route.Count - 1) return;
+            v.route = v.route.GetRange(a, b - a + 1); v.routeIndex = i - a;
+            if (v.route.Count < 2) { v.status = "Waiting for a route"; AlightAll(v); }
+            FreightOrder059 o = FreightOrderOf(v);
+            if (o != null && (o.stage == 0 && !v.route.Contains(o.sourceNode) || !v.route.Contains(o.destinationNode))) FailFreight(v, o, "Route cut; payment refunded");
+        }
+
+        FreightOrder059 FreightOrderOf(TransportVehicle v) => v.freightOrder < 0 ? null : freightOrders059.Find(o => o.id == v.freightOrder);
+
+        /// <summary>
+        /// Keeps a freight vehicle's order going: drops one whose buildings are gone or whose time
+        /// ran out, finds a truck its driver and opens a new order when there is none. False while a
+        /// truck stays parked.
+        /// </summary>
+        bool StepFreight(TransportVehicle v)
+        {
+            FreightOrder059 o = FreightOrderOf(v); bool truck = v.kind == 9;
+            if (o == null) v.freightOrder = -1;
+            else
+            {
+                Hut source = HomeById(o.source), destination = HomeById(o.destination);
+                if (source == null || source.hp <= 0 || destination == null || destination.hp <= 0) { FailFreight(v, o, "A trading building is gone; payment refunded"); o = null; }
+                else if (time > o.expiresAt) { FailFreight(v, o, "Not delivered in time; payment refunded"); o = null; }
+            }
+            if (o == null && time < v.retryAt) return !truck;
+            Person driver = truck ? Driver(v) : null;
+            if (truck && driver == null) { v.status = o == null ? "Waiting for a rested driver" : "Order waiting for a rested driver"; if (o == null) v.retryAt = time + 2; return false; }
+            bool opened = o == null;
+            if (opened && (o = OpenFreight(v)) == null) { v.retryAt = time + 5; if (truck) v.status = "Waiting for freight"; return !truck; }
+            if (driver != null) { if (driver.ridingVehicle != v.id) Board(v, driver); v.assignedPerson = o.driver = driver.id; }
+            if (opened) FreightStop(v, GridCell(v.x, v.z));
+            if (v.freightOrder < 0) return !truck;
+            v.status = o.stage == 0 ? "Collecting " + o.good : "Carrying " + o.cargo.ToString("0.#") + " " + o.good;
+            return true;
+        }
+
+        /// <summary>The truck's driver aboard, else a rested adult resident beside it, its own employee first.</summary>
+        Person Driver(TransportVehicle v)
+        {
+            Person own = Living(v.assignedPerson), best = null; float bestD = StopReach * StopReach;
+            if (own != null && own.ridingVehicle == v.id) return own;
+            foreach (Person p in PeopleAt(v))
+            {
+                if (!Rider(p) || p.fatigue >= RestedFatigue) continue;
+                if (p == own) return p;
+                float d = (p.x - v.x) * (p.x - v.x) + (p.z - v.z) * (p.z - v.z); if (d < bestD) { bestD = d; best = p; }
+            }
+            return best;
+        }
+        List<Person> PeopleAt(TransportVehicle v)
+        {
+            if (nearby == null) nearby = new List<Person>();
+            QueryLifeBounds(v.x - StopReach, v.z - StopReach, v.x + StopReach, v.z + StopReach, nearby);
+            return nearby;
+        }
+        bool Rider(Person p) => p.species == Species.Human && !p.alienInvader && p.home >= 0 && p.age >= AdultAge(p) && p.ridingVehicle < 0 && p.carriedBy < 0 && p.spaceMission061 < 0;
+
+        void Board(TransportVehicle v, Person p) { p.ridingVehicle = v.id; v.passengers.Add(p.id); p.route.Clear(); p.target = -1; p.x = v.x; p.z = v.z; }
+        void AlightAll(TransportVehicle v)
+        {
+            foreach (int id in v.passengers) { Person p = Living(id); if (p != null) { p.ridingVehicle = -1; p.x = v.x; p.z = v.z; } }
+            v.passengers.Clear();
+        }
+
+        /// <summary>
+        /// Opens the first order the vehicle's line allows: a seller beside it with a good above
+        /// half its capacity, a buyer below half that reserves the price and the carriage for the
+        /// distance between them. Null when none.
+        /// </summary>
+        FreightOrder059 OpenFreight(TransportVehicle v)
+        {
+            var sites = new List<Hut>(); var nodes = new List<int>();
+            for (int i = 0; i < v.route.Count; i++)
+                for (int k = -1; k < 4 && (v.kind == 9 || i == 0 || i == v.route.Count - 1); k++)
+                {
+                    Hut h = BuildingAt(k < 0 ? v.route[i] : Neighbour(v.route[i], k));
+                    if (h != null && h.hp > 0 && !sites.Contains(h)) { sites.Add(h); nodes.Add(i); }
+                }
+            for (int s = 0; s < sites.Count; s++)
+                for (int b = 0; b < sites.Count; b++)
+                    for (int g = 0; g < FunctionalEconomyRules059.GoodsCount; g++)
+                    {
+                        Hut seller = sites[s], buyer = sites[b]; MarketGood good = (MarketGood)g;
+                        if (s == b || good == MarketGood.Axe) continue;
+                        float quantity = Mathf.Floor(Math.Min(FreightLoad, Math.Min(Stock(seller, good) - FacilityStockCapacity(seller, good) * .5f, FacilityStockCapacity(buyer, good) * .5f - Stock(buyer, good))));
+                        if (quantity < 1) continue;
+                        var o = new FreightOrder059 { id = nextId++, source = seller.id, destination = buyer.id, vehicle = v.id, carrier = v.ownerHome, sourceNode = v.route[nodes[s]], destinationNode = v.route[nodes[b]],
+                            good = good, quantity = quantity, goodsPayment = Quote(seller, good, true) * quantity, carriagePayment = TransportRules059.Fare(Math.Abs(nodes[b] - nodes[s]), v.kind, true), createdAt = time, expiresAt = time + 2 * DayLength };
+                        if (!TransportRules059.Reserve(ref buyer.marketBalance, ref o.escrow, o.goodsPayment + o.carriagePayment)) continue;
+                        freightOrders059.Add(o); v.freightOrder = o.id;
+                        // Finished orders beyond the newest 32 are dropped, oldest first.
+                        if (freightOrders059.Count > 32) { int old = freightOrders059.FindIndex(x => x.stage >= 2); if (old >= 0) freightOrders059.RemoveAt(old); }
+                        return o;
+                    }
+            return null;
+        }
+
+        /// <summary>At a route cell: the order's goods are picked up at the seller's cell and delivered at the buyer's, where the escrow pays the seller and the carrier.</summary>
+        void FreightStop(TransportVehicle v, int cell)
+        {
+            FreightOrder059 o = FreightOrderOf(v);
+            if (o == null) return;
+            Hut source = HomeById(o.source), destination = HomeById(o.destination);
+            if (o.stage == 0 && cell == o.sourceNode)
+            {
+                var take = new float[FunctionalEconomyRules059.GoodsCount]; take[(int)o.good] = o.quantity;
+                if (!TryTakeFacilityStock(source, take)) { FailFreight(v, o, "Goods no longer available; payment refunded"); return; }
+                o.cargo = o.quantity; o.stage = 1; o.status = "In transit";
+            }
+            else if (o.stage == 1 && cell == o.destinationNode)
+            {
+                if (!TryAddFacilityStock(destination, o.good, o.cargo)) { o.status = "Waiting for storage room"; return; }
+                // The carriage goes to the vehicle's owning home, else to the driver, else back to the buyer.
+                Hut carrier = HomeById(o.carrier); Person driver = Living(o.driver); float unpaid = 0;
+                ref float carriage = ref unpaid;
+                if (carrier != null) carriage = ref carrier.marketBalance; else if (driver != null) carriage = ref driver.money;
+                TransportRules059.Settle(ref o.escrow, ref source.marketBalance, ref carriage, o.goodsPayment, o.carriagePayment);
+                destination.marketBalance += unpaid;
+                v.cargoDelivered += o.cargo; v.completedDeliveries++; o.cargo = 0; o.stage = 2; o.status = "Delivered";
+                v.freightOrder = -1; v.status = "Delivered " + o.quantity.ToString("0.#") + " " + o.good;
+                if (v.kind == 9) AlightAll(v);
+            }
+        }
+
+        /// <summary>Gives up an order: the escrow goes back to the buyer and any cargo to the seller, room permitting.</summary>
+        void FailFreight(TransportVehicle v, FreightOrder059 o, string reason)
+        {
+            Hut source = HomeById(o.source), destination = HomeById(o.destination);
+            if (destination != null) TransportRules059.Refund(ref o.escrow, ref destination.marketBalance); else o.escrow = 0;
+            if (o.cargo > 0 && source != null) TryAddFacilityStock(source, o.good, o.cargo);
+            o.cargo = 0; o.stage = 3; o.status = reason;
+            v.freightOrder = -1; v.status = reason;
+            if (v.kind == 9) AlightAll(v);
+        }
     }
 }

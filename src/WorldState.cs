@@ -42,6 +42,8 @@ namespace DorteRel.Reborn
         public List<CivilizationCalendar> calendars = new List<CivilizationCalendar>();
         public List<CivicProject061> civicProjects061 = new List<CivicProject061>();
         public List<BusinessEconomy059> businesses059 = new List<BusinessEconomy059>();
+        /// <summary>Open and recent freight orders; an open one holds its buyer's money in escrow.</summary>
+        public List<FreightOrder059> freightOrders059 = new List<FreightOrder059>();
         public List<ResearchRecord> researchLedger = new List<ResearchRecord>();
         public List<FavoriteObject061> favorites061 = new List<FavoriteObject061>();
         public FaithWorldState062 faith062 = new FaithWorldState062();

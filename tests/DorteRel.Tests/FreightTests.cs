@@ -1,0 +1,86 @@
+/*
+ * Tests of freight and passenger service on a road line with a warehouse beside each end: a truck
+ * with a rested resident carries surplus timber to the buyer, who pays on arrival; cutting the
+ * road refunds the order; a truck stays parked without a rested driver or a buyer who can pay.
+ */
+using System.Linq;
+using DorteRel.Reborn;
+using Xunit;
+
+namespace DorteRel.Tests
+{
+    public class FreightTests
+    {
+        /// <summary>A straight road of 11 cells, warehouses beside both ends, and a vehicle at the west end.</summary>
+        static (WorldState w, Hut west, Hut east, TransportVehicle v, int start) Line(Tool vehicle)
+        {
+            var w = new WorldState { seed = 3, mapSize = 40 };
+            w.Generate(false);
+            int n = w.GridSize;
+            int start = Enumerable.Range(0, w.tiles.Length).First(c => c % n < n - 12 && c / n < n - 3 && Enumerable.Range(0, 11).All(i => w.PlacementIssue(Tool.Road, c + i, 0) == null && w.Land(c + i))
+                && w.FootprintIssue(Tool.StructureWarehouse, c + n) == null && w.FootprintIssue(Tool.StructureWarehouse, c + n + 9) == null);
+            Hut west = w.Build(start + n, false, Tool.StructureWarehouse), east = w.Build(start + n + 9, false, Tool.StructureWarehouse);
+            for (int i = 0; i < 11; i++) Assert.True(w.Paint(Tool.Road, start + i));
+            Assert.True(w.Paint(vehicle, start));
+            return (w, west, east, w.vehicles.Single(), start);
+        }
+
+        static Person Resident(WorldState w, int cell, Hut home)
+        {
+            Person p = w.Spawn(Species.Human, cell);
+            p.home = home.id; p.wait = 60;
+            return p;
+        }
+
+        [Fact]
+        public void ATruckCarriesSurplusToTheBuyerWhoPaysOnArrival()
+        {
+            var (w, west, east, truck, start) = Line(Tool.FreightTruck);
+            Assert.True(w.TryAddFacilityStock(west, MarketGood.Timber, 300));
+            east.marketBalance = 200;
+            Person driver = Resident(w, start, west);
+            w.Step(6);
+            FreightOrder059 o = w.freightOrders059[0];
+            Assert.Equal((2, "Delivered", 24f, 0f), (o.stage, o.status, o.quantity, o.escrow));
+            Assert.Equal((1, 24f), (truck.completedDeliveries, truck.cargoDelivered));
+            Assert.Equal((276f, 24f), (w.Stock(west, MarketGood.Timber), w.Stock(east, MarketGood.Timber)));
+            Assert.Equal((o.goodsPayment, o.carriagePayment), (west.marketBalance, driver.money));
+            Assert.Equal(200 - o.goodsPayment - o.carriagePayment, east.marketBalance + w.freightOrders059.Sum(x => x.escrow), 3);
+            Assert.Equal(200f, w.RecordedEconomyCash059(), 3);
+            Assert.Contains("24 Timber: Warehouse → Warehouse · Delivered", w.FreightSummary());
+        }
+
+        [Fact]
+        public void CuttingTheRoadRefundsTheOrderAndReturnsTheGoods()
+        {
+            var (w, west, east, truck, start) = Line(Tool.FreightTruck);
+            Assert.True(w.TryAddFacilityStock(west, MarketGood.Timber, 300));
+            east.marketBalance = 200;
+            Person driver = Resident(w, start, west);
+            w.Step(1);
+            FreightOrder059 o = w.freightOrders059.Single();
+            Assert.Equal((1, 276f), (o.stage, w.Stock(west, MarketGood.Timber)));
+            Assert.True(w.Paint(Tool.RemoveTransport, start + 5));
+            w.Step(1);
+            Assert.Equal((3, 0f, -1, -1), (o.stage, o.escrow, truck.freightOrder, driver.ridingVehicle));
+            Assert.StartsWith("Route cut", o.status);
+            Assert.Equal((200f, 300f, 0f), (east.marketBalance, w.Stock(west, MarketGood.Timber), w.Stock(east, MarketGood.Timber)));
+        }
+
+        [Fact]
+        public void ATruckStaysParkedWithoutARestedDriverOrABuyerWhoCanPay()
+        {
+            var (w, west, east, truck, start) = Line(Tool.FreightTruck);
+            Assert.True(w.TryAddFacilityStock(west, MarketGood.Timber, 300));
+            Person tired = Resident(w, start, west);
+            tired.fatigue = 90;
+            w.Step(1);
+            Assert.Equal(("Waiting for a rested driver", -1), (truck.status, tired.ridingVehicle));
+            tired.fatigue = 0;
+            w.Step(3);
+            Assert.Equal(("Waiting for freight", -1), (truck.status, tired.ridingVehicle));
+            Assert.Empty(w.freightOrders059);
+            Assert.Equal(w.GridX(start), truck.x);
+        }
+    }
+}
