@@ -702,7 +702,8 @@ namespace DorteRel.Reborn
         /// <summary>
         /// Vehicles with a route drive it back and forth along road, rail or air, carrying their
         /// riders. A cut route is shortened first; freight vehicles keep their orders and a truck
-        /// stays parked without one.
+        /// stays parked without one; horses rest when tired; a passenger service waits at each
+        /// terminal for its timetabled departure.
         /// </summary>
         void StepVehicles(float dt)
         {
@@ -711,7 +712,9 @@ namespace DorteRel.Reborn
             {
                 if (v.validatedStopEpoch < 0) RevalidateRoute(v);
                 if (v.route == null || v.route.Count < 2 || v.wait > 0) { if (v.wait > 0) v.wait -= dt; continue; }
+                if (v.terminalDwellScheduled) { v.terminalDwellScheduled = false; BoardPassengers(v); }
                 if (FreightVehicle(v.kind) && !StepFreight(v)) continue;
+                if (v.horseResting) { v.horseFatigue = Math.Max(0, v.horseFatigue - dt * 5); v.horseResting = v.horseFatigue > 20; v.status = "Horse resting"; continue; }
                 v.routeIndex = Mathf.Clamp(v.routeIndex, 0, v.route.Count - 1);
                 int next = v.route[v.routeIndex]; if (!GridValid(next)) continue;
                 float dx = GridX(next) - v.x, dz = GridZ(next) - v.z, d = Mathf.Sqrt(dx * dx + dz * dz), move = (AirVehicle(v.kind) ? 4f : v.kind == 2 ? 3f : 2f) * dt;
@@ -721,11 +724,12 @@ namespace DorteRel.Reborn
                 {
                     v.x = GridX(next); v.z = GridZ(next); v.distanceTravelled += d;
                     FreightStop(v, next);
-                    if (v.routeIndex + v.direction < 0 || v.routeIndex + v.direction >= v.route.Count) { v.direction = -v.direction; v.wait = 2; v.passengerTrips++; v.status = "At the terminal"; }
+                    if (v.routeIndex + v.direction < 0 || v.routeIndex + v.direction >= v.route.Count) { v.direction = -v.direction; v.passengerTrips++; v.status = "At the terminal"; ReachTerminal(v); }
                     v.routeIndex += v.direction;
                 }
                 else { v.x += dx / d * move; v.z += dz / d * move; v.distanceTravelled += move; if (v.freightOrder < 0) v.status = "In service"; }
                 v.fuel = Math.Max(0, v.fuel - move * .02f);
+                if (v.kind == 4 || v.kind == 7) v.horseResting = (v.horseFatigue = Math.Min(100, v.horseFatigue + move)) >= 100;
                 v.flightProgress = v.route.Count > 1 ? (float)v.routeIndex / (v.route.Count - 1) : 0;
                 foreach (int id in v.passengers) { Person p = Living(id); if (p != null) { p.x = v.x; p.z = v.z; } }
             }

@@ -10,7 +10,8 @@
  * and the other wants it and can reserve the price and carriage (TransportRules059); a truck also
  * needs a rested resident beside it to drive. The goods are picked up and delivered at the
  * buildings' route cells, and arrival settles the escrow; a cut route, a lost building or an
- * expired order refunds it.
+ * expired order refunds it. Passenger services leave their terminals on TransportRules059's
+ * timetable, taking residents whose destination lies nearer the far terminal for the Fare.
  */
 using System;
 using System.Collections.Generic;
@@ -150,8 +151,10 @@ namespace DorteRel.Reborn
         const float FreightLoad = 24f;
         /// <summary>Fatigue below which a resident is rested enough to drive.</summary>
         const float RestedFatigue = 50f;
-        /// <summary>How near a vehicle a driver must stand.</summary>
+        /// <summary>How near a vehicle a driver or passenger must stand.</summary>
         const float StopReach = 2f;
+        /// <summary>Bus, train, plane, horse carriage and ferry run passenger services.</summary>
+        static bool PassengerService(int kind) => !PrivateVehicle(kind) && kind != 9;
         static bool FreightVehicle(int kind) => kind == 9 || kind == 2 || kind == 10;
 
         /// <summary>
@@ -299,6 +302,40 @@ namespace DorteRel.Reborn
             o.cargo = 0; o.stage = 3; o.status = reason;
             v.freightOrder = -1; v.status = reason;
             if (v.kind == 9) AlightAll(v);
+        }
+
+        /// <summary>
+        /// At a terminal riders get off; a passenger service then waits for its next timetabled
+        /// departure (every two hours of the day, after a short dwell), other vehicles briefly.
+        /// </summary>
+        void ReachTerminal(TransportVehicle v)
+        {
+            v.wait = 2;
+            if (!PassengerService(v.kind)) return;
+            AlightAll(v);
+            v.nextDeparture = TransportRules059.Departure(time, 2, DayLength / 12f);
+            v.wait = v.nextDeparture - time; v.terminalDwellScheduled = true;
+        }
+
+        /// <summary>
+        /// At a departure, residents at the stop whose destination (their plan's next place, else
+        /// home) lies nearer the far terminal get on, paying the Fare for the line to the
+        /// vehicle's owning home when their household uses money.
+        /// </summary>
+        void BoardPassengers(TransportVehicle v)
+        {
+            int here = GridCell(v.x, v.z), far = v.direction > 0 ? v.route[v.route.Count - 1] : v.route[0];
+            Hut owner = v.ownerHome >= 0 ? HomeById(v.ownerHome) : null;
+            foreach (Person p in PeopleAt(v))
+            {
+                if (!Rider(p)) continue;
+                HumanIntent intent = p.humanIntent; Hut home = HomeById(p.home);
+                int goal = intent != null && intent.step < intent.steps.Count ? intent.steps[intent.step].cell : home != null ? home.cell : -1;
+                if (!GridValid(goal) || Distance(far, goal) >= Distance(here, goal)) continue;
+                float fare = owner != null ? TransportRules059.Fare(v.route.Count - 1, v.kind, Currency(p) != "Barter") : 0;
+                if (fare > 0 && !FunctionalEconomyRules059.Transfer(ref p.money, ref owner.marketBalance, fare)) continue;
+                v.passengerRevenue += fare; Board(v, p);
+            }
         }
     }
 }

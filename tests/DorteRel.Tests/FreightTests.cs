@@ -1,7 +1,8 @@
 /*
  * Tests of freight and passenger service on a road line with a warehouse beside each end: a truck
  * with a rested resident carries surplus timber to the buyer, who pays on arrival; cutting the
- * road refunds the order; a truck stays parked without a rested driver or a buyer who can pay.
+ * road refunds the order; a truck stays parked without a rested driver or a buyer who can pay; a
+ * bus takes a resident bound for the far end and earns the fare.
  */
 using System.Linq;
 using DorteRel.Reborn;
@@ -81,6 +82,21 @@ namespace DorteRel.Tests
             Assert.Equal(("Waiting for freight", -1), (truck.status, tired.ridingVehicle));
             Assert.Empty(w.freightOrders059);
             Assert.Equal(w.GridX(start), truck.x);
+        }
+
+        [Fact]
+        public void ABusTakesAResidentBoundForTheFarEndForTheFare()
+        {
+            var (w, west, east, bus, start) = Line(Tool.Bus);
+            bus.ownerHome = west.id;
+            east.moneyReady = true; east.currencyName = "Shells";
+            Person rider = Resident(w, start, east);
+            rider.money = 10;
+            w.Step(30);
+            int fare = TransportRules059.Fare(10, 1, true);
+            Assert.Equal((fare, 10f - fare, (float)fare), (bus.passengerRevenue, rider.money, west.marketBalance));
+            Assert.Equal((-1, start + 10), (rider.ridingVehicle, w.GridCell(rider.x, rider.z)));
+            Assert.Contains("fares " + fare, w.TransportServiceSummary059());
         }
     }
 }
