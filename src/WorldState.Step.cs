@@ -727,7 +727,7 @@ namespace DorteRel.Reborn
                     if (v.routeIndex + v.direction < 0 || v.routeIndex + v.direction >= v.route.Count) { v.direction = -v.direction; v.passengerTrips++; v.status = "At the terminal"; ReachTerminal(v); }
                     v.routeIndex += v.direction;
                 }
-                else { v.x += dx / d * move; v.z += dz / d * move; v.distanceTravelled += move; if (v.freightOrder < 0) v.status = "In service"; }
+                else { v.x += dx / d * move; v.z += dz / d * move; v.distanceTravelled += move; if (v.freightOrder < 0 && v.kind != 9) v.status = "In service"; }
                 v.fuel = Math.Max(0, v.fuel - move * .02f);
                 if (v.kind == 4 || v.kind == 7) v.horseResting = (v.horseFatigue = Math.Min(100, v.horseFatigue + move)) >= 100;
                 v.flightProgress = v.route.Count > 1 ? (float)v.routeIndex / (v.route.Count - 1) : 0;

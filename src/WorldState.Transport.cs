@@ -171,7 +171,8 @@ namespace DorteRel.Reborn
             while (b < v.route.Count - 1 && VehicleCell(v.kind, v.route[b + 1])) b++;
             if (a == 0 && b == v.route.Count - 1) return;
             v.route = v.route.GetRange(a, b - a + 1); v.routeIndex = i - a;
-            if (v.route.Count < 2) { v.status = "Waiting for a route"; AlightAll(v); }
+            if (v.route.Count < 2 || v.kind == 9 && v.freightOrder < 0) AlightAll(v);
+            if (v.route.Count < 2) v.status = "Waiting for a route";
             FreightOrder059 o = FreightOrderOf(v);
             if (o != null && (o.stage == 0 && !v.route.Contains(o.sourceNode) || !v.route.Contains(o.destinationNode))) FailFreight(v, o, "Route cut; payment refunded");
         }
@@ -193,11 +194,12 @@ namespace DorteRel.Reborn
                 if (source == null || source.hp <= 0 || destination == null || destination.hp <= 0) { FailFreight(v, o, "A trading building is gone; payment refunded"); o = null; }
                 else if (time > o.expiresAt) { FailFreight(v, o, "Not delivered in time; payment refunded"); o = null; }
             }
-            if (o == null && time < v.retryAt) return !truck;
+            bool driven = truck && v.passengers.Contains(v.assignedPerson);
+            if (o == null && time < v.retryAt) return !truck || driven;
             Person driver = truck ? Driver(v) : null;
             if (truck && driver == null) { v.status = o == null ? "Waiting for a rested driver" : "Order waiting for a rested driver"; if (o == null) v.retryAt = time + 2; return false; }
             bool opened = o == null;
-            if (opened && (o = OpenFreight(v)) == null) { v.retryAt = time + 5; if (truck) v.status = "Waiting for freight"; return !truck; }
+            if (opened && (o = OpenFreight(v)) == null) { v.retryAt = time + 5; if (truck) v.status = driven ? "Returning to its depot" : "Waiting for freight"; return !truck || driven; }
             if (driver != null) { if (driver.ridingVehicle != v.id) Board(v, driver); v.assignedPerson = o.driver = driver.id; }
             if (opened) FreightStop(v, GridCell(v.x, v.z));
             if (v.freightOrder < 0) return !truck;
@@ -266,11 +268,23 @@ namespace DorteRel.Reborn
             return null;
         }
 
-        /// <summary>At a route cell: the order's goods are picked up at the seller's cell and delivered at the buyer's, where the escrow pays the seller and the carrier.</summary>
+        /// <summary>
+        /// At a route cell: the order trades there, and a truck left without one drops its driver
+        /// at the route cell nearest its owning home (or where it is, without one).
+        /// </summary>
         void FreightStop(TransportVehicle v, int cell)
         {
             FreightOrder059 o = FreightOrderOf(v);
-            if (o == null) return;
+            if (o != null) Trade(v, o, cell);
+            if (v.kind != 9 || v.freightOrder >= 0 || v.passengers.Count == 0) return;
+            Hut depot = HomeById(v.ownerHome); int stop = cell;
+            if (depot != null) foreach (int c in v.route) if (Distance(c, depot.cell) < Distance(stop, depot.cell)) stop = c;
+            if (stop == cell) AlightAll(v);
+        }
+
+        /// <summary>The goods are picked up at the seller's cell and delivered at the buyer's, where the escrow pays the seller and the carrier.</summary>
+        void Trade(TransportVehicle v, FreightOrder059 o, int cell)
+        {
             Hut source = HomeById(o.source), destination = HomeById(o.destination);
             if (o.stage == 0 && cell == o.sourceNode)
             {
@@ -289,7 +303,6 @@ namespace DorteRel.Reborn
                 destination.marketBalance += unpaid;
                 v.cargoDelivered += o.cargo; v.completedDeliveries++; o.cargo = 0; o.stage = 2; o.status = "Delivered";
                 v.freightOrder = -1; v.status = "Delivered " + o.quantity.ToString("0.#") + " " + o.good;
-                if (v.kind == 9) AlightAll(v);
             }
         }
 
