@@ -8,10 +8,11 @@
  * Freight: a truck, train or ferry opens an order between two buildings beside its line (a truck
  * along its road, a train or ferry at its terminals) when one holds more of a good than it wants
  * and the other wants it and can reserve the price and carriage (TransportRules059); a truck also
- * needs a rested resident beside it to drive. The goods are picked up and delivered at the
- * buildings' route cells, and arrival settles the escrow; a cut route, a lost building or an
- * expired order refunds it. Passenger services leave their terminals on TransportRules059's
- * timetable, taking residents whose destination lies nearer the far terminal for the Fare.
+ * needs a rested resident beside it to drive, who takes it back to its owning home after a
+ * delivery. The goods are picked up and delivered at the buildings' route cells, and arrival
+ * settles the escrow; a cut route, a lost building or an expired order refunds it. Passenger
+ * services leave their terminals on TransportRules059's timetable, taking residents whose
+ * destination lies nearer the far terminal for the Fare.
  */
 using System;
 using System.Collections.Generic;
