@@ -6,7 +6,8 @@
  * traveller members prepare a person for boarding, launch and landing: a reserved colonist walks
  * to the site, a launched one leaves home and job behind, and a migrant drops every id that
  * pointed into the origin world and brings its faith profile along. Milestones are bits of
- * objectives062.completed, each earned once with a chronicle entry.
+ * objectives062.completed, each earned once with a chronicle entry, and only while objectives are
+ * on. A daily review, while they are on, counts the days the world stays stable.
  */
 using System;
 using System.Collections.Generic;
@@ -165,14 +166,29 @@ namespace DorteRel.Reborn
             return error == null;
         }
 
-        /// <summary>Milestone ids are bits of objectives062.completed, so each is earned once.</summary>
+        /// <summary>Milestone ids are bits of objectives062.completed, so each is earned once, and none while objectives are off.</summary>
         public void EarnMilestone061(int milestone, bool announce, string heading, string detail)
         {
             int bit = 1 << milestone;
-            if ((objectives062.completed & bit) != 0) return;
+            if (!objectives062.enabled || (objectives062.completed & bit) != 0) return;
             objectives062.completed |= bit;
             RecordChronicle061(ChronicleKind061.Achievement, heading + ": " + detail);
             if (announce) Log(heading + ".");
+        }
+
+        /// <summary>
+        /// Once a simulated day: while objectives are on, the days since the last review are added
+        /// to stableDays when no disaster is under way and no two nations are at war, and the
+        /// count starts again from 0 when one is; while they are off the count stands still.
+        /// </summary>
+        void StepObjectives()
+        {
+            ObjectiveProgress062 o = objectives062;
+            if (o == null || time - o.lastReviewTime < DayLength) return;
+            float days = (time - o.lastReviewTime) / DayLength;
+            o.lastReviewTime = time;
+            if (!o.enabled) return;
+            o.stableDays = disasters.Count == 0 && !treaties.Exists(t => t != null && t.status061 == DiplomaticStatus061.War) ? o.stableDays + days : 0f;
         }
     }
 }

@@ -5,9 +5,9 @@
  * and the weather; the tiles (regrowth, climate once per simulated second, crops, fire); the
  * people (needs, goals through HumanGoalPolicy and HumanPlanRecipes, movement through
  * BudgetedGridNavigation, work, births and ageing), with the dead moved into ancestry through
- * ResolveDeaths; egg nests, disasters and vehicles; then research, civic life, faith and the
- * living schedules. Each part runs only while its switch in rules is on. Space is not part of a
- * tick. IsStepping is true while a tick is part-way through.
+ * ResolveDeaths; egg nests, disasters and vehicles; then research, civic life, faith, the
+ * living schedules and the objectives. Each part runs only while its switch in rules is on. Space
+ * is not part of a tick. IsStepping is true while a tick is part-way through.
  */
 using System;
 using System.Collections.Generic;
@@ -78,9 +78,9 @@ namespace DorteRel.Reborn
                 ResolveDeaths();
                 StepNests(dt); StepDisasters(dt); StepVehicles(dt);
                 yield return ++phase;
-                // Research, civic life, faith and the living schedules have their own parts and
-                // check their own switches.
-                StepResearch(dt); StepCivic(dt); StepFaith(dt); StepLiving(dt);
+                // Research, civic life, faith, the living schedules and the objectives have their
+                // own parts and check their own switches.
+                StepResearch(dt); StepCivic(dt); StepFaith(dt); StepLiving(dt); StepObjectives();
                 yield return ++phase;
             }
             finally { stepping = false; }
