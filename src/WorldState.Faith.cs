@@ -4,7 +4,8 @@
  * through FaithJson062, custom profiles, personal affiliation and practice, dedicated institutions
  * with their render snapshot, and sanctuary commissions as civic projects. StepFaith runs each
  * resident's practice a few times a day: the unaffiliated may join a faith whose institution stands
- * in their settlement, and members attend it every gatheringDays, holding a seat for a while.
+ * in their settlement, and members attend it every gatheringDays, holding a seat for a while and
+ * donating up to one unit of the food and of the money they carry.
  */
 using System;
 using System.Collections.Generic;
@@ -214,6 +215,8 @@ namespace DorteRel.Reborn
                 f.building = inst.building; f.task = festival ? FaithTask062.Festival : FaithTask062.Attend; f.lastVisit = time; f.visits++; inst.visits++;
                 if (festival) inst.festivalEvents++;
                 if (inst.steward < 0 || FindLivingPerson(inst.steward) == null) inst.steward = p.id;
+                float food = Mathf.Min(1f, p.food), cash = Mathf.Min(1f, p.money);
+                p.food -= food; p.money -= cash; inst.donatedFood += food; inst.donatedCash += cash;
                 f.observance = Mathf.Clamp01(f.observance + .02f); f.belonging = Mathf.Clamp01(f.belonging + .05f);
                 f.conviction = Mathf.MoveTowards(f.conviction, f.observance, .05f);
             }
