@@ -2,9 +2,14 @@
  * Civic life and nations: who owns a cell, a nation's citizens, land and colour, treaties and
  * envoys, government and policy, calendars, and civic building projects. Citizens are the living
  * humans whose home stands in the nation's village. StepCivic reviews once a simulated day: a
- * village of six or more residents forms a nation with a treaty to every other nation and a
- * calendar; each nation collects tax by CivilizationRules061.Tax, measures hunger and picks a
- * leader; wars are fought through BorderConflictRules; territory is claimed around each standing
+ * village of six or more residents forms a nation with a treaty to every other nation, a calendar
+ * and a culture genome; each nation collects tax by CivilizationRules061.Tax, measures its needs
+ * from the census (hungry, thirsty, hurt, homeless on its land, children without a school), learns
+ * at a school, and its legitimacy and cohesion follow how well the needs are met; a leader is
+ * chosen by CivilizationRules061.CandidateScore each year or when the seat is empty (an
+ * ElectedAssembly's choice is an election); every 3 to 15 days, the fewer the higher the cohesion,
+ * a citizen steals food, and the case goes to a hearing and restitution; once a year the culture
+ * drifts. Wars are fought through BorderConflictRules; territory is claimed around each standing
  * building. Envoys travel between village anchors and settle their treaty on arrival. Projects
  * build their structure after their work time, and a sanctuary is dedicated to its faith.
  */
@@ -29,6 +34,9 @@ namespace DorteRel.Reborn
         /// <summary>Envoys on the road; a request still travelling when the world is saved is not kept.</summary>
         [NonSerialized] List<CivicEnvoy061> envoys;
         List<CivicEnvoy061> Envoys { get { return envoys ?? (envoys = new List<CivicEnvoy061>()); } }
+        /// <summary>Court cases, open ones and each nation's last closed one; cases are not kept when the world is saved.</summary>
+        [NonSerialized] List<CivicCase061> cases;
+        List<CivicCase061> Cases { get { return cases ?? (cases = new List<CivicCase061>()); } }
 
         public static Color32 NationColor(int colorIndex)
         {
@@ -193,8 +201,12 @@ namespace DorteRel.Reborn
             c.language = char.ToUpperInvariant(parts[h % 10][0]) + parts[h % 10].Substring(1) + parts[h / 10 % 10] + parts[h / 100 % 10] + " speech";
         }
 
-        /// <summary>A village's citizens at the day's review: how many, how many hungry, and the first adult in life order.</summary>
-        sealed class Census { public int residents, hungry; public Person firstAdult; }
+        /// <summary>
+        /// A village's citizens at the day's review: how many, how many hungry, thirsty, hurt,
+        /// children or come from another world, the homeless standing on its nation's land, and the
+        /// adults in life order.
+        /// </summary>
+        sealed class Census { public int residents, hungry, thirsty, hurt, children, migrants, homeless; public List<Person> adults = new List<Person>(); }
 
         void StepCivic(float dt)
         {
@@ -212,29 +224,25 @@ namespace DorteRel.Reborn
             if (civicClock < DayLength && territory != null) return;
             civicClock = 0f;
             var census = new Dictionary<int, Census>();
+            Census Of(int village) { if (!census.TryGetValue(village, out Census found)) census[village] = found = new Census(); return found; }
             foreach (Person p in life)
             {
-                Hut home = p.hp > 0f && p.species == Species.Human ? HomeById(p.home) : null;
+                if (p.hp <= 0f || p.species != Species.Human) continue;
+                Hut home = HomeById(p.home);
+                Nation land = home == null ? NationAt(GridCell(p.x, p.z)) : null;
+                if (land != null) Of(land.village).homeless++;
                 if (home == null) continue;
-                if (!census.TryGetValue(home.village, out Census s)) census[home.village] = s = new Census();
+                Census s = Of(home.village);
                 s.residents++;
                 if (p.hunger >= 75f) s.hungry++;
-                if (s.firstAdult == null && p.age >= 18f) s.firstAdult = p;
+                if (p.thirst >= 75f) s.thirsty++;
+                if (p.hp < 50f) s.hurt++;
+                if (p.originPlanetId061 >= 0) s.migrants++;
+                if (p.age < AdultAge(p)) s.children++; else s.adults.Add(p);
             }
-            Census Of(int village) => census.TryGetValue(village, out Census found) ? found : new Census();
             foreach (Village v in villages)
                 if (Of(v.id).residents >= 6 && !nations.Exists(n => n.village == v.id)) FoundNation(v);
-            foreach (Nation n in nations)
-            {
-                CivilizationState061 c = Civic(n);
-                Census s = Of(n.village);
-                Person leader = FindLivingPerson(n.leader);
-                if (leader == null || !Citizen(leader, n.village)) leader = s.firstAdult;
-                n.leader = leader != null ? leader.id : -1;
-                n.treasury += s.residents * CivilizationRules061.Tax(c.policy);
-                c.foodNeed = CivilizationRules061.Need(s.hungry, s.residents);
-                c.lastReview = time;
-            }
+            foreach (Nation n in nations) ReviewNation(n, Of(n.village));
             foreach (Treaty t in treaties)
             {
                 if (t == null) continue;
@@ -253,10 +261,141 @@ namespace DorteRel.Reborn
             ClaimTerritory();
         }
 
+        /// <summary>
+        /// One nation's daily review. Needs are shares of the residents; literacy grows while a
+        /// school stands and citizens are there to learn, faster the more of them share the
+        /// nation's language (those from another world do not); legitimacy and cohesion move a
+        /// twentieth a day towards the share of needs met, cohesion less war weariness.
+        /// </summary>
+        void ReviewNation(Nation n, Census s)
+        {
+            CivilizationState061 c = Civic(n);
+            bool school = huts.Exists(h => h.hp > 0f && h.village == n.village && Role(h) == FacilityRole.Education);
+            n.treasury += s.residents * CivilizationRules061.Tax(c.policy);
+            c.foodNeed = CivilizationRules061.Need(s.hungry, s.residents); c.waterNeed = CivilizationRules061.Need(s.thirsty, s.residents);
+            c.careNeed = CivilizationRules061.Need(s.hurt, s.residents); c.housingNeed = CivilizationRules061.Need(s.homeless, s.residents);
+            c.educationNeed = CivilizationRules061.Need(school ? 0 : s.children, s.residents);
+            c.literacy = CivilizationRules061.Learning(c.literacy, school, s.residents > 0, 1f - (float)s.migrants / Math.Max(1, s.residents));
+            float met = 1f - (c.foodNeed + c.waterNeed + c.careNeed + c.housingNeed + c.educationNeed) / 5f;
+            c.legitimacy = Mathf.MoveTowards(c.legitimacy, met, .05f);
+            c.cohesion = Mathf.MoveTowards(c.cohesion, met * (1f - c.warWeariness), .05f);
+            Person leader = FindLivingPerson(n.leader);
+            if (leader == null || !Citizen(leader, n.village) || time >= c.nextElection) ChooseLeader(n, c, s, leader);
+            if (time >= c.nextCrime) { if (c.nextCrime > 0f) ReportTheft(n, c, s); c.nextCrime = time + DayLength * (3f + 12f * c.cohesion); }
+            foreach (CivicCase061 k in Cases) if (k.nation == n.id) HearCase(n, c, k);
+            if (time >= c.nextCulture) { if (c.nextCulture > 0f) DriftCulture(n, c); c.nextCulture = time + YearSeconds; }
+            c.lastReview = time;
+        }
+
+        /// <summary>
+        /// The adult citizen with the best CivilizationRules061.CandidateScore leads, the first in
+        /// life order on a tie: help is the family help given, work the plans completed,
+        /// relationships the friends, learning the research experience; the incumbent and the
+        /// children of the ruler get their government's weight. At the end of a year's term the
+        /// choice of an ElectedAssembly counts as an election.
+        /// </summary>
+        void ChooseLeader(Nation n, CivilizationState061 c, Census s, Person incumbent)
+        {
+            Person best = null; float top = float.NegativeInfinity;
+            foreach (Person p in s.adults)
+            {
+                HumanIntent i = p.humanIntent;
+                float score = CivilizationRules061.CandidateScore(c.government, i?.familyHelped ?? 0, i?.completedPlans ?? 0, p.friends.Count, p.researchExperience,
+                    p == incumbent, n.leader >= 0 && (p.parent == n.leader || p.otherParent == n.leader));
+                if (score > top) { top = score; best = p; }
+            }
+            if (time >= c.nextElection)
+            {
+                c.nextElection = time + YearSeconds;
+                if (c.government == Government061.ElectedAssembly && best != null)
+                { c.elections++; RecordChronicle061(ChronicleKind061.Leadership, n.name + " elects " + best.name + " to lead its assembly.", best.id, village: n.village); }
+            }
+            n.leader = best != null ? best.id : -1;
+        }
+
+        /// <summary>
+        /// A theft: the next adult citizen in turn takes up to two food from another standing
+        /// building of the village. The loss is recorded when it is a whole unit or more, and the
+        /// other adult citizens within four cells of the building are witnesses. A hearing
+        /// follows a day later.
+        /// </summary>
+        void ReportTheft(Nation n, CivilizationState061 c, Census s)
+        {
+            if (s.adults.Count == 0) return;
+            Person offender = s.adults[CivilizationRules061.Rotate(c.crimeCursor++, s.adults.Count)];
+            Hut victim = huts.Find(h => h.hp > 0f && h.village == n.village && h.id != offender.home && h.food > 0f);
+            if (victim == null) return;
+            float lost = Math.Min(2f, victim.food);
+            victim.food -= lost; offender.food += lost;
+            int witnesses = s.adults.FindAll(p => p != offender && Distance(GridCell(p.x, p.z), victim.cell) <= 4).Count;
+            Cases.RemoveAll(k => k.nation == n.id && k.phase >= CivicCasePhase061.Resolved);
+            Cases.Add(new CivicCase061 { id = nextId++, nation = n.id, offender = offender.id, victimBuilding = victim.id, cell = victim.cell, witnesses = witnesses, goodsLost = lost, moneyOwed = lost, reportedAt = time, hearingAt = time + DayLength, recordedLoss = lost >= 1f });
+            RecordChronicle061(ChronicleKind061.Civic, HutName(victim) + " in " + n.name + " reports " + lost.ToString("0.#") + " food stolen.", village: n.village, cell: victim.cell);
+        }
+
+        /// <summary>
+        /// One step of a case at each review: once its hearing is due and the nation has a leader,
+        /// the leader judges it in a civic building of the village (else at home); the next review
+        /// finds by CivilizationRules061.EvidenceSufficient, dismissing a case without a recorded
+        /// loss or a witness; the one after, the offender repays by RestitutionPayment from
+        /// carried food, then the household's store, and the case is resolved.
+        /// </summary>
+        void HearCase(Nation n, CivilizationState061 c, CivicCase061 k)
+        {
+            switch (k.phase)
+            {
+                case CivicCasePhase061.Reported:
+                    Person judge = FindLivingPerson(n.leader);
+                    if (time < k.hearingAt || judge == null) return;
+                    Hut court = huts.Find(h => h.hp > 0f && h.village == n.village && Role(h) == FacilityRole.Civic) ?? HomeById(judge.home);
+                    k.judge = judge.id; k.court = court != null ? court.id : -1; k.phase = CivicCasePhase061.Hearing;
+                    break;
+                case CivicCasePhase061.Hearing:
+                    bool proven = CivilizationRules061.EvidenceSufficient(k.witnesses, k.recordedLoss);
+                    k.phase = proven ? CivicCasePhase061.Restitution : CivicCasePhase061.Dismissed;
+                    k.finding = proven ? PersonName(k.offender) + " took " + k.goodsLost.ToString("0.#") + " food from " + HutName(HomeById(k.victimBuilding)) : "Dismissed: " + (k.recordedLoss ? "no witness" : "no recorded loss");
+                    RecordChronicle061(ChronicleKind061.Civic, PersonName(k.judge) + " hears the theft case in " + HutName(HomeById(k.court)) + ". " + k.finding + ".", k.judge, k.offender, n.village, k.cell);
+                    break;
+                case CivicCasePhase061.Restitution:
+                    Person offender = FindLivingPerson(k.offender);
+                    Hut home = offender != null ? HomeById(offender.home) : null, victim = HomeById(k.victimBuilding);
+                    float held = offender != null ? offender.food : 0f, paid = CivilizationRules061.RestitutionPayment(k.moneyOwed, held + (home != null ? home.food : 0f));
+                    if (offender != null) offender.food -= Math.Min(paid, held);
+                    if (home != null) home.food -= Math.Max(0f, paid - held);
+                    if (victim != null) victim.food += paid;
+                    k.finding += " and repaid " + paid.ToString("0.#"); k.phase = CivicCasePhase061.Resolved; c.resolvedCases++;
+                    break;
+            }
+        }
+
+        /// <summary>Five bits of a hash, from bit 2 + 5k, scaled to 0..1.</summary>
+        static float HashTrait(uint h, int k) => (h >> (2 + 5 * k) & 31) / 31f;
+
+        /// <summary>
+        /// A culture event: each trait of the genome drifts by up to .05 either way, seeded by the
+        /// nation and the event, and a change of the customs' form of government is a transition.
+        /// </summary>
+        void DriftCulture(Nation n, CivilizationState061 c)
+        {
+            CultureGenome g = n.socialGenome;
+            if (g == null) return;
+            string before = g.Government;
+            uint h = LivingNightRules062.Hash(n.id * 977 + c.cultureEvents, seed);
+            float Drift(float v, int k) => CivilizationRules061.Clamp01(v + (HashTrait(h, k) - .5f) * .1f);
+            g.participation = Drift(g.participation, 0); g.centralization = Drift(g.centralization, 1); g.tradition = Drift(g.tradition, 2);
+            g.sharing = Drift(g.sharing, 3); g.openness = Drift(g.openness, 4); g.innovation = Drift(g.innovation, 5);
+            g.tenure += time - g.clock; g.clock = time; c.cultureEvents++;
+            if (g.Government == before) return;
+            g.transitions++; g.tenure = 0f;
+            RecordChronicle061(ChronicleKind061.Civic, "The customs of " + n.name + " turn to " + g.Government + ".", village: n.village);
+        }
+
         void FoundNation(Village v)
         {
             Nation n = new Nation { id = nextId++, village = v.id, name = v.name ?? "Settlement " + v.id, color = nations.Count, flag = nations.Count, civilization061 = new CivilizationState061() };
             NameLanguage(n);
+            uint genome = LivingNightRules062.Hash(n.id, seed ^ 0x6e6174);
+            n.socialGenome = new CultureGenome { participation = HashTrait(genome, 0), centralization = HashTrait(genome, 1), tradition = HashTrait(genome, 2), sharing = HashTrait(genome, 3), openness = HashTrait(genome, 4), innovation = HashTrait(genome, 5), clock = time };
             foreach (Nation other in nations) TreatyOf(other.id, n.id);
             nations.Add(n);
             bool lunar = n.id % 2 == 0;

@@ -69,7 +69,7 @@ namespace DorteRel.Reborn
             if (n == null) return "Not part of a civilization yet.";
             CivilizationState061 c = n.civilization061;
             return n.name + (c == null ? "" : "\nLanguage: " + (c.language ?? "unnamed") + "\nBelief: " + (c.belief ?? "none") + "\nTradition: " + (c.tradition ?? "none")
-                + "\nGovernment: " + c.government + " · policy " + c.policy) + (n.socialGenome != null ? "\nCustoms: " + n.socialGenome.Government : "");
+                + "\nGovernment: " + c.government + " · policy " + c.policy) + (n.socialGenome != null ? "\nCustoms: " + n.socialGenome.Summary : "");
         }
 
         public string HeritageSummary(Person p)
@@ -247,7 +247,8 @@ namespace DorteRel.Reborn
         public string JusticeSummary061(Nation n)
         {
             CivilizationState061 c = n.civilization061;
-            return "JUSTICE\nCases resolved: " + (c?.resolvedCases ?? 0);
+            CivicCase061 last = Cases.FindLast(k => k.nation == n.id);
+            return "JUSTICE\nCases resolved: " + (c?.resolvedCases ?? 0) + (last == null ? "" : "\nLatest case: " + last.phase + (last.finding != null ? " · " + last.finding : ""));
         }
 
         public string SettlementEconomySummary(int villageId)
