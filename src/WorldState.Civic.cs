@@ -11,7 +11,8 @@
  * a citizen steals food, and the case goes to a hearing and restitution; once a year the culture
  * drifts. Wars are fought through BorderConflictRules; territory is claimed around each standing
  * building. Envoys travel between village anchors and settle their treaty on arrival. Projects
- * build their structure after their work time, and a sanctuary is dedicated to its faith.
+ * build their structure on the site their zone scores best, and a sanctuary is dedicated to its
+ * faith.
  */
 using System;
 using System.Collections.Generic;
@@ -437,7 +438,7 @@ namespace DorteRel.Reborn
                 c.phase = CivicProjectPhase061.Building;
                 c.progress += dt / 5f;
                 if (c.progress < c.requiredWork) continue;
-                int at = Nearest(c.cell, 6, x => x != c.cell && FootprintIssue((Tool)c.tool, x) == null);
+                int at = ProjectSite(c);
                 Hut built = at >= 0 ? Build(at, false, (Tool)c.tool) : null;
                 c.phase = built != null ? CivicProjectPhase061.Completed : CivicProjectPhase061.Cancelled;
                 if (built == null) continue;
@@ -448,6 +449,26 @@ namespace DorteRel.Reborn
                     faith062.institutions.Add(new FaithInstitution062 { building = built.id, faithKey = c.faithKey062 });
                 RecordChronicle061(ChronicleKind061.Civic, (c.reason ?? "A civic project") + " was completed.", village: c.village, cell: built.cell);
             }
+        }
+
+        /// <summary>
+        /// The free cell near the project's anchor where its zone scores best by
+        /// CivilizationRules061.ZoneScore (2 to 10 cells away), with the nearest home within 6,
+        /// roads beside it and drinking water; -1 when none fits.
+        /// </summary>
+        int ProjectSite(CivicProject061 c)
+        {
+            int at = -1; float best = float.NegativeInfinity;
+            Nearest(c.cell, 10, x =>
+            {
+                if (FootprintIssue((Tool)c.tool, x) != null) return false;
+                int home = Nearest(x, 6, y => { Hut b = BuildingAt(y); return b != null && b.hp > 0f && IsResidential(b); }), roads = 0;
+                for (int k = 0; k < 4; k++) { int y = Neighbour(x, k); if (y >= 0 && tiles[y].transport != 0) roads++; }
+                float score = CivilizationRules061.ZoneScore(c.zone, Distance(c.cell, x), home < 0 ? 6 : Distance(x, home), roads, WaterBeside(x));
+                if (score > best) { best = score; at = x; }
+                return false;
+            });
+            return at;
         }
     }
 }

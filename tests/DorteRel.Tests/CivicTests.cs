@@ -1,7 +1,7 @@
 /*
  * Tests of civic life and world objectives through WorldState: a nation's daily review (needs,
  * literacy, legitimacy, its culture genome), its leaders and elections, theft cases before a
- * court, and the stable days and milestones of the world objectives.
+ * court, the site of a civic project, and the stable days and milestones of the world objectives.
  */
 using System.Linq;
 using DorteRel.Reborn;
@@ -117,6 +117,17 @@ namespace DorteRel.Tests
             w.Step(w.DayLength * 7);
             Assert.Equal(1, w.nations[0].civilization061.cultureEvents);
             Assert.NotEqual(participation, a.participation);
+        }
+
+        [Fact]
+        public void ACivicProjectIsBuiltWhereItsZoneScoresBestTwoCellsFromTheAnchorBesideARoad()
+        {
+            WorldState w = Village(2);
+            w.tiles[w.GridId(10, 7)].transport = 1;
+            w.civicProjects061.Add(new CivicProject061 { id = 1, nation = -1, village = 1, cell = w.GridId(10, 10), tool = (int)Tool.StructureShrine, zone = CivicZone061.Civic, requiredWork = .1f });
+            w.Step(1);
+            Assert.Equal(CivicProjectPhase061.Completed, w.civicProjects061[0].phase);
+            Assert.Equal(w.GridId(10, 8), w.huts.Last().cell);
         }
 
         [Fact]
