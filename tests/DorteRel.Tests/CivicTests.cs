@@ -15,10 +15,8 @@ namespace DorteRel.Tests
         // given, all held still; needs are off so nobody strays after food or water.
         static WorldState Village(int adults, int children = 0)
         {
-            var w = new WorldState { mapSize = 20, hasPlanet = true, seed = 7, nextId = 100 };
-            w.tiles = new Tile[w.mapSize * w.mapSize];
-            for (int c = 0; c < w.tiles.Length; c++) w.tiles[c] = WorldState.MakeTile(Ground.Grass);
-            w.rules.needs = false;
+            WorldState w = WorldLifeTests.GrassWorld();
+            w.nextId = 100;
             w.villages.Add(new Village { id = 1, anchor = w.GridId(10, 10), name = "Oak" });
             for (int i = 0; i < adults + children; i++)
             {
