@@ -5,10 +5,14 @@
  * legacy shelter tools (GrassMat to TradingPost) and plain huts beside it. A facility holds goods
  * in its own stores (food, timber, market stones, sticks and wool, water, fuel, axes) and the rest
  * in the inventory of its BusinessEconomy059; Stock, FacilityStockCapacity and TryAddFacilityStock
- * read and fill them, and Quote prices them through FunctionalEconomyRules059.
+ * read and fill them, and Quote prices them through FunctionalEconomyRules059. The economy's daily
+ * review (StepEconomy) hires residents into vacancies, lends to businesses, lets markets trade with
+ * the homes around them and moves a trading settlement through its money stages to a currency; a
+ * kiln's batches (Fired) count its output and reinforce homes, and PayShift pays a worker's shift.
  */
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace DorteRel.Reborn
@@ -276,6 +280,216 @@ namespace DorteRel.Reborn
         {
             Hut home = p != null && p.home >= 0 ? HomeById(p.home) : null;
             return home != null && home.moneyReady && !string.IsNullOrEmpty(home.currencyName) ? home.currencyName : "Barter";
+        }
+
+        // The economy's daily review, markets, money and wages.
+
+        /// <summary>Gross pay of one shift: a fetch of materials and a working moment at the workplace.</summary>
+        const float ShiftWage = 1f;
+        /// <summary>Trading days a settlement's markets need before its money is ready.</summary>
+        const int MoneyStages = 3;
+        /// <summary>Homes this many cells or nearer trade at a market; they sell food and timber above this reserve and buy back up to it below half of it.</summary>
+        const int MarketReach = 12;
+        const float FoodReserve = 6f, TimberReserve = 6f;
+        static readonly string[] CulturalCurrencies = { "Shell strings", "Cowries", "Copper rings", "Shekels", "Drachmae", "Obols", "Talents", "Denarii" };
+        /// <summary>The raw goods a workplace's workers fetch from the land.</summary>
+        static readonly MarketGood[] Materials = { MarketGood.Clay, MarketGood.CopperOre, MarketGood.TinOre, MarketGood.IronOre, MarketGood.Timber };
+        [NonSerialized] float economyClock;
+
+        /// <summary>A kiln, a workshop or an industry makes things from materials.</summary>
+        static bool Makes(Hut h) { FacilityRole r = Role(h); return h.kiln || r == FacilityRole.Workshop || r == FacilityRole.Industry; }
+        static bool Holds(Tile t, MarketGood g) => g == MarketGood.Clay ? t.clayStock >= 1 : g == MarketGood.CopperOre ? t.oreStock >= 1 : g == MarketGood.TinOre ? t.tinStock >= 1 : g == MarketGood.IronOre ? t.ironStock >= 1 : t.wood >= 2;
+
+        /// <summary>The nearest cell within 10 of the workplace holding, of the materials found there, the one it has least of; -1 for none.</summary>
+        int MaterialSource(Hut work, Person p)
+        {
+            int c = -1;
+            foreach (MarketGood want in Array.ConvertAll(Materials, g => g).OrderBy(g => Stock(work, g)))
+                if ((c = Nearest(work.cell, 10, x => Holds(tiles[x], want) && taskClaims.CanTake(2, x, p.id, time))) >= 0) break;
+            return c;
+        }
+
+        /// <summary>
+        /// A kiln's batch counts in its output (copper, bronze, iron from its bloomery, bricks,
+        /// pottery and tools); a worker without one makes a copper axe from its copper; four bricks
+        /// in stock reinforce the home of its settlement with the richest resident, who pays for
+        /// them once the settlement has money.
+        /// </summary>
+        void Fired(Hut site, BusinessEconomy059 b, ProductionRecipe059 r, Person worker)
+        {
+            MarketGood made = r.outputs[0].good;
+            if (made == MarketGood.Copper) site.copperProduced++;
+            else if (made == MarketGood.Iron) { site.ironProduced++; site.bloomery = true; }
+            else if (made == MarketGood.Bricks) site.bricksProduced += (int)r.outputs[0].amount;
+            else if (r.name == "Bronze equipment") { site.bronzeProduced++; site.bronzeTools++; }
+            else if (r.name == "Tool forging") site.ironTools++;
+            else if (r.name == "Fired vessels") site.firedPottery = true;
+            ref float copper = ref b.inventory[(int)MarketGood.Copper];
+            if (worker.copperAxe <= 0 && copper >= 1) { copper -= 1; worker.copperAxe = 100; site.copperTools++; }
+            Hut home = null; Person payer = null;
+            foreach (Hut h in huts)
+                if (h.hp > 0 && !h.brickReinforced && h.village == site.village && IsResidential(h) && Richest(h) is Person q && (payer == null || q.money > payer.money)) { home = h; payer = q; }
+            float laid = 0, price = home != null && home.moneyReady ? 4 * Quote(site, MarketGood.Bricks, true) : 0;
+            if (payer != null && ResilienceRules061.Purchase(ref payer.money, ref site.marketBalance, ref b.inventory[(int)MarketGood.Bricks], ref laid, 4, price, 4))
+            { home.brickReinforced = true; b.revenue += price; }
+        }
+
+        Person Richest(Hut home)
+        {
+            Person best = null;
+            foreach (Person p in life) if (p.home == home.id && p.hp > 0 && p.species == Species.Human && (best == null || p.money > best.money)) best = p;
+            return best;
+        }
+
+        /// <summary>
+        /// Once a simulated day: kilns and markets get a business, businesses hire, then borrow, the
+        /// markets trade, and each settlement whose markets traded moves a money stage on.
+        /// </summary>
+        void StepEconomy(float dt)
+        {
+            if (!rules.economy) return;
+            economyClock += dt;
+            if (economyClock < DayLength) return;
+            economyClock = 0;
+            foreach (Hut h in huts) if (h.hp > 0 && (h.kiln || h.market)) Business(h, true);
+            Hire();
+            foreach (BusinessEconomy059 b in businesses059) Finance(b);
+            var traded = new HashSet<int>();
+            foreach (Hut m in huts) if (m.hp > 0 && (m.market || Role(m) == FacilityRole.Market) && Market(m)) traded.Add(m.village);
+            foreach (Village v in villages) AdvanceMoney(v, traded.Contains(v.id));
+        }
+
+        /// <summary>Each business counts its workers and fills its vacancies with idle adults whose home is in its settlement.</summary>
+        void Hire()
+        {
+            var staff = new Dictionary<int, int>(); var idle = new List<Person>();
+            foreach (Person p in life)
+            {
+                if (p.hp <= 0 || p.species != Species.Human || p.alienInvader) continue;
+                if (p.employmentBuilding >= 0) staff[p.employmentBuilding] = staff.TryGetValue(p.employmentBuilding, out int n) ? n + 1 : 1;
+                else if (p.home >= 0 && p.age >= AdultAge(p)) idle.Add(p);
+            }
+            foreach (BusinessEconomy059 b in businesses059)
+            {
+                Hut site = HomeById(b.buildingId);
+                if (site == null || site.hp <= 0) continue;
+                int posts = b.employees + b.vacancies; staff.TryGetValue(site.id, out int count);
+                for (int i = 0; i < idle.Count && count < posts; i++)
+                    if (HomeById(idle[i].home)?.village == site.village) { idle[i].employmentBuilding = site.id; idle.RemoveAt(i--); count++; }
+                b.employees = count; b.vacancies = Math.Max(0, posts - count);
+            }
+        }
+
+        /// <summary>
+        /// Once its settlement has money, a business short of four shifts of wages for every post
+        /// (and a market of a float to buy with) borrows from its nation's treasury up to LoanLimit,
+        /// secured by its stock and revenue; with twice that in hand it pays the loan back.
+        /// </summary>
+        void Finance(BusinessEconomy059 b)
+        {
+            Hut site = HomeById(b.buildingId);
+            Nation n = site != null && site.hp > 0 && site.moneyReady ? nations.Find(x => x.village == site.village) : null;
+            if (n == null) return;
+            float[] prices = FunctionalEconomyRules059.BasePrices;
+            float need = (b.employees + b.vacancies) * ShiftWage * 4 + (site.market || Role(site) == FacilityRole.Market ? 20 : 0);
+            float collateral = site.marketFood * prices[(int)MarketGood.Food] + site.marketWood * prices[(int)MarketGood.Timber];
+            for (int g = 0; g < prices.Length; g++) collateral += Stock(site, (MarketGood)g) * prices[g];
+            float loan = Math.Min(need - site.marketBalance, FunctionalEconomyRules059.LoanLimit(n.treasury, collateral, b.revenue)), repay = Math.Min(b.loanPrincipal, site.marketBalance - 2 * need);
+            if (loan > 0 && FunctionalEconomyRules059.Transfer(ref n.treasury, ref site.marketBalance, loan)) b.loanPrincipal += loan;
+            else if (repay > 0 && FunctionalEconomyRules059.Transfer(ref site.marketBalance, ref n.treasury, repay)) b.loanPrincipal -= repay;
+        }
+
+        /// <summary>
+        /// The market m trades with every home within MarketReach: it takes in the food and timber
+        /// a household has above its reserve and the stone, sticks and wool its residents carry, and
+        /// sells food and timber to a household below half of it. True when anything was traded.
+        /// </summary>
+        bool Market(Hut m)
+        {
+            BusinessEconomy059 b = Business(m, true); int before = m.marketTrades;
+            foreach (Hut home in huts)
+            {
+                if (home.hp <= 0 || !IsResidential(home) || Distance(home.cell, m.cell) > MarketReach) continue;
+                Person head = Richest(home);
+                if (head == null) continue;
+                Trade(m, b, home, head, MarketGood.Food, ref home.food, ref m.marketFood, home.food - FoodReserve, false);
+                Trade(m, b, home, head, MarketGood.Timber, ref home.wood, ref m.marketWood, home.wood - TimberReserve, false);
+                if (home.food < FoodReserve / 2) Trade(m, b, home, head, MarketGood.Food, ref m.marketFood, ref home.food, Math.Min(FoodReserve - home.food, m.marketFood), true);
+                if (home.wood < TimberReserve / 2) Trade(m, b, home, head, MarketGood.Timber, ref m.marketWood, ref home.wood, Math.Min(TimberReserve - home.wood, m.marketWood), true);
+                foreach (Person p in life)
+                    if (p.home == home.id && p.hp > 0)
+                    {
+                        Trade(m, b, home, p, MarketGood.Stone, ref p.stone, ref m.marketStone, p.stone, false);
+                        Trade(m, b, home, p, MarketGood.Sticks, ref p.sticks, ref m.marketSticks, p.sticks, false);
+                        Trade(m, b, home, p, MarketGood.Wool, ref p.wool, ref m.marketWool, p.wool, false);
+                    }
+            }
+            return m.marketTrades > before;
+        }
+
+        /// <summary>
+        /// One trade at market m through the Purchase rule: amount of good moves between the stores
+        /// from and to, up to what the receiver holds, at the market's Price. Before both settlements
+        /// have money it is barter, at no price; a household of another settlement pays or is paid in
+        /// its own money, converted through the accounting credit by ExchangeQuote.
+        /// </summary>
+        void Trade(Hut m, BusinessEconomy059 b, Hut home, Person p, MarketGood good, ref float from, ref float to, float amount, bool householdBuys)
+        {
+            float capacity = FacilityStockCapacity(householdBuys ? home : m, good);
+            amount = Math.Min(amount, capacity - to);
+            if (!(amount > 0)) return;
+            int g = (int)good;
+            float unit = FunctionalEconomyRules059.Price(good, householdBuys ? from : to, FacilityStockCapacity(m, good) * .5f, b.demand[g], b.deliveredCost[g], householdBuys);
+            bool money = m.moneyReady && home.moneyReady, convert = money && home.village != m.village;
+            float price = money ? unit * amount : 0, wallet = convert ? FunctionalEconomyRules059.ExchangeQuote(p.money, UnitsPerCredit(home.village), UnitsPerCredit(m.village)) : p.money;
+            if (convert && p.money > 0 && !(wallet > 0)) return;
+            if (!(householdBuys ? ResilienceRules061.Purchase(ref wallet, ref m.marketBalance, ref from, ref to, amount, price, capacity)
+                : ResilienceRules061.Purchase(ref m.marketBalance, ref wallet, ref from, ref to, amount, price, capacity))) return;
+            p.money = convert ? FunctionalEconomyRules059.ExchangeQuote(wallet, UnitsPerCredit(m.village), UnitsPerCredit(home.village)) : wallet;
+            m.marketTrades++; m.facilityUses++;
+            if (householdBuys) b.revenue += price; else b.expenses += price;
+        }
+
+        /// <summary>A settlement's money units to one accounting credit, fixed by the seed.</summary>
+        float UnitsPerCredit(int village) => 1 + LivingNightRules062.Hash(village, seed) % 4;
+
+        /// <summary>
+        /// A settlement whose markets traded today moves one money stage on; at MoneyStages its money
+        /// is ready under its currency name. Every building of the settlement carries its stage and currency.
+        /// </summary>
+        void AdvanceMoney(Village v, bool traded)
+        {
+            int stage = 0;
+            foreach (Hut h in huts) if (h.village == v.id) stage = Math.Max(stage, h.moneyStage);
+            if (traded && stage < MoneyStages && ++stage == MoneyStages) Log((v.name ?? "A settlement") + " now trades in " + CurrencyName(v.id) + ".");
+            if (stage == 0) return;
+            foreach (Hut h in huts)
+                if (h.village == v.id) { h.moneyStage = stage; h.moneyReady = stage >= MoneyStages; if (h.moneyReady) h.currencyName = CurrencyName(v.id); }
+        }
+
+        /// <summary>A settlement's currency: a cultural name, or with "Currency names: procedural" syllables drawn from the world's seed.</summary>
+        string CurrencyName(int village)
+        {
+            uint h = LivingNightRules062.Hash(village, seed);
+            if (!ProbabilityOn || !probability.proceduralEconomy) return CulturalCurrencies[h % CulturalCurrencies.Length];
+            string name = NameSyllables[h % 16] + NameSyllables[h / 16 % 16] + NameSyllables[h / 256 % 16];
+            return char.ToUpperInvariant(name[0]) + name.Substring(1);
+        }
+
+        /// <summary>
+        /// The employer pays p's shift at site with PayWage once the settlement has money; the tax,
+        /// at its nation's policy rate, goes to the nation's treasury. A failed payroll is counted.
+        /// </summary>
+        void PayShift(Person p, Hut site)
+        {
+            BusinessEconomy059 b = Business(site, false);
+            if (b == null || p.employmentBuilding != site.id || !site.moneyReady) return;
+            Nation n = nations.Find(x => x.village == site.village);
+            float none = 0, rate = n != null ? CivilizationRules061.Tax(Civic(n).policy) : 0;
+            ref float treasury = ref n != null ? ref n.treasury : ref none;
+            float before = treasury;
+            if (FunctionalEconomyRules059.PayWage(ref site.marketBalance, ref p.money, ref treasury, ShiftWage, rate)) { b.wagesPaid += ShiftWage; b.expenses += ShiftWage; b.taxPaid += treasury - before; b.lastPayroll = time; }
+            else { b.failedPayrolls++; b.bottleneck = "Cannot pay wages"; }
         }
     }
 }

@@ -5,8 +5,8 @@
  * and the weather; the tiles (regrowth, climate once per simulated second, crops, fire); the
  * people (needs, goals through HumanGoalPolicy and HumanPlanRecipes, movement through
  * BudgetedGridNavigation, work, births and ageing), with the dead moved into ancestry through
- * ResolveDeaths; egg nests, disasters and vehicles; then research, civic life, faith and the
- * living schedules. Each part runs only while its switch in rules is on. Space is not part of a
+ * ResolveDeaths; egg nests, disasters and vehicles; then research, civic life, faith, the
+ * living schedules and the economy's daily review. Each part runs only while its switch in rules is on. Space is not part of a
  * tick. IsStepping is true while a tick is part-way through.
  */
 using System;
@@ -80,7 +80,7 @@ namespace DorteRel.Reborn
                 yield return ++phase;
                 // Research, civic life, faith and the living schedules have their own parts and
                 // check their own switches.
-                StepResearch(dt); StepCivic(dt); StepFaith(dt); StepLiving(dt);
+                StepResearch(dt); StepCivic(dt); StepFaith(dt); StepLiving(dt); StepEconomy(dt);
                 yield return ++phase;
             }
             finally { stepping = false; }
@@ -423,6 +423,9 @@ namespace DorteRel.Reborn
                     single = new HumanPlanStep { action = HumanPlanAction.ShelterWork, cell = p.wood >= HutTimber ? HutSite(cell) : Nearest(cell, 10, c => tiles[c].wood >= 2 && taskClaims.CanTake(2, c, p.id, time)), label = "Build a home" }; break;
                 case HumanGoal.Work:
                     Hut work = p.employmentBuilding >= 0 ? HomeById(p.employmentBuilding) : null;
+                    // A worker of a kiln, workshop or industry first fetches the raw material the workplace holds least of.
+                    int material = work != null && work.hp > 0 && Makes(work) ? MaterialSource(work, p) : -1;
+                    if (material >= 0) intent.steps.Add(new HumanPlanStep { action = HumanPlanAction.UsefulWork, cell = material, label = "Fetch materials" });
                     single = new HumanPlanStep { action = HumanPlanAction.UsefulWork, cell = work != null && work.hp > 0 ? work.cell : Nearest(cell, 10, c => (tiles[c].wood >= 2 || tiles[c].stones >= 1 || tiles[c].sticks >= 1) && taskClaims.CanTake(2, c, p.id, time)), home = work?.id ?? -1, label = "Work" }; break;
                 case HumanGoal.Social:
                     Person friend = NearestPerson(p, 10, o => o.species == Species.Human && o.id != p.id);
@@ -512,16 +515,23 @@ namespace DorteRel.Reborn
                     }
                 case HumanPlanAction.UsefulWork:
                     {
+                        // A fetch for the workplace ends with four units of material in hand; the shift there then lasts its twelve seconds.
+                        HumanIntent intent = p.humanIntent; bool fetch = home == null && intent.step + 1 < intent.steps.Count;
                         p.workAction = p.action = home != null ? "Working at " + home.name : t.wood >= 2 ? "Chopping wood" : "Gathering materials";
                         if (home == null)
                         {
                             float got = Math.Min(dt, 1);
-                            if (t.wood >= 2) { t.wood -= got; p.wood += got; } else if (t.stones >= got) { t.stones -= got; p.stone += got; } else if (t.sticks >= got) { t.sticks -= got; p.sticks += got; } else return 1;
+                            if (t.wood >= 2) { t.wood -= got; p.wood += got; } else if (t.clayStock >= got) { t.clayStock -= got; p.clay += got; } else if (t.oreStock >= got) { t.oreStock -= got; p.copperOre += got; }
+                            else if (t.tinStock >= got) { t.tinStock -= got; p.tinOre += got; } else if (t.ironStock >= got) { t.ironStock -= got; p.ironOre += got; }
+                            else if (t.stones >= got) { t.stones -= got; p.stone += got; } else if (t.sticks >= got) { t.sticks -= got; p.sticks += got; } else return 1;
                         }
-                        else if (rules.economy) Work(home, dt);
+                        else if (rules.economy) Work(home, dt, p);
                         if (Chance < dt * .5f) { Visual(p.workAction, step.cell, p.heading, p.id); Sound(home == null && t.wood >= 2 ? "wood" : "stone", p.x, p.z); }
                         if (p.mind != null) p.mind.boredom = Math.Max(0, p.mind.boredom - dt);
-                        return time - p.humanIntent.startedAt > 12 ? 1 : 0;
+                        if (fetch && p.wood + p.clay + p.copperOre + p.tinOre + p.ironOre >= 4) { intent.lastProgressAt = time; return 1; }
+                        if (time - Math.Max(intent.startedAt, intent.lastProgressAt) <= 12) return 0;
+                        if (home != null && rules.economy) PayShift(p, home);
+                        return 1;
                     }
                 case HumanPlanAction.Visit:
                     {
@@ -550,19 +560,47 @@ namespace DorteRel.Reborn
 
         int HomeCell(Person p) { Hut h = p.home >= 0 ? HomeById(p.home) : null; return h != null ? h.cell : -1; }
 
-        /// <summary>One working moment at a business: it runs the first recipe its stock allows.</summary>
-        void Work(Hut site, float dt)
+        /// <summary>
+        /// One working moment of worker at a business: a workplace that makes things takes in the
+        /// materials the worker carries, and every six seconds runs the next recipe, in turn, that its
+        /// stock, its knowledge (the recipe's modern topic, known by the worker or archived there) and
+        /// its power allow. A recipe that burns or makes charcoal needs a kiln or an industry, any
+        /// other a workshop or an industry.
+        /// </summary>
+        void Work(Hut site, float dt, Person worker)
         {
             BusinessEconomy059 b = Business(site, false);
             if (b == null) return;
             b.lastActive = time; b.services += dt;
+            if (!Makes(site)) return;
+            Deliver(ref worker.wood, MarketGood.Timber); Deliver(ref worker.clay, MarketGood.Clay); Deliver(ref worker.copperOre, MarketGood.CopperOre);
+            Deliver(ref worker.tinOre, MarketGood.TinOre); Deliver(ref worker.ironOre, MarketGood.IronOre); Deliver(ref worker.stone, MarketGood.Stone);
             if (time - b.lastEconomyAt059 < 6) return;
             b.lastEconomyAt059 = time;
-            var capacity = new float[FunctionalEconomyRules059.GoodsCount];
-            for (int g = 0; g < capacity.Length; g++) capacity[g] = FacilityStockCapacity(site, (MarketGood)g);
-            foreach (ProductionRecipe059 r in FunctionalEconomyRules059.Recipes)
-                if (FunctionalEconomyRules059.Produce(b.inventory, capacity, r)) { b.produced++; site.facilityProduced++; b.bottleneck = "Producing " + r.name; return; }
+            // The site's own stores and its business inventory together are the stock a recipe reads.
+            var stock = new float[FunctionalEconomyRules059.GoodsCount]; var capacity = new float[stock.Length];
+            for (int g = 0; g < stock.Length; g++) { stock[g] = Stock(site, (MarketGood)g); capacity[g] = FacilityStockCapacity(site, (MarketGood)g); }
+            ProductionRecipe059[] recipes = FunctionalEconomyRules059.Recipes;
+            FacilityRole role = Role(site);
+            for (int k = 0; k < recipes.Length; k++)
+            {
+                ProductionRecipe059 r = recipes[(k + (int)b.produced) % recipes.Length];
+                if (r.modernTopic >= 0 && ((worker.modernKnown | site.archiveModern) & 1 << r.modernTopic) == 0 || r.electricity && b.powerReserve <= 0) continue;
+                bool fired = Array.Exists(r.inputs, a => a.good == MarketGood.Charcoal) || Array.Exists(r.outputs, a => a.good == MarketGood.Charcoal);
+                if (fired ? !site.kiln && role != FacilityRole.Industry : role != FacilityRole.Workshop && role != FacilityRole.Industry) continue;
+                // A kiln at home fires nothing from the household's food.
+                if (IsResidential(site) && Array.Exists(r.inputs, a => a.good == MarketGood.Food) || !FunctionalEconomyRules059.CanProduce(stock, capacity, r)) continue;
+                var cost = new float[stock.Length];
+                foreach (EconomicAmount a in r.inputs) cost[(int)a.good] += a.amount;
+                TryTakeFacilityStock(site, cost);
+                foreach (EconomicAmount a in r.outputs) TryAddFacilityStock(site, a.good, a.amount);
+                b.produced++; site.facilityProduced++; b.bottleneck = "Producing " + r.name;
+                if (site.kiln || site.bloomery) { site.productionHeatUntil062 = time + 10; Fired(site, b, r, worker); }
+                return;
+            }
             b.bottleneck = "Awaiting materials";
+
+            void Deliver(ref float carried, MarketGood good) { float n = Math.Min(carried, FacilityStockCapacity(site, good) - Stock(site, good)); if (n > 0 && TryAddFacilityStock(site, good, n)) carried -= n; }
         }
 
         void StepAnimal(Person p, float dt, float speed, AnimalProfile profile)
