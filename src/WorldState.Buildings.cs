@@ -424,6 +424,7 @@ namespace DorteRel.Reborn
                         Trade(m, b, home, p, MarketGood.Wool, ref p.wool, ref m.marketWool, p.wool, false);
                     }
             }
+            b.bottleneck = m.marketTrades > before ? "Trading" : "Awaiting goods or buyers";
             return m.marketTrades > before;
         }
 
