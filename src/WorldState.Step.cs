@@ -6,8 +6,8 @@
  * people (needs, goals through HumanGoalPolicy and HumanPlanRecipes, movement through
  * BudgetedGridNavigation, work, births and ageing), with the dead moved into ancestry through
  * ResolveDeaths; egg nests, disasters and vehicles; then research, civic life, faith, the
- * living schedules and the economy's daily review. Each part runs only while its switch in rules is on. Space is not part of a
- * tick. IsStepping is true while a tick is part-way through.
+ * living schedules and the economy's daily review. Each part runs only while its switch in rules
+ * is on. Space is not part of a tick. IsStepping is true while a tick is part-way through.
  */
 using System;
 using System.Collections.Generic;
@@ -78,8 +78,8 @@ namespace DorteRel.Reborn
                 ResolveDeaths();
                 StepNests(dt); StepDisasters(dt); StepVehicles(dt);
                 yield return ++phase;
-                // Research, civic life, faith and the living schedules have their own parts and
-                // check their own switches.
+                // Research, civic life, faith, the living schedules and the economy have their own
+                // parts and check their own switches.
                 StepResearch(dt); StepCivic(dt); StepFaith(dt); StepLiving(dt); StepEconomy(dt);
                 yield return ++phase;
             }
@@ -589,7 +589,8 @@ namespace DorteRel.Reborn
                 bool fired = Array.Exists(r.inputs, a => a.good == MarketGood.Charcoal) || Array.Exists(r.outputs, a => a.good == MarketGood.Charcoal);
                 if (fired ? !site.kiln && role != FacilityRole.Industry : role != FacilityRole.Workshop && role != FacilityRole.Industry) continue;
                 // A kiln at home fires nothing from the household's food.
-                if (IsResidential(site) && Array.Exists(r.inputs, a => a.good == MarketGood.Food) || !FunctionalEconomyRules059.CanProduce(stock, capacity, r)) continue;
+                if (IsResidential(site) && Array.Exists(r.inputs, a => a.good == MarketGood.Food) || !FunctionalEconomyRules059.Produce(stock, capacity, r)) continue;
+                // The site's stores take the change the recipe made to their sum.
                 var cost = new float[stock.Length];
                 foreach (EconomicAmount a in r.inputs) cost[(int)a.good] += a.amount;
                 TryTakeFacilityStock(site, cost);
