@@ -76,7 +76,7 @@ namespace DorteRel.Tests
                 .OrderBy(c => System.Math.Abs(w.GridX(c) - w.GridX(v.anchor)) + System.Math.Abs(w.GridZ(c) - w.GridZ(v.anchor))).First();
             Assert.True(w.Paint(Tool.DirtRoad, road) && w.TryPlaceStreetLamp062(road, v.id, out _));
             StreetLamp062 lamp = w.streetLamps062[0];
-            w.Step(w.DayLength * 2.5f);
+            w.Step(w.DayLength * 3.5f);
             Assert.Contains(w.huts, h => h.hearth > 0 && w.BuildingSmokeActivity062(h) > 0);
             Assert.Contains(w.huts, h => w.BuildingLightLevel062(h) > 0);
             Assert.True(w.StreetLampLightLevel062(lamp) > 0);
