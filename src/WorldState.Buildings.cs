@@ -3,12 +3,13 @@
  * the same record without placing it; BuildingSize, FootprintIssue and the id and cell indexes
  * answer where a building stands. Names, roles and model keys come from StructureCatalog, with the
  * legacy shelter tools (GrassMat to TradingPost) and plain huts beside it. A facility holds goods
- * in its own stores (food, timber, market stones, sticks and wool, water, fuel, axes) and the rest
- * in the inventory of its BusinessEconomy059; Stock, FacilityStockCapacity and TryAddFacilityStock
- * read and fill them, and Quote prices them through FunctionalEconomyRules059. The economy's daily
- * review (StepEconomy) hires residents into vacancies, lends to businesses, lets markets trade with
- * the homes around them and moves a trading settlement through its money stages to a currency; a
- * kiln's batches (Fired) count its output and reinforce homes, and PayShift pays a worker's shift.
+ * in its own stores (food, or facility food outside homes, timber, market stones, sticks and wool,
+ * water, fuel, axes) and the rest in the inventory of its BusinessEconomy059; Stock,
+ * FacilityStockCapacity and TryAddFacilityStock read and fill them, and Quote prices them through
+ * FunctionalEconomyRules059. The economy's daily review (StepEconomy) hires residents into
+ * vacancies, lends to businesses, lets markets trade with the homes around them and moves a
+ * trading settlement through its money stages to a currency; a kiln's batches (Fired) count its
+ * output and reinforce homes, and PayShift pays a worker's shift.
  */
 using System;
 using System.Collections.Generic;
@@ -191,13 +192,14 @@ namespace DorteRel.Reborn
         }
         /// <summary>
         /// The hut's own store for a good, or null when the good is kept only in the business
-        /// inventory. Axes are counted separately.
+        /// inventory: food is a home's food and any other building's facility food. Axes are
+        /// counted separately.
         /// </summary>
         static Func<Hut, float> StoreOf(MarketGood g, out Action<Hut, float> add)
         {
             switch (g)
             {
-                case MarketGood.Food: add = (h, n) => h.food += n; return h => h.food;
+                case MarketGood.Food: add = (h, n) => { if (IsResidential(h)) h.food += n; else h.facilityFood += n; }; return h => IsResidential(h) ? h.food : h.facilityFood;
                 case MarketGood.Timber: add = (h, n) => h.wood += n; return h => h.wood;
                 case MarketGood.Stone: add = (h, n) => h.marketStone += n; return h => h.marketStone;
                 case MarketGood.Sticks: add = (h, n) => h.marketSticks += n; return h => h.marketSticks;
