@@ -268,7 +268,7 @@ namespace DorteRel.Reborn
             if (h == null || h.hp <= 0 || !h.market || h.catalogTool == (int)Tool.TradingPost || !rules.economy) return false;
             return LivingNightRules062.InWindow(DayPhase, .3f, .45f) && (h.marketFood + h.marketWood + h.marketStone + h.marketSticks + h.marketWool + h.marketAxes.Count > 0 || h.marketBalance > 0);
         }
-        /// <summary>The money recorded in this world: facility balances, people's money and trade credit, nation treasuries, freight escrow.</summary>
+        /// <summary>The money recorded in this world: facility balances, people's money and trade credit, nation treasuries, freight escrow, faith donations.</summary>
         public float RecordedEconomyCash059()
         {
             float sum = 0;
@@ -276,6 +276,7 @@ namespace DorteRel.Reborn
             foreach (Person p in life) sum += p.money + p.tradeCredit;
             foreach (Nation n in nations) sum += n.treasury;
             foreach (FreightOrder059 o in freightOrders059) sum += o.escrow;
+            foreach (FaithInstitution062 i in faith062.institutions) sum += i.donatedCash;
             return sum;
         }
         /// <summary>The money of p's household, or exactly "Barter" before it has one.</summary>
