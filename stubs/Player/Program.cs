@@ -72,13 +72,16 @@ static class Program
         }
     }
 
-    // Shown when active, enabled, under enabled canvases and with its centre inside every Mask/RectMask2D above it.
+    // Shown when active, enabled, under enabled canvases and inside every Mask/RectMask2D above it:
+    // a control with its centre inside (where a click lands), a text with any part inside, as the
+    // top of a long scrolled report shows.
     static bool Visible(Behaviour item)
     {
         if (!item.isActiveAndEnabled) return false;
         RectTransform rect = item.transform as RectTransform;
         if (rect == null) return false;
-        Vector3 center = rect.TransformPoint(rect.rect.center);
+        bool part = item is Text;
+        Vector3 low = rect.TransformPoint(part ? rect.rect.min : rect.rect.center), high = rect.TransformPoint(part ? rect.rect.max : rect.rect.center);
         for (Transform t = rect; t != null; t = t.parent)
         {
             Canvas canvas = t.GetComponent<Canvas>();
@@ -86,7 +89,9 @@ static class Program
             if (t == rect || !(t is RectTransform area)) continue;
             Mask mask = t.GetComponent<Mask>();
             RectMask2D clip = t.GetComponent<RectMask2D>();
-            if ((mask != null && mask.isActiveAndEnabled || clip != null && clip.isActiveAndEnabled) && !area.rect.Contains(area.InverseTransformPoint(center))) return false;
+            if (!(mask != null && mask.isActiveAndEnabled || clip != null && clip.isActiveAndEnabled)) continue;
+            Vector3 a = area.InverseTransformPoint(low), b = area.InverseTransformPoint(high); Rect r = area.rect;
+            if (Math.Max(a.x, b.x) < r.xMin || Math.Min(a.x, b.x) > r.xMax || Math.Max(a.y, b.y) < r.yMin || Math.Min(a.y, b.y) > r.yMax) return false;
         }
         return true;
     }
