@@ -308,7 +308,7 @@ namespace DorteRel.Reborn
         int MaterialSource(Hut work, Person p)
         {
             int c = -1;
-            foreach (MarketGood want in Array.ConvertAll(Materials, g => g).OrderBy(g => Stock(work, g)))
+            foreach (MarketGood want in Materials.OrderBy(g => Stock(work, g)))
                 if ((c = Nearest(work.cell, 10, x => Holds(tiles[x], want) && taskClaims.CanTake(2, x, p.id, time))) >= 0) break;
             return c;
         }
