@@ -33,13 +33,19 @@ namespace DorteRel.Tests
             return p;
         }
 
-        [Fact]
-        public void ATruckCarriesSurplusToTheBuyerWhoPaysOnArrival()
+        /// <summary>A truck line whose west warehouse holds 300 timber, the east one 200 money to buy with, and a driver beside the truck.</summary>
+        static (WorldState, Hut west, Hut east, TransportVehicle, Person driver, int start) Loaded()
         {
             var (w, west, east, truck, start) = Line(Tool.FreightTruck);
             Assert.True(w.TryAddFacilityStock(west, MarketGood.Timber, 300));
             east.marketBalance = 200;
-            Person driver = Resident(w, start, west);
+            return (w, west, east, truck, Resident(w, start, west), start);
+        }
+
+        [Fact]
+        public void ATruckCarriesSurplusToTheBuyerWhoPaysOnArrival()
+        {
+            var (w, west, east, truck, driver, start) = Loaded();
             w.Step(6);
             FreightOrder059 o = w.freightOrders059[0];
             Assert.Equal((2, "Delivered", 24f, 0f), (o.stage, o.status, o.quantity, o.escrow));
@@ -54,10 +60,7 @@ namespace DorteRel.Tests
         [Fact]
         public void CuttingTheRoadRefundsTheOrderAndReturnsTheGoods()
         {
-            var (w, west, east, truck, start) = Line(Tool.FreightTruck);
-            Assert.True(w.TryAddFacilityStock(west, MarketGood.Timber, 300));
-            east.marketBalance = 200;
-            Person driver = Resident(w, start, west);
+            var (w, west, east, truck, driver, start) = Loaded();
             w.Step(1);
             FreightOrder059 o = w.freightOrders059.Single();
             Assert.Equal((1, 276f), (o.stage, w.Stock(west, MarketGood.Timber)));
