@@ -7,8 +7,8 @@
  * water, fuel, axes) and the rest in the inventory of its BusinessEconomy059; Stock,
  * FacilityStockCapacity and TryAddFacilityStock read and fill them, and Quote prices them through
  * FunctionalEconomyRules059. The economy's daily review (StepEconomy) hires residents into
- * vacancies, lends to businesses, lets markets trade with the homes around them and moves a
- * trading settlement through its money stages to a currency; a kiln's batches (Fired) count its
+ * vacancies, lends to businesses, connects workplaces to a Power House, lets markets trade with
+ * the homes around them and moves a trading settlement through its money stages to a currency; a kiln's batches (Fired) count its
  * output and reinforce homes, and PayShift pays a worker's shift.
  */
 using System;
@@ -295,6 +295,9 @@ namespace DorteRel.Reborn
         /// <summary>Homes this many cells or nearer trade at a market; they sell food and timber above this reserve and buy back up to it below half of it.</summary>
         const int MarketReach = 12;
         const float FoodReserve = 6f, TimberReserve = 6f;
+        /// <summary>Power a unit of charcoal or biofuel gives, the power one electric recipe run takes, and how far a Power House serves.</summary>
+        const float PowerPerFuel = 10f, PowerPerRun = 10f;
+        const int PowerHouseReach = 12;
         static readonly string[] CulturalCurrencies = { "Shell strings", "Cowries", "Copper rings", "Shekels", "Drachmae", "Obols", "Talents", "Denarii" };
         /// <summary>The raw goods a workplace's workers fetch from the land.</summary>
         static readonly MarketGood[] Materials = { MarketGood.Clay, MarketGood.CopperOre, MarketGood.TinOre, MarketGood.IronOre, MarketGood.Timber };
@@ -346,8 +349,8 @@ namespace DorteRel.Reborn
         }
 
         /// <summary>
-        /// Once a simulated day: kilns and markets get a business, businesses hire, then borrow, the
-        /// markets trade, and each settlement whose markets traded moves a money stage on.
+        /// Once a simulated day: kilns and markets get a business, businesses hire, then borrow and
+        /// connect to a Power House, the markets trade, and each settlement whose markets traded moves a money stage on.
         /// </summary>
         void StepEconomy(float dt)
         {
@@ -357,7 +360,7 @@ namespace DorteRel.Reborn
             economyClock = 0;
             foreach (Hut h in huts) if (h.hp > 0 && (h.kiln || h.market)) Business(h, true);
             Hire();
-            foreach (BusinessEconomy059 b in businesses059) Finance(b);
+            foreach (BusinessEconomy059 b in businesses059) { Finance(b); Connect(b); }
             var traded = new HashSet<int>();
             foreach (Hut m in huts) if (m.hp > 0 && (m.market || Role(m) == FacilityRole.Market) && Market(m)) traded.Add(m.village);
             foreach (Village v in villages) AdvanceMoney(v, traded.Contains(v.id));
@@ -404,6 +407,19 @@ namespace DorteRel.Reborn
         }
 
         /// <summary>
+        /// A workshop or an industry, which can run a recipe needing electricity, connects to the
+        /// nearest standing Power House of its settlement within PowerHouseReach, or to none.
+        /// </summary>
+        void Connect(BusinessEconomy059 b)
+        {
+            Hut site = HomeById(b.buildingId), plant = null;
+            if (site == null || Role(site) != FacilityRole.Workshop && Role(site) != FacilityRole.Industry || site.catalogTool == (int)Tool.StructurePowerHouse) return;
+            foreach (Hut h in huts)
+                if (h.hp > 0 && h.catalogTool == (int)Tool.StructurePowerHouse && h.village == site.village && Distance(h.cell, site.cell) <= PowerHouseReach && (plant == null || Distance(h.cell, site.cell) < Distance(plant.cell, site.cell))) plant = h;
+            b.utilitySource = plant?.id ?? -1;
+        }
+
+        /// <summary>
         /// The market m trades with every home within MarketReach: it takes in the food and timber
         /// a household has above its reserve and the stone, sticks and wool its residents carry, and
         /// sells food and timber to a household below half of it. True when anything was traded.
@@ -434,7 +450,8 @@ namespace DorteRel.Reborn
 
         /// <summary>
         /// One trade at market m through the Purchase rule: amount of good moves between the stores
-        /// from and to, up to what the receiver holds, at the market's Price. Before both settlements
+        /// from and to, up to what the receiver holds and the whole units the payer can pay for, at
+        /// the market's Price. Before both settlements
         /// have money it is barter, at no price; a household of another settlement pays or is paid in
         /// its own money, converted through the accounting credit by ExchangeQuote.
         /// </summary>
@@ -446,8 +463,12 @@ namespace DorteRel.Reborn
             int g = (int)good;
             float unit = FunctionalEconomyRules059.Price(good, householdBuys ? from : to, FacilityStockCapacity(m, good) * .5f, b.demand[g], b.deliveredCost[g], householdBuys);
             bool money = m.moneyReady && home.moneyReady, convert = money && home.village != m.village;
-            float price = money ? unit * amount : 0, wallet = convert ? FunctionalEconomyRules059.ExchangeQuote(p.money, UnitsPerCredit(home.village), UnitsPerCredit(m.village)) : p.money;
+            float wallet = convert ? FunctionalEconomyRules059.ExchangeQuote(p.money, UnitsPerCredit(home.village), UnitsPerCredit(m.village)) : p.money;
             if (convert && p.money > 0 && !(wallet > 0)) return;
+            // A payer short of the whole lot takes the whole units it can pay for, at least one.
+            float purse = householdBuys ? wallet : m.marketBalance;
+            if (money && unit * amount > purse && (amount = Mathf.Floor(purse / unit)) < 1) return;
+            float price = money ? unit * amount : 0;
             if (!(householdBuys ? ResilienceRules061.Purchase(ref wallet, ref m.marketBalance, ref from, ref to, amount, price, capacity)
                 : ResilienceRules061.Purchase(ref m.marketBalance, ref wallet, ref from, ref to, amount, price, capacity))) return;
             p.money = convert ? FunctionalEconomyRules059.ExchangeQuote(wallet, UnitsPerCredit(m.village), UnitsPerCredit(home.village)) : wallet;

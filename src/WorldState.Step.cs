@@ -571,7 +571,8 @@ namespace DorteRel.Reborn
         /// materials the worker carries, and every six seconds runs the next recipe, in turn, that its
         /// stock, its knowledge (the recipe's modern topic, known by the worker or archived there) and
         /// its power allow. A recipe that burns or makes charcoal needs a kiln or an industry, any
-        /// other a workshop or an industry.
+        /// other a workshop or an industry. A Power House burns its fuel into power first; a
+        /// workplace connected to one draws from its reserve the power of one electric run.
         /// </summary>
         void Work(Hut site, float dt, Person worker)
         {
@@ -583,6 +584,13 @@ namespace DorteRel.Reborn
             Deliver(ref worker.tinOre, MarketGood.TinOre); Deliver(ref worker.ironOre, MarketGood.IronOre); Deliver(ref worker.stone, MarketGood.Stone);
             if (time - b.lastEconomyAt059 < 6) return;
             b.lastEconomyAt059 = time;
+            // A Power House generates electricity from a unit of its stocked charcoal, else biofuel.
+            if (site.catalogTool == (int)Tool.StructurePowerHouse && (Burn(MarketGood.Charcoal) || Burn(MarketGood.Biofuel)))
+            { b.powerReserve += PowerPerFuel; b.lastUtilityAt059 = time; b.bottleneck = "Generating electricity"; return; }
+            // A connected consumer draws what one electric run takes from its Power House's reserve.
+            BusinessEconomy059 grid = b.utilitySource >= 0 && HomeById(b.utilitySource) is Hut plant && plant.hp > 0 ? Business(plant, false) : null;
+            float draw = grid != null ? Math.Min(grid.powerReserve, PowerPerRun - b.powerReserve) : 0;
+            if (draw > 0) { grid.powerReserve -= draw; b.powerReserve += draw; b.lastUtilityAt059 = time; }
             // The site's own stores and its business inventory together are the stock a recipe reads.
             var stock = new float[FunctionalEconomyRules059.GoodsCount]; var capacity = new float[stock.Length];
             for (int g = 0; g < stock.Length; g++) { stock[g] = Stock(site, (MarketGood)g); capacity[g] = FacilityStockCapacity(site, (MarketGood)g); }
@@ -602,12 +610,14 @@ namespace DorteRel.Reborn
                 TryTakeFacilityStock(site, cost);
                 foreach (EconomicAmount a in r.outputs) TryAddFacilityStock(site, a.good, a.amount);
                 b.produced++; site.facilityProduced++; b.bottleneck = "Producing " + r.name;
+                if (r.electricity) b.powerReserve = Math.Max(0, b.powerReserve - PowerPerRun);
                 if (site.kiln || site.bloomery) { site.productionHeatUntil062 = time + 10; Fired(site, b, r, worker); }
                 return;
             }
             b.bottleneck = "Awaiting materials";
 
             void Deliver(ref float carried, MarketGood good) { float n = Math.Min(carried, FacilityStockCapacity(site, good) - Stock(site, good)); if (n > 0 && TryAddFacilityStock(site, good, n)) carried -= n; }
+            bool Burn(MarketGood fuel) { var unit = new float[FunctionalEconomyRules059.GoodsCount]; unit[(int)fuel] = 1; return TryTakeFacilityStock(site, unit); }
         }
 
         void StepAnimal(Person p, float dt, float speed, AnimalProfile profile)

@@ -238,8 +238,9 @@ namespace DorteRel.Reborn
 
         /// <summary>
         /// Opens the first order the vehicle's line allows: a seller beside it with a good above
-        /// half its capacity, a buyer below half that reserves the price and the carriage for the
-        /// distance between them. Null when none.
+        /// half its capacity, a buyer at another cell of the line below half that reserves the
+        /// price of the units it can pay for and the carriage for the distance between them. Null
+        /// when none.
         /// </summary>
         FreightOrder059 OpenFreight(TransportVehicle v)
         {
@@ -255,11 +256,13 @@ namespace DorteRel.Reborn
                     for (int g = 0; g < FunctionalEconomyRules059.GoodsCount; g++)
                     {
                         Hut seller = sites[s], buyer = sites[b]; MarketGood good = (MarketGood)g;
-                        if (s == b || good == MarketGood.Axe) continue;
-                        float quantity = Mathf.Floor(Math.Min(FreightLoad, Math.Min(Stock(seller, good) - FacilityStockCapacity(seller, good) * .5f, FacilityStockCapacity(buyer, good) * .5f - Stock(buyer, good))));
+                        if (v.route[nodes[s]] == v.route[nodes[b]] || good == MarketGood.Axe) continue;
+                        // The lot is cut to the whole units the buyer can pay for beside the carriage.
+                        float unit = Quote(seller, good, true), carriage = TransportRules059.Fare(Math.Abs(nodes[b] - nodes[s]), v.kind, true);
+                        float quantity = Mathf.Floor(Math.Min(Math.Min(FreightLoad, (buyer.marketBalance - carriage) / unit), Math.Min(Stock(seller, good) - FacilityStockCapacity(seller, good) * .5f, FacilityStockCapacity(buyer, good) * .5f - Stock(buyer, good))));
                         if (quantity < 1) continue;
                         var o = new FreightOrder059 { id = nextId++, source = seller.id, destination = buyer.id, vehicle = v.id, carrier = v.ownerHome, sourceNode = v.route[nodes[s]], destinationNode = v.route[nodes[b]],
-                            good = good, quantity = quantity, goodsPayment = Quote(seller, good, true) * quantity, carriagePayment = TransportRules059.Fare(Math.Abs(nodes[b] - nodes[s]), v.kind, true), createdAt = time, expiresAt = time + 2 * DayLength };
+                            good = good, quantity = quantity, goodsPayment = unit * quantity, carriagePayment = carriage, createdAt = time, expiresAt = time + 2 * DayLength };
                         if (!TransportRules059.Reserve(ref buyer.marketBalance, ref o.escrow, o.goodsPayment + o.carriagePayment)) continue;
                         freightOrders059.Add(o); v.freightOrder = o.id;
                         // Finished orders beyond the newest 32 are dropped, oldest first.

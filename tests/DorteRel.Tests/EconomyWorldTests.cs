@@ -2,7 +2,9 @@
  * Tests of the world's economy through WorldState: a kiln and a market placed in a living
  * settlement give workshop output, market stock and trades, jobs with paid wages and a named
  * currency in the residents' money; "Currency names: procedural" names it from the seed instead.
- * Then the trade and credit rules' refusals that the economy's tick branches on.
+ * A Factory Hall makes electronics only with power from a fuelled Power House; a market short of
+ * money buys the part of a surplus it can pay for. Then the trade and credit rules' refusals that
+ * the economy's tick branches on.
  */
 using System;
 using System.Linq;
@@ -20,14 +22,43 @@ namespace DorteRel.Tests
             var w = new WorldState { seed = 5, hasStar = true };
             w.Generate(true);
             if (procedural) w.SetupProbability(new ProbabilitySettings { enabled = true, proceduralEconomy = true });
-            Village v = w.villages[0];
-            int site = Enumerable.Range(0, w.tiles.Length).Where(c => w.FootprintIssue(Tool.ClayKiln, c) == null)
-                .OrderBy(c => Math.Abs(w.GridX(c) - w.GridX(v.anchor)) + Math.Abs(w.GridZ(c) - w.GridZ(v.anchor))).First();
-            Hut home = w.huts.First(h => h.village == v.id);
+            int site = NearAnchor(w, Tool.ClayKiln);
+            Hut home = w.huts.First(h => h.village == w.villages[0].id);
             Assert.True(w.Paint(Tool.ClayKiln, site));
             Assert.True(w.Paint(Tool.TradingPost, home.cell));
             w.Step(days * w.DayLength);
             return (w, w.BuildingAt(site), home);
+        }
+
+        /// <summary>The free cell for a structure of tool t nearest the first settlement's anchor.</summary>
+        static int NearAnchor(WorldState w, Tool t)
+        {
+            int anchor = w.villages[0].anchor;
+            return Enumerable.Range(0, w.tiles.Length).Where(c => w.FootprintIssue(t, c) == null)
+                .OrderBy(c => Math.Abs(w.GridX(c) - w.GridX(anchor)) + Math.Abs(w.GridZ(c) - w.GridZ(anchor))).First();
+        }
+
+        // A Factory Hall of a living settlement that knows electronics, holding copper, components
+        // and glass, and with plant a Power House beside it holding charcoal, stepped three days:
+        // the electronics it holds then.
+        static float Electronics(bool plant)
+        {
+            var w = new WorldState { seed = 5, hasStar = true };
+            w.Generate(true);
+            Hut factory = w.Build(NearAnchor(w, Tool.StructureFactoryHall), false, Tool.StructureFactoryHall);
+            factory.archiveModern |= 1 << 10;
+            foreach (MarketGood g in new[] { MarketGood.Copper, MarketGood.Components, MarketGood.Glass }) Assert.True(w.TryAddFacilityStock(factory, g, 5));
+            if (plant) Assert.True(w.TryAddFacilityStock(w.Build(NearAnchor(w, Tool.StructurePowerHouse), false, Tool.StructurePowerHouse), MarketGood.Charcoal, 5));
+            w.Step(3 * w.DayLength);
+            Assert.Equal(plant ? 1 : -1, Math.Sign(w.businesses059.First(b => b.buildingId == factory.id).utilitySource));
+            return w.Stock(factory, MarketGood.Electronics);
+        }
+
+        [Fact]
+        public void AFactoryHallMakesElectronicsOnlyWithPowerFromAFuelledPowerHouse()
+        {
+            Assert.True(Electronics(true) > 0);
+            Assert.Equal(0f, Electronics(false));
         }
 
         [Fact]
@@ -47,6 +78,23 @@ namespace DorteRel.Tests
             string named = procedural.Currency(procedural.life.First(p => p.species == Species.Human));
             Assert.NotEqual("Barter", named);
             Assert.NotEqual(cultural, named);
+        }
+    }
+
+    public class MarketShortageTests
+    {
+        [Fact]
+        public void AMarketShortOfMoneyBuysTheWholeUnitsItCanPayFor()
+        {
+            WorldState w = WorldLifeTests.GrassWorld();
+            Hut market = w.Build(0, false, Tool.StructureMarketHall), home = w.Build(w.GridId(4, 0), false, Tool.Hut);
+            Person seller = w.Spawn(Species.Human, home.cell);
+            seller.home = home.id; seller.wait = 90;
+            market.moneyReady = home.moneyReady = true; market.marketBalance = 10; home.wood = 30;
+            w.Step(w.DayLength);
+            Assert.Equal(2f, market.marketWood);
+            Assert.Equal(10f, market.marketBalance + seller.money, 3);
+            Assert.True(market.marketBalance < w.Quote(market, MarketGood.Timber, false));
         }
     }
 

@@ -1,8 +1,9 @@
 /*
  * Tests of freight and passenger service on a road line with a warehouse beside each end: a truck
- * with a rested resident carries surplus timber to the buyer, who pays on arrival; cutting the
- * road refunds the order; a truck stays parked without a rested driver or a buyer who can pay; a
- * bus takes a resident bound for the far end and earns the fare.
+ * with a rested resident carries surplus timber to the buyer, who pays on arrival, and an order
+ * is cut to what a buyer can reserve; cutting the road refunds the order; a truck stays parked
+ * without a rested driver or a buyer who can pay at another cell of the line; a bus takes a
+ * resident bound for the far end and earns the fare.
  */
 using System.Linq;
 using DorteRel.Reborn;
@@ -19,7 +20,7 @@ namespace DorteRel.Tests
             w.Generate(false);
             int n = w.GridSize;
             int start = Enumerable.Range(0, w.tiles.Length).First(c => c % n < n - 12 && c / n < n - 3 && Enumerable.Range(0, 11).All(i => w.PlacementIssue(Tool.Road, c + i, 0) == null && w.Land(c + i))
-                && w.FootprintIssue(Tool.StructureWarehouse, c + n) == null && w.FootprintIssue(Tool.StructureWarehouse, c + n + 9) == null);
+                && w.FootprintIssue(Tool.StructureWarehouse, c + n) == null && w.FootprintIssue(Tool.StructureWarehouse, c + n + 9) == null && w.FootprintIssue(Tool.StructureWarehouse, c - 2 * n) == null);
             Hut west = w.Build(start + n, false, Tool.StructureWarehouse), east = w.Build(start + n + 9, false, Tool.StructureWarehouse);
             for (int i = 0; i < 11; i++) Assert.True(w.Paint(Tool.Road, start + i));
             Assert.True(w.Paint(vehicle, start));
@@ -58,6 +59,18 @@ namespace DorteRel.Tests
         }
 
         [Fact]
+        public void AnOrderIsCutToTheWholeUnitsTheBuyerCanReserve()
+        {
+            var (w, west, east, truck, driver, start) = Loaded();
+            east.marketBalance = 30;
+            w.Step(1);
+            FreightOrder059 o = w.freightOrders059.Single();
+            float unit = o.goodsPayment / o.quantity;
+            Assert.InRange(o.quantity, 1, 23);
+            Assert.InRange(o.escrow, 30 - unit, 30);
+        }
+
+        [Fact]
         public void CuttingTheRoadRefundsTheOrderAndReturnsTheGoods()
         {
             var (w, west, east, truck, driver, start) = Loaded();
@@ -72,10 +85,12 @@ namespace DorteRel.Tests
         }
 
         [Fact]
-        public void ATruckStaysParkedWithoutARestedDriverOrABuyerWhoCanPay()
+        public void ATruckStaysParkedWithoutARestedDriverOrABuyerWhoCanPayAlongTheLine()
         {
             var (w, west, east, truck, start) = Line(Tool.FreightTruck);
             Assert.True(w.TryAddFacilityStock(west, MarketGood.Timber, 300));
+            // The only buyer with money stands across the road from the seller, at the same route cell.
+            w.Build(start - 2 * w.GridSize, false, Tool.StructureWarehouse).marketBalance = 200;
             Person tired = Resident(w, start, west);
             tired.fatigue = 90;
             w.Step(1);
