@@ -8,8 +8,8 @@
  * FacilityStockCapacity and TryAddFacilityStock read and fill them, and Quote prices them through
  * FunctionalEconomyRules059. The economy's daily review (StepEconomy) hires residents into
  * vacancies, lends to businesses, connects workplaces to a Power House, lets markets trade with
- * the homes around them and moves a trading settlement through its money stages to a currency; a kiln's batches (Fired) count its
- * output and reinforce homes, and PayShift pays a worker's shift.
+ * the homes around them and moves a trading settlement through its money stages to a currency; a
+ * kiln's batches (Fired) count its output and reinforce homes, and PayShift pays a worker's shift.
  */
 using System;
 using System.Collections.Generic;
@@ -350,7 +350,8 @@ namespace DorteRel.Reborn
 
         /// <summary>
         /// Once a simulated day: kilns and markets get a business, businesses hire, then borrow and
-        /// connect to a Power House, the markets trade, and each settlement whose markets traded moves a money stage on.
+        /// connect to a Power House, the markets trade, and each settlement whose markets traded
+        /// moves a money stage on.
         /// </summary>
         void StepEconomy(float dt)
         {
@@ -412,8 +413,8 @@ namespace DorteRel.Reborn
         /// </summary>
         void Connect(BusinessEconomy059 b)
         {
-            Hut site = HomeById(b.buildingId), plant = null;
-            if (site == null || Role(site) != FacilityRole.Workshop && Role(site) != FacilityRole.Industry || site.catalogTool == (int)Tool.StructurePowerHouse) return;
+            Hut site = HomeById(b.buildingId), plant = null; FacilityRole role = site != null ? Role(site) : FacilityRole.None;
+            if (role != FacilityRole.Workshop && role != FacilityRole.Industry || site.catalogTool == (int)Tool.StructurePowerHouse) return;
             foreach (Hut h in huts)
                 if (h.hp > 0 && h.catalogTool == (int)Tool.StructurePowerHouse && h.village == site.village && Distance(h.cell, site.cell) <= PowerHouseReach && (plant == null || Distance(h.cell, site.cell) < Distance(plant.cell, site.cell))) plant = h;
             b.utilitySource = plant?.id ?? -1;
@@ -451,9 +452,9 @@ namespace DorteRel.Reborn
         /// <summary>
         /// One trade at market m through the Purchase rule: amount of good moves between the stores
         /// from and to, up to what the receiver holds and the whole units the payer can pay for, at
-        /// the market's Price. Before both settlements
-        /// have money it is barter, at no price; a household of another settlement pays or is paid in
-        /// its own money, converted through the accounting credit by ExchangeQuote.
+        /// the market's Price. Before both settlements have money it is barter, at no price; a
+        /// household of another settlement pays or is paid in its own money, converted through the
+        /// accounting credit by ExchangeQuote.
         /// </summary>
         void Trade(Hut m, BusinessEconomy059 b, Hut home, Person p, MarketGood good, ref float from, ref float to, float amount, bool householdBuys)
         {
