@@ -257,10 +257,11 @@ namespace DorteRel.Reborn
                     {
                         Hut seller = sites[s], buyer = sites[b]; MarketGood good = (MarketGood)g;
                         if (v.route[nodes[s]] == v.route[nodes[b]] || good == MarketGood.Axe) continue;
+                        float quantity = Mathf.Floor(Math.Min(FreightLoad, Math.Min(Stock(seller, good) - FacilityStockCapacity(seller, good) * .5f, FacilityStockCapacity(buyer, good) * .5f - Stock(buyer, good))));
+                        if (quantity < 1) continue;
                         // The lot is cut to the whole units the buyer can pay for beside the carriage.
                         float unit = Quote(seller, good, true), carriage = TransportRules059.Fare(Math.Abs(nodes[b] - nodes[s]), v.kind, true);
-                        float quantity = Mathf.Floor(Math.Min(Math.Min(FreightLoad, (buyer.marketBalance - carriage) / unit), Math.Min(Stock(seller, good) - FacilityStockCapacity(seller, good) * .5f, FacilityStockCapacity(buyer, good) * .5f - Stock(buyer, good))));
-                        if (quantity < 1) continue;
+                        if ((quantity = Math.Min(quantity, Mathf.Floor((buyer.marketBalance - carriage) / unit))) < 1) continue;
                         var o = new FreightOrder059 { id = nextId++, source = seller.id, destination = buyer.id, vehicle = v.id, carrier = v.ownerHome, sourceNode = v.route[nodes[s]], destinationNode = v.route[nodes[b]],
                             good = good, quantity = quantity, goodsPayment = unit * quantity, carriagePayment = carriage, createdAt = time, expiresAt = time + 2 * DayLength };
                         if (!TransportRules059.Reserve(ref buyer.marketBalance, ref o.escrow, o.goodsPayment + o.carriagePayment)) continue;
