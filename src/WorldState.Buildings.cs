@@ -190,17 +190,18 @@ namespace DorteRel.Reborn
             if (b == null && create) businesses059.Add(b = new BusinessEconomy059 { buildingId = h.id, ownerHome = IsResidential(h) ? h.id : -1 });
             return b;
         }
+        static bool IsMarket(Hut h) => h.market || Role(h) == FacilityRole.Market;
         /// <summary>
         /// The hut's own store for a good, or null when the good is kept only in the business
-        /// inventory: food is a home's food and any other building's facility food. Axes are
-        /// counted separately.
+        /// inventory: food and timber are a market's own market stock, otherwise food is a home's
+        /// food and any other building's facility food. Axes are counted separately.
         /// </summary>
         static Func<Hut, float> StoreOf(MarketGood g, out Action<Hut, float> add)
         {
             switch (g)
             {
-                case MarketGood.Food: add = (h, n) => { if (IsResidential(h)) h.food += n; else h.facilityFood += n; }; return h => IsResidential(h) ? h.food : h.facilityFood;
-                case MarketGood.Timber: add = (h, n) => h.wood += n; return h => h.wood;
+                case MarketGood.Food: add = (h, n) => { if (IsMarket(h)) h.marketFood += n; else if (IsResidential(h)) h.food += n; else h.facilityFood += n; }; return h => IsMarket(h) ? h.marketFood : IsResidential(h) ? h.food : h.facilityFood;
+                case MarketGood.Timber: add = (h, n) => { if (IsMarket(h)) h.marketWood += n; else h.wood += n; }; return h => IsMarket(h) ? h.marketWood : h.wood;
                 case MarketGood.Stone: add = (h, n) => h.marketStone += n; return h => h.marketStone;
                 case MarketGood.Sticks: add = (h, n) => h.marketSticks += n; return h => h.marketSticks;
                 case MarketGood.Wool: add = (h, n) => h.marketWool += n; return h => h.marketWool;
@@ -363,7 +364,7 @@ namespace DorteRel.Reborn
             Hire();
             foreach (BusinessEconomy059 b in businesses059) { Finance(b); Connect(b); }
             var traded = new HashSet<int>();
-            foreach (Hut m in huts) if (m.hp > 0 && (m.market || Role(m) == FacilityRole.Market) && Market(m)) traded.Add(m.village);
+            foreach (Hut m in huts) if (m.hp > 0 && IsMarket(m) && Market(m)) traded.Add(m.village);
             foreach (Village v in villages) AdvanceMoney(v, traded.Contains(v.id));
         }
 
@@ -399,7 +400,7 @@ namespace DorteRel.Reborn
             Nation n = site != null && site.hp > 0 && site.moneyReady ? nations.Find(x => x.village == site.village) : null;
             if (n == null) return;
             float[] prices = FunctionalEconomyRules059.BasePrices;
-            float need = (b.employees + b.vacancies) * ShiftWage * 4 + (site.market || Role(site) == FacilityRole.Market ? 20 : 0);
+            float need = (b.employees + b.vacancies) * ShiftWage * 4 + (IsMarket(site) ? 20 : 0);
             float collateral = site.marketFood * prices[(int)MarketGood.Food] + site.marketWood * prices[(int)MarketGood.Timber];
             for (int g = 0; g < prices.Length; g++) collateral += Stock(site, (MarketGood)g) * prices[g];
             float loan = Math.Min(need - site.marketBalance, FunctionalEconomyRules059.LoanLimit(n.treasury, collateral, b.revenue)), repay = Math.Min(b.loanPrincipal, site.marketBalance - 2 * need);

@@ -1,7 +1,8 @@
 /*
  * Tests of freight and passenger service on a road line with a warehouse beside each end: a truck
  * with a rested resident carries surplus timber to the buyer, who pays on arrival, and an order
- * is cut to what a buyer can reserve; cutting the road refunds the order; a truck stays parked
+ * is cut to what a buyer can reserve; a Market Hall's food is its market stock, sold and bought
+ * by freight; cutting the road refunds the order; a truck stays parked
  * without a rested driver or a buyer who can pay at another cell of the line; a bus takes a
  * resident bound for the far end and earns the fare.
  */
@@ -13,15 +14,15 @@ namespace DorteRel.Tests
 {
     public class FreightTests
     {
-        /// <summary>A straight road of 11 cells, warehouses beside both ends, and a vehicle at the west end.</summary>
-        static (WorldState w, Hut west, Hut east, TransportVehicle v, int start) Line(Tool vehicle)
+        /// <summary>A straight road of 11 cells, a building beside each end (warehouses unless named), and a vehicle at the west end.</summary>
+        static (WorldState w, Hut west, Hut east, TransportVehicle v, int start) Line(Tool vehicle, Tool westTool = Tool.StructureWarehouse, Tool eastTool = Tool.StructureWarehouse)
         {
             var w = new WorldState { seed = 3, mapSize = 40 };
             w.Generate(false);
             int n = w.GridSize;
             int start = Enumerable.Range(0, w.tiles.Length).First(c => c % n < n - 12 && c / n < n - 3 && Enumerable.Range(0, 11).All(i => w.PlacementIssue(Tool.Road, c + i, 0) == null && w.Land(c + i))
                 && w.FootprintIssue(Tool.StructureWarehouse, c + n) == null && w.FootprintIssue(Tool.StructureWarehouse, c + n + 9) == null && w.FootprintIssue(Tool.StructureWarehouse, c - 2 * n) == null);
-            Hut west = w.Build(start + n, false, Tool.StructureWarehouse), east = w.Build(start + n + 9, false, Tool.StructureWarehouse);
+            Hut west = w.Build(start + n, false, westTool), east = w.Build(start + n + 9, false, eastTool);
             for (int i = 0; i < 11; i++) Assert.True(w.Paint(Tool.Road, start + i));
             Assert.True(w.Paint(vehicle, start));
             return (w, west, east, w.vehicles.Single(), start);
@@ -68,6 +69,30 @@ namespace DorteRel.Tests
             float unit = o.goodsPayment / o.quantity;
             Assert.InRange(o.quantity, 1, 23);
             Assert.InRange(o.escrow, 30 - unit, 30);
+        }
+
+        [Fact]
+        public void AMarketHallSellsItsFoodToAHomeDownTheLine()
+        {
+            var (w, market, home, truck, start) = Line(Tool.FreightTruck, Tool.StructureMarketHall, Tool.StructureMudbrickHouse);
+            Assert.True(w.TryAddFacilityStock(market, MarketGood.Food, 150));
+            home.marketBalance = 30;
+            Resident(w, start, market);
+            w.Step(1);
+            FreightOrder059 o = w.freightOrders059.Single();
+            Assert.Equal((MarketGood.Food, market.id, home.id), (o.good, o.source, o.destination));
+            Assert.Equal(150 - o.quantity, market.marketFood);
+        }
+
+        [Fact]
+        public void FoodDeliveredToAMarketIsItsMarketStock()
+        {
+            var (w, west, market, truck, start) = Line(Tool.FreightTruck, eastTool: Tool.StructureMarketHall);
+            Assert.True(w.TryAddFacilityStock(west, MarketGood.Food, 300));
+            market.marketBalance = 200;
+            Resident(w, start, west);
+            w.Step(6);
+            Assert.Equal((24f, 0f), (market.marketFood, market.facilityFood));
         }
 
         [Fact]
