@@ -90,10 +90,10 @@ public void TogglePause(){paused=!paused;PlayEffect("pause",4,.6f,0,1,.08f);Upda
 bool CellAt(Vector2 pos, out int cell){cell=-1;if(freeLooking||loadingActive||ImmersionOwnsPointer061)return false;if(settingsRoot!=null||conversationRoot!=null||audioSettings!=null||!surface||viewport==null||!RectTransformUtility.RectangleContainsScreenPoint(viewport,pos,null))return false;
  if(OverDockToggle(pos) || Blocking(experienceBar,pos) || Blocking(speciesBrowser,pos) || Blocking(researchRoot,pos) || Blocking(inspectRoot,pos) || Blocking(logRoot,pos) || OverlayBlocksPointer063(pos) || Blocking(ruleRoot,pos) || Blocking(workshopRoot,pos) || Blocking(quickMenu,pos) || menuRoot.activeSelf) return false;
  // Planes at heights 0 to 2.0 in steps of 0.4 are tested from the top down. A hit counts only
- // inside the grid and only if the tile there has exactly that height, so the first match is the
- // topmost visible tile. For example, hitting the plane at y 0.8 over a tile of height 0.4 is
- // skipped, and the search continues lower.
- Ray ray=cam.ScreenPointToRay(pos);for(int level=5;level>=0;level--){Plane plane=new Plane(Vector3.up,new Vector3(0,level*.4f,0));if(plane.Raycast(ray,out float d)){Vector3 hit=ray.GetPoint(d);if(hit.x<-.5f||hit.z<-.5f||hit.x>world.GridSize-.5f||hit.z>world.GridSize-.5f)continue;int c=world.GridCell(hit.x,hit.z);if(Mathf.Abs(world.Height(c)-level*.4f)>.01f)continue;cell=c;return true;}}
+ // inside the grid and only if the tile there reaches that height, so the first match is the
+ // topmost visible tile, by its top or by the side the ray meets. For example, hitting the plane
+ // at y 0.8 over a tile of height 0.4 is skipped, and the search continues lower.
+ Ray ray=cam.ScreenPointToRay(pos);for(int level=5;level>=0;level--){Plane plane=new Plane(Vector3.up,new Vector3(0,level*.4f,0));if(plane.Raycast(ray,out float d)){Vector3 hit=ray.GetPoint(d);if(hit.x<-.5f||hit.z<-.5f||hit.x>world.GridSize-.5f||hit.z>world.GridSize-.5f)continue;int c=world.GridCell(hit.x,hit.z);if(world.Height(c)<level*.4f-.01f)continue;cell=c;return true;}}
  return false;}
 bool Blocking(GameObject obj,Vector2 p){return obj!=null&&obj.activeInHierarchy&&RectTransformUtility.RectangleContainsScreenPoint((RectTransform)obj.transform,p,null);}
 /// <summary>
