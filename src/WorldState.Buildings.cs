@@ -401,7 +401,7 @@ namespace DorteRel.Reborn
             if (n == null) return;
             float[] prices = FunctionalEconomyRules059.BasePrices;
             float need = (b.employees + b.vacancies) * ShiftWage * 4 + (IsMarket(site) ? 20 : 0);
-            float collateral = site.marketFood * prices[(int)MarketGood.Food] + site.marketWood * prices[(int)MarketGood.Timber];
+            float collateral = 0;
             for (int g = 0; g < prices.Length; g++) collateral += Stock(site, (MarketGood)g) * prices[g];
             float loan = Math.Min(need - site.marketBalance, FunctionalEconomyRules059.LoanLimit(n.treasury, collateral, b.revenue)), repay = Math.Min(b.loanPrincipal, site.marketBalance - 2 * need);
             if (loan > 0 && FunctionalEconomyRules059.Transfer(ref n.treasury, ref site.marketBalance, loan)) b.loanPrincipal += loan;
