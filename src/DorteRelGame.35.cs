@@ -377,7 +377,8 @@ public partial class DorteRelGame : MonoBehaviour
         number.fontStyle = FontStyle.Bold;
         FitLine(number, 15, 22);
         InspectorHint063(card,
-            () => item.name + ": " + item.text());
+            () => item.name + ": " + (item.text != null ? item.text()
+                : InspectorPresentation063.Count(item.amount())));
 
         Action update = () => {
             // Items with an amount show a formatted count; text-only items show their text

@@ -79,6 +79,17 @@ namespace DorteRel.Tests
             Assert.DoesNotContain("Exception", screen);
         }
 
+        // A building found by search opens in the inspector; its Food card counts an amount and has no
+        // text, and pressing it (hover and focus) shows the amount as its hint.
+        [Fact]
+        public void AStoreCardOfTheInspectorShowsItsAmountAsItsHint()
+        {
+            string screen = Play("frames 60;screen;click Let life begin;screen;click Choose scenario;screen;click Mixed village;frames 300;screen;click Pause;screen;click Menu;screen;click Explore DorteRel;screen;"
+                + "click Search & favorites;screen;type 59 Hut;frames 30;screen;click 60;frames 5;screen;click Resources;frames 3;screen;click Food;frames 3;screen");
+            Assert.Matches(@"\n  Food: \d+", screen);
+            Assert.DoesNotContain("Exception", screen);
+        }
+
         // Accessibility shortcuts count as the village keys of the same purpose: Camera mode rebound
         // to K cycles the camera, and Pause (F1, as Space is the village Pause key) stops the clock.
         [Fact]
