@@ -160,6 +160,7 @@ namespace DorteRel.Reborn
         private void CopyLifePart(bool mirror){
             if(draft.parts.Count>=48)return;LifePart p=JsonUtility.FromJson<LifePart>(JsonUtility.ToJson(draft.parts[partSelected]));
             if(!string.IsNullOrEmpty(p.target)){workshopStatus.text="Duplicate added shapes; original pieces can be edited or hidden.";return;}
+            p.uid=Guid.NewGuid().ToString("N");
             p.name+=" copy";if(mirror){p.position.x=-p.position.x;p.rotation.y=-p.rotation.y;p.rotation.z=-p.rotation.z;}else p.position.x+=0.2f;
             draft.parts.Add(p);partSelected=draft.parts.Count-1;RenderWorkshop();
         }
