@@ -134,7 +134,7 @@ void Hint063(RectTransform target,string text){
 // Reuses an existing hint component, so a second call replaces the enter and exit actions instead
 // of stacking them. The key is built from the entity id so tooltips of different targets do not
 // clash.
-var hint=target.GetComponent<AtlasHoverHint>()??target.gameObject.AddComponent<AtlasHoverHint>();
+var hint=target.GetComponent<AtlasHoverHint>();if(hint==null)hint=target.gameObject.AddComponent<AtlasHoverHint>();
 string key="ui063:"+target.GetEntityId();
 hint.enter=()=>AtlasTooltip(key,text);hint.exit=()=>AtlasHideTooltip(key);
 }

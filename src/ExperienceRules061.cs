@@ -211,7 +211,8 @@ namespace DorteRel.Reborn
         /// </summary>
         public static void Configure(Text text, int size, Color color)
         {
-            ExperienceText061 marker = text.GetComponent<ExperienceText061>() ?? text.gameObject.AddComponent<ExperienceText061>();
+            ExperienceText061 marker = text.GetComponent<ExperienceText061>();
+            if (marker == null) marker = text.gameObject.AddComponent<ExperienceText061>();
             marker.label = text; marker.baseSize = size; marker.baseColor = color; labels.Add(marker); marker.Apply();
         }
         /// <summary>
