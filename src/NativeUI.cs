@@ -68,7 +68,8 @@ namespace DorteRel.Reborn
         public static UIModalScope063 Attach(RectTransform root)
         {
             if (root == null) return null;
-            return root.GetComponent<UIModalScope063>() ?? root.gameObject.AddComponent<UIModalScope063>();
+            UIModalScope063 existing = root.GetComponent<UIModalScope063>();
+            return existing != null ? existing : root.gameObject.AddComponent<UIModalScope063>();
         }
 
         public static bool MayInteract(Transform target)
