@@ -101,7 +101,7 @@ namespace DorteRel.Reborn
         int powersPage;
 
         Text performanceReadout; float nextPerformanceReadout, frameSampleSeconds; int frameSampleCount; float frameSampleWorst; const int SoundVoiceLimit = 10, SoundActorBudget = 24;
-        // A second AmbientNames, left out; DorteRelGame.40.cs holds the clip names the audio code loads: static readonly string[] AmbientNames = { "Wind and insects","Rain and rustling cover","Village voices","City chatter and traffic","Space station ambience", "Tropical forest voices","Desert wind","Arctic wind","Growing tree settlement","Civilized high-rise settlement" };
+        // A second AmbientNames, left out; DorteRelGame.Fields.cs holds the clip names the audio code loads: static readonly string[] AmbientNames = { "Wind and insects","Rain and rustling cover","Village voices","City chatter and traffic","Space station ambience", "Tropical forest voices","Desert wind","Arctic wind","Growing tree settlement","Civilized high-rise settlement" };
         Button soundButton; GameObject audioSettings; float audioPollAt, musicHoldUntil, nextCreatureCue, nextWorkCue, nextStepCue, nextMilestoneCue, nextDeathCue; int musicIndex, actorCursor, audioBirths, audioHomes, audioDeaths, audioResearch;
         WorldState audioWorld; bool audioSurface;
         Font font; GameObject menuRoot, top, bottom, inspectRoot, logRoot, ruleRoot, cosmicRoot;

@@ -95,7 +95,7 @@ namespace DorteRel.Reborn
         class ResearchViewState { public int experts, archives, trials, ready; public ResearchRecord record; public bool enabled; }
         class SceneryGeometry { public Vector3[] vertices, normals; public Color32[] colors; public int[] triangles; }
         sealed class CachedVehicleModel062 { public VehiclePlan062 plan; public Mesh[] meshes; public int references, triangles; public long used; }
-        // OwnedItem is declared in DorteRelGame.35.cs: class OwnedItem { public string name; public System.Func<float> amount; public System.Func<string> text; }
+        // OwnedItem is declared in DorteRelGame.CreatureInspector.cs: class OwnedItem { public string name; public System.Func<float> amount; public System.Func<string> text; }
         sealed class HomeViewParts { public Transform hearth, pantry, stall, goods, food, timber, supplies; }
     }
 }
