@@ -24,7 +24,7 @@ public partial class DorteRelGame : MonoBehaviour
     /// sits .05 above the wall top; entry and windows are at -d*.51, just in front of the wall face
     /// at -d*.5.
     /// </summary>
-    void StructureShell(Transform t,float w,float d,float h, float lift, Color32 wall, Color32 roof, int form = 1){StructurePart(t,"Footing",0,lift+.05f,0,w+.08f,.1f,d+.08f,C(111,113,106));StructurePart(t,"Walls",0,lift+.1f+h*.5f,0,w,h,d,wall);StructureRoof(t,w,d,lift+h+.15f,roof,form);StructurePart(t,"Entry",0,lift+.1f+h*.31f,-d*.51f,w*.27f,h*.62f,.025f,C(69,49,39));for(int s=-1;s<=1;s+=2)StructurePart(t,"Window",s*w*.32f,lift+.1f+h*.65f,-d*.51f,w*.15f,h*PopulationViewInterval,.027f,C(78,119,133));}
+    void StructureShell(Transform t,float w,float d,float h, float lift, Color32 wall, Color32 roof, int form = 1){StructurePart(t,"Footing",0,lift+.05f,0,w+.08f,.1f,d+.08f,C(111,113,106));StructurePart(t,"Walls",0,lift+.1f+h*.5f,0,w,h,d,wall);StructureRoof(t,w,d,lift+h+.15f,roof,form);StructurePart(t,"Entry",0,lift+.1f+h*.31f,-d*.51f,w*.27f,h*.62f,.025f,C(69,49,39));for(int s=-1;s<=1;s+=2)StructurePart(t,"Window",s*w*.32f,lift+.1f+h*.65f,-d*.51f,w*.15f,h*.18f,.027f,C(78,119,133));}
     /// <summary>
     /// Four posts at ±43% of width and depth, centred at h/2 so each stands on y=0 and reaches
     /// height h.
@@ -68,8 +68,8 @@ public partial class DorteRelGame : MonoBehaviour
         // index 2, also warm.
         Color32 roof=new []{dark,C(137,81,57),warm,C(103,130,113)}[(style/2)%4];
         // Worked example for style 5: w=.72+1*.065=.785, dp=.76+(5/4%3)*.09=.85, and hh uses
-        // style%3=2 steps of PopulationViewInterval above .58.
-        float w=.72f+(style%4)*.065f, dp=.76f+(style/4%3)*.09f, hh=.58f+(style%3)*PopulationViewInterval;
+        // style%3=2 steps of .18 above .58.
+        float w=.72f+(style%4)*.065f, dp=.76f+(style/4%3)*.09f, hh=.58f+(style%3)*.18f;
         int roofForm=style%3;
         if(world.ProceduralCraft&&h.proceduralShape>0)
         {
@@ -105,7 +105,7 @@ public partial class DorteRelGame : MonoBehaviour
             if(style==0||style==2||style==6||style==7)
             {
                 StructurePart(t,"Chimney",w*.25f,hh+.33f,dp*.25f,.19f,.55f,SimulationStepSeconds,brick);
-                StructurePart(t,"Furnace mouth",w*.25f,.24f,-dp*.53f,PopulationViewInterval,SimulationStepSeconds,.03f,dark);
+                StructurePart(t,"Furnace mouth",w*.25f,.24f,-dp*.53f,.18f,SimulationStepSeconds,.03f,dark);
             }
             else StructurePart(t,"Workshop sign",0,hh+.04f,-dp*.57f,w*.52f,.12f,.055f,roof);
             break;
@@ -146,7 +146,7 @@ public partial class DorteRelGame : MonoBehaviour
             {
                 // Even indices (-2, 0, 2) get .13 extra height and odd ones (-1, 1) do not,
                 // because i%2 is -1 or 1 for them; this alternates tall and short segments.
-                for(int i=-2;i<=2;i++)StructurePart(t,"Wall segment",i*PopulationViewInterval,.39f,0,.17f,.78f+(i%2==0?.13f:0),.22f,style==5?timber:stone);
+                for(int i=-2;i<=2;i++)StructurePart(t,"Wall segment",i*.18f,.39f,0,.17f,.78f+(i%2==0?.13f:0),.22f,style==5?timber:stone);
             }
             else if(style==1||style==8)
             {
@@ -161,7 +161,7 @@ public partial class DorteRelGame : MonoBehaviour
                 StructurePart(t,"Tower",0,th*.5f,0,w*.76f,th,dp*.76f,stone);
                 StructurePart(t,"Parapet",0,th,0,w,.14f,dp,timber);
                 for(int x=-1;x<=1;x+=2)for(int z=-1;z<=1;z+=2)StructurePart(t,"Battlement",x*w*.4f,th+.14f,z*dp*.4f,.14f,.22f,.14f,stone);
-                StructurePart(t,"Entry",0,.27f,-dp*.39f,PopulationViewInterval,.45f,.025f,dark);
+                StructurePart(t,"Entry",0,.27f,-dp*.39f,.18f,.45f,.025f,dark);
             }
             break;
         case 8: // water and transport variants
@@ -202,7 +202,7 @@ public partial class DorteRelGame : MonoBehaviour
                 StructurePart(t,"Central feature",0,.32f,0,.3f,.48f,.3f,style==1?water:wall);
             }
             else if(style==6||style==7||style==8){StructureShell(t,.52f,.55f,1.15f,0,stone,roof,roofForm);StructurePart(t,"Crown",0,1.45f,0,.68f,.15f,.68f,wall);}
-            else {StructurePosts(t,.9f,.85f,.85f,stone);StructureRoof(t,.9f,.85f,.88f,roof,roofForm);StructurePart(t,"Platform",0,.09f,0,.95f,PopulationViewInterval,.9f,wall);}
+            else {StructurePosts(t,.9f,.85f,.85f,stone);StructureRoof(t,.9f,.85f,.88f,roof,roofForm);StructurePart(t,"Platform",0,.09f,0,.95f,.18f,.9f,wall);}
             break;
         }
         // All generic forms reach these shared steps; the kiln and market additions are drawn
@@ -389,8 +389,8 @@ public partial class DorteRelGame : MonoBehaviour
         StructureShell(t,w,d,hh,0,wall,roof,courtyard|timber?0:1);
         if(brick||h.themeEra==8)for(int s=-1;s<=1;s+=2)StructurePart(t,"Timber frame",s*w*.43f,hh*.55f,-d*.515f,.05f,hh,.035f,C(97,71,44));
         if(brick||h.themeEra==8)StructurePart(t,"Timber lintel",0,hh*.86f,-d*.515f,w,.05f,.035f,C(97,71,44));
-        if(courtyard||timber){StructurePart(t,"Courtyard wing",.35f,.27f,PopulationViewInterval,.19f,.54f,.45f,wall);StructurePart(t,"Courtyard parapet",-.36f,hh+.23f,0,.07f,.15f,d,wall);}
-        if(terracotta){for(int s=-1;s<=1;s+=2)StructurePart(t,"Shutter",s*.29f,hh*.7f,-.405f,.08f,PopulationViewInterval,.035f,C(81,134,138));StructurePart(t,"Terracotta planter",.39f,.14f,-.35f,.13f,.22f,.15f,C(169,100,65));}
+        if(courtyard||timber){StructurePart(t,"Courtyard wing",.35f,.27f,.18f,.19f,.54f,.45f,wall);StructurePart(t,"Courtyard parapet",-.36f,hh+.23f,0,.07f,.15f,d,wall);}
+        if(terracotta){for(int s=-1;s<=1;s+=2)StructurePart(t,"Shutter",s*.29f,hh*.7f,-.405f,.08f,.18f,.035f,C(81,134,138));StructurePart(t,"Terracotta planter",.39f,.14f,-.35f,.13f,.22f,.15f,C(169,100,65));}
         if(h.themeEra>=8)StructurePart(t,"Brick chimney",.27f,hh+.43f,.22f,.13f,.5f,.14f,C(142,87,65));
         StructurePart(t,"Door step",0,.035f,-d*.57f,.29f,.07f,.17f,C(157,148,119));
         return true;
@@ -433,14 +433,14 @@ public partial class DorteRelGame : MonoBehaviour
         StructureShell(t,.8f,.7f,.55f,0,C(197,190,165),C(84,111,119),0);
         if(airport)
         {
-            StructurePart(t,"Control tower",.25f,.8f,PopulationViewInterval,PopulationViewInterval,.8f,PopulationViewInterval,C(161,163,156));
-            StructurePart(t,"Control glazing",.25f,1.13f,PopulationViewInterval,.32f,.22f,.3f,C(93,157,174));
+            StructurePart(t,"Control tower",.25f,.8f,.18f,.18f,.8f,.18f,C(161,163,156));
+            StructurePart(t,"Control glazing",.25f,1.13f,.18f,.32f,.22f,.3f,C(93,157,174));
             StructurePart(t,"Apron",0,.025f,-.3f,.94f,.04f,.35f,C(93,99,98));
         }
         else
         {
             for(int i=-1;i<=1;i++)StructurePart(t,"Laboratory windows",i*.23f,.42f,-.36f,.15f,.22f,.025f,C(103,167,177));
-            StructurePart(t,"Observatory",PopulationViewInterval,.85f,.1f,.3f,.4f,.3f,C(143,160,154));
+            StructurePart(t,"Observatory",.18f,.85f,.1f,.3f,.4f,.3f,C(143,160,154));
         }
         return true;
     }

@@ -38,7 +38,7 @@ namespace DorteRel.Reborn
             // Three markings sit just past the body's -x half-width (0.51 of its scale) at z =
             // -0.25, 0 and 0.25.
             if (p.species == Species.Cow)
-                for (int i = 0; i < 3; i++) Block(a.body, "Hide marking", b.localPosition + new Vector3(-b.localScale.x * 0.51f, 0.07f, (i - 1) * 0.25f), new Vector3(0.02f, 0.16f, PopulationViewInterval), C(88, 69, 53));
+                for (int i = 0; i < 3; i++) Block(a.body, "Hide marking", b.localPosition + new Vector3(-b.localScale.x * 0.51f, 0.07f, (i - 1) * 0.25f), new Vector3(0.02f, 0.16f, 0.18f), C(88, 69, 53));
             // Only direct children of the body are scanned; the inset is local to each ear, so z
             // 0.51 puts it just in front of the ear's face.
             foreach (Transform ear in a.body) if (ear.name == "Ear") Block(ear, "Ear inset", new Vector3(0, 0, 0.51f), new Vector3(0.5f, 0.7f, 0.05f), C(190, 137, 119));

@@ -236,7 +236,7 @@ namespace DorteRel.Reborn
                 Vector3 b = side == 0 ? new Vector3(-x, 0, z) : side == 1 ? new Vector3(x, 0, z) : new Vector3(x, 0, -z);
                 // Posts are spaced about one interval apart, with segments+1 posts per side. A
                 // side 1.84 long with an interval of 0.5 would give 4 segments and 5 posts.
-                int segments = Mathf.CeilToInt(Vector3.Distance(a, b) / PopulationViewInterval);
+                int segments = Mathf.CeilToInt(Vector3.Distance(a, b) / .18f);
                 for (int p = 0; p <= segments; p++)
                 {
                     Vector3 point = Vector3.Lerp(a, b, p / (float)segments);

@@ -67,7 +67,7 @@ namespace DorteRel.Reborn
             float twilight = Mathf.Clamp01((1f - Mathf.Abs(daylight * 2f - 1f)) * .8f);
             bool precipitation = world.weather != WeatherKind.Clear;
             Color lighting = Color.Lerp(new Color(.77f,.83f,.94f), Color.white, daylight);
-            if (precipitation) lighting = Color.Lerp(lighting, new Color(.76f,.82f,.89f), PopulationViewInterval);
+            if (precipitation) lighting = Color.Lerp(lighting, new Color(.76f,.82f,.89f), .18f);
             // The flash decays toward zero at 4 per unscaled second, so a full flash fades within
             // a quarter second.
             flash = Mathf.MoveTowards(flash, 0f, Time.unscaledDeltaTime * 4f);
@@ -81,7 +81,7 @@ namespace DorteRel.Reborn
             // The background is blended twice: first from night blue to day blue, then toward a
             // warm sunset colour weighted by twilight.
             cam.backgroundColor = Color.Lerp(new Color(.16f,.23f,.34f), new Color(.45f,.64f,.72f), daylight);
-            cam.backgroundColor = Color.Lerp(cam.backgroundColor, new Color(.73f,.55f,.42f), twilight*PopulationViewInterval);
+            cam.backgroundColor = Color.Lerp(cam.backgroundColor, new Color(.73f,.55f,.42f), twilight*.18f);
             if (worldSun != null)
             {
                 // The sun holds a fixed orientation until daylight passes 0.06. It then blends
@@ -247,7 +247,7 @@ namespace DorteRel.Reborn
                 Vector3 top = new Vector3(x + drift, y, z) + wind * ((y - ground) * .14f);
                 // Snow quads are short and follow the camera's up axis; rain quads reach half a
                 // unit upward and tilt against the wind.
-                Vector3 fall = snow ? cam.transform.up * .09f : Vector3.up * .5f - wind * PopulationViewInterval;
+                Vector3 fall = snow ? cam.transform.up * .09f : Vector3.up * .5f - wind * .18f;
                 streak.Quad(top - side, top + fall - side, top + fall + side, top + side,
                     snow ? C(236,242,238) : C(153,191,207));
             }

@@ -210,7 +210,7 @@ public partial class DorteRelGame : MonoBehaviour {
   // Feeding birds peck through 10-50°, and other feeders nod through 15-31°. Resting holds the
   // head at 14°, and otherwise the pose sample decides.
   if(a.head!=null){float head=feeding?(WorldState.Bird(p.species)?30+Mathf.Sin(t*1.5f)*20:23+Mathf.Sin(t)*8)*strength:resting?14*strength:pose2.head;
-   float scan=!moving&&!feeding&&!resting?Mathf.Sin(t*PopulationViewInterval)*10*strength:0;
+   float scan=!moving&&!feeding&&!resting?Mathf.Sin(t*.18f)*10*strength:0;
    // A social actor faces its partner.
    if(a.social061&&p.socialTarget>=0){var other=world.FindLivingPerson(p.socialTarget);if(other!=null)scan=Mathf.Clamp(Mathf.DeltaAngle(p.heading,Mathf.Atan2(other.x-p.x,other.z-p.z)*Mathf.Rad2Deg),-40,40)*strength;}
    // Grooming overrides the feeding or resting head pitch.

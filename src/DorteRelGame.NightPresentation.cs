@@ -391,7 +391,7 @@ namespace DorteRel.Reborn
                     float size = 0.11f + life * 0.48f;
                     // Opacity fades linearly to zero as the puff ages, and is scaled by the home's
                     // smoke activity.
-                    float alpha = (1f - life) * (q == 0 ? PopulationViewInterval : 0.13f) * activity;
+                    float alpha = (1f - life) * (q == 0 ? 0.18f : 0.13f) * activity;
                     Color smokeColor = Color.Lerp(new Color(0.45f, 0.47f, 0.45f), new Color(0.72f, 0.74f, 0.72f), life); smokeColor.a = alpha;
                     smokeData062.Quad(smokePosition, cam.transform.right * size, cam.transform.up * size * 0.76f, smokeColor); SmokePuffs062++;
                 }
@@ -494,12 +494,12 @@ namespace DorteRel.Reborn
                 if (timber > 0f)
                 {
                     // Corner posts grow by up to 1.1 units as progress reaches 1.
-                    float wallHeight = PopulationViewInterval + progress * 1.1f;
+                    float wallHeight = .18f + progress * 1.1f;
                     for (int sx = -1; sx <= 1; sx += 2) for (int sz = -1; sz <= 1; sz += 2) ArchitectureBox062(geometry, center + new Vector3(sx * width * 0.45f, wallHeight * 0.5f, sz * depth * 0.45f), new Vector3(0.055f, wallHeight, 0.055f), C(166, 126, 74));
                     // The Building phase adds two side beams along the depth and one cross beam at
                     // the back, all at post height.
                     if (project.phase == CivicProjectPhase061.Building) { for (int sx = -1; sx <= 1; sx += 2) ArchitectureBox062(geometry, center + new Vector3(sx * width * 0.45f, wallHeight, 0f), new Vector3(0.055f, 0.055f, depth * 0.9f), C(175, 139, 83)); ArchitectureBox062(geometry, center + new Vector3(0f, wallHeight, depth * 0.45f), new Vector3(width * 0.9f, 0.055f, 0.055f), C(175, 139, 83)); }
-                    ArchitectureBox062(geometry, center + new Vector3(width * 0.28f, 0.13f, -depth * 0.25f), new Vector3(PopulationViewInterval, 0.16f, 0.3f), C(146, 106, 66));
+                    ArchitectureBox062(geometry, center + new Vector3(width * 0.28f, 0.13f, -depth * 0.25f), new Vector3(0.18f, 0.16f, 0.3f), C(146, 106, 66));
                 }
                 VisibleConstructionSites062++;
             }

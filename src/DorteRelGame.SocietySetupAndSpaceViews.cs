@@ -254,7 +254,7 @@ public partial class DorteRelGame : MonoBehaviour {
       inset.gameObject.SetActive(false);
     }
    // Draws one tusk on each side (side -1 and 1), from near the head forward to the front.
-   for(int side=-1; side<=1; side+=2) AnimalLink(a.body,"Tusk",headPosition+new Vector3(side*PopulationViewInterval,-.1f,.14f),headPosition+new Vector3(side*.22f,-.08f,.43f),.07f,.07f,C(231,220,186));
+   for(int side=-1; side<=1; side+=2) AnimalLink(a.body,"Tusk",headPosition+new Vector3(side*.18f,-.1f,.14f),headPosition+new Vector3(side*.22f,-.08f,.43f),.07f,.07f,C(231,220,186));
    head.localScale=new Vector3(.45f,.49f,.40f);
    foreach(Transform child in a.body)
     if(child.name=="Ear") {

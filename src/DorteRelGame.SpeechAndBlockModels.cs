@@ -294,7 +294,7 @@ namespace DorteRel.Reborn {
                     case Species.Rabbit:
                         coat = C(168, 148, 125);
                         h = .46f;
-                        legLength = PopulationViewInterval;
+                        legLength = .18f;
                         size = .8f;
                         break;
                     case Species.Bear:
@@ -441,7 +441,7 @@ namespace DorteRel.Reborn {
             // When a catalog structure is drawn, the default parts and the later styling passes
             // are all skipped.
             if (DrawCatalogStructure(go, h)) return go;
-            Block(go.transform, "Foundation", new Vector3(0, .09f, 0), new Vector3(1.25f, PopulationViewInterval, 1.25f), C(122, 115, 101));
+            Block(go.transform, "Foundation", new Vector3(0, .09f, 0), new Vector3(1.25f, .18f, 1.25f), C(122, 115, 101));
             Block(go.transform, "Walls", new Vector3(0, .6f, 0), new Vector3(1.05f, .95f, 1.05f), C(191, 155, 105));
             Block(go.transform, "Door", new Vector3(0, .36f, -.54f), new Vector3(.32f, .57f, .04f), C(94, 66, 45));
             for (int side = -1; side <= 1; side += 2)
@@ -455,7 +455,7 @@ namespace DorteRel.Reborn {
             GameObject fire = new GameObject("Hearth glow");
             fire.transform.SetParent(go.transform, false);
             Block(fire.transform, "Stone hearth", new Vector3(.72f, .07f, 0), new Vector3(.35f, .14f, .35f), C(103, 106, 101));
-            Block(fire.transform, "Embers", new Vector3(.72f, PopulationViewInterval, 0), new Vector3(.22f, .16f, .22f), C(245, 155, 63));
+            Block(fire.transform, "Embers", new Vector3(.72f, .18f, 0), new Vector3(.22f, .16f, .22f), C(245, 155, 63));
             // The hearth is shown only when the hut's hearth value is above zero.
             fire.SetActive(h.hearth > 0);
             GameObject pantry = new GameObject("Shared pantry");
@@ -473,14 +473,14 @@ namespace DorteRel.Reborn {
             GameObject goods = new GameObject("Goods");
             goods.transform.SetParent(stall.transform, false);
             Block(goods.transform, "Food basket", new Vector3(.84f, .76f, .35f), new Vector3(.22f, .24f, .28f), C(203, 167, 105));
-            Block(goods.transform, "Timber stack", new Vector3(1.15f, .73f, .35f), new Vector3(.24f, PopulationViewInterval, .43f), C(118, 82, 46));
-            Block(goods.transform, "Other supplies", new Vector3(1, .73f, .15f), new Vector3(.22f, PopulationViewInterval, PopulationViewInterval), C(156, 163, 154));
+            Block(goods.transform, "Timber stack", new Vector3(1.15f, .73f, .35f), new Vector3(.24f, .18f, .43f), C(118, 82, 46));
+            Block(goods.transform, "Other supplies", new Vector3(1, .73f, .15f), new Vector3(.22f, .18f, .18f), C(156, 163, 154));
             stall.SetActive(false);
             // Huts of level 2 and above also get a chimney, a porch and two porch posts.
             if (h.level >= 2)
             {
                 Block(go.transform, "Chimney", new Vector3(.28f, 1.36f, .25f), new Vector3(.21f, .55f, .22f), C(104, 105, 101));
-                Block(go.transform, "Porch", new Vector3(0, .1f, -.76f), new Vector3(.72f, PopulationViewInterval, .45f), C(118, 85, 53));
+                Block(go.transform, "Porch", new Vector3(0, .1f, -.76f), new Vector3(.72f, .18f, .45f), C(118, 85, 53));
                 for (int side = -1; side <= 1; side += 2) Block(go.transform, "Timber post", new Vector3(side * .46f, .62f, -.55f), new Vector3(.1f, .95f, .09f), C(93, 63, 43));
             }
             HeritageHouse(go, h);

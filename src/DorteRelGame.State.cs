@@ -18,8 +18,8 @@ namespace DorteRel.Reborn
     {
         const string LocalChatUrl = "http://127.0.0.1:8080/v1/chat/completions", PreferencePrefix = "DorteRel.Village.Key.", ProceduralMusicKey061 = ImmersionPrefs061 + "ProceduralMusic";
         /// <summary>
-        /// One simulation step is the world's own step; .18 is also the hut foundation height and
-        /// the HUD refresh interval.
+        /// One simulation step is the world's own step; the population view and the HUD refresh
+        /// every .18 s.
         /// </summary>
         const float PopulationViewInterval = .18f, SimulationStepSeconds = WorldState.SimulationStepSeconds;
         /// <summary>

@@ -176,7 +176,7 @@ namespace DorteRel.Reborn
             // Every prop starts inactive; AnimateEmbodied decides visibility on each call.
             Block(a.spear.transform, "Spear point", new Vector3(0, 0, .84f), new Vector3(.075f, .065f, .19f), C(165, 170, 164)); a.spear.SetActive(false);
             a.pick = new GameObject("Work pick"); a.pick.transform.SetParent(hand, false); a.pick.transform.localPosition = new Vector3(0, -.4f, .05f);
-            Block(a.pick.transform, "Pick handle", new Vector3(0, 0, PopulationViewInterval), new Vector3(.05f, .05f, .4f), C(123, 87, 50));
+            Block(a.pick.transform, "Pick handle", new Vector3(0, 0, .18f), new Vector3(.05f, .05f, .4f), C(123, 87, 50));
             Block(a.pick.transform, "Pick head", new Vector3(0, 0, InhabitantScale), new Vector3(.32f, .06f, .08f), C(133, 145, 150)); a.pick.SetActive(false);
             // The bowl and the rod are single blocks, so the GameObject that Block returns is
             // itself the prop that gets toggled.
@@ -295,7 +295,7 @@ namespace DorteRel.Reborn
                 // The infant lies on its side, and this assignment discards any lean set by the
                 // work or attack sections.
                 a.body.localRotation = Quaternion.Euler(0, 0, 75);
-                a.body.localPosition = new Vector3(0, PopulationViewInterval, 0);
+                a.body.localPosition = new Vector3(0, .18f, 0);
             }
             // Scales are recomputed from the stored rest values on every call, so switching
             // between infant and adult never compounds them.
@@ -319,7 +319,7 @@ namespace DorteRel.Reborn
             // The material is set again on every rent, so a pooled group can be reused with a
             // different color. Children are laid out in a row: n - 1.5 for n = 0 to 3 gives
             // offsets of -0.12, -0.04, 0.04 and 0.12.
-            foreach (Transform c in p) { c.localPosition = new Vector3((n++ - 1.5f) * .08f, PopulationViewInterval, .1f); c.GetComponent<Renderer>().sharedMaterial = Mat(color); }
+            foreach (Transform c in p) { c.localPosition = new Vector3((n++ - 1.5f) * .08f, .18f, .1f); c.GetComponent<Renderer>().sharedMaterial = Mat(color); }
             p.gameObject.SetActive(true); return p;
         }
 
