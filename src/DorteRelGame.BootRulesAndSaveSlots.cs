@@ -51,7 +51,7 @@ namespace DorteRel.Reborn
                 case 6: Roof(.65f, .65f, InhabitantScale, stone, wood, 1); for (int i = -1; i <= 1; i += 2) StructurePart(t, "Sheep fence", i * .43f, .13f, 0, .03f, .26f, .9f, timber, 0); break;
                 case 7: for (int i = -1; i <= 1; i += 2) AnimalMass(t, "Cliff boulder", new Vector3(i * .34f, .27f, .1f), new Vector3(.4f, .72f, .85f), stone); StructurePart(t, "Rock ledge", 0, .6f, .1f, .95f, .23f, .85f, stone, 0); StructurePart(t, "Bedroll", 0, .07f, 0, .32f, .08f, .48f, wood, 0); break;
                 // Five ladder rungs rise from height 0.08 to 0.48 in steps of 0.1.
-                case 8: StructurePart(t, "Living trunk", 0, .55f, .12f, SimulationStepSeconds, 1.1f, SimulationStepSeconds, timber, 0); StructurePart(t, "Raised platform", 0, .55f, 0, .95f, .1f, .85f, timber, 0); StructureRoof(t, .9f, .8f, .95f, C(87, 128, 65), 1); for (int i = 0; i < 5; i++) StructurePart(t, "Ladder rung", 0, .08f + i * .1f, -.47f, .23f, .035f, .035f, timber, 0); break;
+                case 8: StructurePart(t, "Living trunk", 0, .55f, .12f, .2f, 1.1f, .2f, timber, 0); StructurePart(t, "Raised platform", 0, .55f, 0, .95f, .1f, .85f, timber, 0); StructureRoof(t, .9f, .8f, .95f, C(87, 128, 65), 1); for (int i = 0; i < 5; i++) StructurePart(t, "Ladder rung", 0, .08f + i * .1f, -.47f, .23f, .035f, .035f, timber, 0); break;
                 case 9: AnimalMass(t, "Round felt walls", new Vector3(0, .26f, 0), new Vector3(.95f, .58f, .95f), pale); AnimalMass(t, "Felt roof", new Vector3(0, .48f, 0), new Vector3(1f, .25f, 1f), wood); Door(-.455f, .27f); break;
                 case 10: Roof(.65f, .78f, .55f, timber, C(98, 105, 78), 1); StructurePart(t, "Observation porch", 0, .1f, -.48f, .7f, .1f, .3f, timber, 0); break;
                 default: Roof(.95f, .78f, .46f, pale, red); StructurePosts(BuildingGroup(t, "Rest porch", new Vector3(0,0,-.5f)), .85f, .3f, .43f, timber); StructurePart(t, "Porch canopy", 0, .45f, -.5f, .95f, .06f, .37f, red, 0); break;
@@ -74,7 +74,7 @@ namespace DorteRel.Reborn
                 case 8: Roof(.9f, .75f, .31f, wood, wood); StructurePart(t, "Reed veranda", 0, .07f, -.49f, .93f, .08f, .3f, timber, 0); break;
                 case 9: Roof(.82f, .85f, .44f, timber, C(104, 99, 86)); StructurePart(t, "Stone basement", 0, .13f, 0, .86f, .26f, .89f, stone, 0); StructurePart(t, "Chalet balcony", 0, .43f, -.49f, .85f, .07f, .23f, timber, 0); break;
                 case 10: Roof(.62f, .78f, .96f, pale, red); for (int side = -1; side <= 1; side += 2) StructurePart(t, "Upper windows", side * .17f, .78f, -.4f, .13f, .17f, .025f, C(87, 122, 134), 0); break;
-                default: Roof(.78f, .76f, .77f, stone, red); var manorWing = BuildingGroup(t, "Manor side wing", new Vector3(.46f, 0, 0)); StructureShell(manorWing, .28f, .72f, .43f, 0, pale, red, 1); StructurePart(t, "Manor chimney", -.22f, 1.03f, SimulationStepSeconds, .12f, .4f, .14f, stone, 0); break;
+                default: Roof(.78f, .76f, .77f, stone, red); var manorWing = BuildingGroup(t, "Manor side wing", new Vector3(.46f, 0, 0)); StructureShell(manorWing, .28f, .72f, .43f, 0, pale, red, 1); StructurePart(t, "Manor chimney", -.22f, 1.03f, .2f, .12f, .4f, .14f, stone, 0); break;
             }
             return true;
             // Walls and roof of a dwelling on t; lift raises it onto posts or stilts.

@@ -104,8 +104,8 @@ public partial class DorteRelGame : MonoBehaviour
             // a sign above the front face instead.
             if(style==0||style==2||style==6||style==7)
             {
-                StructurePart(t,"Chimney",w*.25f,hh+.33f,dp*.25f,.19f,.55f,SimulationStepSeconds,brick);
-                StructurePart(t,"Furnace mouth",w*.25f,.24f,-dp*.53f,.18f,SimulationStepSeconds,.03f,dark);
+                StructurePart(t,"Chimney",w*.25f,hh+.33f,dp*.25f,.19f,.55f,.2f,brick);
+                StructurePart(t,"Furnace mouth",w*.25f,.24f,-dp*.53f,.18f,.2f,.03f,dark);
             }
             else StructurePart(t,"Workshop sign",0,hh+.04f,-dp*.57f,w*.52f,.12f,.055f,roof);
             break;
@@ -115,7 +115,7 @@ public partial class DorteRelGame : MonoBehaviour
                 // Each loop pass places one fence on the x side and one on the z side, giving four
                 // sides of a .9 square pen.
                 for(int s=-1;s<=1;s+=2){StructurePart(t,"Fence",s*.45f,.21f,0,.055f,.4f,.9f,timber);StructurePart(t,"Fence",0,.21f,s*.45f,.9f,.4f,.055f,timber);}
-                for(int i=-1;i<=1;i++)StructurePart(t,"Pen fixture",i*.23f,.1f,0,.13f,SimulationStepSeconds,.14f,style==8?warm:stone);
+                for(int i=-1;i<=1;i++)StructurePart(t,"Pen fixture",i*.23f,.1f,0,.13f,.2f,.14f,style==8?warm:stone);
             }
             else if(style==6)
             {
@@ -123,7 +123,7 @@ public partial class DorteRelGame : MonoBehaviour
                 StructurePart(t,"Glass enclosure",0,.34f,0,w,.63f,dp,C(131,185,161));
                 StructureRoof(t,w,dp,.68f,C(151,198,181),1);
             }
-            else{StructureShell(t,w,dp,hh,style==0?.16f:0,wall,roof,style==1?1:roofForm);if(style==0||style==10)StructurePart(t,"Grain silo",.35f,.47f,SimulationStepSeconds,.28f,.94f,.28f,warm);}
+            else{StructureShell(t,w,dp,hh,style==0?.16f:0,wall,roof,style==1?1:roofForm);if(style==0||style==10)StructurePart(t,"Grain silo",.35f,.47f,.2f,.28f,.94f,.28f,warm);}
             break;
         case 6: // civic variants
             if(style==11)
@@ -157,7 +157,7 @@ public partial class DorteRelGame : MonoBehaviour
             {
                 // The tower height rises by style%4 steps above .85, and the parapet and
                 // battlements are placed relative to that top.
-                float th=.85f+style%4*SimulationStepSeconds;
+                float th=.85f+style%4*.2f;
                 StructurePart(t,"Tower",0,th*.5f,0,w*.76f,th,dp*.76f,stone);
                 StructurePart(t,"Parapet",0,th,0,w,.14f,dp,timber);
                 for(int x=-1;x<=1;x+=2)for(int z=-1;z<=1;z+=2)StructurePart(t,"Battlement",x*w*.4f,th+.14f,z*dp*.4f,.14f,.22f,.14f,stone);
@@ -412,7 +412,7 @@ public partial class DorteRelGame : MonoBehaviour
             StructurePart(t,"Transit platform",0,.04f,0,.9f,.08f,.65f,C(167,157,130));
             for(int s=-1;s<=1;s+=2)StructurePart(t,"Shelter post",s*.35f,.4f,.15f,.05f,.8f,.05f,C(82,96,82));
             StructurePart(t,"Shelter roof",0,.82f,.05f,.9f,.08f,.65f,C(63,110,92));
-            StructurePart(t,"Passenger bench",0,.25f,.14f,.64f,.08f,SimulationStepSeconds,C(147,102,57));
+            StructurePart(t,"Passenger bench",0,.25f,.14f,.64f,.08f,.2f,C(147,102,57));
             StructurePart(t,"Stop sign",InhabitantScale,.67f,-.2f,.15f,.23f,.05f,C(220,181,78));
             return true;
         }
@@ -423,7 +423,7 @@ public partial class DorteRelGame : MonoBehaviour
             for(int s=-1;s<=1;s+=2)StructurePart(t,"Platform post",s*.4f,.35f,.32f,.045f,.7f,.045f,C(88,99,98));
             StructurePart(t,"Platform canopy",0,.72f,.32f,.98f,.08f,.35f,C(79,107,112));
             StructurePart(t,"Station name board",0,.54f,.43f,.48f,.13f,.025f,C(54,109,103));
-            for(int i=-1;i<=1;i++)StructurePart(t,"Platform bench",i*.27f,.17f,.3f,SimulationStepSeconds,.12f,.14f,C(136,94,55));
+            for(int i=-1;i<=1;i++)StructurePart(t,"Platform bench",i*.27f,.17f,.3f,.2f,.12f,.14f,C(136,94,55));
             return true;
         }
         // Tools 285 and 286 share the same shell; 286 adds the tower and apron, and 285 adds

@@ -30,7 +30,7 @@ namespace DorteRel.Reborn
             Transform b = a.body.Find("Body");
             if (h == null || b == null) return;
             if (p.species == Species.Sheep)
-                for (int i = 0; i < 5; i++) Block(a.body, "Wool tuft", b.localPosition + new Vector3(i % 2 == 0 ? -0.16f : 0.16f, SimulationStepSeconds, (i - 2) * 0.13f), new Vector3(0.27f, SimulationStepSeconds, 0.29f), C(236 - i * 3, 230 - i * 3, 207 - i * 3));
+                for (int i = 0; i < 5; i++) Block(a.body, "Wool tuft", b.localPosition + new Vector3(i % 2 == 0 ? -0.16f : 0.16f, 0.2f, (i - 2) * 0.13f), new Vector3(0.27f, 0.2f, 0.29f), C(236 - i * 3, 230 - i * 3, 207 - i * 3));
             // Bibs sit 42% of the body depth forward and are sized from the body's scale, so they
             // follow each species' proportions.
             if (p.species == Species.Fox || p.species == Species.Wolf || p.species == Species.Bear)
@@ -194,7 +194,7 @@ namespace DorteRel.Reborn
             var vertices = new List<Vector3>(); var triangles = new List<int>();
             void Triangle(Vector3 a, Vector3 b, Vector3 c) { int start = vertices.Count; vertices.Add(a); vertices.Add(b); vertices.Add(c); triangles.Add(start); triangles.Add(start + 1); triangles.Add(start + 2); }
             float[] y = pine ? new[] { -.5f, -.33f, .5f } : new[] { -.5f, -.18f, .22f, .5f };
-            float[] radii = pine ? new[] { .44f, .5f, 0 } : new[] { .25f, .5f, .43f, SimulationStepSeconds };
+            float[] radii = pine ? new[] { .44f, .5f, 0 } : new[] { .25f, .5f, .43f, .2f };
             for (int row = 0; row < y.Length - 1; row++) for (int side = 0; side < 8; side++)
                 {
                     Vector3 first = Point(side, radii[row], y[row]), second = Point(side + 1, radii[row], y[row]), upperFirst = Point(side, radii[row + 1], y[row + 1]), upperSecond = Point(side + 1, radii[row + 1], y[row + 1]);

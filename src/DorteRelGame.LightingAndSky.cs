@@ -325,7 +325,7 @@ namespace DorteRel.Reborn
                 line.loop = true;
                 line.positionCount = 96;
                 line.widthMultiplier = .018f;
-                line.startColor = line.endColor = new Color(SimulationStepSeconds,.31f,.34f,1f);
+                line.startColor = line.endColor = new Color(.2f,.31f,.34f,1f);
                 line.shadowCastingMode = UnityEngine.Rendering.ShadowCastingMode.Off;
                 line.receiveShadows = false;
                 for (int i = 0; i < 96; i++)

@@ -299,7 +299,7 @@ namespace DorteRel.Reborn
             if (Time.unscaledTime < nextLivingVisual062) return;
             // Economical graphics refresh once per simulation step; otherwise the refresh runs
             // every 0.1 s of unscaled time, so pausing the game does not stop it.
-            nextLivingVisual062 = Time.unscaledTime + (economicalGraphics ? SimulationStepSeconds : 0.1f);
+            nextLivingVisual062 = Time.unscaledTime + (economicalGraphics ? 0.2f : 0.1f);
             // Distance limits and light sorting all measure from this point: the camera in free
             // roam, the focus point otherwise.
             livingVisualCenter062 = freeRoam ? cam.transform.position : focus;

@@ -450,7 +450,7 @@ namespace DorteRel.Reborn {
                 // the walls.
                 Block(go.transform, "Roof", new Vector3(side * .32f, 1.14f, 0), new Vector3(.84f, .15f, 1.31f), C(137, 79, 52))
                     .transform.localRotation = Quaternion.Euler(0, 0, side * -31f);
-                Block(go.transform, "Window", new Vector3(side * .34f, .76f, -.54f), new Vector3(SimulationStepSeconds, .22f, .035f), C(75, 113, 137));
+                Block(go.transform, "Window", new Vector3(side * .34f, .76f, -.54f), new Vector3(.2f, .22f, .035f), C(75, 113, 137));
             }
             GameObject fire = new GameObject("Hearth glow");
             fire.transform.SetParent(go.transform, false);

@@ -173,7 +173,7 @@ AnimateSpacePresentation061();
             for(int i=0;i<root.childCount;i++){
                 var p=root.GetChild(i);string kind=p.name;if(kind=="Wave sheet"||kind=="Volcanic vent")continue;
                 // Kind 0 spreads its 48 parts across lanes from -5.875 to 5.875 in z.
-                if(d.kind==0){float lane=(i-23.5f)*.25f;p.localPosition=new Vector3(.4f+Mathf.Sin(age*3+i*.4f)*.1f,2.15f+Mathf.Sin(age*2+i*.7f)*.08f,lane);p.localScale=new Vector3(.28f,SimulationStepSeconds,.33f);}
+                if(d.kind==0){float lane=(i-23.5f)*.25f;p.localPosition=new Vector3(.4f+Mathf.Sin(age*3+i*.4f)*.1f,2.15f+Mathf.Sin(age*2+i*.7f)*.08f,lane);p.localScale=new Vector3(.28f,.2f,.33f);}
                 else if(d.kind==1){float t=i/47f,h=.4f+t*4,a=age*2+i*.7f,rr=1.1f+t*3.4f;p.localPosition=new Vector3(Mathf.Cos(a)*rr,h,Mathf.Sin(a)*rr);p.localScale=new Vector3(.7f+t,.25f+t*.3f,.75f+t);}
                 else if(d.kind==2){float lift=Mathf.Repeat(age*.35f+i*.17f,1),a=i*2.399f;p.localPosition=new Vector3(Mathf.Cos(a)*lift*5,Mathf.Sin(lift*Mathf.PI)*6+.3f,Mathf.Sin(a)*lift*5);p.localScale=Vector3.one*(i%3==0?.9f:.22f)*(1-lift*.5f);}
                 else if(i==0){p.localPosition=new Vector3(0,5,0);p.localScale=new Vector3(4,.55f,4);}else if(i==1){p.localPosition=new Vector3(0,5.5f,0);p.localScale=new Vector3(1.7f,.8f,1.7f);}else{float a=age+i*3.1415927f/3;p.localPosition=new Vector3(Mathf.Cos(a)*1.5f,4.85f,Mathf.Sin(a)*1.5f);p.localScale=Vector3.one*.28f;}
