@@ -125,9 +125,9 @@ case Species.Bear:case Species.Dinosaur:case Species.Lion:case Species.Tiger:cas
             bool changed=!ReferenceEquals(audioWorld,world)||audioSurface!=active; if(changed){if(audioWorld!=null)audioWorld.LocalAudioEvent-=WorldSoundEvent;audioWorld=world;if(active&&audioWorld!=null)audioWorld.LocalAudioEvent+=WorldSoundEvent;for(int i=0;i<effectSources.Length;i++)if(effectBus[i]==3)effectSources[i].Stop();audioSurface=active;actorCursor=0;audioBirths=world?.born??0;audioHomes=world?.built??0;audioDeaths=world?.lost??0;audioResearch=world?.researchLedger?.Count??0;audioPollAt=0;nextCreatureCue=nextWorkCue=nextStepCue=now+1;}
             if(now>=audioPollAt){audioPollAt=now+.45f;PollSoundscape(active,changed);}
             // Music moves toward its target at 0.19 per second, so fading in to 0.66 takes about
-            // 3.5 s. During speech or a conversation the target is InhabitantScale instead. The
+            // 3.5 s. During speech or a conversation the target is 0.38 instead. The
             // outgoing source stops once it is silent.
-            for(int i=0;i<2;i++){AudioSource source=musicSources[i];float target=i==musicIndex?AudioGain(1)*(Time.unscaledTime<speechUntil||conversationRoot!=null?InhabitantScale:.66f):0; source.volume=Mathf.MoveTowards(source.volume,target,dt*.19f); if(i!=musicIndex&&source.volume<=.0001f&&source.isPlaying)source.Stop();}
+            for(int i=0;i<2;i++){AudioSource source=musicSources[i];float target=i==musicIndex?AudioGain(1)*(Time.unscaledTime<speechUntil||conversationRoot!=null?.38f:.66f):0; source.volume=Mathf.MoveTowards(source.volume,target,dt*.19f); if(i!=musicIndex&&source.volume<=.0001f&&source.isPlaying)source.Stop();}
             // Ambience clips load on first need and fade at 0.24 per second. A source stops only
             // when both its target and its volume are below 0.004.
             for(int i=0;i<ambientTargets.Length;i++){var source=ambienceSources[i];float target=ambientTargets[i]*AudioGain(2); if(target>.004f&&!source.isPlaying){if(source.clip==null)source.clip=AudioAsset("Ambience/"+AmbientNames[i]);if(source.clip!=null)source.Play();}source.volume=Mathf.MoveTowards(source.volume,target,dt*.24f); if(target<=.004f&&source.volume<=.004f&&source.isPlaying)source.Stop();}

@@ -43,12 +43,12 @@ namespace DorteRel.Reborn
                 case 2: AnimalMass(t, "Snow dome", new Vector3(0, .24f, 0), new Vector3(.95f, .78f, .95f), C(218, 231, 225)); StructurePart(t, "Snow entrance", 0, .16f, -.43f, .35f, .32f, .37f, C(229, 237, 225), 0); StructurePart(t, "Dark tunnel", 0, .14f, -.63f, .21f, .26f, .025f, C(62, 86, 92), 0); break;
                 // i runs from -3 to 3, giving seven screen strips 0.12 apart, from x = -0.36 to x
                 // = 0.36.
-                case 3: StructurePosts(t, .85f, .8f, .6f, C(137, 149, 70)); StructureRoof(t, .95f, .9f, .63f, wood, 1); for (int i = -3; i <= 3; i++) StructurePart(t, "Bamboo screen", i * .12f, .3f, InhabitantScale, .07f, .6f, .07f, C(139, 153, 78), 0); break;
+                case 3: StructurePosts(t, .85f, .8f, .6f, C(137, 149, 70)); StructureRoof(t, .95f, .9f, .63f, wood, 1); for (int i = -3; i <= 3; i++) StructurePart(t, "Bamboo screen", i * .12f, .3f, .38f, .07f, .6f, .07f, C(139, 153, 78), 0); break;
                 // Five net strands hang 0.07 apart, from x = -0.14 to x = 0.14, in front of the
                 // deck.
                 case 4: StructurePosts(t, .8f, .8f, .35f, timber); Roof(.75f, .65f, .35f, timber, wood, 1, .25f); StructurePart(t, "Fishing deck", 0, .22f, -.46f, .9f, .08f, .37f, timber, 0); for (int i = -2; i <= 2; i++) StructurePart(t, "Net strand", i * .07f, .3f, -.59f, .012f, .28f, .012f, C(179, 172, 134), 0); break;
                 case 5: Roof(.82f, .8f, .48f, timber, wood, 1); StructurePart(t, "Hide drying rack", .43f, .25f, 0, .04f, .5f, .05f, timber, 0); StructurePart(t, "Drying hide", .43f, .28f, -.1f, .025f, .3f, .3f, C(170, 119, 72), 0); break;
-                case 6: Roof(.65f, .65f, InhabitantScale, stone, wood, 1); for (int i = -1; i <= 1; i += 2) StructurePart(t, "Sheep fence", i * .43f, .13f, 0, .03f, .26f, .9f, timber, 0); break;
+                case 6: Roof(.65f, .65f, .38f, stone, wood, 1); for (int i = -1; i <= 1; i += 2) StructurePart(t, "Sheep fence", i * .43f, .13f, 0, .03f, .26f, .9f, timber, 0); break;
                 case 7: for (int i = -1; i <= 1; i += 2) AnimalMass(t, "Cliff boulder", new Vector3(i * .34f, .27f, .1f), new Vector3(.4f, .72f, .85f), stone); StructurePart(t, "Rock ledge", 0, .6f, .1f, .95f, .23f, .85f, stone, 0); StructurePart(t, "Bedroll", 0, .07f, 0, .32f, .08f, .48f, wood, 0); break;
                 // Five ladder rungs rise from height 0.08 to 0.48 in steps of 0.1.
                 case 8: StructurePart(t, "Living trunk", 0, .55f, .12f, .2f, 1.1f, .2f, timber, 0); StructurePart(t, "Raised platform", 0, .55f, 0, .95f, .1f, .85f, timber, 0); StructureRoof(t, .9f, .8f, .95f, C(87, 128, 65), 1); for (int i = 0; i < 5; i++) StructurePart(t, "Ladder rung", 0, .08f + i * .1f, -.47f, .23f, .035f, .035f, timber, 0); break;

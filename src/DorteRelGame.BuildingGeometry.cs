@@ -413,7 +413,7 @@ public partial class DorteRelGame : MonoBehaviour
             for(int s=-1;s<=1;s+=2)StructurePart(t,"Shelter post",s*.35f,.4f,.15f,.05f,.8f,.05f,C(82,96,82));
             StructurePart(t,"Shelter roof",0,.82f,.05f,.9f,.08f,.65f,C(63,110,92));
             StructurePart(t,"Passenger bench",0,.25f,.14f,.64f,.08f,.2f,C(147,102,57));
-            StructurePart(t,"Stop sign",InhabitantScale,.67f,-.2f,.15f,.23f,.05f,C(220,181,78));
+            StructurePart(t,"Stop sign",.38f,.67f,-.2f,.15f,.23f,.05f,C(220,181,78));
             return true;
         }
         if(h.catalogTool==287)

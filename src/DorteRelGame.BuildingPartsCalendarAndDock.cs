@@ -48,7 +48,7 @@ public partial class DorteRelGame : MonoBehaviour
     void CampTent(Transform t,float x,float z,Color32 canvas,bool peaked){
         Transform g=BuildingGroup(t,"Canvas shelter",new Vector3(x,0,z));
         StructurePart(g,"Groundsheet",0,.025f,0,.34f,.05f,.4f,C(108,88,57),0);
-        StructurePosts(g,.32f,InhabitantScale,.32f,C(100,72,45));
+        StructurePosts(g,.32f,.38f,.32f,C(100,72,45));
         StructureRoof(g,.34f,.4f,.27f,canvas,peaked?1:0);
         StructurePart(g,"Back canvas",0,.17f,.18f,.34f,.28f,.025f,canvas,0);
         for(int side=-1;side<=1;side+=2) StructurePart(g,"Door flap",side*.12f,.15f,-.19f,.1f,.25f,.025f,canvas,0);

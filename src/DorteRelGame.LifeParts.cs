@@ -229,7 +229,7 @@ namespace DorteRel.Reborn
             // making it slightly wider.
             if(p.species==Species.Fox||p.species==Species.RedPanda){var tail=a.body.Find("Tail");if(tail!=null){tail.localScale=new Vector3(.22f,.22f,.65f);Block(tail,"Tail tip",new Vector3(0,0,-.42f),new Vector3(1.03f,1.03f,.2f),C(223,211,179));}}
             if(p.species==Species.Owl){Block(a.body,"Facial disk",hp+new Vector3(0,0,.18f),new Vector3(.31f,.27f,.035f),C(210,197,160));for(int side=-1;side<=1;side+=2)Block(a.body,"Eye",hp+new Vector3(side*.08f,.03f,.207f),new Vector3(.055f,.07f,.025f),C(37,34,24));}
-            if(p.species==Species.Penguin){body.localScale=new Vector3(InhabitantScale,.64f,.32f);Block(a.body,"White bib",bp+new Vector3(0,0,.17f),new Vector3(.27f,.48f,.035f),C(229,228,206));}
+            if(p.species==Species.Penguin){body.localScale=new Vector3(.38f,.64f,.32f);Block(a.body,"White bib",bp+new Vector3(0,0,.17f),new Vector3(.27f,.48f,.035f),C(229,228,206));}
             if(p.species==Species.Eagle||p.species==Species.Falcon||p.species==Species.Raven){var beak=a.body.Find("Beak");if(beak!=null){beak.localScale=new Vector3(.12f,.12f,.24f);beak.localPosition+=Vector3.forward*.05f;}Block(a.body,"Tail",bp+new Vector3(0,-.05f,-.42f),new Vector3(.25f,.07f,.37f),Dark(b,.75f));}
         }
 

@@ -93,7 +93,7 @@ namespace DorteRel.Reborn
                 // non-clear weather.
                 worldSun.intensity = Mathf.Lerp(.4f,1.05f,daylight) * (precipitation?.87f:1f);
                 worldSun.color = Color.Lerp(new Color(.72f,.82f,1f), new Color(1f,.96f,.84f), daylight);
-                worldSun.color = Color.Lerp(worldSun.color, new Color(1f,.65f,InhabitantScale), twilight*.45f);
+                worldSun.color = Color.Lerp(worldSun.color, new Color(1f,.65f,.38f), twilight*.45f);
             }
             RenderSettings.ambientSkyColor = Color.Lerp(new Color(.35f,.42f,.55f), new Color(.53f,.63f,.7f), daylight);
             RenderSettings.ambientEquatorColor = Color.Lerp(new Color(.3f,.34f,.4f), new Color(.4f,.46f,.37f), daylight);
@@ -437,7 +437,7 @@ namespace DorteRel.Reborn
         {
             if (quickMenu != null) { quickMenu.SetActive(false); Destroy(quickMenu); }
             RectTransform shade = Rect(ui, "Game menu shade", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
-            Fill(shade, new Color(0,0,0,InhabitantScale), true);
+            Fill(shade, new Color(0,0,0,.38f), true);
             quickMenu = shade.gameObject;
             RectTransform f = Rect(shade, "Game menu", new Vector2(.5f,.5f), new Vector2(.5f,.5f), new Vector2(-220,-370), new Vector2(220,370));
             Fill(f, panel, true);

@@ -167,9 +167,9 @@ public partial class DorteRelGame : MonoBehaviour {
  void AddPresentedVehicle062(TransportVehicle vehicle){var root=MakeTransport(vehicle);var view=new PresentedVehicle061{root=root,vehicle=vehicle,motion=root.GetComponent<TransportMotion>(),carriage=root.GetComponent<CarriageAnimation>(),rig=root.GetComponent<VehicleRig062>(),seen=vehicleCycle061,lastVisible=Time.unscaledTime,heading=vehicle.heading,modelKey=WorldState.VehicleModelKey062(vehicle)};root.transform.position=VehiclePresentationPosition061(vehicle);root.transform.rotation=Quaternion.Euler(0,vehicle.heading,0);view.previous=root.transform.position;presentedVehicles061[vehicle.id]=view;transportViews[vehicle.id]=root;}
  /// <summary>
  /// The side offset applies only to road vehicles away from a junction. Empty private vehicles
- /// shift by InhabitantScale and others by 0.14, to the right of their heading.
+ /// shift by 0.38 and others by 0.14, to the right of their heading.
  /// </summary>
- Vector3 VehiclePresentationPosition061(TransportVehicle v){float y=WorldState.AirVehicle(v.kind)?world.AircraftHeight(v):world.Height(world.GridCell(v.x,v.z))+.03f;if(v.kind==SoundVoiceLimit)y+=Mathf.Sin(environmentClock061*1.4f+v.id)*.018f*MotionIntensity061;float side=WorldState.RoadVehicle(v.kind)&&v.junction<0?WorldState.PrivateVehicle(v.kind)&&v.passengers.Count==0?InhabitantScale:.14f:0;return new Vector3(v.x,y,v.z)+Quaternion.Euler(0,v.heading,0)*Vector3.right*side;}
+ Vector3 VehiclePresentationPosition061(TransportVehicle v){float y=WorldState.AirVehicle(v.kind)?world.AircraftHeight(v):world.Height(world.GridCell(v.x,v.z))+.03f;if(v.kind==SoundVoiceLimit)y+=Mathf.Sin(environmentClock061*1.4f+v.id)*.018f*MotionIntensity061;float side=WorldState.RoadVehicle(v.kind)&&v.junction<0?WorldState.PrivateVehicle(v.kind)&&v.passengers.Count==0?.38f:.14f:0;return new Vector3(v.x,y,v.z)+Quaternion.Euler(0,v.heading,0)*Vector3.right*side;}
  /// <summary>
  /// Below budget a slot is always free. At the budget, the hidden or destroyed view that has gone
  /// longest unseen is evicted. If every view is active, the reservation fails.

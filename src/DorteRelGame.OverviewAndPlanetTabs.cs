@@ -379,7 +379,7 @@ namespace DorteRel.Reborn
                             // position.
                             foreach(Renderer rendered in faithMarkerRenderers062) roofY=Mathf.Max(roofY,rendered.bounds.max.y+0.2f);
                         }
-                        marker.transform.position=new Vector3(p.x,roofY,p.z);marker.transform.localScale=new Vector3(InhabitantScale,.05f,InhabitantScale);
+                        marker.transform.position=new Vector3(p.x,roofY,p.z);marker.transform.localScale=new Vector3(.38f,.05f,.38f);
                         marker.SetActive(true);
                         // The set's Add returns false for a profile already seen, so each profile
                         // takes one legend row, in scan order, until the eight rows are full.

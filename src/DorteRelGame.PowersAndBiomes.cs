@@ -141,13 +141,13 @@ namespace DorteRel.Reborn
             // Heritage 1 to 3 stops after the tint. Heritage 0 or 4 and above also gets the
             // entrance step.
             if (h.heritage < 4 && h.heritage != 0) return;
-            float step = .16f + (float)rng.NextDouble()*.14f, width = InhabitantScale + (float)rng.NextDouble()*.26f; int side = shape % 2 == 0 ? 1 : -1;
+            float step = .16f + (float)rng.NextDouble()*.14f, width = .38f + (float)rng.NextDouble()*.26f; int side = shape % 2 == 0 ? 1 : -1;
             // On sand the step is raised and made thicker.
             float height = world.tiles[h.cell].ground == Ground.Sand ? .12f : .05f;
             Block(t,"Local entrance step",new Vector3(0,height,-.65f),new Vector3(width,height*2,step),color);
             // From level 2 a canopy is added on the side chosen by shape parity, tilted between 18
             // and 42 degrees by shape%5.
-            if (h.level >= 2) { float slope = 18+(shape%5)*6; var canopy=Block(t,"Local canopy",new Vector3(side*.39f,.91f,-.66f),new Vector3(InhabitantScale,.09f,step+.24f),color); canopy.transform.localRotation=Quaternion.Euler(slope,0,0); Block(t,"Local canopy support",new Vector3(side*.49f,.44f,-.77f),new Vector3(.065f,.88f,.065f),Dark(color,.75f)); }
+            if (h.level >= 2) { float slope = 18+(shape%5)*6; var canopy=Block(t,"Local canopy",new Vector3(side*.39f,.91f,-.66f),new Vector3(.38f,.09f,step+.24f),color); canopy.transform.localRotation=Quaternion.Euler(slope,0,0); Block(t,"Local canopy support",new Vector3(side*.49f,.44f,-.77f),new Vector3(.065f,.88f,.065f),Dark(color,.75f)); }
         }
 
         /// <summary>

@@ -288,7 +288,7 @@ public partial class DorteRelGame : MonoBehaviour {
    }
    head.localScale=new Vector3(.23f,.18f,.3f);
    body.localScale=new Vector3(.61f,.28f,.85f);
-   SetPart("Shell",new Vector3(.66f,InhabitantScale,.79f));
+   SetPart("Shell",new Vector3(.66f,.38f,.79f));
   }
 
   if(bird) {
@@ -380,7 +380,7 @@ public partial class DorteRelGame : MonoBehaviour {
   }
   if(s==Species.Triceratops) {
    Hide("Ear");
-   head.localScale=new Vector3(.39f,InhabitantScale,.5f);
+   head.localScale=new Vector3(.39f,.38f,.5f);
    foreach(Transform child in a.body) if(child.name=="Frill") {
     ((MeshFilter)child.GetComponent<MeshFilter>()).sharedMesh=FaunaVolume();
     child.localScale=new Vector3(.66f,.65f,.12f);

@@ -488,7 +488,7 @@ namespace DorteRel.Reborn {
             StyleProceduralHouse(go,h);
             // The four bricks land on the corners: i = 0 to 3 gives (-.53,-.4), (.53,-.4),
             // (-.53,.4) and (.53,.4).
-            if(h.brickReinforced)for(int i=0;i<4;i++)Block(go.transform,"Brick reinforcement",new Vector3(i%2==0?-.53f:.53f,.14f,i<2?-.4f:.4f),new Vector3(.22f,.28f,InhabitantScale),C(167,90,58));
+            if(h.brickReinforced)for(int i=0;i<4;i++)Block(go.transform,"Brick reinforcement",new Vector3(i%2==0?-.53f:.53f,.14f,i<2?-.4f:.4f),new Vector3(.22f,.28f,.38f),C(167,90,58));
             return go;
         }
 

@@ -87,8 +87,7 @@ namespace DorteRel.Reborn
         int faithCatalogPage062;
         bool faithOverlay062;
         /// <summary>
-        /// Also serves as the pick head's forward offset in CreateActionProps, so changing it moves
-        /// that prop as well.
+        /// The scale of a creature's model in the world.
         /// </summary>
         const float InhabitantScale = .38f;
         Mesh faunaVolume;
@@ -177,7 +176,7 @@ namespace DorteRel.Reborn
             Block(a.spear.transform, "Spear point", new Vector3(0, 0, .84f), new Vector3(.075f, .065f, .19f), C(165, 170, 164)); a.spear.SetActive(false);
             a.pick = new GameObject("Work pick"); a.pick.transform.SetParent(hand, false); a.pick.transform.localPosition = new Vector3(0, -.4f, .05f);
             Block(a.pick.transform, "Pick handle", new Vector3(0, 0, .18f), new Vector3(.05f, .05f, .4f), C(123, 87, 50));
-            Block(a.pick.transform, "Pick head", new Vector3(0, 0, InhabitantScale), new Vector3(.32f, .06f, .08f), C(133, 145, 150)); a.pick.SetActive(false);
+            Block(a.pick.transform, "Pick head", new Vector3(0, 0, .38f), new Vector3(.32f, .06f, .08f), C(133, 145, 150)); a.pick.SetActive(false);
             // The bowl and the rod are single blocks, so the GameObject that Block returns is
             // itself the prop that gets toggled.
             a.bowl = Block(hand, "Food bowl", new Vector3(0, -.42f, .12f), new Vector3(.22f, .09f, .2f), C(167, 112, 71)); a.bowl.SetActive(false);
