@@ -42,7 +42,7 @@ namespace DorteRel.Reborn
             ThemedSlider slider=ThemedSliderAt(p,audioLabels[i],267,y+19,280,0,1,audioVolumes[i],v=>{audioVolumes[bus]=v;PlayerPrefs.SetFloat("dorterel.audio."+bus,v);},false);
                 slider.keyboardStep=.01f;
                 // The number field is bound with format "0" and factor 100, next to the "%" label.
-                InputField value=ThemedNumberField(p,audioLabels[i],563,y+2,48,34); TextAt(p,"%",HomeSectorSize,ink,613,y,15,38,TextAnchor.MiddleCenter); DorteRelSliderTheme.BindNumber(slider,value,"0",100f);}
+                InputField value=ThemedNumberField(p,audioLabels[i],563,y+2,48,34); TextAt(p,"%",16,ink,613,y,15,38,TextAnchor.MiddleCenter); DorteRelSliderTheme.BindNumber(slider,value,"0",100f);}
             // Preview plays one effect on bus 3 and one on bus 4, so both volumes can be heard.
             B(p,"Preview","Test effects",32,26,280,42,()=>{PlayEffect("build",3,.85f);PlayEffect("click",4,.7f);},card,18); B(p,"Done","Done",348,26,280,42,CloseAudioSettings,accent,18);
         }

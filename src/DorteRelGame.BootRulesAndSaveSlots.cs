@@ -152,7 +152,7 @@ namespace DorteRel.Reborn
                     // After flipping, the label and highlight are read back from the rule rather
                     // than inverted locally, so they always match the stored value.
                     flip[index](); b.GetComponentInChildren<Text>().text = read[index]()?"ON":"OFF"; AtlasSelect(b, read[index](), false);
-                }, read[i]()?accent:card, HomeSectorSize);
+                }, read[i]()?accent:card, 16);
                 b.GetComponentInChildren<Text>().verticalOverflow = VerticalWrapMode.Overflow;
             }
             // Both reset buttons replace the whole Rules object, mark the terrain revision stale
@@ -214,17 +214,17 @@ namespace DorteRel.Reborn
             }, card, 19);
             // The status label is kept so SaveManagerNotice can update it while the overlay is
             // open.
-            saveManagerStatus = TextAt(p, lastSaveMessage, HomeSectorSize, dim, 28, 306, 724, 44, TextAnchor.MiddleLeft);
+            saveManagerStatus = TextAt(p, lastSaveMessage, 16, dim, 28, 306, 724, 44, TextAnchor.MiddleLeft);
             // Saving is enabled only once a session has started and a world exists.
             B(p, "Save selected slot", "Save now", 28, 254, 352, 46, () => { CloseVillageSettings(); RequestUniverseSave(null, false); }, accent, 20).interactable = sessionStarted && world != null;
             // The three load buttons differ only in the two flags passed to BeginStoredLoad.
             B(p, "Load selected slot", "Load selected slot", 400, 254, 352, 46, () => { CloseVillageSettings(); BeginStoredLoad(false, false); }, card, 20).interactable = SaveAvailable;
             B(p, "Recover backup", "Recover previous save", 28, 198, 352, 44, () => { CloseVillageSettings(); BeginStoredLoad(true, false); }, card, 18);
             B(p, "Load autosave", "Load autosave", 400, 198, 352, 44, () => { CloseVillageSettings(); BeginStoredLoad(false, true); }, card, 18);
-            TextAt(p, "Species transfer copies your custom species independently of a world save.", HomeSectorSize, dim, 28, 140, 724, 42, TextAnchor.MiddleLeft);
+            TextAt(p, "Species transfer copies your custom species independently of a world save.", 16, dim, 28, 140, 724, 42, TextAnchor.MiddleLeft);
             B(p, "Export species", "Export species", 28, 87, 352, 44, ExportSpeciesLibrary, card, 18).interactable = sessionStarted;
             B(p, "Import species", "Import species", 400, 87, 352, 44, ImportSpeciesLibrary, card, 18).interactable = sessionStarted;
-            TextAt(p, "Loading replaces the current session. Save first to keep unsaved changes.", HomeSectorSize, dim, 28, 25, 724, 45, TextAnchor.MiddleLeft);
+            TextAt(p, "Loading replaces the current session. Save first to keep unsaved changes.", 16, dim, 28, 25, 724, 45, TextAnchor.MiddleLeft);
         }
 
         /// <summary>

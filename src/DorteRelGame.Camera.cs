@@ -105,7 +105,7 @@ namespace DorteRel.Reborn
         }
 
         /// <summary>
-        /// Walks HomeSectorSize evenly spaced samples from the target out to the camera. Whenever a
+        /// Walks 16 evenly spaced samples from the target out to the camera. Whenever a
         /// sample sits below the ground plus 0.45, the camera end is raised. Raising the end by d
         /// only lifts a sample at fraction a by d × a, so the shortfall is divided by a. For
         /// example, a 1-unit shortfall at a = 0.5 raises the camera by 2. Later samples are tested
@@ -113,9 +113,9 @@ namespace DorteRel.Reborn
         /// </summary>
         Vector3 CameraTerrainClearance061(Vector3 target, Vector3 position)
         {
-            for (int sample = 1; sample <= HomeSectorSize; sample++)
+            for (int sample = 1; sample <= 16; sample++)
             {
-                float a = sample / (float)HomeSectorSize; Vector3 p = Vector3.Lerp(target, position, a);
+                float a = sample / (float)16; Vector3 p = Vector3.Lerp(target, position, a);
                 if (p.x < 0 || p.z < 0 || p.x >= world.GridSize || p.z >= world.GridSize) continue;
                 float ground = world.Height(world.GridCell(p.x, p.z)) + 0.45f;
                 if (ground > p.y) position.y += (ground - p.y) / a;

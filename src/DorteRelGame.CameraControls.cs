@@ -111,7 +111,7 @@ namespace DorteRel.Reborn
             // Tilt levels the roam view, or toggles the orbit pitch: below 45 it jumps to 60,
             // otherwise it drops to 28.
             B(bar, "Pitch", "Tilt", 214, 7, 70, 41, () => { if (freeRoam) roamPitch = 0; else orbitPitch = orbitPitch < 45 ? 60 : 28; UpdateCamera(); }, card, 15);
-            B(bar, "Talk", "Talk", 290, 7, 100, 41, OpenConversation, accent, HomeSectorSize);
+            B(bar, "Talk", "Talk", 290, 7, 100, 41, OpenConversation, accent, 16);
             B(bar, "Local AI", "AI setup", 396, 7, 128, 41, OpenAIHelp, card, 15);
             B(bar, "Settings", "Settings", 678, 7, 100, 41, OpenVillageSettings, card, 15);
             SetupVillageVoices(bar); experienceBar.SetActive(false);

@@ -88,7 +88,7 @@ public partial class DorteRelGame : MonoBehaviour
             nextSignature = world.IsLiving(p.id) + ":" + (detailsPage==2 ? FamilySignature(p) : detailsPage==1 ? InventorySignature(p) : detailsPage==4 ? world.PersonalResearchSignature(p) : "");
             nextInspectorSignature063 = Time.unscaledTime + 0.75f;
         }
-        infoTitle.text = p.name; FitLine(infoTitle, HomeSectorSize, 26);
+        infoTitle.text = p.name; FitLine(infoTitle, 16, 26);
         followButton.gameObject.SetActive(world.IsLiving(p.id));
         followText.text = follow ? "Stop following" : "Follow";
         if (pageChanged || nextSignature != familySignature || visualContent == null) {

@@ -187,10 +187,9 @@ if(faithLegend062!=null){var fr=(RectTransform)faithLegend062.transform;fr.offse
 }
 
 /// <summary>
-/// Grids of 40 or less use 8-tile chunks, grids up to 240 use HomeSectorSize, and larger grids use
-/// 32.
+/// Grids of 40 or less use 8-tile chunks, grids up to 240 use 16, and larger grids use 32.
 /// </summary>
-int Chunk=>world.GridSize<=240?(world.GridSize<=40?8:HomeSectorSize):32;
+int Chunk=>world.GridSize<=240?(world.GridSize<=40?8:16):32;
 
 /// <summary>
 /// Emptying chunks and nulling the materials makes the next RebuildTerrain build everything fresh.

@@ -60,7 +60,7 @@ namespace DorteRel.Reborn
             // 133 units right of it.
             RectTransform time = Rect(header, "Time controls", new Vector2(0.5f, 0), new Vector2(0.5f, 1), new Vector2(-390, 0), new Vector2(133, 0));
             Button play = B(time, "Play", "Pause", 0, 17, 78, 42, TogglePause, accent, 16);
-            playText = play.GetComponentInChildren<Text>(); FitLine(playText, 13, HomeSectorSize);
+            playText = play.GetComponentInChildren<Text>(); FitLine(playText, 13, 16);
             atlasPlayButton = play;
             float[] speeds = { 1, 2, 4, 8, 16, 32, 100 };
             // Each lambda captures its own copy v, so every button sets its own speed. Buttons sit

@@ -506,12 +506,12 @@ namespace DorteRel.Reborn
         Button InspectorActionButton063(Transform parent, string title, UISymbolKind063 icon,
             float x, float width, Action action)
         {
-            Button button = B(parent, title, title, x, 0f, width, 44f, action, card, HomeSectorSize);
+            Button button = B(parent, title, title, x, 0f, width, 44f, action, card, 16);
             Text label = button.GetComponentInChildren<Text>();
             label.alignment = TextAnchor.MiddleLeft;
             label.rectTransform.offsetMin = new Vector2(43f, 3f);
             label.rectTransform.offsetMax = new Vector2(-10f, -3f);
-            FitLine(label, 12, HomeSectorSize);
+            FitLine(label, 12, 16);
             Icon063(button.transform, title + " icon", icon, 12f, 11f, 22f, 22f, ink);
             return button;
         }
@@ -529,9 +529,9 @@ namespace DorteRel.Reborn
             int current = page;
             RectTransform section = Section(44f, "Inspector pages", default(Color?));
             Button previous = B(section, "Previous page", "", 0f, 0f, 54f, 44f,
-                () => change(current - 1), card, HomeSectorSize);
+                () => change(current - 1), card, 16);
             Button next = B(section, "Next page", "", 320f, 0f, 54f, 44f,
-                () => change(current + 1), card, HomeSectorSize);
+                () => change(current + 1), card, 16);
             Icon063(previous.transform, "Previous arrow", UISymbolKind063.Left, 16f, 11f, 22f, 22f, ink);
             Icon063(next.transform, "Next arrow", UISymbolKind063.Right, 16f, 11f, 22f, 22f, ink);
             // Previous is disabled on the first page and next on the last: on 0-based page 2 of 3
@@ -542,7 +542,7 @@ namespace DorteRel.Reborn
             Hint063(next.transform as RectTransform, "Next page");
             // The counter is 1-based and sits in the 246-wide strip between the two 54-wide
             // buttons, inset 10.
-            TextAt(section, (current + 1) + " / " + pages, HomeSectorSize, ink,
+            TextAt(section, (current + 1) + " / " + pages, 16, ink,
                 0f + 54f + 10f, 0f, 374f - 128f, 44f, TextAnchor.MiddleCenter);
         }
 
@@ -579,7 +579,7 @@ namespace DorteRel.Reborn
             FitLine(TextAt(root, title, 14, ink, 39f, 42f, width - 48f, 24f,
                 TextAnchor.MiddleLeft), 11, 14);
             Text number = TextAt(root, "", 23, ink, 10f, 18f, 80f, 29f, TextAnchor.MiddleLeft);
-            number.fontStyle = FontStyle.Bold; FitLine(number, HomeSectorSize, 23);
+            number.fontStyle = FontStyle.Bold; FitLine(number, 16, 23);
             Text state = TextAt(root, "", 12, dim, 91f, 20f, width - 101f, 23f,
                 TextAnchor.MiddleRight); FitLine(state, SoundVoiceLimit, 12);
             RectTransform track = At(root, "Meter track", 10f, 8f, width - 20f, 7f);

@@ -365,7 +365,7 @@ public partial class DorteRelGame : MonoBehaviour {
    24,height-66,width-142,42,TextAnchor.MiddleLeft);
   title2.fontStyle=FontStyle.Bold;title2.supportRichText=false;
   B(panelRt,"Close chat","Close",width-100,height-61,76,36,
-   CloseConversation,card,HomeSectorSize);
+   CloseConversation,card,16);
   return panelRt;
  }
  void OpenAIHelp(){
@@ -396,9 +396,9 @@ public partial class DorteRelGame : MonoBehaviour {
   conversationStatus.supportRichText=false;
   float buttonW=(width-60)/2;
   B(panelRt,"Install optional AI","Download / start",24,24,buttonW,40,
-   ()=>StartLocalAI(true),accent,HomeSectorSize);
+   ()=>StartLocalAI(true),accent,16);
   B(panelRt,"Open AI tools","Setup folder",36+buttonW,24,buttonW,40,
-   ()=>Application.OpenURL(new Uri(AIToolsDirectory).AbsoluteUri),card,HomeSectorSize);
+   ()=>Application.OpenURL(new Uri(AIToolsDirectory).AbsoluteUri),card,16);
  }
  void OpenConversation(){
   if(!SpeechAllowed){Say("Use 1x speed or pause to talk.");return;}
@@ -409,7 +409,7 @@ public partial class DorteRelGame : MonoBehaviour {
   conversationPerson=selected;conversationWorld=world;
   if(selected.dialogue==null)selected.dialogue=new List<VillageMessage>();
   ConversationFacts063 facts=world.ConversationFacts(selected);
-  TextAt(panelRt,facts.occupation+"  /  "+ConversationRules063.EraNames[(int)facts.era],HomeSectorSize,
+  TextAt(panelRt,facts.occupation+"  /  "+ConversationRules063.EraNames[(int)facts.era],16,
    dim,24,height-96,width-48,26,TextAnchor.MiddleLeft).supportRichText=false;
   string[] topics={"Today","Work","Family","Beliefs","Plans"};
   string[] prompts={"How is your day?","What is your work like?","Tell me about your family.","What do you believe?","What are your plans?"};
@@ -491,7 +491,7 @@ public partial class DorteRelGame : MonoBehaviour {
   row.pivot=new Vector2(0,1);row.anchoredPosition=new Vector2(x,-y);
   Fill(row,player?Color.Lerp(card,accent,.12f):panel,true);
   Text body=TextAt(row,ConversationRules063.Clean(content,player?400:320),
-   system?HomeSectorSize:18,system?dim:ink,12,12,room-24,40,TextAnchor.UpperLeft);
+   system?16:18,system?dim:ink,12,12,room-24,40,TextAnchor.UpperLeft);
   body.supportRichText=false;
   // The card grows to fit its wrapped text. For example, a body 52 high gives a 96 high card and
   // moves y down by 106, including the 10 gap.

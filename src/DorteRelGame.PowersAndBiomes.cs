@@ -221,12 +221,12 @@ namespace DorteRel.Reborn
         string MineralLabel(PlanetSetup p, int i) { return p.probability != null ? p.probability.ElementName(7 + i) : PlanetSetup.MineralNames[i]; }
 
         /// <summary>
-        /// Meshes are cached by sides*HomeSectorSize + profile. Keys stay distinct only while
-        /// profile is below HomeSectorSize.
+        /// Meshes are cached by sides*16 + profile. Keys stay distinct only while
+        /// profile is below 16.
         /// </summary>
         Mesh MorphologyMesh(int sides, int profile)
         {
-            int key = sides * HomeSectorSize + profile; Mesh existing; if (morphologyMeshes.TryGetValue(key, out existing)) return existing;
+            int key = sides * 16 + profile; Mesh existing; if (morphologyMeshes.TryGetValue(key, out existing)) return existing;
             var vertices = new List<Vector3>(); var indices = new List<int>();
             // Four rings run from bottom to top. The bottom width varies with profile%4 and the
             // top width with (profile/4)%3. Profile 5 gives 0.32 at the bottom and 0.295 at the

@@ -166,7 +166,7 @@ namespace DorteRel.Reborn {
                 DorteRelSliderTheme.BindNumber(ThemedSliderAt(r,"Reproduction multiplier",260,114,440,.1f,64,world.biologicalPacing.reproductionScale,v=>{world.SetBiologicalPacing(world.biologicalPacing.ageScale,v);worldSystemsRefresh059=0;},false),ThemedNumberField(r,"Reproduction value",744,97,122,34),"0.0",1);
                 // Reset sets both scales to 1 and rebuilds the panel so the sliders show the new
                 // values.
-                B(r,"Normal biology","Reset to 1×",28,37,150,40,()=>{world.SetBiologicalPacing(1,1);OpenWorldSystems059();},card,HomeSectorSize);
+                B(r,"Normal biology","Reset to 1×",28,37,150,40,()=>{world.SetBiologicalPacing(1,1);OpenWorldSystems059();},card,16);
                 TextAt(r,"Calendar speed is unchanged. Higher ageing shortens the time available to learn and raise young.\nThese multipliers belong to this planet and are kept in its save.",15,dim,194,28,678,54,TextAnchor.MiddleLeft);
             }else TextAt(r,"Live state · scroll for details · select a person or building for its individual record",15,dim,28,20,844,28,TextAnchor.MiddleLeft);
             // Zeroing the timer makes the first refresh happen immediately.

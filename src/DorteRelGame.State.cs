@@ -23,8 +23,8 @@ namespace DorteRel.Reborn
         /// </summary>
         const float PopulationViewInterval = .18f, SimulationStepSeconds = WorldState.SimulationStepSeconds;
         /// <summary>
-        /// HomeSectorSize is also the terrain chunk size; TrainPuffLimit062 sizes the puff pool
-        /// (four vertices a puff); VoiceFileLimit063 caps the voice library file in bytes.
+        /// HomeSectorSize is the side of a home-index sector in cells; TrainPuffLimit062 sizes the
+        /// puff pool (four vertices a puff); VoiceFileLimit063 caps the voice library file in bytes.
         /// </summary>
         const int HomeSectorSize = 16, TrainPuffLimit062 = 64, VehicleMeshCacheLimit062 = 256, VoiceFileLimit063 = 1 << 20;
         static readonly ProfilerMarker TickSample = new ProfilerMarker("DorteRel.SimulationTick"), UndoSample = new ProfilerMarker("DorteRel.CaptureEdit"), SceneSample = new ProfilerMarker("DorteRel.SyncScene"), PlacementSample = new ProfilerMarker("DorteRel.ApplyPlacement");

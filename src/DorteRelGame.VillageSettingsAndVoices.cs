@@ -229,9 +229,9 @@ namespace DorteRel.Reborn {
         void HideVisualPerson(){if(visualTabs!=null)visualTabs.gameObject.SetActive(false);if(objectTabs063!=null)objectTabs063.gameObject.SetActive(false);if(visualContent!=null)visualContent.gameObject.SetActive(false);if(infoText!=null)infoText.gameObject.SetActive(true);if(inspectorScroll!=null&&infoText!=null)inspectorScroll.content=infoText.rectTransform;displayedPerson=null;displayedPage=-1;objectInspectorKey="";objectInspectorIdentity063="";inspectorHistory.Clear();liveInspectorUpdates.Clear();}
         /// <summary>
         /// Unknown ids are ignored, and reselecting the current person does not push history.
-        /// History holds at most HomeSectorSize*2 entries, dropping the oldest.
+        /// History holds at most 32 entries, dropping the oldest.
         /// </summary>
-        void InspectRelative(int id){if(world.InspectPerson(id)==null)return;if(selectedPerson>=0&&selectedPerson!=id){inspectorHistory.Add(selectedPerson);if(inspectorHistory.Count>HomeSectorSize*2)inspectorHistory.RemoveAt(0);}FocusRelative(id);}
+        void InspectRelative(int id){if(world.InspectPerson(id)==null)return;if(selectedPerson>=0&&selectedPerson!=id){inspectorHistory.Add(selectedPerson);if(inspectorHistory.Count>32)inspectorHistory.RemoveAt(0);}FocusRelative(id);}
         /// <summary>
         /// Opens the family page (index 2) and stops following. The camera moves only for living
         /// people.

@@ -291,11 +291,11 @@ namespace DorteRel.Reborn
                 if (index >= WorldState.Traits.Length) break;
                 var trait = WorldState.Traits[index]; bool on = draft.traits.Contains(index);
                 B(window, "Trait", (on ? "✓ " : "") + trait.name, 794 + (i % 2) * 292, 575 - (i / 2) * 38, 285, 34, () => {
-                    // Clicking a selected trait removes it. `HomeSectorSize`, 17 and 72 exclude
+                    // Clicking a selected trait removes it. 16, 17 and 72 exclude
                     // one another, so picking one of them first removes any of the three, then
                     // adds it if fewer than four traits remain; otherwise the add is ignored.
-                    // Example: with `HomeSectorSize` on, picking 17 swaps them.
-                    if (draft.traits.Contains(index)) draft.traits.Remove(index); else { if (index == HomeSectorSize || index == 17 || index == 72) draft.traits.RemoveAll(id => id == HomeSectorSize || id == 17 || id == 72); if (draft.traits.Count < 4) draft.traits.Add(index); }
+                    // Example: with 16 on, picking 17 swaps them.
+                    if (draft.traits.Contains(index)) draft.traits.Remove(index); else { if (index == 16 || index == 17 || index == 72) draft.traits.RemoveAll(id => id == 16 || id == 17 || id == 72); if (draft.traits.Count < 4) draft.traits.Add(index); }
                     RenderWorkshop();
                 }, on ? accent : card, 15);
             }
