@@ -212,7 +212,7 @@ case Species.Bear:case Species.Dinosaur:case Species.Lion:case Species.Tiger:cas
         /// Shrinks single-line text only when the box is at most 1.8 times the font size. Size 30
         /// at height 48 shrinks, but size 18 at height 38 does not.
         /// </summary>
-        private Text TextAt(Transform p,string text,int size,Color color,float x,float y,float w,float h,TextAnchor anchor=TextAnchor.MiddleLeft){var t=Label(p,text,size,color,anchor);var r=t.rectTransform;r.anchorMin=r.anchorMax=Vector2.zero;r.pivot=Vector2.zero;r.anchoredPosition=new Vector2(x,y);r.sizeDelta=new Vector2(w,h);if(h<=size*1.8f && (text==null||!text.Contains("\n")))FitLine(t,Mathf.Max(SoundVoiceLimit,size-3),size);return t;}
+        private Text TextAt(Transform p,string text,int size,Color color,float x,float y,float w,float h,TextAnchor anchor=TextAnchor.MiddleLeft){var t=Label(p,text,size,color,anchor);var r=t.rectTransform;r.anchorMin=r.anchorMax=Vector2.zero;r.pivot=Vector2.zero;r.anchoredPosition=new Vector2(x,y);r.sizeDelta=new Vector2(w,h);if(h<=size*1.8f && (text==null||!text.Contains("\n")))FitLine(t,Mathf.Max(10,size-3),size);return t;}
         /// <summary>
         /// Clicks are ignored while loading or when the modal scope blocks this button; otherwise
         /// they play the click sound before the action. Colours other than the standard ones get a

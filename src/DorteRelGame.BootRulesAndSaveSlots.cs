@@ -207,7 +207,7 @@ namespace DorteRel.Reborn
             B(p, "Autosave interval", autosaveMinutes == 0 ? "Autosave: Off" : "Autosave: every " + autosaveMinutes + " minutes", 28, 358, 724, 44, () => {
                 // Moves to the next option and wraps; a stored value missing from the list gives
                 // IndexOf = -1, and (-1 + 1) % 5 = 0 selects Off.
-                int[] options = {0, 2, 5, SoundVoiceLimit, 15}; int at = Array.IndexOf(options, autosaveMinutes); autosaveMinutes = options[(at + 1) % options.Length];
+                int[] options = {0, 2, 5, 10, 15}; int at = Array.IndexOf(options, autosaveMinutes); autosaveMinutes = options[(at + 1) % options.Length];
                 // Math.Max keeps the next deadline at least one minute away even when autosave is
                 // Off; every 5 minutes gives now + 300 seconds.
                 PlayerPrefs.SetInt("dorterel.save.autosaveMinutes", autosaveMinutes); PlayerPrefs.Save(); nextAutosaveAt = Time.realtimeSinceStartup + Math.Max(1, autosaveMinutes) * 60; OpenSaveManager();

@@ -188,8 +188,8 @@ EventCardView063 MakeEventCard063(Transform parent,string name,float x,float y,f
         view.portrait.raycastTarget=false;
     }
     FitLine(view.title,compact?12:15,compact?14:18);
-    FitLine(view.category,SoundVoiceLimit,compact?11:13);
-    FitLine(view.context,SoundVoiceLimit,compact?11:13);
+    FitLine(view.category,10,compact?11:13);
+    FitLine(view.context,10,compact?11:13);
     AtlasHoverHint hint=view.root.gameObject.AddComponent<AtlasHoverHint>();
     // The tooltip text is built on hover from the currently bound card's latest kind.
     hint.enter=()=>{if(view.card!=null)AtlasTooltip(name,"Open "+EventPresentationRules063.Category(view.card.latest.kind).ToLowerInvariant()+" event");};

@@ -37,12 +37,12 @@ void FarmDecoration(Transform root,Vector3 p,Tile tile) {
 }
 // Shared, low-polygon animal volume: a coarse sphere of unit diameter.
 Mesh FaunaVolume() {
-    // Rings 0 to 6 run from the south pole to the north pole. Side steps through SoundVoiceLimit
-    // equal slices of longitude, and side equal to SoundVoiceLimit lands back on side 0. Every
+    // Rings 0 to 6 run from the south pole to the north pole. Side steps through 10
+    // equal slices of longitude, and side equal to 10 lands back on side 0. Every
     // point lies on a sphere of radius 0.5.
     Vector3 P(int ring, int side) {
         float latitude = -Mathf.PI * .5f + Mathf.PI * ring / 6f;
-        float longitude = 2f * Mathf.PI * side / (float)SoundVoiceLimit;
+        float longitude = 2f * Mathf.PI * side / 10f;
         float horizontal = Mathf.Cos(latitude);
         return new Vector3(Mathf.Cos(longitude) * horizontal, Mathf.Sin(latitude),
             Mathf.Sin(longitude) * horizontal) * .5f;
@@ -64,7 +64,7 @@ Mesh FaunaVolume() {
         vertices.Add(a);vertices.Add(b);vertices.Add(c);
         tris.Add(i);tris.Add(i+1);tris.Add(i+2);
     }
-    for (int ring=0;ring<6;ring++) for (int side=0;side<SoundVoiceLimit;side++) {
+    for (int ring=0;ring<6;ring++) for (int side=0;side<10;side++) {
         Tri(P(ring,side),P(ring+1,side),P(ring+1,side+1));
         Tri(P(ring,side),P(ring+1,side+1),P(ring,side+1));
     }

@@ -581,7 +581,7 @@ namespace DorteRel.Reborn
             Text number = TextAt(root, "", 23, ink, 10f, 18f, 80f, 29f, TextAnchor.MiddleLeft);
             number.fontStyle = FontStyle.Bold; FitLine(number, 16, 23);
             Text state = TextAt(root, "", 12, dim, 91f, 20f, width - 101f, 23f,
-                TextAnchor.MiddleRight); FitLine(state, SoundVoiceLimit, 12);
+                TextAnchor.MiddleRight); FitLine(state, 10, 12);
             RectTransform track = At(root, "Meter track", 10f, 8f, width - 20f, 7f);
             Fill(track, new Color32(186,178,151,255), false);
             RectTransform fill = Rect(track, "Meter fill", Vector2.zero, Vector2.one,

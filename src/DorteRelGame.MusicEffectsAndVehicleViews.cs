@@ -146,8 +146,8 @@ public partial class DorteRelGame : MonoBehaviour {
   // directly. Distance is then 0, so wheels and gaits do not advance from a teleport.
   foreach(var view in presentedVehicles061.Values){var root=view.root;var vehicle=view.vehicle;if(root==null||vehicle==null)continue;bool shown=ActorInView(vehicle.x,vehicle.z);root.SetActive(shown);if(!shown)continue;view.lastVisible=Time.unscaledTime;VisibleVehicleModels061++;var target=VehiclePresentationPosition061(vehicle);bool instant=(root.transform.position-target).sqrMagnitude>16f;root.transform.position=instant||paused?target:Vector3.Lerp(root.transform.position,target,blend);float distance=instant||paused?0:Vector3.Distance(root.transform.position,view.previous);view.previous=root.transform.position;
    // An airborne vehicle banks by -1.5 times its heading gap, clamped to ±12. A 5° gap gives
-   // -7.5°. Vehicles whose kind equals SoundVoiceLimit also pitch with a sine bob.
-   float bank=vehicle.airborne?Mathf.Clamp(Mathf.DeltaAngle(view.heading,vehicle.heading)*-1.5f,-12,12):0;view.heading=Mathf.LerpAngle(view.heading,vehicle.heading,blend);float boatBob=vehicle.kind==SoundVoiceLimit?Mathf.Sin(environmentClock061*1.5f+vehicle.id)*1.5f:0;root.transform.rotation=Quaternion.Slerp(root.transform.rotation,Quaternion.Euler(boatBob*MotionIntensity061,vehicle.heading,bank*MotionIntensity061),blend);
+   // -7.5°. Vehicles of kind 10 also pitch with a sine bob.
+   float bank=vehicle.airborne?Mathf.Clamp(Mathf.DeltaAngle(view.heading,vehicle.heading)*-1.5f,-12,12):0;view.heading=Mathf.LerpAngle(view.heading,vehicle.heading,blend);float boatBob=vehicle.kind==10?Mathf.Sin(environmentClock061*1.5f+vehicle.id)*1.5f:0;root.transform.rotation=Quaternion.Slerp(root.transform.rotation,Quaternion.Euler(boatBob*MotionIntensity061,vehicle.heading,bank*MotionIntensity061),blend);
    // Rig time stops when paused or when the motion rule is off. Sim speed counts at most 2x.
    if(view.rig!=null){view.rig.Step062(distance*MotionIntensity061,paused||!world.rules.motion?0:dt*Mathf.Min(speed,2)*MotionIntensity061,vehicle.airborne);
     // Cargo is refreshed every 0.5 s rather than every frame.
@@ -158,7 +158,7 @@ public partial class DorteRelGame : MonoBehaviour {
    }else{if(view.motion!=null)view.motion.StepDistance061(distance*MotionIntensity061,paused?0:dt*Mathf.Min(speed,2)*MotionIntensity061,vehicle.airborne);if(view.carriage!=null)view.carriage.StepDistance061(distance*MotionIntensity061);}
    // Each vehicle gets a sound every 2.4 + (id%5)*0.13 s, and only while it moves, the game runs
    // at speed 4 or lower, and it is locally audible. Kind 2 plays at 0.75 pitch.
-   if(distance>.002f&&!paused&&speed<=4&&Time.unscaledTime>=view.nextSound&&LocalGain(vehicle.x,vehicle.z)>.1f){view.nextSound=Time.unscaledTime+2.4f+vehicle.id%5*.13f;string effect=vehicle.kind==4||vehicle.kind==7?"step":vehicle.kind==SoundVoiceLimit?"water":vehicle.kind==5?"metal":"engine";PlaySpatialEffect061(effect,vehicle.x,vehicle.z,LocalGain(vehicle.x,vehicle.z)*.17f,vehicle.kind==2?.75f:1,.4f);}
+   if(distance>.002f&&!paused&&speed<=4&&Time.unscaledTime>=view.nextSound&&LocalGain(vehicle.x,vehicle.z)>.1f){view.nextSound=Time.unscaledTime+2.4f+vehicle.id%5*.13f;string effect=vehicle.kind==4||vehicle.kind==7?"step":vehicle.kind==10?"water":vehicle.kind==5?"metal":"engine";PlaySpatialEffect061(effect,vehicle.x,vehicle.z,LocalGain(vehicle.x,vehicle.z)*.17f,vehicle.kind==2?.75f:1,.4f);}
   }TickTrainSmoke062(dt);}
  /// <summary>
  /// The view is registered in both dictionaries and placed exactly at its target, so it does not
@@ -169,7 +169,7 @@ public partial class DorteRelGame : MonoBehaviour {
  /// The side offset applies only to road vehicles away from a junction. Empty private vehicles
  /// shift by 0.38 and others by 0.14, to the right of their heading.
  /// </summary>
- Vector3 VehiclePresentationPosition061(TransportVehicle v){float y=WorldState.AirVehicle(v.kind)?world.AircraftHeight(v):world.Height(world.GridCell(v.x,v.z))+.03f;if(v.kind==SoundVoiceLimit)y+=Mathf.Sin(environmentClock061*1.4f+v.id)*.018f*MotionIntensity061;float side=WorldState.RoadVehicle(v.kind)&&v.junction<0?WorldState.PrivateVehicle(v.kind)&&v.passengers.Count==0?.38f:.14f:0;return new Vector3(v.x,y,v.z)+Quaternion.Euler(0,v.heading,0)*Vector3.right*side;}
+ Vector3 VehiclePresentationPosition061(TransportVehicle v){float y=WorldState.AirVehicle(v.kind)?world.AircraftHeight(v):world.Height(world.GridCell(v.x,v.z))+.03f;if(v.kind==10)y+=Mathf.Sin(environmentClock061*1.4f+v.id)*.018f*MotionIntensity061;float side=WorldState.RoadVehicle(v.kind)&&v.junction<0?WorldState.PrivateVehicle(v.kind)&&v.passengers.Count==0?.38f:.14f:0;return new Vector3(v.x,y,v.z)+Quaternion.Euler(0,v.heading,0)*Vector3.right*side;}
  /// <summary>
  /// Below budget a slot is always free. At the budget, the hidden or destroyed view that has gone
  /// longest unseen is evicted. If every view is active, the reservation fails.

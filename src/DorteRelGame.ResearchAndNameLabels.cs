@@ -429,7 +429,7 @@ namespace DorteRel.Reborn
             // Created once, lazily, and only after the labels container exists.
             if(crowdedNames062==null && labels!=null)
             {
-                crowdedNames062=TextAt(labels,"",14,Color.white,24,185,330,30,TextAnchor.MiddleLeft); FitLine(crowdedNames062,SoundVoiceLimit,14);
+                crowdedNames062=TextAt(labels,"",14,Color.white,24,185,330,30,TextAnchor.MiddleLeft); FitLine(crowdedNames062,10,14);
                 crowdedNames062.gameObject.AddComponent<Outline>().effectColor=new Color(0,0,0,.85f);
             }
             if(crowdedNames062==null) return;

@@ -202,7 +202,7 @@ namespace DorteRel.Reborn
             };
             // refresh runs once right away so the summary describes the starting size before any
             // typing.
-            Edit(menuBody,candidate,20,239,410,60,delegate(string s){candidate=s;refresh();},SoundVoiceLimit);refresh();
+            Edit(menuBody,candidate,20,239,410,60,delegate(string s){candidate=s;refresh();},10);refresh();
             B(menuBody,"Apply custom","Use custom size",450,239,390,60,delegate
             {
                 int size;
