@@ -31,7 +31,7 @@ public partial class DorteRelGame : MonoBehaviour
         // Mathf.Max below keeps elapsed from going negative.
         while(elapsed>.00001f){
             float step=Mathf.Min(SimulationStepSeconds,elapsed);
-            foreach (int progress in state.SimulateStep(step,active ? SoundActorBudget : 12,active ? 1024 : 512))
+            foreach (int progress in state.SimulateStep(step,active ? 24 : 12,active ? 1024 : 512))
                 yield return progress;
             elapsed=Mathf.Max(0,elapsed-step);
         }

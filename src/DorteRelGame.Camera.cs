@@ -470,7 +470,7 @@ namespace DorteRel.Reborn
 		/// <summary>
 		/// Matches the design's visible, untargeted parts whose function can be animated to
 		/// descendants named "Custom part: " plus the part's uid. Matches are deduplicated, and the
-		/// selection is capped at SoundActorBudget. The results go into parallel arrays that share
+		/// selection is capped at 24. The results go into parallel arrays that share
 		/// one index. An empty design returns early and leaves any earlier arrays in place.
 		/// </summary>
 		void BindFunctionalPresentation061(ActorView actor, LifeDesign design)
@@ -482,7 +482,7 @@ namespace DorteRel.Reborn
 			HashSet<Transform> seen = new HashSet<Transform>();
 			foreach (LifePart part in design.parts)
 			{
-				if (selected.Count >= SoundActorBudget) break;
+				if (selected.Count >= 24) break;
 				if (part.hidden || !string.IsNullOrEmpty(part.target) || part.function == LifePartFunction.Decorative) continue;
 				if (part.function != LifePartFunction.Leg && part.function != LifePartFunction.Wing && part.function != LifePartFunction.Eye && part.function != LifePartFunction.PlantMouth && part.function != LifePartFunction.MeatJaw && part.function != LifePartFunction.OmnivoreMouth) continue;
 				Transform result = null;

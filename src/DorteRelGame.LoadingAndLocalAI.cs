@@ -69,7 +69,7 @@ public partial class DorteRelGame : MonoBehaviour {
    return text;
   }
   Line("Brand","DORTEREL",150,62,new Color32(244,214,157,255));
-  Line("Subtitle","A world of lives and stories",80,SoundActorBudget,new Color32(188,204,180,255));
+  Line("Subtitle","A world of lives and stories",80,24,new Color32(188,204,180,255));
   loadingStage=Line("Stage",stage,-30,26,Color.white);
   loadingPercent=Line("Progress","",-140,18,
    new Color32(244,214,157,255));

@@ -49,8 +49,8 @@ namespace DorteRel.Reborn
             // planet gets the same fresh population array, even planets in multi-world scenarios.
             foreach(var slot in u.planets){var p=slot.setup;p.society=JsonUtility.FromJson<SocietySetup>(JsonUtility.ToJson(creationSociety));p.map=terrain[index];p.mapSize=creationMapSize;p.habitable=index!=11;p.requirements.waterMin=5;p.MatchLife();p.habitable=index!=11;p.population=new int[59];
                 if(index==0){p.population[0]=8;p.population[1]=12;p.population[3]=10;p.population[4]=8;p.population[2]=2;}
-                else if(index==1){p.population[1]=25;p.population[2]=5;p.population[5]=SoundActorBudget;p.population[10]=4;}
-                else if(index==2){p.population[3]=SoundActorBudget;p.population[11]=20;p.population[4]=18;}
+                else if(index==1){p.population[1]=25;p.population[2]=5;p.population[5]=24;p.population[10]=4;}
+                else if(index==2){p.population[3]=24;p.population[11]=20;p.population[4]=18;}
                 else if(index==3){p.population[0]=12;p.population[4]=12;p.population[5]=12;}
                 else if(index==4){p.temperature=-8;p.requirements.tempMin=-25;p.population[0]=8;p.population[1]=12;p.population[6]=2;}
                 else if(index==5){p.map=1;WorldState.ConfigureEra(p,2);}

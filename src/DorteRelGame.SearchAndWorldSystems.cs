@@ -203,9 +203,9 @@ namespace DorteRel.Reborn {
                 s.Append("Goods and cash are held in inventories and accounts. A paid shift reserves wages; deliveries reserve buyer funds until arrival. Currency names convert from one accounting unit.\n");
             } else if(worldSystemsPage059==2){
                 s.Append(world.TransportServiceSummary059()).Append("\n\nFREIGHT\n").Append(world.FreightSummary()).Append("\nSETUP\nRoad freight needs a truck, connected source/destination roads, inventory, buyer funds and a rested employee beside the vehicle. Rail and ferry freight use their existing service terminals.\n\n");
-                    // The vehicle list stops at SoundActorBudget entries. Fatigue is shown only
+                    // The vehicle list stops at 24 entries. Fatigue is shown only
                     // for vehicle kinds 4 and 7.
-                    s.Append("Use the road tile inspector to designate flying-car pads. Aircraft wait for safe takeoff weather; invalid destinations still trigger diversion.\n\n");int shown=0;foreach(TransportVehicle v in world.vehicles){if(shown++>=SoundActorBudget)break;s.Append('#').Append(v.id).Append(' ').Append(WorldState.VehicleNames[v.kind]).Append(" · ").Append(v.status).Append(" · fuel ").Append(v.fuel.ToString("0.0")).Append(" · passengers ").Append(v.passengers.Count);if(v.kind==4||v.kind==7)s.Append(" · fatigue ").Append(v.horseFatigue.ToString("0"));s.Append('\n');}
+                    s.Append("Use the road tile inspector to designate flying-car pads. Aircraft wait for safe takeoff weather; invalid destinations still trigger diversion.\n\n");int shown=0;foreach(TransportVehicle v in world.vehicles){if(shown++>=24)break;s.Append('#').Append(v.id).Append(' ').Append(WorldState.VehicleNames[v.kind]).Append(" · ").Append(v.status).Append(" · fuel ").Append(v.fuel.ToString("0.0")).Append(" · passengers ").Append(v.passengers.Count);if(v.kind==4||v.kind==7)s.Append(" · fatigue ").Append(v.horseFatigue.ToString("0"));s.Append('\n');}
             }else{
                 // The gene summary is shown for a selected person of any species. Capabilities are
                 // added only when that person's design is found.

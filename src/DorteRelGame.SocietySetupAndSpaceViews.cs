@@ -44,9 +44,9 @@ public partial class DorteRelGame : MonoBehaviour {
   Number(rules,"Custom maximum (0 = unlimited)",settings.maxLife,0,1000000,22,277,316,(Action<int>)delegate(int v){settings.maxLife=v;});
   TextAt(rules,"Founding communities",20,ink,22,217,320,35,TextAnchor.MiddleLeft);
   // Group count stays within 0 to 12 through these two buttons, and 0 is shown as Automatic.
-  B(rules,"Fewer groups","−",22,164,55,45,(Action)delegate{settings.groups=Mathf.Max(0,settings.groups-1);SocietyMenu(settings,back);},card,SoundActorBudget);
+  B(rules,"Fewer groups","−",22,164,55,45,(Action)delegate{settings.groups=Mathf.Max(0,settings.groups-1);SocietyMenu(settings,back);},card,24);
   TextAt(rules,settings.groups==0?"Automatic":settings.groups+" groups",21,ink,84,164,188,45,TextAnchor.MiddleCenter);
-  B(rules,"More groups","+",282,164,55,45,(Action)delegate{settings.groups=Mathf.Min(12,settings.groups+1);SocietyMenu(settings,back);},card,SoundActorBudget);
+  B(rules,"More groups","+",282,164,55,45,(Action)delegate{settings.groups=Mathf.Min(12,settings.groups+1);SocietyMenu(settings,back);},card,24);
   // Cycles three states: scenario diplomacy, then override with peace, then override with
   // conflict, then back to scenario diplomacy.
   B(rules,"Conflict",!settings.overrideDiplomacy?"Scenario diplomacy":settings.conflict?"Conflict enabled":"Peaceful beginning",22,95,316,48,(Action)delegate{if(!settings.overrideDiplomacy){settings.overrideDiplomacy=true;settings.conflict=false;}else if(!settings.conflict){settings.conflict=true;}else{settings.overrideDiplomacy=false;}SocietyMenu(settings,back);},settings.conflict?card:accent,19);

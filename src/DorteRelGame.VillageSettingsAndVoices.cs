@@ -112,7 +112,7 @@ namespace DorteRel.Reborn {
                 if(name=="bell"){float f2=360+variant*45;base_=(Mathf.Sin(Mathf.PI*2*f2*t)+.4f*Mathf.Sin(Mathf.PI*2*f2*2.76f*t))*Mathf.Exp(-t*4)*.22f;}
                 else if(name=="engine"){float hum=55+variant*9;base_=(Mathf.Sin(Mathf.PI*2*hum*t)*.18f+low*.12f)*Mathf.Sin(Mathf.PI*t/d);}
                 else if(name=="future"){float tone=260+variant*52;base_=(Mathf.Sin(Mathf.PI*2*tone*t+Mathf.Sin(t*11))*.14f+Mathf.Sin(Mathf.PI*2*tone*1.5f*t)*.06f)*Mathf.Sin(Mathf.PI*t/d);}
-                else if(name=="human"){float gate=Mathf.Sin(t*31f)>0?1:.15f;float voice=155+variant*SoundActorBudget+Mathf.Sin(t*17)*18;base_=(Mathf.Sin(Mathf.PI*2*voice*t)*.35f+Mathf.Sin(Mathf.PI*2*voice*2*t)*.12f)*gate*Mathf.Sin(Mathf.PI*t/d)*.35f;}
+                else if(name=="human"){float gate=Mathf.Sin(t*31f)>0?1:.15f;float voice=155+variant*24+Mathf.Sin(t*17)*18;base_=(Mathf.Sin(Mathf.PI*2*voice*t)*.35f+Mathf.Sin(Mathf.PI*2*voice*2*t)*.12f)*gate*Mathf.Sin(Mathf.PI*t/d)*.35f;}
                 else{base_=(Mathf.Sin(Mathf.PI*2*f*t)*.45f+Mathf.Sin(Mathf.PI*2*f*2.71f*t)*.16f+low*(name=="step"?2f:.55f))*env*.55f;if(name=="metal")base_+=Mathf.Sin(11498.2295f*t)*Mathf.Exp(-t*12)*.1f;if(name=="build"&&t>.08f)base_+=low*Mathf.Exp(-(t-.08f)*16)*.3f;}
                 // Clamps each sample to ±0.75 and fades the final 15 ms linearly to silence; 7.5
                 // ms before the end the factor is .5.

@@ -126,7 +126,7 @@ AnimateSpacePresentation061();
             float wx=(gx+.1f+(noise%701)/1000f)*18+travel.x,wz=(gz+.1f+(noise/701%701)/1000f)*18+travel.z;
             // Puffs beyond the grid plus a margin are skipped. A puff floats 13.5 to 17.04 units
             // above the local terrain.
-            if(wx<-24||wz<-24||wx>world.GridSize+SoundActorBudget||wz>world.GridSize+SoundActorBudget)continue;int cell=world.GridCell(wx,wz);float humidity=world.LocalPrecipitation061(cell);float baseY=world.Height(cell)+13.5f+(noise/29%60)*.06f;
+            if(wx<-24||wz<-24||wx>world.GridSize+24||wz>world.GridSize+24)continue;int cell=world.GridCell(wx,wz);float humidity=world.LocalPrecipitation061(cell);float baseY=world.Height(cell)+13.5f+(noise/29%60)*.06f;
             // Width ranges from 3.8 to 6.5 and height from 1.1 to 1.94.
             Vector3 position=new Vector3(wx,baseY,wz);float width=3.8f+(noise%61)*.045f,height=1.1f+(noise/61%25)*.035f,distance;Color color;
             {
