@@ -230,12 +230,12 @@ namespace DorteRel.Reborn
         readonly List<int> transportRemoved = new List<int>();
         readonly Dictionary<int, CachedVehicleModel062> vehicleMeshCache062 = new Dictionary<int, CachedVehicleModel062>();
         /// <summary>
-        /// The 256 vertex and colour slots are four times the 64 puff slots, and the two 256-long
-        /// arrays share indexes, so resizing any of the three needs matching changes to the others.
+        /// The vertex and colour slots are four for each puff slot, and the two vertex-long arrays
+        /// share indexes.
         /// </summary>
-        readonly TrainPuff062[] trainPuffs062 = new TrainPuff062[64];
-        readonly Vector3[] trainPuffVertices062 = new Vector3[256];
-        readonly Color32[] trainPuffColors062 = new Color32[256];
+        readonly TrainPuff062[] trainPuffs062 = new TrainPuff062[TrainPuffLimit062];
+        readonly Vector3[] trainPuffVertices062 = new Vector3[TrainPuffLimit062 * 4];
+        readonly Color32[] trainPuffColors062 = new Color32[TrainPuffLimit062 * 4];
         readonly List<Texture2D> menuTextures = new List<Texture2D>();
         readonly List<RectTransform> menuStars = new List<RectTransform>();
         readonly List<Text> planetSpaceLabels = new List<Text>();

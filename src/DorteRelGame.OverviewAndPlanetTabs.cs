@@ -349,7 +349,7 @@ namespace DorteRel.Reborn
             if(world.faith062!=null)
                 foreach(FaithInstitution062 institution in world.faith062.institutions)
                     {
-                        if(shown>=TrainPuffLimit062)break;
+                        if(shown>=64)break;
                         Hut h=world.HomeById(institution.building);
                         if(h==null||h.hp<=0)continue;
                         Vector3 p=world.BuildingPosition(h);

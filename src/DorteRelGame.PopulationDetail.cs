@@ -89,7 +89,7 @@ namespace DorteRel.Reborn {
                 // unselected human is not (cap 128).
                 bool capacity = selected
                     || (worldPerson.species == Species.Human
-                        ? ordinaryPeople < (economicalGraphics ? TrainPuffLimit062 : 128)
+                        ? ordinaryPeople < (economicalGraphics ? 64 : 128)
                         : ordinaryAnimals < (economicalGraphics ? 96 : 192));
                 if (!capacity) continue;
                 if (!selected) {

@@ -20,7 +20,7 @@ namespace DorteRel.Reborn {
             if(world==null)return;RectTransform p=ExperiencePanel061("Search & favorites",true);searchWorld061=world;
             // The edit field reports to BeginSearch061, so every edit restarts the search. The row
             // lists are cleared because reopening the panel builds fresh rows.
-            Edit(p,searchQuery061,28,606,1044,48,BeginSearch061,TrainPuffLimit062);searchButtons061.Clear();searchFavoriteButtons061.Clear();
+            Edit(p,searchQuery061,28,606,1044,48,BeginSearch061,64);searchButtons061.Clear();searchFavoriteButtons061.Clear();
             // Rows step down by 57 units from y 540. The loop index is copied into row so each
             // click handler keeps its own index rather than the final value of 8.
             for(int i=0;i<8;i++){int row=i;searchButtons061.Add(B(p,"Search result "+i,"",28,540-i*57,924,49,()=>SelectSearchResult061(row),card,17));
@@ -38,7 +38,7 @@ namespace DorteRel.Reborn {
         {
             // The query is cleaned and the results are emptied. Stage, cursor and page all restart
             // at 0 so the staged scan begins with people.
-            searchQuery061=ExperienceRules061.Plain(query,TrainPuffLimit062);searchResults061.Clear();searchStage061=searchCursor061=searchPage061=0;
+            searchQuery061=ExperienceRules061.Plain(query,64);searchResults061.Clear();searchStage061=searchCursor061=searchPage061=0;
             // A search needs at least two non-space characters. Below that, each saved favorite is
             // listed with a fixed score of 100.
             searchActive061=searchQuery061.Trim().Length>=2;

@@ -261,7 +261,7 @@ namespace DorteRel.Reborn {
                 for (int side = -1; side <= 1; side += 2)
                 {
                     Block(actor.body, "Eye", new Vector3(side * .087f, 1.25f, .17f), new Vector3(.047f, .045f, .014f), C(39, 43, 44));
-                    AddLeg(actor, new Vector3(side * .10f, .56f, 0), .52f, .15f, C(TrainPuffLimit062, 79, 99));
+                    AddLeg(actor, new Vector3(side * .10f, .56f, 0), .52f, .15f, C(64, 79, 99));
                     AddLeg(actor, new Vector3(side * .25f, .99f, 0), .44f, .13f, coat);
                 }
             }

@@ -243,7 +243,7 @@ AnimateSpacePresentation061();
     void TrimEditHistory(){
         // The oldest undo entries go first, then the oldest redo entries. The break stops the loop
         // when both stacks are empty but the open stroke alone is over budget.
-        while(undo.Count+redo.Count>TrainPuffLimit062||EditHistoryBytes()>UndoBudgetBytes){
+        while(undo.Count+redo.Count>64||EditHistoryBytes()>UndoBudgetBytes){
             if(undo.Count>0)undo.RemoveAt(0);else if(redo.Count>0)redo.RemoveAt(0);else break;
         }
         RefreshLargeUndoButton();
