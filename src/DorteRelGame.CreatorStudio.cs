@@ -125,7 +125,7 @@ public partial class DorteRelGame : MonoBehaviour {
  /// A part record is created only on first edit. It copies the transform's current local values and
  /// starts with paintOnly set. Null means the part limit was reached.
  /// </summary>
- LifePart EnsureStudioPart(StudioPiece piece){if(piece.part!=null)return piece.part;if(draft.parts.Count>=VehicleMeshCacheLimit062){workshopStatus.text="This species has reached 256 edited / added parts.";return null;}var t=piece.transform;var part=new LifePart{uid=Guid.NewGuid().ToString("N"),name=piece.title,target=piece.target,position=t.localPosition,rotation=StudioSignedEuler(t.localEulerAngles),scale=t.localScale,color=piece.originalColour,paintOnly=true};draft.parts.Add(part);piece.part=part;return part;}
+ LifePart EnsureStudioPart(StudioPiece piece){if(piece.part!=null)return piece.part;if(draft.parts.Count>=256){workshopStatus.text="This species has reached 256 edited / added parts.";return null;}var t=piece.transform;var part=new LifePart{uid=Guid.NewGuid().ToString("N"),name=piece.title,target=piece.target,position=t.localPosition,rotation=StudioSignedEuler(t.localEulerAngles),scale=t.localScale,color=piece.originalColour,paintOnly=true};draft.parts.Add(part);piece.part=part;return part;}
  void StudioSelect(StudioPiece piece){
   // Selecting while walking stops the walk and restores each leg to its stored rest rotation, so
   // the edit starts from the rest pose.

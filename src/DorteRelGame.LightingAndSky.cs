@@ -112,9 +112,9 @@ namespace DorteRel.Reborn
             CoastSamplesThisFrame061 = 0;
             if (world == null || world.tiles == null) return;
 
-            // The mask is the grid size capped by VehicleMeshCacheLimit062, so bigger grids are
+            // The mask is the grid size capped at 256, so bigger grids are
             // downsampled.
-            int resolution = Mathf.Min(VehicleMeshCacheLimit062, world.GridSize);
+            int resolution = Mathf.Min(256, world.GridSize);
             // A new texture is made when none exists, the resolution changed or another world is
             // loaded. The old texture is destroyed first, and sampling restarts from pixel 0.
             if (coastMask == null || coastMask.width != resolution || coastBuildWorld061 != world)

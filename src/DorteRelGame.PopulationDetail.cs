@@ -671,12 +671,12 @@ namespace DorteRel.Reborn {
         }
         /// <summary>
         /// Makes room for one more actor model. If the cache is under budget (512, or
-        /// VehicleMeshCacheLimit062 with economical graphics), it returns true straight away.
+        /// 256 with economical graphics), it returns true straight away.
         /// Otherwise it evicts the unwanted model that was seen longest ago, and models with no
         /// timestamp count as oldest. It returns false only when every cached model is wanted.
         /// </summary>
         private bool ReserveRenderingActorSlot() {
-            int povertyLimit062=economicalGraphics?VehicleMeshCacheLimit062:512;
+            int povertyLimit062=economicalGraphics?256:512;
             if(visuals.Count<povertyLimit062)return true;
             int oldest=-1; float oldestTime=float.PositiveInfinity;
             foreach(int id in visuals.Keys){
@@ -738,7 +738,7 @@ namespace DorteRel.Reborn {
             // Each reservation evicts one model, so the loop repeats while the cache is over
             // budget. For example, 515 models with a limit of 512 take three evictions. The loop
             // ends early if reservation fails because every remaining model is wanted.
-            int povertyActorLimit=economicalGraphics?VehicleMeshCacheLimit062:512;
+            int povertyActorLimit=economicalGraphics?256:512;
             int previousRenderableCount;
             do{previousRenderableCount=visuals.Count;}while(previousRenderableCount>povertyActorLimit
                 &&ReserveRenderingActorSlot());
