@@ -3,9 +3,8 @@
  * between frames: the world and universe being shown, the scene roots and camera, the menu, wizard,
  * workshop and studio pages, the conversation and loading screens, and the timers of the
  * incremental rebuilds. Fields hold their type's default until the game sets them; a null root
- * or panel means that view is closed. The named constants are shared literals: each name is used
- * for every place its value appears, so changing one changes all of them. Lists that are indexed
- * in pairs (KeyActions with DefaultKeys) must keep the same length and order.
+ * or panel means that view is closed. Lists that are indexed in pairs (KeyActions with
+ * DefaultKeys) must keep the same length and order.
  */
 using System.Collections.Generic;
 using Unity.Profiling;

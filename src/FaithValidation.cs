@@ -15,8 +15,7 @@ namespace DorteRel.Reborn
     public static class FaithRules062
     {
         /// <summary>
-        /// MaxDefinitions also serves as the maximum length for key and parentKey in
-        /// ValidDefinition.
+        /// MaxDefinitions is the most profiles a world's faith catalog holds.
         /// </summary>
         public const int MaxDefinitions = 96;
         public const int MaxInstitutions = 4096;
@@ -117,11 +116,11 @@ namespace DorteRel.Reborn
             reason = "A faith profile contains an unsupported label, calendar value or visual choice.";
             // The enum checks assume the order Real up to Custom, with OpenPalm and FireSanctuary as
             // the last symbol and architecture values. parentKey may be null or blank.
-            if (value == null || (requireKey && !Text(value.key, MaxDefinitions)) || !Text(value.name, 72) ||
+            if (value == null || (requireKey && !Text(value.key, 96)) || !Text(value.name, 72) ||
                 !Text(value.description, 480) ||
                 !Text(value.institutionName, 64) || !Text(value.stewardTitle, 48) || !Text(value.teaching1, 180) ||
                 !Text(value.teaching2, 180) || !Text(value.teaching3, 180) || !Text(value.festivalName, 72) ||
-                !Text(value.parentKey, MaxDefinitions, true) ||
+                !Text(value.parentKey, 96, true) ||
                 value.kind < 0 || value.kind > FaithProfileKind062.Custom ||
                 value.symbol < 0 || value.symbol > FaithSymbol062.OpenPalm ||
                 value.architecture < 0 || value.architecture > FaithArchitecture062.FireSanctuary || value.palette < 0 ||

@@ -160,7 +160,7 @@ namespace DorteRel.Reborn
             FaithPersonState062 f = p.faith062;
             error = null;
             if (f == null) return true;
-            if (!FaithRules062.Text(f.affiliation, FaithRules062.MaxDefinitions, true) || !FaithRules062.Text(f.considered, FaithRules062.MaxDefinitions, true)) error = "affiliation";
+            if (!FaithRules062.Text(f.affiliation, 96, true) || !FaithRules062.Text(f.considered, 96, true)) error = "affiliation";
             else if (!FaithRules062.Unit(f.observance) || !FaithRules062.Finite(f.conviction + f.belonging + f.workRemaining)) error = "practice";
             else if (f.travellingProfile != null && (f.travellingProfile.key != f.affiliation || !FaithRules062.ValidDefinition(f.travellingProfile, out error))) error = error ?? "travelling profile";
             return error == null;
