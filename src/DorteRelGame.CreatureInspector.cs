@@ -310,8 +310,8 @@ public partial class DorteRelGame : MonoBehaviour
         {
             // slot is copied into a local so each closure reads its own "manifest_" plus
             // enum-number money key.
-            int slot = (int)g; string n = g.ToString();
-            Add(n, () => p.BehaviourMoney("manifest_" + slot.ToString()));
+            int slot = (int)g;
+            Add(g.ToString(), () => p.BehaviourMoney("manifest_" + slot.ToString()));
         }
         return items.Where(i => InspectorPresentation063.VisibleStock(i.amount())).ToList();
     }

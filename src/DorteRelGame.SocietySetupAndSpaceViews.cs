@@ -210,7 +210,7 @@ public partial class DorteRelGame : MonoBehaviour {
   if(s==Species.Lion||s==Species.Tiger||s==Species.Leopard||s==Species.Jaguar||s==Species.Cheetah||s==Species.Smilodon) {
    Transform mane=a.body.Find("Lion mane");
    if(mane!=null)
-    ((MeshFilter)mane.GetComponent<MeshFilter>()).sharedMesh=FaunaVolume();
+    mane.GetComponent<MeshFilter>().sharedMesh=FaunaVolume();
    SetPart("Muzzle",new Vector3(0.24f,0.15f,0.15f));
    SetPart("Head",new Vector3(0.36f,0.32f,0.32f));
    foreach(Transform child in a.body)
@@ -258,7 +258,7 @@ public partial class DorteRelGame : MonoBehaviour {
    head.localScale=new Vector3(.45f,.49f,.40f);
    foreach(Transform child in a.body)
     if(child.name=="Ear") {
-     ((MeshFilter)child.GetComponent<MeshFilter>()).sharedMesh=FaunaVolume();
+     child.GetComponent<MeshFilter>().sharedMesh=FaunaVolume();
      // Elephant ears are taller than mammoth ears (.62 against .36).
      child.localScale=new Vector3(.14f,s==Species.Elephant?.62f:.36f,.42f);
     }
@@ -305,7 +305,7 @@ public partial class DorteRelGame : MonoBehaviour {
     }
    Transform beak=a.body.Find("Beak");
    if(beak!=null) {
-    ((MeshFilter)beak.GetComponent<MeshFilter>()).sharedMesh=FaunaVolume();
+    beak.GetComponent<MeshFilter>().sharedMesh=FaunaVolume();
     bool waterBill=s==Species.Duck||s==Species.Goose||s==Species.Pelican;
     beak.localScale=new Vector3(waterBill?.17f:.1f,waterBill?.07f:.1f,s==Species.Pelican?.42f:waterBill?.26f:.15f);
     // The beak is pushed forward from the head's depth, e.g. head depth .3 with a duck beak of .26
@@ -382,7 +382,7 @@ public partial class DorteRelGame : MonoBehaviour {
    Hide("Ear");
    head.localScale=new Vector3(.39f,.38f,.5f);
    foreach(Transform child in a.body) if(child.name=="Frill") {
-    ((MeshFilter)child.GetComponent<MeshFilter>()).sharedMesh=FaunaVolume();
+    child.GetComponent<MeshFilter>().sharedMesh=FaunaVolume();
     child.localScale=new Vector3(.66f,.65f,.12f);
    }
   }
@@ -392,7 +392,7 @@ public partial class DorteRelGame : MonoBehaviour {
    // Any child whose name contains Plate is reshaped. Its current scale is multiplied, not
    // replaced.
    foreach(Transform child in a.body) if(child.name.Contains("Plate")) {
-    ((MeshFilter)child.GetComponent<MeshFilter>()).sharedMesh=FaunaVolume();
+    child.GetComponent<MeshFilter>().sharedMesh=FaunaVolume();
     child.localScale=Vector3.Scale(child.localScale,new Vector3(.6f,1.3f,1));
    }
   }

@@ -125,7 +125,7 @@ namespace DorteRel.Reborn {
 			// A full-screen dark fill sits behind a centred 1020×700 panel.
 			CloseVillageSettings();RectTransform overlay=Rect(ui,"Graphics overlay",Vector2.zero,Vector2.one,Vector2.zero,Vector2.zero);settingsRoot=overlay.gameObject;Fill(overlay,new Color(0,0,0,.65f),true);RectTransform p=Rect(overlay,"Graphics and display",new Vector2(.5f,.5f),new Vector2(.5f,.5f),new Vector2(-510,-350),new Vector2(510,350));Fill(p,panel,true);
 			TextAt(p,"GRAPHICS & DISPLAY",29,ink,30,625,820,45,TextAnchor.MiddleLeft).fontStyle=FontStyle.Bold;B(p,"Done","Done",870,630,120,42,CloseVillageSettings,accent,18);
-			Text presetLabel=TextAt(p,graphicsPreset==3?"QUALITY PRESET / CUSTOM":"QUALITY PRESET",17,dim,30,578,930,28,TextAnchor.MiddleLeft);
+			TextAt(p,graphicsPreset==3?"QUALITY PRESET / CUSTOM":"QUALITY PRESET",17,dim,30,578,930,28,TextAnchor.MiddleLeft);
 			// Copying i into value gives each lambda its own index. Capturing the loop variable
 			// directly would make every button choose preset 3. The panel is rebuilt after a
 			// choice so the options and highlight show the preset's values.

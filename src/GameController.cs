@@ -83,7 +83,7 @@ void WriteUniverseSave(){WriteUniverseSaveSafely();}
 /// Returns false for JSON without a root "planets" field, which leaves that text to other readers.
 /// Anything else is validated against the world memory budget and then installed.
 /// </summary>
-bool ReadUniverseSave(string json){if(!SaveStorage.HasRootField(json,"planets"))return false;UniverseData loaded=SaveValidation.ReadUniverse(json,WorldMemoryBudget());InstallLoadedUniverse(loaded);return true;}
+bool ReadUniverseSave(string json){if(!SaveStorage.HasRootField(json,"planets"))return false;InstallLoadedUniverse(SaveValidation.ReadUniverse(json,WorldMemoryBudget()));return true;}
 #endregion
 #region DorteRelVehicleCatalogue062E — detailed versioned vehicle studio
 /// <summary>

@@ -159,8 +159,7 @@ namespace DorteRel.Reborn
             LifeDesign d = Design(designId);
             p.intelligence = d != null ? d.intelligence : AnimalIntelligence(s);
             if (s == Species.Human) { p.mind = new MindState(); p.humanIntent = new HumanIntent(); p.garment = 14 + id % 4; }
-            float adult = AdultAge(p);
-            p.age = adult + h * (s == Species.Human ? 22 : Mathf.Max(1, Profile(p).lifespan * .3f));
+            p.age = AdultAge(p) + h * (s == Species.Human ? 22 : Mathf.Max(1, Profile(p).lifespan * .3f));
             p.name = GeneratedName(p);
             life.Add(p);
             return p;

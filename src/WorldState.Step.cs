@@ -654,7 +654,7 @@ namespace DorteRel.Reborn
             }
             if (rules.needs && p.fatigue >= 80) { p.action = "Resting"; p.fatigue = Math.Max(0, p.fatigue - dt * 8); if (p.fatigue > 20) return; }
             if (p.target < 0 && Chance < dt * .2f) p.target = WanderCell(cell, 4);
-            if (p.target >= 0) { int goal = p.target; p.action = "Wandering"; if (Travel(p, goal, dt, speed * .6f) != 0) p.target = -1; }
+            if (p.target >= 0) { p.action = "Wandering"; if (Travel(p, p.target, dt, speed * .6f) != 0) p.target = -1; }
             else p.action = "Looking around";
         }
 

@@ -82,8 +82,7 @@ static class LocalAI
         bool none = Regex.IsMatch(asked, @"\bintent none\b", RegexOptions.IgnoreCase);
         string intent = none ? "none" : Intents.FirstOrDefault(i => i.words.Any(w => Regex.IsMatch(message, @"\b" + w + @"\b", RegexOptions.IgnoreCase))).intent ?? "none";
         string speech = (intent == "none" ? "I hear you: " : "I could " + intent + " now. You asked: ") + Shorten(message, 200);
-        string[] words = speech.Split(' ');
-        speech = string.Join(" ", words.Take(Limit(asked, "words")));
+        speech = string.Join(" ", speech.Split(' ').Take(Limit(asked, "words")));
         speech = speech.Substring(0, Math.Min(speech.Length, Limit(asked, "characters"))).TrimEnd();
         return new JsonObject { ["schema"] = 1, ["speech"] = speech, ["intent"] = intent, ["targetPersonId"] = -1 }.ToJsonString();
     }
