@@ -314,7 +314,7 @@ namespace DorteRel.Reborn
         /// materials and unitPrices hold 30 entries each from construction, and requiredWork starts
         /// at 12.
         /// </summary>
-        public float[] materials = new float[30], unitPrices = new float[30]; public float requiredWork = 12f, cashEscrow, createdAt, progress; public string reason, faithKey062;
+        public float[] materials = new float[FunctionalEconomyRules059.GoodsCount], unitPrices = new float[FunctionalEconomyRules059.GoodsCount]; public float requiredWork = 12f, cashEscrow, createdAt, progress; public string reason, faithKey062;
     }
     [Serializable] public sealed class CivicEnvoy061 { public int id, from, to, person; public DiplomaticAction061 action; public float cashEscrow, createdAt; public bool finished; public string result; }
     [Serializable]

@@ -244,7 +244,7 @@ namespace DorteRel.Reborn
                     copy.id = 0; file.species.Add(copy);
                 }
                 if (file.species.Count == 0) { SaveManagerNotice("Create and save a custom species first."); return; }
-                SaveStorage.Write(SpeciesLibraryPath, JsonUtility.ToJson(file), 1610612736L);
+                SaveStorage.Write(SpeciesLibraryPath, JsonUtility.ToJson(file), SaveStorage.DefaultReadLimit);
                 SaveManagerNotice("Exported " + file.species.Count + " species. File: Species/species-library.json in your save folder.");
             } catch (Exception error) { SaveManagerNotice("Species export failed: " + error.Message); }
         }

@@ -343,7 +343,7 @@ public partial class DorteRelGame : MonoBehaviour
         if(person.dialogue!=null)
             for(int i=Math.Max(0,person.dialogue.Count-6);i<person.dialogue.Count;i++){
                 VillageMessage item=person.dialogue[i];if(item==null)continue;
-                if(item.role=="assistant")memory.Remember(person.id,ConversationRules063.Clean(item.content,280));
+                if(item.role=="assistant")memory.Remember(person.id,ConversationRules063.Clean(item.content,ConversationRules063.ReplyLimit));
                 else if(item.role=="user")memory.NoteQuestion(person.id,item.content);
             }
         return memory;
@@ -398,7 +398,7 @@ public partial class DorteRelGame : MonoBehaviour
             for(int i=Math.Max(0,person.heardDialogue.Count-2);i<person.heardDialogue.Count;i++)ContextValue063(b,"Overheard claim, unverified",person.heardDialogue[i],140);
         // Cuts to 4200 characters, then drops a trailing high surrogate so the cut never leaves
         // half of a surrogate pair.
-        if(b.Length>4200){b.Length=4200;if(char.IsHighSurrogate(b[b.Length-1]))b.Length--;}return b.ToString();
+        if(b.Length>ConversationRules063.MaxContext){b.Length=ConversationRules063.MaxContext;if(char.IsHighSurrogate(b[b.Length-1]))b.Length--;}return b.ToString();
     }
 }
 }

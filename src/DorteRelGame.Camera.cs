@@ -175,7 +175,7 @@ namespace DorteRel.Reborn
             zoom = ImmersionMath061.Clamp(b.zoom, 0.85f, world.GridSize * .725f, 10f);
             orbitYaw = ImmersionMath061.Clamp(b.yaw, -360f, 360f, 0f);
             orbitPitch = ImmersionMath061.Clamp(b.pitch, 18f, 76f, 34f);
-            roamPosition = new Vector3(ImmersionMath061.Clamp(b.roamX, 0f, world.GridSize - 1, 0f), ImmersionMath061.Clamp(b.roamY, 0f, 120f, 0.62f), ImmersionMath061.Clamp(b.roamZ, 0f, world.GridSize - 1, 0f));
+            roamPosition = new Vector3(ImmersionMath061.Clamp(b.roamX, 0f, world.GridSize - 1, 0f), ImmersionMath061.Clamp(b.roamY, 0f, 120f, RoamMotion061.EyeHeight), ImmersionMath061.Clamp(b.roamZ, 0f, world.GridSize - 1, 0f));
             roamYaw = ImmersionMath061.Clamp(b.roamYaw, -360f, 360f, 0f);
             roamPitch = ImmersionMath061.Clamp(b.roamPitch, -78f, 78f, 0f);
             if (freeRoam) EnsureRoamSafe061();

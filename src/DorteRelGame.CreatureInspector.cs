@@ -330,11 +330,11 @@ public partial class DorteRelGame : MonoBehaviour
         var items = OwnedItems(p); Heading("CARRIED ITEMS  ·  " + items.Count);
         // The page is clamped before the start is computed, so a shrinking list never leaves the
         // page past its end.
-        inventoryPage063 = InspectorPresentation063.ClampPage(inventoryPage063, items.Count, 12);
+        inventoryPage063 = InspectorPresentation063.ClampPage(inventoryPage063, items.Count, InspectorPresentation063.ItemsPerPage);
         if (items.Count == 0) InspectorEmpty063(UISymbolKind063.Grid, "Nothing carried",
             "Food, supplies and tools appear here.");
-        int first = InspectorPresentation063.PageStart(inventoryPage063, items.Count, 12);
-        int count = InspectorPresentation063.PageLength(inventoryPage063, items.Count, 12);
+        int first = InspectorPresentation063.PageStart(inventoryPage063, items.Count, InspectorPresentation063.ItemsPerPage);
+        int count = InspectorPresentation063.PageLength(inventoryPage063, items.Count, InspectorPresentation063.ItemsPerPage);
         // Rows take two items; the right card is added only if it is still on this page. Seven
         // items give rows 0–1, 2–3, 4–5 and a lone 6.
         for (int i = first; i < first + count; i += 2) {
@@ -342,7 +342,7 @@ public partial class DorteRelGame : MonoBehaviour
             InventoryCard063(r, items[i], 0f);
             if (i + 1 < first + count) InventoryCard063(r, items[i+1], 191f);
         }
-        InspectorPager063(inventoryPage063, items.Count, 12, page => { inventoryPage063 = page;
+        InspectorPager063(inventoryPage063, items.Count, InspectorPresentation063.ItemsPerPage, page => { inventoryPage063 = page;
             RebuildInspector063(); });
         // Humans get a shortcut that opens page 5 at its second details section.
         if (p.species == Species.Human) InspectorAction063("Household and work", UISymbolKind063.Home, () => {
@@ -366,7 +366,7 @@ public partial class DorteRelGame : MonoBehaviour
     /// Builds one clickable card with icon, title and a live value.
     /// </summary>
     void InventoryCard063(RectTransform parent, OwnedItem item, float x) {
-        float width = InspectorPresentation063.ColumnWidth(374f, 2, 8f);
+        float width = InspectorPresentation063.ColumnWidth(InspectorPresentation063.ContentWidth, 2, InspectorPresentation063.Gap);
         var card = (RectTransform)B(parent, item.name, "", x, 0f, width, 84f, () => {}, this.card, 15).transform;
         // Icon paths replace spaces with underscores, so "Copper ore" loads
         // "InventoryIcons/Copper_ore".
@@ -457,9 +457,9 @@ public partial class DorteRelGame : MonoBehaviour
         // Children are paged 10 at a time, two cards per row.
         var children = world.ChildrenOf(p.id);
         Heading("CHILDREN  ·  " + children.Count);
-        familyPage063 = InspectorPresentation063.ClampPage(familyPage063, children.Count, 10);
-        int first = InspectorPresentation063.PageStart(familyPage063, children.Count, 10);
-        int count = InspectorPresentation063.PageLength(familyPage063, children.Count, 10);
+        familyPage063 = InspectorPresentation063.ClampPage(familyPage063, children.Count, InspectorPresentation063.ChildrenPerPage);
+        int first = InspectorPresentation063.PageStart(familyPage063, children.Count, InspectorPresentation063.ChildrenPerPage);
+        int count = InspectorPresentation063.PageLength(familyPage063, children.Count, InspectorPresentation063.ChildrenPerPage);
         if (count == 0) InspectorEmpty063(UISymbolKind063.Person, "No recorded offspring",
             "Family records update as the world changes.");
         for (int i = first; i < first + count; i += 2) {
@@ -469,7 +469,7 @@ public partial class DorteRelGame : MonoBehaviour
             if (i + 1 < first + count) RelativeCard(r, p, children[i + 1].id, null, "Child",
                 191f, 0f, 183f);
         }
-        InspectorPager063(familyPage063, children.Count, 10, page => { familyPage063 = page;
+        InspectorPager063(familyPage063, children.Count, InspectorPresentation063.ChildrenPerPage, page => { familyPage063 = page;
             RebuildInspector063(); });
         // Back navigation appears only when there is inspector history to return to.
         if (inspectorHistory.Count > 0) InspectorAction063("Previous individual",
@@ -530,7 +530,7 @@ public partial class DorteRelGame : MonoBehaviour
             if (voiceLibrary.entries.Count >= 320) break;
             if (entry == null || entry.schema != 2 || entry.era < 0 || entry.era > 14
                 || string.IsNullOrWhiteSpace(entry.context) || entry.context.Length > 1536
-                || string.IsNullOrWhiteSpace(entry.line) || entry.line.Length > 156
+                || string.IsNullOrWhiteSpace(entry.line) || entry.line.Length > ConversationRules063.BubbleLimit
                 || entry.line.IndexOfAny(new[] { '{', '}', '[', ']', '<', '>', '*', '`' }) >= 0) continue;
             // An entry counts as a duplicate when both context and line match one already kept.
             if (!voiceLibrary.entries.Exists(e => e.context == entry.context && e.line == entry.line))
@@ -574,7 +574,7 @@ public partial class DorteRelGame : MonoBehaviour
             // ConversationRules063.SafeModelSpeech at 156 characters, and not have been used
             // recently by this speaker.
             if (candidate.context != facts.Key || candidate.era != (int)facts.era
-                || !ConversationRules063.SafeModelSpeech(facts, candidate.line, 156)
+                || !ConversationRules063.SafeModelSpeech(facts, candidate.line, ConversationRules063.BubbleLimit)
                 || memory.RecentlyUsed(a.id,candidate.line)) continue;
             line = candidate.line; break;
         }

@@ -384,7 +384,7 @@ void OpenVisualChronicle063(int person,int village)
     B(panel,"Export chronicle",L061("Export history"),760,608,312,46,ExportChronicle061,card,17);
     eventHistoryCount063=TextAt(panel,"",14,dim,28,578,1044,26,TextAnchor.MiddleLeft);
     // Six cards are laid out in two columns at x 28 and 558, with rows at y 430, 280 and 130.
-    for(int i=0;i<6;i++)eventPageViews063.Add(MakeEventCard063(panel,"History event "+i,28+(i%2)*530,430-(i/2)*150,514,140,false));
+    for(int i=0;i<EventPresentationRules063.PageSize;i++)eventPageViews063.Add(MakeEventCard063(panel,"History event "+i,28+(i%2)*530,430-(i/2)*150,514,140,false));
     eventHistoryEmpty063=TextAt(panel,L061("No matching events"),22,dim,210,290,680,80,TextAnchor.MiddleCenter);
     // The paging buttons only change chroniclePage061 and force a refresh, without rebuilding the
     // panel.

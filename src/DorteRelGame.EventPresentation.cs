@@ -32,7 +32,7 @@ public partial class DorteRelGame : MonoBehaviour {
             var records=EventRecords063(chronicleFilter061,EventFamily063(),storyVillage061,eventMemoriesOnly063,storyPerson061);
             eventHistoryCards063=EventPresentationRules063.Group(records,EventGroupWindow063,720); eventHistorySignature063=signature;}
         chroniclePage061=EventPresentationRules063.ClampPage(chroniclePage061,eventHistoryCards063.Count);
-        int first=chroniclePage061*6;
+        int first=chroniclePage061*EventPresentationRules063.PageSize;
         for(int i=0;i<eventPageViews063.Count;i++)BindEventCard063(eventPageViews063[i],first+i<eventHistoryCards063.Count?eventHistoryCards063[first+i]:null);
         eventHistoryEmpty063.gameObject.SetActive(eventHistoryCards063.Count==0);
         Person story=world.InspectPerson(storyPerson061);var village=world.villages.Find(v=>v.id==storyVillage061);

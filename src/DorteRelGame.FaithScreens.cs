@@ -140,7 +140,7 @@ void OpenFaithEditor062() {
     // Setting the text without notification keeps the listener from firing during setup. After
     // that every edit is copied into faithDraftJson062, so the text survives a redraw. Input is
     // capped at 8192 characters.
-    input.characterLimit=8192;input.SetTextWithoutNotify(faithDraftJson062);
+    input.characterLimit=FaithJson062.MaxCharacters;input.SetTextWithoutNotify(faithDraftJson062);
     input.onValueChanged.AddListener(value=>faithDraftJson062=value);
     B(c,"Apply profile","Validate and add profile",28,104,360,48,()=>{string key,reason;
         bool ok=world.ImportFaithJson062(faithDraftJson062,out key,out reason);

@@ -75,7 +75,7 @@ namespace DorteRel.Reborn
                 else return false;
             }
             conversationPerson.dialogue.Add(new VillageMessage("user", message)); conversationPerson.dialogue.Add(new VillageMessage("assistant", answer));
-            while (conversationPerson.dialogue.Count > 12) conversationPerson.dialogue.RemoveRange(0, 2);
+            while (conversationPerson.dialogue.Count > ConversationRules063.MaxHistory) conversationPerson.dialogue.RemoveRange(0, 2);
             conversationInput.text = ""; conversationStatus.text = paused ? "Request processed. Unpause to let the villager move." : "Request processed by the simulation.";
             RefreshConversation(); UpdateHUD(); return true;
         }

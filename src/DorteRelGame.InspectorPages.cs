@@ -32,7 +32,7 @@ public partial class DorteRelGame
         var box = Section(height, label, null);
         // The whole card is a button with an empty click action, which gives it a hit area and
         // card styling without a click behaviour.
-        var content = (RectTransform)B(box, label + " information", "", 0f, 0f, 374f, height,
+        var content = (RectTransform)B(box, label + " information", "", 0f, 0f, InspectorPresentation063.ContentWidth, height,
                                        () => { }, card, 15).transform;
         // Centres the 28-pixel icon vertically: a 64-high card puts it at (64 - 28) / 2 = 18.
         Icon063(content, label + " icon", icon, 12f, (height - 28f) / 2f, 28f, 28f, ink);
@@ -221,9 +221,9 @@ public partial class DorteRelGame
             .ToList();
         // The stored page is clamped against the current topic count first, since the list can
         // shrink between rebuilds and a stale page index would start past its end.
-        researchPage063 = InspectorPresentation063.ClampPage(researchPage063, topics.Count, 8);
-        int start = InspectorPresentation063.PageStart(researchPage063, topics.Count, 8);
-        int length = InspectorPresentation063.PageLength(researchPage063, topics.Count, 8);
+        researchPage063 = InspectorPresentation063.ClampPage(researchPage063, topics.Count, InspectorPresentation063.ResearchPerPage);
+        int start = InspectorPresentation063.PageStart(researchPage063, topics.Count, InspectorPresentation063.ResearchPerPage);
+        int length = InspectorPresentation063.PageLength(researchPage063, topics.Count, InspectorPresentation063.ResearchPerPage);
         // With no visible topics the loop below runs zero times and only this empty card is shown.
         if (length == 0)
             InspectorEmpty063(UISymbolKind063.Leaf, "No discoveries yet", "Open the atlas to see available research.");
@@ -231,7 +231,7 @@ public partial class DorteRelGame
         {
             ResearchTopic topic = topics[i];
             var box = Section(76f, "Topic " + topic.name, null);
-            Button button = B(box, topic.name, "", 0f, 0f, 374f, 76f, () =>
+            Button button = B(box, topic.name, "", 0f, 0f, InspectorPresentation063.ContentWidth, 76f, () =>
             {
                 // Clicking the same topic again clears the expansion, so at most one topic shows
                 // its requirements at a time; topics are matched by name.
@@ -274,7 +274,7 @@ public partial class DorteRelGame
         }
         // Changing the page also clears the expanded topic, so a requirements row does not stay
         // tied to a topic on another page.
-        InspectorPager063(researchPage063, topics.Count, 8, page =>
+        InspectorPager063(researchPage063, topics.Count, InspectorPresentation063.ResearchPerPage, page =>
         {
             researchPage063 = page;
             expandedResearch063 = "";

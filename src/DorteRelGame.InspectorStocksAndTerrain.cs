@@ -62,16 +62,16 @@ Heading("AVAILABLE RESOURCES  ·  "+items.Count);
 if(items.Count==0){InspectorEmpty063(UISymbolKind063.Grid,"No stock here","Resources appear when they are stored or found.");return;}
 // Twelve items per page, two cards per 84-high row. If visible is 5, rows start at first, first+2
 // and first+4, and the last row holds one card.
-objectResourcePage063=InspectorPresentation063.ClampPage(objectResourcePage063,items.Count,12);
-int first=InspectorPresentation063.PageStart(objectResourcePage063,items.Count,12);
-int visible=InspectorPresentation063.PageLength(objectResourcePage063,items.Count,12);
+objectResourcePage063=InspectorPresentation063.ClampPage(objectResourcePage063,items.Count,InspectorPresentation063.ItemsPerPage);
+int first=InspectorPresentation063.PageStart(objectResourcePage063,items.Count,InspectorPresentation063.ItemsPerPage);
+int visible=InspectorPresentation063.PageLength(objectResourcePage063,items.Count,InspectorPresentation063.ItemsPerPage);
 for(int i=first;i<first+visible;i+=2){
 var row=Section(84,"Resource pair",null);
 InventoryCard063(row,items[i],0);
 if(i+1<first+visible)InventoryCard063(row,items[i+1],191);
 }
 // Changing page stores the index and rebuilds the whole inspector, which calls this method again.
-InspectorPager063(objectResourcePage063,items.Count,12,page=>{objectResourcePage063=page;RebuildInspector063();});
+InspectorPager063(objectResourcePage063,items.Count,InspectorPresentation063.ItemsPerPage,page=>{objectResourcePage063=page;RebuildInspector063();});
 }
 
 List<TransportVehicle> InspectorVehicles063(Hut h,int cell){

@@ -40,7 +40,7 @@ namespace DorteRel.Reborn
             // The world interaction area spans the screen between the 170-unit dock at the bottom
             // and the 74-unit top bar, so pointer input over the dock or bar never reaches the
             // world.
-            viewport = Rect(ui, "World interaction", Vector2.zero, Vector2.one, new Vector2(0, 170), new Vector2(0, -74));
+            viewport = Rect(ui, "World interaction", Vector2.zero, Vector2.one, new Vector2(0, InterfaceRules063.DockHeight), new Vector2(0, -74));
             Fill(viewport, new Color(0, 0, 0, 0), true);
             viewport.gameObject.AddComponent<WorldPointer>().game = this;
             labels = Rect(ui, "World labels", Vector2.zero, Vector2.one, Vector2.zero, Vector2.zero);
@@ -82,7 +82,7 @@ namespace DorteRel.Reborn
             spaceText = spaceButton.GetComponentInChildren<Text>();
 
             // Bottom dock
-            RectTransform dock = Rect(ui, "Creation dock", Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, 170));
+            RectTransform dock = Rect(ui, "Creation dock", Vector2.zero, new Vector2(1, 0), Vector2.zero, new Vector2(0, InterfaceRules063.DockHeight));
             bottom = dock.gameObject; Fill(dock, wood, true);
             // The category row sits between 112 and 164 units up in the 170-unit dock, leaving the
             // space below it for the tool tray.

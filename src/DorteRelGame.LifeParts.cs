@@ -266,7 +266,7 @@ namespace DorteRel.Reborn
         /// Selects the species' life group and the page holding its tool, at nine per page.
         /// Example: index 20 gives page 2; a tool not found (−1) falls to page 0.
         /// </summary>
-        private void RevealSpecies(Species s){lifeGroup=DockCategories.LifeGroup(s);Tool[] values=DockCategories.LifeTools(lifeGroup);lifePage=Math.Max(0,Array.IndexOf(values,WorldState.SpeciesTool(s)))/9;}
+        private void RevealSpecies(Species s){lifeGroup=DockCategories.LifeGroup(s);Tool[] values=DockCategories.LifeTools(lifeGroup);lifePage=Math.Max(0,Array.IndexOf(values,WorldState.SpeciesTool(s)))/DockCategories.PageSize;}
         /// <summary>
         /// Only kiln huts get a model. Bloomery, fired pottery and copper output each add one extra
         /// block inside the same offset kiln container.

@@ -422,7 +422,7 @@ namespace DorteRel.Reborn
             nearbyLamps062.Sort((a, b) => LampDistance062(a).CompareTo(LampDistance062(b)));
             // The geometry buffers are cleared here, and construction sites are appended to the
             // same buffers later, so both share one mesh.
-            VisibleStreetLamps062 = Math.Min(128, nearbyLamps062.Count); lampGeometryData062.v.Clear(); lampGeometryData062.normals.Clear(); lampGeometryData062.colors.Clear(); lampGeometryData062.tri.Clear();
+            VisibleStreetLamps062 = Math.Min(LivingNightRules062.VisibleLampLimit, nearbyLamps062.Count); lampGeometryData062.v.Clear(); lampGeometryData062.normals.Clear(); lampGeometryData062.colors.Clear(); lampGeometryData062.tri.Clear();
             for (int i = 0; i < VisibleStreetLamps062; i++)
             {
                 StreetLamp062 lamp = nearbyLamps062[i];
@@ -480,8 +480,8 @@ namespace DorteRel.Reborn
                 if ((cx - livingVisualCenter062.x) * (cx - livingVisualCenter062.x) + (cz - livingVisualCenter062.z) * (cz - livingVisualCenter062.z) > radius * radius) continue;
                 // Material slots 1 and 2 are read as timber and stone; shorter or missing arrays
                 // count as zero.
-                float timber = project.materials != null && project.materials.Length > 1 ? project.materials[1] : 0f;
-                float stone = project.materials != null && project.materials.Length > 2 ? project.materials[2] : 0f;
+                float timber = project.materials != null && project.materials.Length > (int)MarketGood.Timber ? project.materials[(int)MarketGood.Timber] : 0f;
+                float stone = project.materials != null && project.materials.Length > (int)MarketGood.Stone ? project.materials[(int)MarketGood.Stone] : 0f;
                 if (timber <= 0f && stone <= 0f) continue;
                 Vector2Int size = WorldState.BuildingSize((Tool)project.tool);
                 // Offsetting by (size − 1) / 2 centres the site over a multi-cell footprint; a 3×2

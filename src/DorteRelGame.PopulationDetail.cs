@@ -335,10 +335,10 @@ namespace DorteRel.Reborn {
             if(minX>maxX||minZ>maxZ)return;
             int sectorSize=HomeSectorSize;
             int last=(world.GridSize-1)/sectorSize;
-            int minSector=UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(minX/16f),0,last);
-            int lastSector=UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(maxX/16f),0,last);
-            int minZSector=UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(minZ/16f),0,last);
-            int lastZSector=UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(maxZ/16f),0,last);
+            int minSector=UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(minX/sectorSize),0,last);
+            int lastSector=UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(maxX/sectorSize),0,last);
+            int minZSector=UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(minZ/sectorSize),0,last);
+            int lastZSector=UnityEngine.Mathf.Clamp(UnityEngine.Mathf.FloorToInt(maxZ/sectorSize),0,last);
             for(int zSector=minZSector;zSector<=lastZSector;++zSector)
                 for(int xSector=minSector;xSector<=lastSector;++xSector){
                     List<Hut> sector;

@@ -279,7 +279,7 @@ namespace DorteRel.Reborn
         RegionalBiome BiomeAt(int x,int z)
         {
             // Ground 0 counts as coast. When climate data is ready it decides the biome first.
-            int cell=world.GridId(x,z); Tile tile=world.tiles[cell]; if ((int)tile.ground==0) return RegionalBiome.Coast;
+            int cell=world.GridId(x,z); Tile tile=world.tiles[cell]; if (tile.ground==Ground.Water) return RegionalBiome.Coast;
             if (tile.climateReady061)
             {
                 switch ((ClimateBiome061)tile.biome061)
@@ -314,8 +314,8 @@ namespace DorteRel.Reborn
             // Water returns early with a fixed colour for fresh water. Snow keeps its base colour,
             // and stone does too unless its climate biome index is 10 or 11.
             Color32 baseColor=groundColors[(int)tile.ground];
-            if ((int)tile.ground==0) return tile.climateReady061 && tile.freshWater061 ? C(67,141,143) : baseColor;
-            if (tile.ground==Ground.Snow || (tile.ground==Ground.Stone && (!tile.climateReady061 || (tile.biome061!=10 && tile.biome061!=11)))) return baseColor;
+            if (tile.ground==Ground.Water) return tile.climateReady061 && tile.freshWater061 ? C(67,141,143) : baseColor;
+            if (tile.ground==Ground.Snow || (tile.ground==Ground.Stone && (!tile.climateReady061 || (tile.biome061!=(int)ClimateBiome061.Volcanic && tile.biome061!=(int)ClimateBiome061.Barren)))) return baseColor;
             Color32 regional=baseColor; RegionalBiome biome=BiomeAt(x,z);
             switch (biome) { case RegionalBiome.Rainforest: regional=C(67,124,81); break; case RegionalBiome.Volcanic: regional=C(91,88,83); break; case RegionalBiome.Barren: regional=C(151,145,126); break; case RegionalBiome.Dunes: regional=C(207,180,118); break; case RegionalBiome.Savannah: regional=C(153,157,83); break; case RegionalBiome.Wetland: regional=C(76,119,98); break; case RegionalBiome.BirchGrove: regional=C(123,151,87); break; case RegionalBiome.Taiga: regional=C(77,117,106); break; case RegionalBiome.TemperateWoodland: regional=C(91,137,72); break; case RegionalBiome.Meadow: regional=C(125,157,90); break; case RegionalBiome.Alpine: regional=C(151,160,141); break; }
             // Mixes 72% regional colour into the ground colour. A biome missing from the switch
@@ -326,7 +326,7 @@ namespace DorteRel.Reborn
         {
             // Farms, ash, burns, water and bordered tiles while borders are shown keep a flat
             // colour with no blending.
-            if (tile.farm || tile.ash>0 || tile.burn>0 || (int)tile.ground==0 || (showBorders && world.rules.nations && world.NationAt(world.GridId(x,z))!=null)) return center;
+            if (tile.farm || tile.ash>0 || tile.burn>0 || tile.ground==Ground.Water || (showBorders && world.rules.nations && world.NationAt(world.GridId(x,z))!=null)) return center;
             Color accumulated=Color.black; int matches=0;
             // Averages the tile itself and its neighbours one step along dx, dz and both. Cells
             // off the grid, other elevations and special tiles are skipped, so cliffs keep hard
@@ -336,7 +336,7 @@ namespace DorteRel.Reborn
                 int nx=x+(xPoint==0?0:dx), nz=z+(zPoint==0?0:dz);
                 if (nx<0 || nz<0 || nx>=world.GridSize || nz>=world.GridSize) continue;
                 Tile neighbour=world.tiles[world.GridId(nx,nz)];
-                if (neighbour.farm || neighbour.ash>0 || neighbour.burn>0 || neighbour.elevation!=tile.elevation || (int)neighbour.ground==0) continue;
+                if (neighbour.farm || neighbour.ash>0 || neighbour.burn>0 || neighbour.elevation!=tile.elevation || neighbour.ground==Ground.Water) continue;
                 accumulated += BiomeColor(nx,nz,neighbour); matches++;
             }
             return matches<=0 ? center : (Color32)(accumulated/matches);

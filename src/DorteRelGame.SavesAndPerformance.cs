@@ -71,7 +71,7 @@ namespace DorteRel.Reborn
         /// </summary>
         UniverseData CopyCreationPlan(UniverseData source, bool empty)
         {
-            var copy = new UniverseData { format = 39, name = source.name, stars = source.stars, active = source.planets.Count > 0 ? 0 : -1, probability = CloneCreationValue(source.probability ?? (empty ? null : creationProbability)), emptyRules = empty ? Rules.Empty() : new Rules() };
+            var copy = new UniverseData { format = SaveValidation.CurrentFormat, name = source.name, stars = source.stars, active = source.planets.Count > 0 ? 0 : -1, probability = CloneCreationValue(source.probability ?? (empty ? null : creationProbability)), emptyRules = empty ? Rules.Empty() : new Rules() };
             // Every cloned setup then points at this one probability object, so the plan's planets
             // share it.
             if (copy.probability != null) copy.probability.Ensure();
@@ -90,7 +90,7 @@ namespace DorteRel.Reborn
         /// </summary>
         UniverseData CopyCurrentUniverseSlots()
         {
-            var copy = new UniverseData { format = 39, name = universe?.name ?? "Your universe", stars = universe != null ? universe.stars : world.hasStar ? 1 : 0, active = universe != null ? universe.active : world.hasPlanet ? 0 : -1, orbitalClock = universe?.orbitalClock ?? 0, probability = universe?.probability ?? world.probability, space061 = universe?.space061 ?? new SpaceNetwork061(), emptyRules = universe?.emptyRules ?? world.rules };
+            var copy = new UniverseData { format = SaveValidation.CurrentFormat, name = universe?.name ?? "Your universe", stars = universe != null ? universe.stars : world.hasStar ? 1 : 0, active = universe != null ? universe.active : world.hasPlanet ? 0 : -1, orbitalClock = universe?.orbitalClock ?? 0, probability = universe?.probability ?? world.probability, space061 = universe?.space061 ?? new SpaceNetwork061(), emptyRules = universe?.emptyRules ?? world.rules };
             if (universe != null) for (int i = 0; i < universe.planets.Count; i++) {
                 var old = universe.planets[i]; bool active = i == universe.active;
                 // A legacy world with no stored conditions gets a setup rebuilt from its title,

@@ -47,7 +47,7 @@ namespace DorteRel.Reborn
             // rather than a shared reference to creationSociety. habitable is assigned again after
             // MatchLife, so the scenario's choice stands, and index 11 stays uninhabited. Every
             // planet gets the same fresh population array, even planets in multi-world scenarios.
-            foreach(var slot in u.planets){var p=slot.setup;p.society=JsonUtility.FromJson<SocietySetup>(JsonUtility.ToJson(creationSociety));p.map=terrain[index];p.mapSize=creationMapSize;p.habitable=index!=11;p.requirements.waterMin=5;p.MatchLife();p.habitable=index!=11;p.population=new int[59];
+            foreach(var slot in u.planets){var p=slot.setup;p.society=JsonUtility.FromJson<SocietySetup>(JsonUtility.ToJson(creationSociety));p.map=terrain[index];p.mapSize=creationMapSize;p.habitable=index!=11;p.requirements.waterMin=5;p.MatchLife();p.habitable=index!=11;p.population=new int[(int)Species.Count];
                 if(index==0){p.population[0]=8;p.population[1]=12;p.population[3]=10;p.population[4]=8;p.population[2]=2;}
                 else if(index==1){p.population[1]=25;p.population[2]=5;p.population[5]=24;p.population[10]=4;}
                 else if(index==2){p.population[3]=24;p.population[11]=20;p.population[4]=18;}

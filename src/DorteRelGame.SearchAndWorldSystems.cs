@@ -161,9 +161,9 @@ namespace DorteRel.Reborn {
                 // The slider runs from 0.1 to 64. Each change keeps the other scale as it is and
                 // zeroes the refresh timer so the report updates at once. The number field shows
                 // one decimal place.
-                DorteRelSliderTheme.BindNumber(ThemedSliderAt(r,"Ageing multiplier",260,168,440,.1f,64,world.biologicalPacing.ageScale,v=>{world.SetBiologicalPacing(v,world.biologicalPacing.reproductionScale);worldSystemsRefresh059=0;},false),ThemedNumberField(r,"Ageing value",744,151,122,34),"0.0",1);
+                DorteRelSliderTheme.BindNumber(ThemedSliderAt(r,"Ageing multiplier",260,168,440,BiologicalPacing.Minimum,BiologicalPacing.Maximum,world.biologicalPacing.ageScale,v=>{world.SetBiologicalPacing(v,world.biologicalPacing.reproductionScale);worldSystemsRefresh059=0;},false),ThemedNumberField(r,"Ageing value",744,151,122,34),"0.0",1);
                 TextAt(r,"Reproduction speed",18,ink,28,101,250,30,TextAnchor.MiddleLeft);
-                DorteRelSliderTheme.BindNumber(ThemedSliderAt(r,"Reproduction multiplier",260,114,440,.1f,64,world.biologicalPacing.reproductionScale,v=>{world.SetBiologicalPacing(world.biologicalPacing.ageScale,v);worldSystemsRefresh059=0;},false),ThemedNumberField(r,"Reproduction value",744,97,122,34),"0.0",1);
+                DorteRelSliderTheme.BindNumber(ThemedSliderAt(r,"Reproduction multiplier",260,114,440,BiologicalPacing.Minimum,BiologicalPacing.Maximum,world.biologicalPacing.reproductionScale,v=>{world.SetBiologicalPacing(world.biologicalPacing.ageScale,v);worldSystemsRefresh059=0;},false),ThemedNumberField(r,"Reproduction value",744,97,122,34),"0.0",1);
                 // Reset sets both scales to 1 and rebuilds the panel so the sliders show the new
                 // values.
                 B(r,"Normal biology","Reset to 1×",28,37,150,40,()=>{world.SetBiologicalPacing(1,1);OpenWorldSystems059();},card,16);

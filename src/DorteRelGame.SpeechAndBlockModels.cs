@@ -32,7 +32,7 @@ namespace DorteRel.Reborn {
             if (speaker == null || listener == null || string.IsNullOrWhiteSpace(line)) return;
             // The 156-character limit matches the cap that GenerateLibraryLine puts on cached
             // remarks.
-            line = ConversationRules063.Clean(line, 156);
+            line = ConversationRules063.Clean(line, ConversationRules063.BubbleLimit);
             // The bubble is built on first use and then reused. Its bottom-center pivot lets later
             // height changes grow it upward from its anchor.
             if (speechRoot == null) {
@@ -138,10 +138,10 @@ namespace DorteRel.Reborn {
             // changed during the request, the reply fails validation, the intent is not "none", or
             // the speech exceeds 156 characters. A rejection sets a 60 s back-off instead of the
             // usual 30 s.
-            if(world!=state || !state.IsLiving(person.id) || state.ConversationFacts(person).Key!=facts.Key || !ValidConversationReply063(state,person,facts,body,out reply) || reply.intent!="none" || reply.speech.Length>156) {nextLibraryRequest=Time.unscaledTime+60f;yield break;}
+            if(world!=state || !state.IsLiving(person.id) || state.ConversationFacts(person).Key!=facts.Key || !ValidConversationReply063(state,person,facts,body,out reply) || reply.intent!="none" || reply.speech.Length>ConversationRules063.BubbleLimit) {nextLibraryRequest=Time.unscaledTime+60f;yield break;}
             // The new line is tagged with the era, context key, personality and scene it was
             // generated for. Lookups in TickVoiceLibrary match on context.
-            VillageVoiceLibrary batch=new VillageVoiceLibrary(); batch.entries.Add(new CachedVillageLine{schema=2,era=(int)facts.era,context=facts.Key,personality=facts.personality,scenario=facts.scene.ToString(),line=ConversationRules063.Clean(reply.speech,156)});
+            VillageVoiceLibrary batch=new VillageVoiceLibrary(); batch.entries.Add(new CachedVillageLine{schema=2,era=(int)facts.era,context=facts.Key,personality=facts.personality,scenario=facts.scene.ToString(),line=ConversationRules063.Clean(reply.speech,ConversationRules063.BubbleLimit)});
             // Entries are removed from the front of the list, re-serializing after each removal,
             // until the JSON fits VoiceFileLimit063 bytes. The file is written to a .tmp path and
             // then swapped in with Replace or Move, so the previous file is replaced as a whole.

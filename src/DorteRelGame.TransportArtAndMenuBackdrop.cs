@@ -67,7 +67,7 @@ namespace DorteRel.Reborn {
     /// Keys stay distinct while generation is below 4 and variant below 20; kind 7, generation 0,
     /// variant 3 gives (28+0)*20+3 = 563.
     /// </summary>
-    static int ModelKey062(int kind,int generation,int variant) => (kind*4+generation)*20+variant;
+    static int ModelKey062(int kind,int generation,int variant) => (kind*VehicleCatalog062.GenerationCount+generation)*VehicleCatalog062.VariantsPerGeneration+variant;
     /// <summary>
     /// Creates the shared instanced material on first use and throws if the shader cannot be found.
     /// </summary>

@@ -87,7 +87,7 @@ namespace DorteRel.Reborn {
                             stopwatch.Restart();
                             // Steps the builder until it ends, reaches a phase boundary or uses 6
                             // ms; active turns false only when the enumerator is exhausted.
-                            try { while ((active = enumerator.MoveNext()) && !build.PhaseBoundary && stopwatch.Elapsed.TotalMilliseconds < 6d) { } }
+                            try { while ((active = enumerator.MoveNext()) && !build.PhaseBoundary && stopwatch.Elapsed.TotalMilliseconds < GenerationFrameBudgetMilliseconds) { } }
                             catch (Exception e) { failure = e; }
                             // Maps overall progress into 0.02 to 0.96. Example: 2 slots, index 1,
                             // Fraction 0.5 gives 0.02 + 0.94 × 1.5 / 2 = 0.725.

@@ -49,7 +49,7 @@ namespace DorteRel.Reborn
                     int cell = w.GridCell(sx, sz); var t = w.tiles[cell];
                     if (t == null || (groundWalk && t.ground == Ground.Water && !t.transportBridge)) return true;
                     float tileY = w.Height(cell);
-                    if (groundWalk ? tileY > Height(x, z) + .43f + .001f : tileY > y - .25f) return true;
+                    if (groundWalk ? tileY > Height(x, z) + RoamMotion061.MaximumStep + .001f : tileY > y - .25f) return true;
                     var b = w.BuildingAt(cell);
                     // Standing buildings block anything below a clearance of max(2.4, .9 + level *
                     // .7), so level 1 gives 2.4 and level 3 gives 3.0. Buildings with zero hp, or

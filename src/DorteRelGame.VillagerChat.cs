@@ -26,7 +26,7 @@ namespace DorteRel.Reborn {
    foreach(UnityEngine.Transform child in conversationHistory063){child.gameObject.SetActive(false); UnityEngine.Object.Destroy(child.gameObject);}
    float y=12f; var history=conversationPerson.dialogue;
    if(history==null||history.Count==0){ConversationFacts063 facts=conversationWorld.ConversationFacts(conversationPerson); AddConversationCard063(conversationPerson.name,PrimeConversationMemory063(conversationWorld,conversationPerson).Reply(facts,"How is your day?"),false,false,ref y);}
-   else for(int i=UnityEngine.Mathf.Max(0,history.Count-12);i<history.Count;i++){VillageMessage m=history[i]; if(m==null)continue; AddConversationCard063(m.role=="user"?"You":m.role=="system"?"Simulation":conversationPerson.name,m.content,m.role=="user",m.role=="system",ref y);}
+   else for(int i=UnityEngine.Mathf.Max(0,history.Count-ConversationRules063.MaxHistory);i<history.Count;i++){VillageMessage m=history[i]; if(m==null)continue; AddConversationCard063(m.role=="user"?"You":m.role=="system"?"Simulation":conversationPerson.name,m.content,m.role=="user",m.role=="system",ref y);}
    // Content height is at least the viewport height, so short histories still fill the scroll
    // area.
    conversationHistory063.sizeDelta=new UnityEngine.Vector2(conversationHistoryWidth063,UnityEngine.Mathf.Max(conversationScroll.viewport.rect.height,y+2f));
@@ -43,8 +43,8 @@ namespace DorteRel.Reborn {
   void AppendConversation063(Person person,string message,string reply) {
    if(person.dialogue==null)person.dialogue=new List<VillageMessage>();
    person.dialogue.Add(new VillageMessage("user",ConversationRules063.Clean(message,400)));
-   person.dialogue.Add(new VillageMessage("assistant",ConversationRules063.Clean(reply,280)));
-   while(person.dialogue.Count>12)person.dialogue.RemoveAt(0);
+   person.dialogue.Add(new VillageMessage("assistant",ConversationRules063.Clean(reply,ConversationRules063.ReplyLimit)));
+   while(person.dialogue.Count>ConversationRules063.MaxHistory)person.dialogue.RemoveAt(0);
    // The input is cleared only if it still holds the sent text, so anything typed while waiting
    // for a reply is kept.
    if(conversationInput!=null&&conversationInput.text.Trim()==message)conversationInput.text="";
@@ -90,7 +90,7 @@ namespace DorteRel.Reborn {
    if(world.ConversationFacts(conversationPerson).Key!=context){conversationStatus.text="Their situation changed. Ask for a new plan.";return;}
    bool ok=world.TryRequestHumanGoal(conversationPerson,accepted.intent,accepted.targetPersonId,out string result);
    conversationPerson.dialogue.Add(new VillageMessage("system",(ok?"Plan accepted: ":"Plan unavailable: ")+result));
-   while(conversationPerson.dialogue.Count>12)conversationPerson.dialogue.RemoveAt(0);
+   while(conversationPerson.dialogue.Count>ConversationRules063.MaxHistory)conversationPerson.dialogue.RemoveAt(0);
    conversationStatus.text=result;RefreshConversation();
   }
   /// <summary>
@@ -108,7 +108,7 @@ namespace DorteRel.Reborn {
   /// </summary>
   public static bool ValidConversationReply063(WorldState state,Person person,ConversationFacts063 facts,string raw,out StructuredVillageReply059 reply) {
    reply=null;if(state==null||person==null||facts==null||!state.IsLiving(person.id)||state.ConversationFacts(person).Key!=facts.Key)return false;
-   if(!VillageReplyProtocol059.TryParse(raw,out var parsed,out _)||!ConversationRules063.SafeModelSpeech(facts,parsed.speech,280))return false;
+   if(!VillageReplyProtocol059.TryParse(raw,out var parsed,out _)||!ConversationRules063.SafeModelSpeech(facts,parsed.speech,ConversationRules063.ReplyLimit))return false;
    // A named target must be another living human within 12 units, since the test compares squared
    // distance with 144. For example, dx=9 and dz=8 give 81+64=145, which is rejected.
    if(parsed.targetPersonId>=0){Person target=state.FindLivingPerson(parsed.targetPersonId);if(target==null||target==person||target.species!=Species.Human)return false;float dx=target.x-person.x,dz=target.z-person.z;if(dx*dx+dz*dz>144f)return false;}
@@ -142,7 +142,7 @@ namespace DorteRel.Reborn {
    // Only a failed transport marks the model not ready, so later sends skip straight to offline
    // replies. A reply that arrives but fails validation leaves it ready.
    if(!ValidConversationReply063(state,person,current,content,out StructuredVillageReply059 modelReply)){if(failed)localAIReady=false;ReplyOffline063(message,failed?"Local model unavailable; offline reply ready.":"Offline reply ready.");yield break;}
-   string outcome=ConversationRules063.Clean(modelReply.speech,280);
+   string outcome=ConversationRules063.Clean(modelReply.speech,ConversationRules063.ReplyLimit);
    // A line this person used recently is replaced by an offline reply rather than repeated.
    if(PrimeConversationMemory063(state,person).RecentlyUsed(person.id,outcome)){ReplyOffline063(message);yield break;}
    ConversationMemoryFor063(state).NoteQuestion(person.id,message);

@@ -304,7 +304,7 @@ namespace DorteRel.Reborn
             // whichever of the two fixed colours contrasts more with that background, keeping the
             // original alpha.
             if (hasBackground && InterfaceRules063.Contrast(RGB(baseColor), RGB(background)) < 4.5)
-                color = LivingInterfaceTheme062.FromRGB063(InterfaceRules063.Contrast(0x20312Au, RGB(background)) >= InterfaceRules063.Contrast(0xFFF7E6u, RGB(background)) ? 0x20312Au : 0xFFF7E6u, baseColor.a);
+                color = LivingInterfaceTheme062.FromRGB063(InterfaceRules063.Contrast(InterfaceRules063.Ink, RGB(background)) >= InterfaceRules063.Contrast(0xFFF7E6u, RGB(background)) ? InterfaceRules063.Ink : 0xFFF7E6u, baseColor.a);
             if (HighContrast)
             {
                 // High contrast overrides everything before it: pure white or 0.04 grey. With a

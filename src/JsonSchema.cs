@@ -14,7 +14,7 @@ namespace DorteRel.Reborn
     {
         public string name;
         public int stars;
-        public int format = 39;
+        public int format = SaveValidation.CurrentFormat;
         public int active;
         public float orbitalClock;
         public SpaceNetwork061 space061;

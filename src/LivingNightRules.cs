@@ -132,13 +132,13 @@ namespace DorteRel.Reborn
         {
             // Disabled, or a detail of 0 or below, gives 0; detail 1 gives 4; anything higher
             // gives 8.
-            return enabled && detail > 0 ? (detail == 1 ? 4 : 8) : 0;
+            return enabled && detail > 0 ? (detail == 1 ? 4 : NearbyLightLimit) : 0;
         }
 
         /// <summary>
         /// Smoke and clouds keep a small floor, 24 and 20, even at the lowest detail.
         /// </summary>
-        public static int SmokeBudget(int detail) { return detail > 0 ? (detail == 1 ? 72 : 128) : 24; }
+        public static int SmokeBudget(int detail) { return detail > 0 ? (detail == 1 ? 72 : SmokePuffLimit) : 24; }
 
         public static int CloudBudget(int detail) { return detail > 0 ? (detail == 1 ? 36 : CloudPuffLimit) : 20; }
 

@@ -22,7 +22,7 @@ namespace DorteRel.Reborn
         /// store as origin and destination, what stations store as planet and ownerPlanet, and what
         /// surveys store as origin and target.
         /// </summary>
-        public int format = 39; public int stars = 1; public string name = "New universe"; public ProbabilitySettings probability; public List<PlanetSlot> planets = new List<PlanetSlot>(); public Rules emptyRules = new Rules(); public int active; public float orbitalClock;
+        public int format = SaveValidation.CurrentFormat; public int stars = 1; public string name = "New universe"; public ProbabilitySettings probability; public List<PlanetSlot> planets = new List<PlanetSlot>(); public Rules emptyRules = new Rules(); public int active; public float orbitalClock;
         /// <summary>
         /// Shared interplanetary ledger holding missions, stations, surveys, the space clock, the
         /// next mission id and unclaimed refunds. UpgradeSpace061 recreates it when a loaded
@@ -232,7 +232,7 @@ namespace DorteRel.Reborn
                 freight = 2 + UnityEngine.Mathf.Ceil(quantity * .15f);
                 if (!ExperienceRules061.Finite(price + freight) || receiver.marketBalance < price + freight) { reason = "The receiving facility cannot reserve the purchase and freight payment."; return false; }
             }
-            var required = new float[30];
+            var required = new float[FunctionalEconomyRules059.GoodsCount];
             // Payload and launch materials are taken from the origin site in one combined request,
             // so both must be in stock together.
             for (int i = 0; i < required.Length; i++) required[i] = payload[i] + launch[i];
@@ -572,9 +572,9 @@ namespace DorteRel.Reborn
                 // Only one station may orbit a planet, so a station built meanwhile by another
                 // mission sends this kit home.
                 if (Station061(m.destination) != null) { BeginSpaceReturn061(m, "Another station already occupies this orbit; cargo returning"); return; }
-                if (m.cargo[15] < 8 || m.cargo[18] < 6 || m.cargo[28] < 3 || m.cargo[16] < 8) { BeginSpaceReturn061(m, "The station kit is incomplete; remaining materials returning"); return; }
+                if (m.cargo[(int)MarketGood.Steel] < 8 || m.cargo[(int)MarketGood.Components] < 6 || m.cargo[(int)MarketGood.Electronics] < 3 || m.cargo[(int)MarketGood.Biofuel] < 8) { BeginSpaceReturn061(m, "The station kit is incomplete; remaining materials returning"); return; }
                 // The whole cargo[16] amount becomes the new station's starting fuel.
-                space061.stations.Add(new OrbitalStation061 { planet = m.destination, ownerPlanet = m.origin, ownerVillage = home?.village ?? -1, name = target.title + " orbital station", fuel = m.cargo[16] });
+                space061.stations.Add(new OrbitalStation061 { planet = m.destination, ownerPlanet = m.origin, ownerVillage = home?.village ?? -1, name = target.title + " orbital station", fuel = m.cargo[(int)MarketGood.Biofuel] });
                 // Clearing the cargo consumes the whole kit, including any amount above the
                 // required minimums.
                 Array.Clear(m.cargo, 0, m.cargo.Length);
@@ -585,9 +585,9 @@ namespace DorteRel.Reborn
                 if (site == null) { BeginSpaceReturn061(m, "Station missing; supplies returning"); return; }
                 // Fuel delivery is all or nothing, and a delivery that would pass the 10000 cap
                 // returns home unchanged.
-                if (site.fuel + m.cargo[16] > 10000) { BeginSpaceReturn061(m, "Station storage is full; fuel returning"); return; }
-                site.fuel += m.cargo[16];
-                m.cargo[16] = 0;
+                if (site.fuel + m.cargo[(int)MarketGood.Biofuel] > 10000) { BeginSpaceReturn061(m, "Station storage is full; fuel returning"); return; }
+                site.fuel += m.cargo[(int)MarketGood.Biofuel];
+                m.cargo[(int)MarketGood.Biofuel] = 0;
             }
             else if (m.kind == SpaceMissionKind061.Colony)
             {
@@ -596,7 +596,7 @@ namespace DorteRel.Reborn
                 if (!m.landed)
                 {
                     if (!target.PlanetSupportsLife(null) || Station061(m.destination)?.Operational != true || m.crew.Exists(p => !target.PlanetSupportsLife(p.originNeeds))) { BeginSpaceReturn061(m, "Landing conditions changed; colonists are returning safely"); return; }
-                    if (m.crew.Count != 2 || m.cargo[1] < 8 || m.cargo[2] < 6 || m.cargo[24] < 1 || m.cargo[18] < 1 || target.life.Count + m.crew.Count > target.LifeLimit) { BeginSpaceReturn061(m, "The colony kit or population capacity is unavailable; expedition returning"); return; }
+                    if (m.crew.Count != 2 || m.cargo[(int)MarketGood.Timber] < 8 || m.cargo[(int)MarketGood.Stone] < 6 || m.cargo[(int)MarketGood.Tools] < 1 || m.cargo[(int)MarketGood.Components] < 1 || target.life.Count + m.crew.Count > target.LifeLimit) { BeginSpaceReturn061(m, "The colony kit or population capacity is unavailable; expedition returning"); return; }
                     // Seeding from the mission id and the world seed gives each mission a
                     // repeatable, distinct search start.
                     int site = ColonyCell061(target, m.id * 31 + target.seed); var landing = site < 0 ? null : target.Build(site, false, Tool.Hut);
@@ -605,7 +605,7 @@ namespace DorteRel.Reborn
                     m.receiver = landing.id; m.landingCell = site;
                     // The kit is consumed, and up to 12 of cargo[0] goes directly into the landing
                     // hut's food. With 20 carried, 12 is added and 8 stays for unloading.
-                    m.cargo[1] -= 8; m.cargo[2] -= 6; m.cargo[24]--; m.cargo[18]--; float food = UnityEngine.Mathf.Min(12, m.cargo[0]); landing.food += food; m.cargo[0] -= food;
+                    m.cargo[(int)MarketGood.Timber] -= 8; m.cargo[(int)MarketGood.Stone] -= 6; m.cargo[(int)MarketGood.Tools]--; m.cargo[(int)MarketGood.Components]--; float food = UnityEngine.Mathf.Min(12, m.cargo[(int)MarketGood.Food]); landing.food += food; m.cargo[(int)MarketGood.Food] -= food;
                     LandCrew061(m, target, landing, true);
                     m.landed = true;
                     target.EarnMilestone061(8, true, "A new home among the stars", "An expedition founded a settlement using transported people and materials.");

@@ -253,12 +253,12 @@ namespace DorteRel.Reborn
             if (id < 0 || id >= Traits.Length) return "";
             switch (id)
             {
-                case 18: return "Never dies of old age";
-                case 19: return "Survives ordinary lethal damage";
-                case 20: return "Immune to fire damage";
-                case 73: return "Never hungry";
-                case 74: return "Never thirsty";
-                case 75: return "Never tired";
+                case ImmortalTrait: return "Never dies of old age";
+                case InvulnerableTrait: return "Survives ordinary lethal damage";
+                case FireproofTrait: return "Immune to fire damage";
+                case EverfedTrait: return "Never hungry";
+                case WaterlessTrait: return "Never thirsty";
+                case SleeplessTrait: return "Never tired";
             }
             LifeTrait t = Traits[id];
             return (t.modifier >= 0 ? "+" : "−") + Mathf.RoundToInt(Mathf.Abs(t.modifier) * 100) + "% " + t.stat.ToLowerInvariant();
