@@ -19,7 +19,7 @@ namespace DorteRel.Reborn
 {
 public partial class DorteRelGame
 {
-    #region Phase 6.3 inspector presentation
+    #region Inspector presentation
     /// <summary>
     /// Adds a one-line status card: a small caption, an icon and a value line that is recomputed on
     /// each live update. The hint shows the full text when it is given and the value text

@@ -85,7 +85,7 @@ void WriteUniverseSave(){WriteUniverseSaveSafely();}
 /// </summary>
 bool ReadUniverseSave(string json){if(!SaveStorage.HasRootField(json,"planets"))return false;InstallLoadedUniverse(SaveValidation.ReadUniverse(json,WorldMemoryBudget()));return true;}
 #endregion
-#region DorteRelVehicleCatalogue062E — detailed versioned vehicle studio
+#region Detailed versioned vehicle studio
 /// <summary>
 /// Every control rebuilds the page. Family wraps at the number of VehicleNames, generation at 4 and
 /// variant at 20. Previous model adds 19 modulo 20, so variant 0 becomes 19 and never goes
