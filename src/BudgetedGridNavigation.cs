@@ -108,62 +108,62 @@ namespace DorteRel.Reborn
                 else if (entry.cells == null && entry.revision == revision && now < entry.until) return new List<int>();
                 RemoveCache(key);
             }
-            Search s2 = null;
+            Search search = null;
             // An existing search is resumed by endpoints alone; a revision change is handled when
             // the search finishes.
-            foreach (Search s in searches) if (s.running && s.start == start && s.goal == goal) { s2 = s; break; }
-            if (s2 == null)
+            foreach (Search s in searches) if (s.running && s.start == start && s.goal == goal) { search = s; break; }
+            if (search == null)
             {
-                foreach (Search s in searches) if (!s.running) { s2 = s; break; }
-                if (s2 == null && searches.Count < PendingCapacity) { s2 = new Search(); searches.Add(s2); }
+                foreach (Search s in searches) if (!s.running) { search = s; break; }
+                if (search == null && searches.Count < PendingCapacity) { search = new Search(); searches.Add(search); }
                 // When all four slots are busy, nothing is started and the caller must ask again
                 // later.
-                if (s2 == null) { LastStatus = NavigationStatus.Deferred; return new List<int>(); }
-                Begin(s2, start, goal, revision); s2.startedAt = now; s2.restarts = 0;
+                if (search == null) { LastStatus = NavigationStatus.Deferred; return new List<int>(); }
+                Begin(search, start, goal, revision); search.startedAt = now; search.restarts = 0;
             }
-            s2.lastRequestedAt = now;
+            search.lastRequestedAt = now;
             // startedAt is not reset on revision restarts, so the 20-second limit covers the whole
             // request.
-            if (now - s2.startedAt > MaximumSearchLifetime) { s2.running = false; LastStatus = NavigationStatus.SearchLimit; return new List<int>(); }
+            if (now - search.startedAt > MaximumSearchLifetime) { search.running = false; LastStatus = NavigationStatus.SearchLimit; return new List<int>(); }
             // The budget is clamped to [1, 4096].
             budget = Math.Max(1, Math.Min(MaximumSlice, budget));
             int spent = 0;
             // Every pop counts against the budget, including stale entries that are skipped.
-            while (s2.heap.Count > 0 && spent++ < budget)
+            while (search.heap.Count > 0 && spent++ < budget)
             {
-                HeapItem item = Pop(s2.heap);
+                HeapItem item = Pop(search.heap);
                 // Stale heap entries stay in the heap and are skipped here: their cell is closed,
                 // or it has since been reached more cheaply.
-                Node n; if (!s2.nodes.TryGetValue(item.cell, out n) || n.closed || n.cost != item.cost) continue;
+                Node n; if (!search.nodes.TryGetValue(item.cell, out n) || n.closed || n.cost != item.cost) continue;
                 // A cell may have become blocked after it was pushed. The start is exempt because
                 // CanStart already accepted it.
                 if (item.cell != start && !grid.CanEnter(item.cell)) continue;
                 LastExpansions++;
                 if (item.cell == goal)
                 {
-                    List<int> path = Reconstruct(s2);
+                    List<int> path = Reconstruct(search);
                     // The grid may have changed between slices, so the path is checked again
                     // before it is cached or returned.
-                    if (!ValidPath(start, path)) { RestartAfterRevision(s2, start, goal, revision); return new List<int>(); }
-                    s2.running = false; LastStatus = NavigationStatus.Found; StoreCache(key, path.ToArray(), revision, now + IdleSearchLifetime); return path;
+                    if (!ValidPath(start, path)) { RestartAfterRevision(search, start, goal, revision); return new List<int>(); }
+                    search.running = false; LastStatus = NavigationStatus.Found; StoreCache(key, path.ToArray(), revision, now + IdleSearchLifetime); return path;
                 }
                 // With side 256, cell 513 gives x = 1 and z = 2, and its four neighbours are
                 // pushed only when they lie inside the grid.
-                n.closed = true; s2.nodes[item.cell] = n; int x = item.cell % side, z = item.cell / side;
-                if (x > 0) Visit(s2, item.cell, item.cell - 1, n.cost + 1);
-                if (x + 1 < side) Visit(s2, item.cell, item.cell + 1, n.cost + 1);
-                if (z > 0) Visit(s2, item.cell, item.cell - side, n.cost + 1);
-                if (z + 1 < side) Visit(s2, item.cell, item.cell + side, n.cost + 1);
-                if (s2.nodes.Count >= MaximumNodes) { s2.running = false; LastStatus = NavigationStatus.SearchLimit; return new List<int>(); }
+                n.closed = true; search.nodes[item.cell] = n; int x = item.cell % side, z = item.cell / side;
+                if (x > 0) Visit(search, item.cell, item.cell - 1, n.cost + 1);
+                if (x + 1 < side) Visit(search, item.cell, item.cell + 1, n.cost + 1);
+                if (z > 0) Visit(search, item.cell, item.cell - side, n.cost + 1);
+                if (z + 1 < side) Visit(search, item.cell, item.cell + side, n.cost + 1);
+                if (search.nodes.Count >= MaximumNodes) { search.running = false; LastStatus = NavigationStatus.SearchLimit; return new List<int>(); }
             }
             // A non-empty heap means the budget ran out, so the search stays running for the next
             // call.
-            if (s2.heap.Count > 0) { LastStatus = NavigationStatus.Deferred; return new List<int>(); }
+            if (search.heap.Count > 0) { LastStatus = NavigationStatus.Deferred; return new List<int>(); }
             // An exhausted heap under an older revision may be out of date, so the search
             // restarts. Under the same revision the failure is cached, and LastStatus stays
             // Unreachable.
-            if (s2.revision != revision) { RestartAfterRevision(s2, start, goal, revision); return new List<int>(); }
-            s2.running = false; StoreCache(key, null, revision, now + IdleSearchLifetime); return new List<int>();
+            if (search.revision != revision) { RestartAfterRevision(search, start, goal, revision); return new List<int>(); }
+            search.running = false; StoreCache(key, null, revision, now + IdleSearchLifetime); return new List<int>();
         }
         void RestartAfterRevision(Search search, int start, int goal, int revision)
         {

@@ -329,15 +329,15 @@ namespace DorteRel.Reborn
             ArchitectureMesh062(building.transform,"Batched architectural details",trim);
             var wearMesh=new SurfaceMesh();
             // The cracks are drawn in a plane 0.035 in front of the minimum-z face.
-            var wearY=bounds.min.z-0.035f;
+            var wearZ=bounds.min.z-0.035f;
             for(var crack=0;crack<3;crack++){
                 // Places three cracks at -0.5, 0 and +0.5 times 72% of the width; a width of 1
                 // gives x offsets -0.36, 0 and 0.36.
                 var bx=bounds.center.x+(crack/2f-0.5f)*width*0.72f;
-                ArchitectureBeam062(wearMesh,new Vector3(bx,top*0.52f,wearY),
-                    new Vector3(bx+0.035f,top*0.36f,wearY),0.013f,C(67,67,61));
-                ArchitectureBeam062(wearMesh,new Vector3(bx+0.035f,top*0.36f,wearY),
-                    new Vector3(bx+0.01f,top*0.24f,wearY),0.012f,C(67,67,61));
+                ArchitectureBeam062(wearMesh,new Vector3(bx,top*0.52f,wearZ),
+                    new Vector3(bx+0.035f,top*0.36f,wearZ),0.013f,C(67,67,61));
+                ArchitectureBeam062(wearMesh,new Vector3(bx+0.035f,top*0.36f,wearZ),
+                    new Vector3(bx+0.01f,top*0.24f,wearZ),0.012f,C(67,67,61));
             }
             // The wear mesh is always built but casts no shadow. This method sets its visibility
             // once, from hp below 65.

@@ -140,21 +140,21 @@ case Species.Bear:case Species.Dinosaur:case Species.Lion:case Species.Tiger:cas
             // Off the surface, only channel 8 plays, with "origin" on the menu and "cosmos"
             // elsewhere. Switching between those two, or having no score yet, skips the hold.
             if(!active){bool menu=menuRoot.activeSelf;SelectScore(menu?"origin":"cosmos",immediate||scoreName==""||(scoreName=="origin"&&!menu)||(scoreName=="cosmos"&&menu));ambientTargets[8]=menu?.06f:.22f;return;}
-            int forest=0,grass=0,snow=0,burning=0,samples=0,fx=Mathf.RoundToInt(focus.x),fz=Mathf.RoundToInt(focus.z),tight=zoom>30?3:1;
+            int forest=0,grass=0,snow=0,burning=0,samples=0,fx=Mathf.RoundToInt(focus.x),fz=Mathf.RoundToInt(focus.z),spacing=zoom>30?3:1;
             // Samples a 7 by 7 grid around the focus, spaced 3 tiles apart above zoom 30. Off-grid
             // and null tiles are skipped, so denom counts only real samples.
-            for(int dz=-3;dz<=3;dz++)for(int dx=-3;dx<=3;dx++){int x=fx+dx*tight,z=fz+dz*tight;if(x<0||z<0||x>=world.GridSize||z>=world.GridSize)continue;Tile tile=world.tiles[world.GridId(x,z)];if(tile==null)continue;samples++;if(tile.ground==Ground.Forest)forest++;if(tile.ground==Ground.Grass)grass++;if(tile.ground==Ground.Snow)snow++;if(tile.burn>0)burning++;}
+            for(int dz=-3;dz<=3;dz++)for(int dx=-3;dx<=3;dx++){int x=fx+dx*spacing,z=fz+dz*spacing;if(x<0||z<0||x>=world.GridSize||z>=world.GridSize)continue;Tile tile=world.tiles[world.GridId(x,z)];if(tile==null)continue;samples++;if(tile.ground==Ground.Forest)forest++;if(tile.ground==Ground.Grass)grass++;if(tile.ground==Ground.Snow)snow++;if(tile.burn>0)burning++;}
             // Levels scale with the share of each ground type: 20 forest tiles out of 49 gives
             // about 0.2. Night is DayPhase above 0.78 or below 0.22. Fire adds 0.14 per burning
             // tile, reaching the 0.42 cap at three.
             float denom=1f/Mathf.Max(1,samples);bool night=world.DayPhase>.78f||world.DayPhase<.22f;ambientTargets[0]=.18f;ambientTargets[1]=forest*denom*.5f;ambientTargets[2]=grass*denom*.48f;ambientTargets[3]=world.weather==WeatherKind.Rain?.44f*Mathf.Lerp(.2f,1f,world.LocalPrecipitation061(world.GridCell(focus.x,focus.z))):0;ambientTargets[4]=world.weather==WeatherKind.Snow?.28f:snow*denom*.15f;ambientTargets[5]=night?.17f:0;ambientTargets[7]=Mathf.Min(.42f,burning*.14f);ambientTargets[6]=0;
             int settlers=0,era=0,candidates=visibleLifeCandidates.Count;
-            Person loudest=null,worker=null,visibleStepper=null,speechPerson=null;float loudV=0,workV=0,visibleSpeed=0;int actorBudget=Mathf.Min(SoundActorBudget,candidates);
+            Person loudest=null,worker=null,visibleStepper=null,speechPerson=null;float loudV=0,workV=0,stepGain=0;int actorBudget=Mathf.Min(SoundActorBudget,candidates);
             // Checks a round-robin window of up to SoundActorBudget people, starting at
             // actorCursor and wrapping. Dead or nearly inaudible people are skipped. It keeps the
             // loudest person, the loudest moving person, and the loudest person working who has a
             // known action sound.
-            for(int step=0;step<actorBudget;step++){Person p=visibleLifeCandidates[(actorCursor+step)%candidates];if(p.hp<=0)continue;float d=LocalGain(p.x,p.z);if(d<=.025f)continue;if(p.species==Species.Human){settlers++;era=Mathf.Max(era,p.themeEra);speechPerson=p;}if(d>loudV){loudV=d;loudest=p;}if(p.route!=null&&p.route.Count>0&&d>visibleSpeed){visibleSpeed=d;visibleStepper=p;}string sound=ActionSound(p.action); if((!string.IsNullOrEmpty(p.workAction)||(p.wait>0&&p.target<0))&&sound!=null&&d>workV){worker=p;workV=d;}}
+            for(int step=0;step<actorBudget;step++){Person p=visibleLifeCandidates[(actorCursor+step)%candidates];if(p.hp<=0)continue;float d=LocalGain(p.x,p.z);if(d<=.025f)continue;if(p.species==Species.Human){settlers++;era=Mathf.Max(era,p.themeEra);speechPerson=p;}if(d>loudV){loudV=d;loudest=p;}if(p.route!=null&&p.route.Count>0&&d>stepGain){stepGain=d;visibleStepper=p;}string sound=ActionSound(p.action); if((!string.IsNullOrEmpty(p.workAction)||(p.wait>0&&p.target<0))&&sound!=null&&d>workV){worker=p;workV=d;}}
             // Moving the cursor on means successive polls cover the whole list a slice at a time.
             if(candidates>0)actorCursor=(actorCursor+SoundActorBudget)%candidates;
             // Each audible human adds 0.035, up to 0.24, so seven humans reach the cap.
@@ -173,7 +173,7 @@ case Species.Bear:case Species.Dinosaur:case Species.Lion:case Species.Tiger:cas
             if(loudest!=null&&loudest.species!=Species.Human&&now>=nextCreatureCue){nextCreatureCue=now+3+(float)audioRandom.NextDouble()*5f;LifeDesign body=world.Design(loudest);PlaySpatialEffect061(SpeciesSound(loudest.species),loudest.x,loudest.z,loudV*.33f,body==null?1:Mathf.Clamp(1/body.size,.7f,1.35f),1);}
             if(worker!=null&&now>=nextWorkCue){nextWorkCue=now+1.15f;PlaySpatialEffect061(ActionSound(worker.action),worker.x,worker.z,workV*.56f,1,.3f);}
             // Footsteps play only when zoomed in below 17, at most every 0.55 s.
-            if(visibleStepper!=null&&zoom<17&&now>=nextStepCue){nextStepCue=now+.55f;PlaySpatialEffect061("step",visibleStepper.x,visibleStepper.z,visibleSpeed*.18f,1,.25f);}
+            if(visibleStepper!=null&&zoom<17&&now>=nextStepCue){nextStepCue=now+.55f;PlaySpatialEffect061("step",visibleStepper.x,visibleStepper.z,stepGain*.18f,1,.25f);}
         }
         /// <summary>
         /// Tests run in order and the first match wins. A null result means no work sound, and it
@@ -185,7 +185,7 @@ case Species.Bear:case Species.Dinosaur:case Species.Lion:case Species.Tiger:cas
         /// Ignores events unless the live surface is showing with no pause, settings panel or menu,
         /// and drops sounds at gain 0.04 or below.
         /// </summary>
-        void WorldSoundEvent(string key,float x,float z){if(!audioSurface||paused||audioSettings!=null||menuRoot==null||menuRoot.activeSelf)return;float distance=LocalGain(x,z);if(distance>.04f)PlaySpatialEffect061(key,x,z,distance*.66f,1,.35f);}
+        void WorldSoundEvent(string key,float x,float z){if(!audioSurface||paused||audioSettings!=null||menuRoot==null||menuRoot.activeSelf)return;float gain=LocalGain(x,z);if(gain>.04f)PlaySpatialEffect061(key,x,z,gain*.66f,1,.35f);}
         /// <summary>
         /// Unsubscribing here stops the world's event from calling into this destroyed component.
         /// </summary>

@@ -334,23 +334,23 @@ public partial class DorteRelGame : MonoBehaviour
         var source=SceneryMesh(name);
         // Geometry arrays are cached per source mesh, because reading Mesh.vertices and the other
         // array properties returns fresh copies each time.
-        if(!sceneryGeometry.TryGetValue(source,out var vertices))
+        if(!sceneryGeometry.TryGetValue(source,out var geometry))
         {
-            vertices=new SceneryGeometry{vertices=source.vertices,normals=source.normals,colors=source.colors32,triangles=source.triangles};
-            sceneryGeometry[source]=vertices;
+            geometry=new SceneryGeometry{vertices=source.vertices,normals=source.normals,colors=source.colors32,triangles=source.triangles};
+            sceneryGeometry[source]=geometry;
         }
         // New triangle indices must be shifted by the vertex count already in target, or they
         // would point at earlier parts' vertices.
         int offset=target.v.Count;
-        for(int i=0;i<vertices.vertices.Length;i++)
+        for(int i=0;i<geometry.vertices.Length;i++)
         {
-            target.v.Add(pos+Vector3.Scale(vertices.vertices[i],size));
-            var normal=vertices.normals.Length>i?vertices.normals[i]:Vector3.up;
+            target.v.Add(pos+Vector3.Scale(geometry.vertices[i],size));
+            var normal=geometry.normals.Length>i?geometry.normals[i]:Vector3.up;
             // Normals are divided by the scale on each axis, with a floor of .001 so a zero size
             // cannot divide by zero, then renormalised. This keeps lighting correct under
             // non-uniform scaling.
             target.normals.Add(new Vector3(normal.x/Mathf.Max(.001f,size.x),normal.y/Mathf.Max(.001f,size.y),normal.z/Mathf.Max(.001f,size.z)).normalized);
-            var c=asset&&vertices.colors.Length>i?vertices.colors[i]:color;
+            var c=asset&&geometry.colors.Length>i?geometry.colors[i]:color;
             if(asset)
             {
                 // greenLead measures how far green exceeds red and blue. For c=(60,120,50):
@@ -361,12 +361,12 @@ public partial class DorteRelGame : MonoBehaviour
                 // height. With greenLead 1, a vertex at y=0 gets alpha 60 and one at y=.5 or above
                 // gets 120. Other asset parts get alpha 0, and non-asset parts keep the passed
                 // colour's alpha.
-                byte canopyMask=canopy?(byte)Mathf.RoundToInt(greenLead*Mathf.Clamp01(vertices.vertices[i].y+.5f)*120f):(byte)0;
+                byte canopyMask=canopy?(byte)Mathf.RoundToInt(greenLead*Mathf.Clamp01(geometry.vertices[i].y+.5f)*120f):(byte)0;
                 c.a=canopyMask;
             }
             target.colors.Add(c);
         }
-        foreach(int triangle in vertices.triangles)target.tri.Add(offset+triangle);
+        foreach(int triangle in geometry.triangles)target.tri.Add(offset+triangle);
     }
     bool DrawTraditionalEraHome(Transform t,Hut h)
     {

@@ -66,7 +66,7 @@ public partial class DorteRelGame : MonoBehaviour {
   // The preview creature is lifted to y=100, away from the world, and scaled by the draft's Size
   // effect.
   var plain=new Person{id=1,name="Studio preview",species=draft.basis,x=20,z=20,age=30};previewActor=MakeActor(plain,draft,true);previewActor.root.transform.SetParent(null,false);previewActor.root.transform.position=new Vector3(0,100,0);previewActor.root.transform.localScale=Vector3.one*draft.Effect("Size");
-  Shader glb=Resources.Load<Shader>("StudioPreview");
+  Shader previewShader=Resources.Load<Shader>("StudioPreview");
   foreach(var cr in previewActor.body.GetComponentsInChildren<MeshRenderer>(true)){
    // Custom parts are matched by their "Custom part: " name plus uid. Built-in meshes are matched
    // through a part whose target path resolves to this transform, or else they keep their own path
@@ -78,7 +78,7 @@ public partial class DorteRelGame : MonoBehaviour {
    studioPieces.Add(new StudioPiece{transform=piece,renderer=cr,target=part!=null?part.target:target,title=part?.name??title,part=part,originalColour=source});
    // Every renderer gets its own material instance, tracked for destruction, so painting one piece
    // never changes the shared material.
-   var mat=new Material(glb!=null?glb:Shader.Find("Standard"));mat.color=source;studioMaterials.Add(mat);cr.sharedMaterial=mat;
+   var mat=new Material(previewShader!=null?previewShader:Shader.Find("Standard"));mat.color=source;studioMaterials.Add(mat);cr.sharedMaterial=mat;
   }
   // Hidden parts that have no target still get a list entry, with no transform or renderer, so
   // they can be chosen from the list.
@@ -129,10 +129,10 @@ public partial class DorteRelGame : MonoBehaviour {
  void StudioSelect(StudioPiece piece){
   // Selecting while walking stops the walk and restores each leg to its stored rest rotation, so
   // the edit starts from the rest pose.
-  studioListScroll=1;if(studioWalk){studioWalk=false;for(int i=0;i<previewActor.legs.Count;i++)if(previewActor.legRest.Count>i)previewActor.legs[i].localRotation=previewActor.legRest[i];}var id=EnsureStudioPart(piece);if(id==null)return;
+  studioListScroll=1;if(studioWalk){studioWalk=false;for(int i=0;i<previewActor.legs.Count;i++)if(previewActor.legRest.Count>i)previewActor.legs[i].localRotation=previewActor.legRest[i];}var part=EnsureStudioPart(piece);if(part==null)return;
   // The paint colour follows the selected part, and the state is remembered before the views
   // refresh.
-  partSelected=draft.parts.IndexOf(id);studioPaint=id.color;StudioRemember();RenderStudioParts();RenderStudioInspector();RefreshStudioSelection();
+  partSelected=draft.parts.IndexOf(part);studioPaint=part.color;StudioRemember();RenderStudioParts();RenderStudioInspector();RefreshStudioSelection();
  }
  /// <summary>
  /// Old gizmos are deactivated as well as destroyed, because Destroy takes effect only at the end

@@ -39,18 +39,18 @@ public partial class DorteRelGame : MonoBehaviour
         detailsPage = Mathf.Clamp(detailsPage, 0, 5);
 
         // The research page exists for humans only.
-        bool createdHumanTabs = p.species == Species.Human;
+        bool isHuman = p.species == Species.Human;
         // A non-human left on page 4 falls back to the overview page 0.
-        if (!createdHumanTabs && detailsPage == 4) detailsPage = 0;
+        if (!isHuman && detailsPage == 4) detailsPage = 0;
 
-        int tabs = createdHumanTabs ? 6 : 5;
+        int tabs = isHuman ? 6 : 5;
         int visibleTab = 0;
         float tabWidth = InspectorPresentation063.ColumnWidth(390f, tabs, 4f);
         // visibleTab counts only the shown buttons while i still names the page. Positions
         // therefore close up around a hidden button 4; for a non-human, button 5 sits in slot 4 at
         // x = 4 * (tabWidth + 4).
         for (int i = 0; i < visualTabButtons.Count; i++) {
-            Button b = visualTabButtons[i]; bool show = createdHumanTabs || i != 4;
+            Button b = visualTabButtons[i]; bool show = isHuman || i != 4;
             b.gameObject.SetActive(show);
             if (!show) continue;
             var r = (RectTransform)b.transform;

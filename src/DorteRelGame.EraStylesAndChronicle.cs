@@ -168,8 +168,8 @@ EventCardView063 MakeEventCard063(Transform parent,string name,float x,float y,f
     // texts.
     if(text!=null)text.gameObject.SetActive(false);
     view.stripe=Fill(At(view.root,"Category mark",0,7,4,height-14),accent);
-    float i=compact?34:40;
-    var symbol=At(view.root,"Event symbol",compact?12:16,compact?25:78,i,i);
+    float iconSize=compact?34:40;
+    var symbol=At(view.root,"Event symbol",compact?12:16,compact?25:78,iconSize,iconSize);
     view.icon=AtlasArt(symbol,"Dark_Ink/K09_Events");view.icon.preserveAspect=true;
     if(compact)
     {

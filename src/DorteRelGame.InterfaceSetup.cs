@@ -335,14 +335,14 @@ namespace DorteRel.Reborn
                 // The custom life tile opens the workshop instead of selecting a tool.
                 Button toolButton = Btn(slotRect, "", () => { if (t == Tool.CustomLife) OpenWorkshop(); else SelectTool(t); });
                 ToolDrag drag = slotRect.gameObject.AddComponent<ToolDrag>(); drag.game = this; drag.tool = t;
-                float icon = CompactDock ? 30 : 46; RectTransform color = At(slotRect, "Icon", (width - icon) / 2, CompactDock ? 24 : 34, icon, icon);
+                float icon = CompactDock ? 30 : 46; RectTransform iconRect = At(slotRect, "Icon", (width - icon) / 2, CompactDock ? 24 : 34, icon, icon);
                 // Custom life uses a generated icon, kept in dockCustomIcon so the next rebuild
                 // can destroy it, and falls back to the ToolIcons/CustomLife resource. Every other
                 // tool loads its icon by catalogue key.
-                Texture2D procedural = t == Tool.CustomLife ? (dockCustomIcon = CustomIcon()) ?? Resources.Load<Texture2D>("ToolIcons/CustomLife") : Resources.Load<Texture2D>("ToolIcons/" + PowerCatalog.IconKey(t));
+                Texture2D iconTexture = t == Tool.CustomLife ? (dockCustomIcon = CustomIcon()) ?? Resources.Load<Texture2D>("ToolIcons/CustomLife") : Resources.Load<Texture2D>("ToolIcons/" + PowerCatalog.IconKey(t));
                 // Point filtering keeps small pixel icons sharp when they are scaled. A tool with
                 // no texture shows a plain colour block instead.
-                if (procedural != null) { procedural.filterMode = FilterMode.Point; RawImage rawIcon = color.gameObject.AddComponent<RawImage>(); rawIcon.texture = procedural; rawIcon.raycastTarget = false; } else Fill(color, ToolColor(t), false);
+                if (iconTexture != null) { iconTexture.filterMode = FilterMode.Point; RawImage rawIcon = iconRect.gameObject.AddComponent<RawImage>(); rawIcon.texture = iconTexture; rawIcon.raycastTarget = false; } else Fill(iconRect, ToolColor(t), false);
                 // In the compact dock, tools whose placement mode contains "Procedural" get a
                 // small "P" badge.
                 if (CompactDock && PlacementMode(t).Contains("Procedural")) TextAt(slotRect, "P", 10, ink, width - 20, 38, 16, 15, TextAnchor.MiddleCenter);

@@ -316,12 +316,12 @@ namespace DorteRel.Reborn
         /// </summary>
         void StudioAppearance()
         {
-            RectTransform shade = StudioModal("Clothing & species icon", 470, 430); RectTransform c = At(shade, "Options", 28, 24, 410, 320);
+            RectTransform dialog = StudioModal("Clothing & species icon", 470, 430); RectTransform c = At(dialog, "Options", 28, 24, 410, 320);
             TextAt(c, "Clothing and headwear apply to human bodies.", 16, dim, 8, 265, 394, 46, TextAnchor.MiddleLeft);
-            StudioButton(c, "Clothing: " + new[] { "Default", "Hide tunic", "Woven tunic", "Armour" }[draft.garment], 8, 203, 390, () => { draft.garment = (draft.garment + 1) % 4; StudioRemember(); BuildStudioPreview(); UnityEngine.Object.Destroy(shade.parent.gameObject); StudioAppearance(); }, false);
-            StudioButton(c, "Headwear: " + new[] { "None", "Cap", "Crown", "Helmet" }[draft.accessory], 8, 149, 390, () => { draft.accessory = (draft.accessory + 1) % 4; StudioRemember(); BuildStudioPreview(); UnityEngine.Object.Destroy(shade.parent.gameObject); StudioAppearance(); }, false);
-            StudioButton(c, "Import PNG species icon", 8, 95, 390, () => { UnityEngine.Object.Destroy(shade.parent.gameObject); OpenIcon(); }, false);
-            StudioButton(c, "Done", 8, 24, 390, () => UnityEngine.Object.Destroy(shade.parent.gameObject), true);
+            StudioButton(c, "Clothing: " + new[] { "Default", "Hide tunic", "Woven tunic", "Armour" }[draft.garment], 8, 203, 390, () => { draft.garment = (draft.garment + 1) % 4; StudioRemember(); BuildStudioPreview(); UnityEngine.Object.Destroy(dialog.parent.gameObject); StudioAppearance(); }, false);
+            StudioButton(c, "Headwear: " + new[] { "None", "Cap", "Crown", "Helmet" }[draft.accessory], 8, 149, 390, () => { draft.accessory = (draft.accessory + 1) % 4; StudioRemember(); BuildStudioPreview(); UnityEngine.Object.Destroy(dialog.parent.gameObject); StudioAppearance(); }, false);
+            StudioButton(c, "Import PNG species icon", 8, 95, 390, () => { UnityEngine.Object.Destroy(dialog.parent.gameObject); OpenIcon(); }, false);
+            StudioButton(c, "Done", 8, 24, 390, () => UnityEngine.Object.Destroy(dialog.parent.gameObject), true);
         }
 
         /// <summary>
@@ -330,26 +330,26 @@ namespace DorteRel.Reborn
         /// </summary>
         void StudioAdvancedBiology()
         {
-            RectTransform shade = StudioModal("Biology details", 430, 430); RectTransform c = At(shade, "Settings", 24, 24, 368, 320);
+            RectTransform dialog = StudioModal("Biology details", 430, 430); RectTransform c = At(dialog, "Settings", 24, 24, 368, 320);
             StudioSlider(c, "Appetite", draft.appetiteScale, .5f, 2, 235, v => draft.appetiteScale = v);
             StudioSlider(c, "Attack power", draft.attackScale, .5f, 2, 158, v => draft.attackScale = v);
-            StudioButton(c, "Choose prey", 8, 85, 352, () => { UnityEngine.Object.Destroy(shade.parent.gameObject); OpenPrey(); });
-            StudioButton(c, "Done", 8, 24, 352, () => { StudioRemember(); UnityEngine.Object.Destroy(shade.parent.gameObject); }, true);
+            StudioButton(c, "Choose prey", 8, 85, 352, () => { UnityEngine.Object.Destroy(dialog.parent.gameObject); OpenPrey(); });
+            StudioButton(c, "Done", 8, 24, 352, () => { StudioRemember(); UnityEngine.Object.Destroy(dialog.parent.gameObject); }, true);
         }
 
         void StudioPerk()
         {
-            RectTransform shade = StudioModal("Custom perk", 430, 410); RectTransform c = At(shade, "Settings", 24, 24, 368, 300);
+            RectTransform dialog = StudioModal("Custom perk", 430, 410); RectTransform c = At(dialog, "Settings", 24, 24, 368, 300);
             StudioTextInput(c, draft.perk.name, 8, 243, 352, v => draft.perk.name = v, 28);
             string[] targets = { "Speed", "Hunger", "Attack", "Damage", "Lifespan", "Birth interval", "Learning", "Fire damage" };
             SetupIcon(c, PerkIcon(draft.perk.stat), 8, 185, 30);
             // Steps to the next stat in the list, wrapping at the end. A stat not in the list
             // gives IndexOf -1, so (-1 + 1) % 8 = 0 selects "Speed".
-            StudioButton(c, draft.perk.stat + " >", 48, 180, 312, () => { draft.perk.stat = targets[(Array.IndexOf(targets, draft.perk.stat) + 1) % targets.Length]; UnityEngine.Object.Destroy(shade.parent.gameObject); StudioPerk(); }, false);
+            StudioButton(c, draft.perk.stat + " >", 48, 180, 312, () => { draft.perk.stat = targets[(Array.IndexOf(targets, draft.perk.stat) + 1) % targets.Length]; UnityEngine.Object.Destroy(dialog.parent.gameObject); StudioPerk(); }, false);
             // The modifier ranges from -0.5 to 1. As with biology, history is recorded when Done
             // is pressed.
             StudioSlider(c, "Modifier", draft.perk.modifier, -.5f, 1, 97, v => draft.perk.modifier = v);
-            StudioButton(c, "Done", 8, 24, 352, () => { StudioRemember(); UnityEngine.Object.Destroy(shade.parent.gameObject); }, true);
+            StudioButton(c, "Done", 8, 24, 352, () => { StudioRemember(); UnityEngine.Object.Destroy(dialog.parent.gameObject); }, true);
         }
 
         /// <summary>
@@ -404,11 +404,11 @@ namespace DorteRel.Reborn
 
         void StudioLibrary()
         {
-            RectTransform shade = StudioModal("Your species", 720, 650);
-            StudioButton(shade, "+ New species", 24, 536, 200, () => StudioLoadDraft(LifeDesign.From(Species.Deer)), true);
+            RectTransform dialog = StudioModal("Your species", 720, 650);
+            StudioButton(dialog, "+ New species", 24, 536, 200, () => StudioLoadDraft(LifeDesign.From(Species.Deer)), true);
             // Uses the inspected creature's stored design if it has one, and otherwise a default
             // design for its species.
-            StudioButton(shade, "From inspected", 240, 536, 200, () => { Person p = world.InspectPerson(selectedPerson); if (p == null) { workshopStatus.text = "Inspect a creature in the world first."; return; } StudioLoadDraft(world.Design(p) ?? LifeDesign.From(p.species)); });
+            StudioButton(dialog, "From inspected", 240, 536, 200, () => { Person p = world.InspectPerson(selectedPerson); if (p == null) { workshopStatus.text = "Inspect a creature in the world first."; return; } StudioLoadDraft(world.Design(p) ?? LifeDesign.From(p.species)); });
             // Eight designs per page. Example: 17 designs give ceil(2.125) = 3 pages. An empty
             // library still has one page.
             int count = world.designs.Count, pages = Mathf.Max(1, Mathf.CeilToInt(count / 8f));
@@ -418,14 +418,14 @@ namespace DorteRel.Reborn
             {
                 // Declaring design inside the loop gives each button's lambda its own entry.
                 int i = libraryPage * 8 + line; if (i >= count) break; LifeDesign design = world.designs[i]; float y = 480 - line * 52;
-                StudioButton(shade, design.name, 24, y, 476, () => StudioLoadDraft(design));
-                StudioButton(shade, "Place", 516, y, 180, () => PlaceDesign(design), true);
+                StudioButton(dialog, design.name, 24, y, 476, () => StudioLoadDraft(design));
+                StudioButton(dialog, "Place", 516, y, 180, () => PlaceDesign(design), true);
             }
             // Both page buttons wrap around. From page 0 of 3, (0 + 3 - 1) % 3 = 2, the last page.
             // The dialog is then rebuilt to show that page.
-            StudioButton(shade, "Previous", 24, 24, 160, () => { libraryPage = (libraryPage + pages - 1) % pages; UnityEngine.Object.Destroy(shade.parent.gameObject); StudioLibrary(); });
-            TextAt(shade, (libraryPage + 1) + " / " + pages, 18, ink, 280, 24, 160, 36, TextAnchor.MiddleCenter);
-            StudioButton(shade, "Next", 536, 24, 160, () => { libraryPage = (libraryPage + 1) % pages; UnityEngine.Object.Destroy(shade.parent.gameObject); StudioLibrary(); });
+            StudioButton(dialog, "Previous", 24, 24, 160, () => { libraryPage = (libraryPage + pages - 1) % pages; UnityEngine.Object.Destroy(dialog.parent.gameObject); StudioLibrary(); });
+            TextAt(dialog, (libraryPage + 1) + " / " + pages, 18, ink, 280, 24, 160, 36, TextAnchor.MiddleCenter);
+            StudioButton(dialog, "Next", 536, 24, 160, () => { libraryPage = (libraryPage + 1) % pages; UnityEngine.Object.Destroy(dialog.parent.gameObject); StudioLibrary(); });
         }
     }
 }

@@ -415,12 +415,12 @@ public partial class DorteRelGame : MonoBehaviour {
   string[] prompts={"How is your day?","What is your work like?","Tell me about your family.","What do you believe?","What are your plans?"};
   // Five buttons with 6 gaps fill the row. For example, an 840 wide panel gives 153.6 per button
   // and 792 in total.
-  float button=(width-48-24)/5;
+  float buttonWidth=(width-48-24)/5;
   for(int i=0;i<topics.Length;i++){
    // Copied per iteration because the loop variable is shared by all iterations, and each closure
    // needs its own prompt.
    string prompt=prompts[i];
-   B(panelRt,"Talk about "+topics[i],topics[i],24+i*(button+6),height-135,button,32,
+   B(panelRt,"Talk about "+topics[i],topics[i],24+i*(buttonWidth+6),height-135,buttonWidth,32,
     ()=>{
      // A slow reply should not keep a second request riding,
      // nor should its old text appear after a new question.

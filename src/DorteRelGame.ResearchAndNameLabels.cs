@@ -366,11 +366,11 @@ namespace DorteRel.Reborn
         {
             if(view.label==null) return;
             bool focused=person.id==selectedPerson;
-            float humanSize=PopulationAgeScale(person),
+            float ageScale=PopulationAgeScale(person),
                 creatureSize=world.Trait(person,"Size");
             // Head height is 0.76 for humans, or the species' adult visual height plus 0.18.
             // Either is scaled by age scale and the Size trait.
-            Vector3 head=view.root.transform.position+Vector3.up*(person.species==Species.Human?.76f:AdultVisualHeight(person.species)+.18f)*humanSize*creatureSize;
+            Vector3 head=view.root.transform.position+Vector3.up*(person.species==Species.Human?.76f:AdultVisualHeight(person.species)+.18f)*ageScale*creatureSize;
             Vector3 screen=cam.WorldToScreenPoint(head);
             // Within 32 pixels of the pointer, compared as squared distances.
             bool nearPointer=Input.mousePresent && ((Vector2)screen-(Vector2)Input.mousePosition).sqrMagnitude<32f*32f;

@@ -15,11 +15,11 @@ namespace DorteRel.Reborn
     public partial class DorteRelGame : MonoBehaviour
     {
         /// <summary>
-        /// The variable y is passed as At's horizontal argument, so cards sit side by side 434
+        /// x is At's horizontal argument, so cards sit side by side 434
         /// units apart: i=0 at 18, i=1 at 452 and i=2 at 886, each 416 wide. Index 1 gets the
         /// planet icon, index 0 the void icon, and any other index the science icon.
         /// </summary>
-        void MenuChoice(int i,string heading,string desc,Action a){float y=18+i*434;RectTransform shell=At(menuBody,heading,y,219,416,360);Button button=Btn(shell,"",a,card);AtlasLargeCard(button);AtlasIcon(shell,"Dark_Ink/"+(i==1?"E11_Planet":i==0?"E18_Void":"E13_Science"),148,204,120,120);AtlasIcon(shell,"D06_Ornamental_Divider",78,175,260,28);TextAt(shell,heading,26,ink,22,116,372,56,TextAnchor.MiddleLeft);TextAt(shell,desc,19,dim,22,40,372,78,TextAnchor.UpperLeft);TextAt(shell,"SELECT  >",17,gold,22,4,372,35,TextAnchor.MiddleLeft);}
+        void MenuChoice(int i,string heading,string desc,Action a){float x=18+i*434;RectTransform shell=At(menuBody,heading,x,219,416,360);Button button=Btn(shell,"",a,card);AtlasLargeCard(button);AtlasIcon(shell,"Dark_Ink/"+(i==1?"E11_Planet":i==0?"E18_Void":"E13_Science"),148,204,120,120);AtlasIcon(shell,"D06_Ornamental_Divider",78,175,260,28);TextAt(shell,heading,26,ink,22,116,372,56,TextAnchor.MiddleLeft);TextAt(shell,desc,19,dim,22,40,372,78,TextAnchor.UpperLeft);TextAt(shell,"SELECT  >",17,gold,22,4,372,35,TextAnchor.MiddleLeft);}
         /// <summary>
         /// Fresh planets follow the slot index. For i=3 with 2 stars, the planet is named "World
         /// 4", orbits star 1 at 25 tenths, and has 0 moons. With no stars, star is -1. The seed
@@ -29,11 +29,11 @@ namespace DorteRel.Reborn
         UniverseData Preset(int index) {
             // The two tables are indexed in parallel by preset. The last entry has no stars and no
             // planets, so active becomes -1 for that empty system. An index outside 0–5 throws.
-            int[] stars={1,1,2,1,4,0};int[] plans={1,2,3,5,8,0};
-            var u=new UniverseData{stars=stars[index],name=SystemNames[index],active=plans[index]>0?0:-1};
+            int[] stars={1,1,2,1,4,0};int[] planets={1,2,3,5,8,0};
+            var u=new UniverseData{stars=stars[index],name=SystemNames[index],active=planets[index]>0?0:-1};
             // The first planet is always habitable, and in preset 1 every planet is. The others
             // get map 23 and a second RandomChemistry(0) call after their habitability is known.
-            for(int i=0;i<plans[index];i++){var p=NewSetup(i,u.stars);p.habitable=(i==0||index==1);p.map=p.habitable?0:23;if(!p.habitable)p.RandomChemistry(0);u.planets.Add(new PlanetSlot{setup=p});}
+            for(int i=0;i<planets[index];i++){var p=NewSetup(i,u.stars);p.habitable=(i==0||index==1);p.map=p.habitable?0:23;if(!p.habitable)p.RandomChemistry(0);u.planets.Add(new PlanetSlot{setup=p});}
             ApplyProbability(u);
             return u;
         }

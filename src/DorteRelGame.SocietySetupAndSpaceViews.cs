@@ -294,14 +294,14 @@ public partial class DorteRelGame : MonoBehaviour {
   if(bird) {
    Hide("Bill");
    Hide("Horn");
-   // first becomes true only after the first Beak, so that one stays visible and every later Beak
+   // seenBeak becomes true only after the first Beak, so that one stays visible and every later Beak
    // is hidden.
-   bool first=false;
+   bool seenBeak=false;
    foreach(Transform child in a.body)
     if(child.name=="Beak") {
-     if(first)
+     if(seenBeak)
       child.gameObject.SetActive(false);
-     first=true;
+     seenBeak=true;
     }
    Transform beak=a.body.Find("Beak");
    if(beak!=null) {

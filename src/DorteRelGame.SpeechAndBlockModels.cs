@@ -536,16 +536,16 @@ namespace DorteRel.Reborn {
                 PlanetSetup s = universe.planets[i].setup; s.ValidateDynamics();
                 // Diameter is 1.4 × radiusPercent / 100, so 150% gives 2.1. Habitable planets are
                 // tinted green-grey. Every planet starts at the origin.
-                Transform world = Sphere(cosmos, s.name, Vector3.zero, 1.4f * s.radiusPercent / 100f, s.habitable ? C(94, 151, 129) : C(148, 132, 115)).transform;
-                orbitalBodies.Add(world);
+                Transform planetBody = Sphere(cosmos, s.name, Vector3.zero, 1.4f * s.radiusPercent / 100f, s.habitable ? C(94, 151, 129) : C(148, 132, 115)).transform;
+                orbitalBodies.Add(planetBody);
                 // planet remains null if universe.active matches no index.
-                if (i == universe.active) planet = world;
+                if (i == universe.active) planet = planetBody;
                 for (int m = 0; m < s.moons; m++)
                 {
                     Transform moon = Sphere(cosmos, "Moon " + (m + 1), Vector3.zero, .32f, C(162, 169, 175)).transform;
                     // Moons are parented to their planet first, so their local scale of .25 and
                     // their offsets of 1.1, 1.65, 2.2 and so on scale with the planet's size.
-                    moon.SetParent(world, true);
+                    moon.SetParent(planetBody, true);
                     moon.localScale = Vector3.one * .25f;
                     moon.localPosition = new Vector3(1.1f + m * .55f, 0, 0);
                 }

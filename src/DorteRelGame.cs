@@ -331,7 +331,7 @@ namespace DorteRel.Reborn
         {
             // Because the check post-decrements, the values 4, 3, 2 and 1 pass and the fifth
             // candidate sees 0, so at most four effects start per call.
-            int started = 4;
+            int startsLeft = 4;
             while (world.actionVisuals.Count > 0)
             {
                 WorldState.ActionVisual v = world.actionVisuals.Dequeue();
@@ -339,7 +339,7 @@ namespace DorteRel.Reborn
                     MotionIntensity061 <= 0 || speed > 2) continue;
                 // A started effect also requires fewer than 12 active effects and the action
                 // cell's grid position to be in view.
-                if (started-- <= 0 || activeActionEffects >= 12 ||
+                if (startsLeft-- <= 0 || activeActionEffects >= 12 ||
                     !ActorInView(world.GridX(v.cell), world.GridZ(v.cell))) continue;
                 StartCoroutine(ActionEffectVisual(v));
             }

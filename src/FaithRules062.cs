@@ -40,9 +40,9 @@ namespace DorteRel.Reborn
         /// Keys are "real." plus the id. gatheringDays is always 7. festivalLength and the study,
         /// sharedMeals and remembrance flags keep the FaithDefinition062 defaults.
         /// </summary>
-        private static FaithDefinition062 Real(string id,string name,string building,string steward,FaithSymbol062 symbol,FaithArchitecture062 architecture,int palette,string a,string b,string c,string festival,int day)
+        private static FaithDefinition062 Real(string id,string name,string building,string steward,FaithSymbol062 symbol,FaithArchitecture062 architecture,int palette,string teaching1,string teaching2,string teaching3,string festival,int day)
         {
-            return new FaithDefinition062 { key = "real." + id, name = name, kind = FaithProfileKind062.Real, description = "Broad historical-world preset. Local practices and architecture vary. Its annual gathering uses an editable game-calendar date, not a claim about a real religious calendar.", institutionName = building, stewardTitle = steward, symbol = symbol, architecture = architecture, palette = palette, teaching1 = a, teaching2 = b, teaching3 = c, festivalName = festival, festivalDay = day, gatheringDays = 7 };
+            return new FaithDefinition062 { key = "real." + id, name = name, kind = FaithProfileKind062.Real, description = "Broad historical-world preset. Local practices and architecture vary. Its annual gathering uses an editable game-calendar date, not a claim about a real religious calendar.", institutionName = building, stewardTitle = steward, symbol = symbol, architecture = architecture, palette = palette, teaching1 = teaching1, teaching2 = teaching2, teaching3 = teaching3, festivalName = festival, festivalDay = day, gatheringDays = 7 };
         }
         /// <summary>
         /// The same seed always yields the same profile, since every choice comes from one hash of

@@ -72,8 +72,8 @@ namespace DorteRel.Reborn
             // Gives the offset from the festival start within a 365-day year, wrapping across year
             // end. For example, festivalDay 364 and length 3 on absoluteDay 365 gives (0 - 363 +
             // 365) % 365 = 2, which is below 3, so it is a festival day.
-            int year = (absoluteDay % 365 - (definition.festivalDay - 1) + 365) % 365;
-            return year < definition.festivalLength;
+            int daysSinceStart = (absoluteDay % 365 - (definition.festivalDay - 1) + 365) % 365;
+            return daysSinceStart < definition.festivalLength;
         }
 
         /// <summary>Zero-based observance ordinal for the current or most recent occurrence.</summary>

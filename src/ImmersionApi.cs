@@ -165,7 +165,7 @@ public sealed class TransportMotion : MonoBehaviour {
 /// The constructor takes its arguments in the order title, family, era, facility, work, which is
 /// not the field order; task is stored in work.
 /// </summary>
-public sealed class CareerDefinition { public string title,family,work; public int era; public Tool facility; public CareerDefinition(string name,string group,int age,Tool building,string task){title=name;family=group;era=age;facility=building;work=task;} }
+public sealed class CareerDefinition { public string title,family,work; public int era; public Tool facility; public CareerDefinition(string title,string family,int era,Tool facility,string work){this.title=title;this.family=family;this.era=era;this.facility=facility;this.work=work;} }
 public static class CareerCatalog {
  /// <summary>
  /// Every career's era, family, facility and work label are fixed here. Titles are the lookup keys

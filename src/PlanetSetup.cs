@@ -442,8 +442,8 @@ namespace DorteRel.Reborn
             // read after it finishes.
             foreach (GeographyProgress061 _ in geography.Build(8192)) { }
             int water = 0;
-            foreach (int index in geography.ground)
-                if (index == (int)Ground.Water) water++;
+            foreach (int ground in geography.ground)
+                if (ground == (int)Ground.Water) water++;
             int percent = Mathf.RoundToInt(water * 100f / count);
             // The whole cache is dropped once it reaches 128 entries, so its size stays bounded.
             if (waterCache.Count >= 128) waterCache.Clear();
